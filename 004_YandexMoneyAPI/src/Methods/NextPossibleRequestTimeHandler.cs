@@ -1,0 +1,4 @@
+namespace Yandex.Money.API.Methods
+{
+	internal delegate void NextPossibleRequestTimeHandler(object sender, NextPossibleRequestTimeEventArgs args);
+}

@@ -1,0 +1,8 @@
+namespace Yandex.Money.API.Methods.Payments
+{
+	public enum PayeeType
+	{
+		Email,
+		Numb
+	}
+}

@@ -1,0 +1,4 @@
+namespace Yandex.Money.API.Methods
+{
+	public delegate void YmRequestCompletedHandler(object sender, YmRequestCompletedEventArgs args);
+}

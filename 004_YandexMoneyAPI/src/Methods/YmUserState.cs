@@ -1,0 +1,12 @@
+namespace Yandex.Money.API.Methods
+{
+    public enum YmUserState
+    {
+        Unknown,
+        Ok,
+        NoAuth,
+        NoSauth,
+        NoHttps,
+        NoAccount
+    }
+}

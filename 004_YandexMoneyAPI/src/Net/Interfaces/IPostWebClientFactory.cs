@@ -1,0 +1,7 @@
+namespace Yandex.Money.API.Net.Interfaces
+{
+    public interface IPostWebClientFactory
+    {
+        IPostWebClient CreatePostWebClient();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Yandex.Money.API
+{
+	public enum XformFieldState
+	{
+		Normal,
+		Hidden,
+		Disabled
+	}
+}

@@ -1,0 +1,8 @@
+namespace Yandex.Money.API
+{
+	public enum XformFieldType
+	{
+		String = 0,
+		Number = 1
+	}
+}

@@ -1,0 +1,12 @@
+using SBUtils;
+using SBConstants;
+
+
+namespace SBLicenseManager
+{
+	internal enum TSBLicenseKeyRegKey
+	{
+		rkHK
+	}
+	
+}

@@ -1,0 +1,10 @@
+using SBUtils;
+using SBConstants;
+
+namespace SBLicenseManager
+{
+    public sealed class __Global
+    {
+        private __Global() {}
+    }
+} // namespace SBLicenseManager

@@ -1,0 +1,12 @@
+using SBUtils;
+using SBConstants;
+
+
+namespace SBPKCS5
+{
+	public enum TSBPKCS5Version
+	{
+		sbP5v1, sbP5v2
+	}
+	
+}

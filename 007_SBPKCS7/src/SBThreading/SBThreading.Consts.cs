@@ -1,0 +1,9 @@
+using SBUtils;
+using SBConstants;
+
+
+namespace SBThreading
+{
+	public delegate void TThreadMethod();
+	
+}

@@ -1,0 +1,15 @@
+namespace csBigFive
+{
+    #region Global methods
+    // Global scope
+    public sealed class __Global
+    {
+        /// <summary>
+        /// The private constructor stops this holder class from being created.
+        /// </summary>
+        private __Global()
+        {
+        }
+    }
+    #endregion
+}

@@ -1,0 +1,59 @@
+using System;
+using SBUtils;
+using SBChSConvBase;
+namespace csCNS_11643_5
+{
+    /// <summary>
+    /// This charset has no static constructor or aliases, so no name-based registration happens
+    /// here; it is reached through its metaclass.
+    /// </summary>
+    public class TPlCNS_11643_5 : TPlTableCharset
+    {
+        public override TPlCharset.MetaClass GetMetaClass()
+        {
+            return csCNS_11643_5.TPlCNS_11643_5.MetaClass.instance;
+        }
+        public TPlCNS_11643_5() : base()
+        {
+        }
+        public TPlCNS_11643_5(int Shift) : base(Shift)
+        {
+        }
+        public TPlCNS_11643_5(bool NoInit) : base(NoInit)
+        {
+        }
+        public new class MetaClass : TPlTableCharset.MetaClass
+        {
+            protected internal MetaClass() : base()
+            {
+            }
+            public static new csCNS_11643_5.TPlCNS_11643_5.MetaClass Instance
+            {
+                get
+                {
+                    return csCNS_11643_5.TPlCNS_11643_5.MetaClass.instance;
+                }
+            }
+            internal static new readonly csCNS_11643_5.TPlCNS_11643_5.MetaClass instance = new csCNS_11643_5.TPlCNS_11643_5.MetaClass();
+            public override Type ActualType
+            {
+                get
+                {
+                    return typeof(csCNS_11643_5.TPlCNS_11643_5);
+                }
+            }
+            public override object @new(Boolean NoInit)
+            {
+                return new csCNS_11643_5.TPlCNS_11643_5(NoInit);
+            }
+            public override object @new(int Shift)
+            {
+                return new csCNS_11643_5.TPlCNS_11643_5(Shift);
+            }
+            public override object @new()
+            {
+                return new csCNS_11643_5.TPlCNS_11643_5();
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace csCP1250
+{
+    #region Global methods
+    // Global scope
+    public sealed class __Global
+    {
+        /// <summary>
+        /// The private constructor stops this holder class from being created.
+        /// </summary>
+        private __Global()
+        {
+        }
+    }
+    #endregion
+}
