@@ -5,6 +5,11 @@ cd "$(dirname "$0")"
 dotnet test Security.sln
 if [ -f tests/Design.Tests/Design.Tests.csproj ]; then
   dotnet build tests/Design.Tests/Design.Tests.csproj -nologo -v:q
-  export MONO_IOMAP=all
-  mono "$(find ~/.nuget/packages/xunit.runner.console -name xunit.console.exe -path '*net48*' | head -1)" tests/Design.Tests/bin/Debug/net48/Design.Tests.dll
+  # Windows Forms' MessageBox needs an X display under Mono: a virtual one (xvfb) when there is none.
+  runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+  if [ -n "${DISPLAY:-}" ]; then
+    mono "$runner" tests/Design.Tests/bin/Debug/net48/Design.Tests.dll
+  else
+    xvfb-run -a mono "$runner" tests/Design.Tests/bin/Debug/net48/Design.Tests.dll
+  fi
 fi

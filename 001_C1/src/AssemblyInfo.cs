@@ -9,3 +9,4 @@ using C1.Phone;
 [assembly: AssemblyCopyright("Copyright © GrapeCity, inc. All rights reserved.")]
 [assembly: AssemblyTrademark("")]
 [assembly: AssemblyCulture("")]
+[assembly: C1.Util.Licensing.C1ProductInfo]

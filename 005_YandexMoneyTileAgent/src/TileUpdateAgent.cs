@@ -5,6 +5,8 @@ using System.Linq;
 using Microsoft.Phone.Scheduler;
 using Microsoft.Phone.Shell;
 using Yandex.Money.API;
+using Yandex.Money.API.Interfaces;
+using Yandex.Money.API.Net;
 using Yandex.Money.API.Methods;
 using Yandex.Money.API.Methods.Account;
 
@@ -43,12 +45,30 @@ namespace Yandex.Money.TileAgent
         }
 
         private ScheduledTask _task;
+        private IYandexMoneyClient _client;
 
         protected override void OnInvoke(ScheduledTask task)
         {
             try
             {
                 _task = task;
+                // The client is made as the app makes it, so it finds the session the app saved.
+                var hostsProvider = new RealYandexMoneyHostsProvider();
+                _client = new YandexMoneyClient(hostsProvider, new HttpWebRequestPostWebClientFactory(), new HttpWebRequestPostWebClientFactory(), new PassportSessionManager(hostsProvider));
+                _client.LoginCompleted += ClientLoginCompleted;
+                string login, password;
+                switch (_client.TryRestoreSession(out login, out password))
+                {
+                    case SessionRestorationResult.Restored:
+                        ClientLoginCompleted(_client, null);
+                        break;
+                    case SessionRestorationResult.ReloginRequired:
+                        _client.LoginAsync(login, password, null, null, false);
+                        break;
+                    default:
+                        Abort();
+                        break;
+                }
             }
             catch (Exception)
             {
@@ -59,11 +79,13 @@ namespace Yandex.Money.TileAgent
 
         private void ClientLoginCompleted(object sender, PassportAuthorizationError error)
         {
-            if (error != null)
+            // A login that went through still reports its status as an error with status "ok".
+            if (error != null && error.Status != "ok")
             {
                 Abort();
                 return;
             }
+            _client.PerformRequest(new AccountInfoRequest<AccountInfoResponse> { CallBackHandler = AccountInfoResponseHandler });
         }
 
         private void AccountInfoResponseHandler(object sender, YmRequestCompletedEventArgs args)
@@ -72,7 +94,7 @@ namespace Yandex.Money.TileAgent
             {
                 if (args == null || args.Error != null)
                 {
-                    // Returning here calls neither NotifyComplete nor Abort.
+                    Abort();
                     return;
                 }
 

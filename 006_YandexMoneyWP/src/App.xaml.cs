@@ -80,6 +80,19 @@ namespace Yandex.Money.WP
             e.Handled = true;
         }
 
+        private void InitializePhoneApplication()
+        {
+            if (phoneApplicationInitialized)
+                return;
+
+            RootFrame = new PhoneApplicationFrame();
+            RootFrame.UriMapper = (UriMapper)Resources["UriMapper"];
+            RootFrame.Navigated += CompleteInitializePhoneApplication;
+            RootFrame.NavigationFailed += RootFrame_NavigationFailed;
+
+            phoneApplicationInitialized = true;
+        }
+
         private void CompleteInitializePhoneApplication(object sender, NavigationEventArgs e)
         {
             if (RootVisual != RootFrame)

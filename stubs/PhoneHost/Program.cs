@@ -1,14 +1,39 @@
 using System;
+using System.IO;
 
 namespace PhoneHost
 {
-    /// <summary>The phone's part: see README ("Starting the app").</summary>
+    /// <summary>
+    /// The phone's part (README, "Starting the app"): starts the app through Phone, prints the page shown, then takes the
+    /// phone's input as lines from standard input or from the file given as argument, printing the page after each.
+    /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
-            Console.WriteLine("PhoneHost: the start is not joined yet.");
-            return 1;
+            var phone = new Phone(Console.Out);
+            try
+            {
+                phone.Launch();
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("The app didn't start: " + (e.InnerException ?? e));
+                return 1;
+            }
+            phone.PrintPage();
+            using (var input = args.Length > 0 ? File.OpenText(args[0]) : Console.In)
+            {
+                string line;
+                while (phone.IsRunning && (line = input.ReadLine()) != null)
+                {
+                    if (line.Trim().Length == 0 || line.TrimStart().StartsWith("#"))
+                        continue;
+                    Console.WriteLine("> " + line.Trim());
+                    phone.Run(line);
+                }
+            }
+            return 0;
         }
     }
 }

@@ -74,6 +74,8 @@ namespace Yandex.Money.API.Net
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.CookieContainer = CookieContainer;
+                // As on the phone, where it is the default: the answer is read into memory, so its stream has a Length.
+                request.AllowReadStreamBuffering = true;
 
                 // The body is written later in RequestReady, on the request-stream callback
                 // thread.

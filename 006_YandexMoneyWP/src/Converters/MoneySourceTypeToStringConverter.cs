@@ -22,11 +22,11 @@ namespace Yandex.Money.WP.Converters
             var moneySourceType = (MoneySourceType)value;
             switch (moneySourceType)
             {
-                case MoneySourceType.Account:
+                case MoneySourceType.YandexMoneyAccount:
                     // Looks up strings in the second merged dictionary, so this relies on the
                     // order of the app resource dictionaries.
                     return Application.Current.Resources.MergedDictionaries[1]["MoneySourceTypeAccount"];
-                case MoneySourceType.Card:
+                case MoneySourceType.BankCard:
                     return Application.Current.Resources.MergedDictionaries[1]["MoneySourceTypeCard"];
                 default:
                     // Types without a string resource are shown as their numeric value.

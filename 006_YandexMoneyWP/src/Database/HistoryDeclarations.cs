@@ -1,4 +1,3 @@
-using Microsoft.Phone.Data.Linq;
 using Microsoft.Phone.Data.Linq.Mapping;
 
 namespace Yandex.Money.WP.Database

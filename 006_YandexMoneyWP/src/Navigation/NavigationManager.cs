@@ -7,6 +7,7 @@ using Yandex.Controls.Navigation;
 using Yandex.Money.API;
 using Yandex.Money.API.DTO;
 using Yandex.Money.WP.Database;
+using Shop = Yandex.Money.API.DTO.Shop;
 using Yandex.Money.WP.Navigation.Interfaces;
 using Yandex.Money.WP.Navigation.States;
 

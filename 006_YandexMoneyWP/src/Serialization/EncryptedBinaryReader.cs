@@ -18,7 +18,7 @@ namespace Yandex.Money.WP.Serialization
         private readonly byte[] _entropy;
         private readonly IBinaryReader _binaryReader = new SizeOptimizedBinaryReader(new TypeNameConverter(), Encoding.UTF8);
 
-        public EncryptedBinaryReader(byte[] entropy)
+        public EncryptedBinaryReader(byte[] entropy = null)
         {
             _entropy = entropy;
         }

@@ -21,7 +21,7 @@ namespace Yandex.Money.WP.Serialization
         private readonly byte[] _entropy;
         private readonly IBinaryWriter _binaryWriter = new SizeOptimizedBinaryWriter(new TypeNameConverter(), Encoding.UTF8);
 
-        public EncryptedBinaryWriter(byte[] entropy)
+        public EncryptedBinaryWriter(byte[] entropy = null)
         {
             _entropy = entropy;
         }

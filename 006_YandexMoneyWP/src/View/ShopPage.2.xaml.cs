@@ -5,19 +5,11 @@ using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using System.ComponentModel;
-using Yandex.Money.WP.View.Interfaces;
 using Yandex.Money.WP.ViewModel.Interfaces;
-using Yandex.Money.WP.View.Payments.Interfaces;
-using Yandex.Money.WP.View.Dialogs.Interfaces;
 using Yandex.Money.WP.Database.Interfaces;
 using Yandex.Money.WP.Navigation.Interfaces;
-using Yandex.Money.WP.ViewModel.Operations.Interfaces;
 using Yandex.Threading.Interfaces;
 using Yandex.Money.WP.Database;
-using Yandex.Money.WP.Database.Migrations.Collections;
-using Yandex.Money.WP.Navigation.Args;
-using Yandex.Money.WP.ViewModel.Synchronization.Interfaces;
-using Microsoft.Phone.Data.Linq;
 using Yandex.Money.WP.View.Controls.Interfaces;
 
 namespace Yandex.Money.WP.View

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
-using Yandex.Controls.WP;
 using Yandex.Money.API.DTO;
 using Yandex.Money.WP.View.Payments;
 using Yandex.Money.WP.ViewModel.Interfaces;

@@ -1,5 +1,4 @@
 using Yandex.Money.WP.Ioc;
-using Yandex.Money.WP.Resources;
 using Yandex.Money.WP.ViewModel.Interfaces;
 using Microsoft.Phone.Controls;
 using System.Windows;

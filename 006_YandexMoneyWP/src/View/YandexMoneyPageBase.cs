@@ -6,11 +6,9 @@ using Coding4Fun.Phone.Controls;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using Yandex.Controls.WP;
 using Yandex.Money.API;
 using Yandex.Money.WP.View.Dialogs;
 using Yandex.Money.WP.ViewMessages;
-using Yandex.WP;
 
 namespace Yandex.Money.WP.View
 {

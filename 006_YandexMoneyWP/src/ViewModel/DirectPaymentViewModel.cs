@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Windows;
 using JetBrains.Annotations;
-using Yandex.Logging;
 using Yandex.Money.API;
 using Yandex.Money.API.DTO;
 using Yandex.Money.API.Interfaces;
@@ -375,7 +374,7 @@ namespace Yandex.Money.WP.ViewModel
                 var response = (ShowcaseParametersResponse)args.Result;
                 // A showcase without an XForm caches null, so the next request will fetch the
                 // parameters again.
-                var xformDictionary = response.Showcase.XForm == null ? null : response.Showcase.XForm.InstanceProperties;
+                var xformDictionary = response.Showcase.XForm == null ? null : response.Showcase.XForm.GetAllValues();
                 if (IsProtected)
                 {
                     _protectedP2PAdditionalParams = xformDictionary;

@@ -225,7 +225,7 @@ namespace Yandex.Money.WP.ViewModel
 
                 if (response.ResultCode != YmResultCode.Success)
                 {
-                    if (response.ResultCode == YmResultCode.AuthorizationRequired &&
+                    if (response.ResultCode == YmResultCode.NotAuthorized &&
                         response.ErrorList != null)
                     {
                         // This error code means there are no more items, not a failure; the empty

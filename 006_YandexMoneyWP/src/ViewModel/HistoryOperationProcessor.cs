@@ -318,7 +318,7 @@ namespace Yandex.Money.WP.ViewModel
 
 				// A showcase needing extra authorization cannot be filled from saved values, so
 				// the user gets an error dialog instead.
-				if (response.Showcase.AdditionalAuthorization != ShowcaseAdditionalAuthorizationType.None)
+				if (response.Showcase.AdditionalAuthorization != ShowcaseAdditionalAuthorizationType.Unknown)
 				{
 					SendDialogMessage((string)((Application)Application.Current).Resources.MergedDictionaries[1]["AdditionalAuthSingleShopError"]
 						, (string)((Application)Application.Current).Resources.MergedDictionaries[1]["SingleShopError"]);

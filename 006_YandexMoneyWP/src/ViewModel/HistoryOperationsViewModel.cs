@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 using System.Linq;
 using Microsoft.Phone.Net.NetworkInformation;
 using JetBrains.Annotations;
@@ -231,7 +232,7 @@ namespace Yandex.Money.WP.ViewModel
 
 					if (response.ResultCode != YmResultCode.Success)
 					{
-						if (response.ResultCode == YmResultCode.Indefinite)
+						if (response.ResultCode == YmResultCode.UnknownError)
 						{
 							// The server reports an exhausted history as an error; with nothing
 							// stored this means the account has no operations, otherwise the

@@ -204,7 +204,7 @@ namespace Yandex.Money.WP.ViewModel
                     // Except drops ones already collected, going by Operation's equality.
                     IEnumerable<Operation> newProtectedPayments =
                         result.History
-                              .Where(x => x.Status == OperationStatus.DoesNotComplete)
+                              .Where(x => x.Status == OperationStatus.Incompleted)
                               .Select(
                                   x =>
                                   new Operation

@@ -296,7 +296,7 @@ namespace Yandex.Money.WP.ViewModel
 				var result = (AccountInfoResponse)args.Result;
 				// A failed-try-later result code shows the same no-account hint as an unidentified
 				// user, and the main page is not opened.
-				if (result.UserState == YmUserState.NotIdentified || result.ResultCode == YmResultCode.FailedTryLater)
+				if (result.UserState == YmUserState.NoAccount || result.ResultCode == YmResultCode.NoAccount)
 				{
 					SendDialogMessage((string)Application.Current.Resources.MergedDictionaries[1]["NoAccountHintMessage"],
 						(string)Application.Current.Resources.MergedDictionaries[1]["NoAccountHintCaption"]);

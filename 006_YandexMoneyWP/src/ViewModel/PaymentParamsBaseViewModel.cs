@@ -21,7 +21,6 @@ namespace Yandex.Money.WP.ViewModel
 
     using System.Linq;
 
-    using Payments;
 
     using System.Windows;
 

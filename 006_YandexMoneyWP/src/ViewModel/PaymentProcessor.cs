@@ -10,8 +10,6 @@ using Yandex.Money.API.Interfaces;
 using Yandex.Money.API.Methods;
 using Yandex.Money.API.Methods.Operations;
 using Yandex.Money.API.Methods.Payments;
-using Yandex.Money.WP.ApplicationTasks;
-using Yandex.Money.WP.ExtensionMethods;
 using Yandex.Money.WP.Navigation.Interfaces;
 using Yandex.Money.WP.ViewModel.Interfaces;
 using Yandex.Money.WP.ViewMessages;
@@ -65,9 +63,9 @@ namespace Yandex.Money.WP.ViewModel
 		/// </summary>
 		private static readonly YmAction[] ChallengePaymentConfirmActions = 
 		{
-			YmAction.None, // Например, если выбрали предоплаченную карту - просьба указать cvc.
-			YmAction.Success,
-			YmAction.Continue
+			YmAction.UnknownAction, // Например, если выбрали предоплаченную карту - просьба указать cvc.
+			YmAction.ProceedToNextStep,
+			YmAction.FirstChallengeStrongAuth
 		};
 
 		#endregion Список действий после которых можно использовать cvc и ответ на вопрос
@@ -241,7 +239,7 @@ namespace Yandex.Money.WP.ViewModel
 					// A failed confirm still continues when the action is Repeat or one of the
 					// challenge actions; any other action ends the chain. The technical error is
 					// shown only if no server error was already displayed.
-					if (paymentConfirmResponse.Action != YmAction.Repeat &&
+					if (paymentConfirmResponse.Action != YmAction.Retry &&
 						!ChallengePaymentConfirmActions.Contains(paymentConfirmResponse.Action))
 					{
 						if (paymentConfirmResponse.ErrorList == null || paymentConfirmResponse.ErrorList.Count == 0)
@@ -256,7 +254,7 @@ namespace Yandex.Money.WP.ViewModel
 
 				// Repeat resends the same confirm request with the same request id and CVC and
 				// keeps busy state on. The server decides how many times this loops.
-				if (paymentConfirmResponse.Action == YmAction.Repeat)
+				if (paymentConfirmResponse.Action == YmAction.Retry)
 				{
 					_yandexMoneyClient.PerformRequest(
 						new PaymentConfirmRequest<PaymentConfirmResponse>(_paymentRequestId, _cvc) 
@@ -375,7 +373,7 @@ namespace Yandex.Money.WP.ViewModel
 				var processPaymentResponse = (ProcessPaymentResponse)args.Result;
 				// Repeat after processing goes back to the confirm step rather than retrying
 				// processing.
-				if (processPaymentResponse.Action == YmAction.Repeat)
+				if (processPaymentResponse.Action == YmAction.Retry)
 				{
 					_yandexMoneyClient.PerformRequest(
 						new PaymentConfirmRequest<PaymentConfirmResponse>(_paymentRequestId, _cvc) 

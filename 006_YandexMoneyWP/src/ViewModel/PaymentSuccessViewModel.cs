@@ -7,13 +7,8 @@ using Yandex.Ioc;
 using Yandex.Money.API.DTO;
 using Yandex.Money.API.Methods.Operations;
 using Yandex.Money.API.Methods.Payments;
-using Yandex.Money.WP.Parameters;
-using Yandex.Money.WP.ViewModel.Base;
 using Yandex.Money.WP.ViewModel.Interfaces;
-using Yandex.Money.WP.ViewModel.Modal.Interfaces;
-using Yandex.Money.WP.ViewModel.Operations.Interfaces;
 using Yandex.Money.WP.View.Controls.Interfaces;
-using MessageQueue = Yandex.Money.WP.View.MessageQueue;
 
 namespace Yandex.Money.WP.ViewModel
 {

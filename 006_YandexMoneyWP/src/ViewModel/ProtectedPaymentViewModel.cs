@@ -7,7 +7,6 @@ using Yandex.Money.API.DTO;
 using Yandex.Money.API.Interfaces;
 using Yandex.Money.API.Methods;
 using Yandex.Money.API.Methods.Payments;
-using Yandex.Money.WP.ApplicationTasks;
 using Yandex.Money.WP.Navigation.Interfaces;
 using Yandex.Money.WP.Navigation.States;
 using Yandex.Money.WP.ViewModel.Interfaces;

@@ -158,9 +158,9 @@ namespace Yandex.Money.WP.ViewModel
             // Optional PROPERTY1/PROPERTY2 children are paired into phone code and number
             // controls.
             var phoneCodes = group.Childs.Where(x => (x.Bind == "PROPERTY1") &&
-                (x.State == XformFieldState.optional)).ToList();
+                (x.State == XformFieldState.Normal)).ToList();
             var phoneNumbers = group.Childs.Where(x => (x.Bind == "PROPERTY2") &&
-                (x.State == XformFieldState.optional)).ToList();
+                (x.State == XformFieldState.Normal)).ToList();
             var childs = group.Childs;
 
             // Pairing needs equal, non-zero counts; otherwise the fields fall through and are
@@ -213,12 +213,12 @@ namespace Yandex.Money.WP.ViewModel
         {
             // Hidden fields get no control and no change handler.
             if ((field == null) || (shopItemsContainer == null) ||
-                (field.State == XformFieldState.hidden)) return;
+                (field.State == XformFieldState.Hidden)) return;
             try
             {
                 // Fields with the sum or deposition role get the currency editor instead of the
                 // plain text input.
-                if ((field.Role & (FieldRole.sum | FieldRole.deposition)) != 0)
+                if ((field.Role & (XformFieldRole.Sum | XformFieldRole.Price)) != 0)
                 {
                     var shopInputCurrencyField = Yandex.Ioc.IocSingleton<MoneyIocInitializer>.Resolve<IShopInputCurrencyField>();
 
@@ -234,7 +234,7 @@ namespace Yandex.Money.WP.ViewModel
                     shopInputField.SetLabel(field.Label);
                     shopInputField.BindValue(field, "Value");
                     shopInputField.BindHint(field, "Hint");
-                    shopInputField.IsNumeric = (field.XformFieldType == XformFieldType.number);
+                    shopInputField.IsNumeric = (field.XformFieldType == XformFieldType.Number);
                     // A MaxLength of zero or less leaves the input unlimited.
                     if (field.MaxLength > 0) shopInputField.MaxLength(field.MaxLength);
                     shopItemsContainer.AddItem(shopInputField);
@@ -252,7 +252,7 @@ namespace Yandex.Money.WP.ViewModel
         private void BuildUiSelect(XformSelect1Field field, IShopItemsContainer shopItemsContainer)
         {
             if ((field == null) || (shopItemsContainer == null) ||
-                (field.State == XformFieldState.hidden) ||
+                (field.State == XformFieldState.Hidden) ||
                 (field.Choice == null) || (field.Choice.Items == null)) return;
             try
             {

@@ -12,12 +12,10 @@ namespace Yandex.Money.WP.ViewModel
   using API.Interfaces;
   using API.Methods;
   using API.Methods.Payments;
-  using Diagnostics;
   using JetBrains.Annotations;
   using MVVM;
   using Navigation.Interfaces;
   using Threading.Interfaces;
-  using View.Localization;
   using Yandex.Money.WP.Database.Interfaces;
   using Yandex.Money.WP.ViewModel.Interfaces;
 
@@ -165,7 +163,7 @@ namespace Yandex.Money.WP.ViewModel
                        return;
                      }
                      var request =
-                       new ShopsRequest<ShopsResponse>(category.CategorytId)
+                       new ShopsRequest<ShopsResponse>(category.CategorytId, null)
                          {
                            CallBackHandler = (sender, args) =>
                                              GetShopsResponseHandler(args, category, false)

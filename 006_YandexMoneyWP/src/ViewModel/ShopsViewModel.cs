@@ -116,7 +116,7 @@ namespace Yandex.Money.WP.ViewModel
 
 				// Only showcases that need no additional authorization can be opened; any other
 				// type shows an error instead.
-				if (result.Showcase.AdditionalAuthorization != ShowcaseAdditionalAuthorizationType.NoAuthorization)
+				if (result.Showcase.AdditionalAuthorization != ShowcaseAdditionalAuthorizationType.Unknown)
 				{
 					SendDialogMessage((string)Application.Current.Resources.MergedDictionaries[1]["AdditionalAuthSingleShopError"],
 						(string)Application.Current.Resources.MergedDictionaries[1]["SingleShopError"]);

@@ -1,7 +1,6 @@
 namespace Yandex.Money.WP.ViewModel
 {
   using API;
-  using API.Exceptions;
   using API.Interfaces;
   using JetBrains.Annotations;
   using MVVM;
@@ -36,16 +35,16 @@ namespace Yandex.Money.WP.ViewModel
 
                 switch (restoreSessionResult)
                 {
-                  case SessionRestorationResult.NoSession:
+                  case SessionRestorationResult.RestorationFailed:
                     NavigationManager.NavigateToLogin(true);
                     break;
-                  case SessionRestorationResult.Restore:
+                  case SessionRestorationResult.ReloginRequired:
                     // Subscribed just before the login call and removed in the handler, so
                     // repeated commands do not stack handlers.
                     _yandexMoneyClient.LoginCompleted += YandexMoneyClientReloginCompleted;
-                    _yandexMoneyClient.LoginAsync(login, privatePassword, null);
+                    _yandexMoneyClient.LoginAsync(login, privatePassword, null, "", true);
                     break;
-                  case SessionRestorationResult.RestoreNotRequired:
+                  case SessionRestorationResult.Restored:
                     NavigationManager.NavigateToMain();
                     break;
                 }

@@ -25,7 +25,7 @@ namespace Yandex.Money.WP.ViewModel
         }
 
         // посылка диалогового сообщения для View
-        protected static void SendDialogMessage(String messageText, String caption, MessageBoxButton button, 
+        protected static void SendDialogMessage(String messageText, String caption, MessageBoxButton button = MessageBoxButton.OK, 
             Action<MessageBoxResult> callback = null)
         {
             // When no callback is given, the result of the message box is ignored.
@@ -58,7 +58,7 @@ namespace Yandex.Money.WP.ViewModel
 
         // Возвращает true, если нет ошибки. Ошибки обрабатываются внутри
         protected bool PerformCommonYmResponseProcessing(YmRequestCompletedEventArgs requestCompletedArgs, 
-            String errorCaption, Type expectedResultType, bool checkResultCode)
+            String errorCaption, Type expectedResultType, bool checkResultCode = false)
         {
             // A null argument means the request was cancelled. No dialog is shown, and the caller
             // only gets false.
@@ -97,8 +97,8 @@ namespace Yandex.Money.WP.ViewModel
 
             // отсутствует авторизация. дальнейший процесс авторизации запускать не будем
 
-            if (requestCompletedArgs.Result.UserState == YmUserState.AuthRequired ||
-                requestCompletedArgs.Result.ResultCode == YmResultCode.AuthRequired)
+            if (requestCompletedArgs.Result.UserState == YmUserState.NoAuth ||
+                requestCompletedArgs.Result.ResultCode == YmResultCode.NotAuthorized)
             {
                 NavigationManager.NavigateToLogin(false);
                 return false;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Yandex.Money.API.Interfaces;
-using Yandex.Money.API.Methods.Documents;
 
 namespace Yandex.Money.API.Methods.Payments
 {

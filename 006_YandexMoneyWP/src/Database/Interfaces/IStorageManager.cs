@@ -7,6 +7,7 @@ using Yandex.Collections;
 
 namespace Yandex.Money.WP.Database.Interfaces
 {
+    using Shop = Yandex.Money.API.DTO.Shop;
     /// <summary>
     /// Every operation member is scoped by an OperationType, which may be a flag combination such
     /// as Incomings.

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Yandex.Money.API.DTO;
 using Yandex.Money.WP.Database;
+using Shop = Yandex.Money.API.DTO.Shop;
 
 namespace Yandex.Money.WP.Navigation.Interfaces
 {

@@ -5,8 +5,6 @@ using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Phone.Controls;
 using Yandex.Collections;
 using Yandex.Controls.Navigation;
-using Yandex.Controls.Navigation.PageHolders;
-using Yandex.Controls.Navigation.States;
 using Yandex.Money.API.DTO;
 using Yandex.Money.WP.View;
 using Yandex.Money.WP.ViewModel.Interfaces;

@@ -17,7 +17,7 @@ namespace Yandex.Money.WP.View.Controls
         /// Starts as None rather than null so Result and HasResult can switch on the type before
         /// any challenge is set.
         /// </summary>
-        private Challenge _challenge = new Challenge { Type = ChallengeType.None };
+        private Challenge _challenge = new Challenge { Type = ChallengeType.Unknown };
 
         public ChallengeControl()
         {
@@ -48,23 +48,23 @@ namespace Yandex.Money.WP.View.Controls
                 // false and Result carries only the type.
                 if (value == null)
                 {
-                    _challenge.Type = ChallengeType.None;
+                    _challenge.Type = ChallengeType.Unknown;
                     return;
                 }
 
                 _challenge = value;
                 switch (_challenge.Type)
                 {
-                    case ChallengeType.Password:
+                    case ChallengeType.SecurePassword:
                         SetSecurePasswordVisibility(Visibility.Visible);
                         break;
-                    case ChallengeType.TokenResponse:
+                    case ChallengeType.Token:
                         SetTokenResponseVisibility(Visibility.Visible);
                         break;
-                    case ChallengeType.Codes:
+                    case ChallengeType.VirtualGrid:
                     // Confirmation reuses the three-code grid; the labels show which grid cells
                     // the user must read.
-                    case ChallengeType.Confirmation:
+                    case ChallengeType.RealGrid:
                         SetGridCodesVisibility(Visibility.Visible);
                         Code0NameBox.Text = _challenge.Code0;
                         Code1NameBox.Text = _challenge.Code1;
@@ -91,14 +91,14 @@ namespace Yandex.Money.WP.View.Controls
                 var result = new ChallengeResult { Type = _challenge.Type };
                 switch (_challenge.Type)
                 {
-                    case ChallengeType.Password:
+                    case ChallengeType.SecurePassword:
                         result.Password = PasswordBox.Password;
                         break;
-                    case ChallengeType.TokenResponse:
+                    case ChallengeType.Token:
                         result.TokenResponse = TokenResponseBox.Text;
                         break;
-                    case ChallengeType.Confirmation:
-                    case ChallengeType.Codes:
+                    case ChallengeType.RealGrid:
+                    case ChallengeType.VirtualGrid:
                         result.Code0 = Code0Box.Text;
                         result.Code1 = Code1Box.Text;
                         result.Code2 = Code2Box.Text;
@@ -117,12 +117,12 @@ namespace Yandex.Money.WP.View.Controls
             {
                 switch (_challenge.Type)
                 {
-                    case ChallengeType.Password:
+                    case ChallengeType.SecurePassword:
                         return !string.IsNullOrEmpty(PasswordBox.Password);
-                    case ChallengeType.TokenResponse:
+                    case ChallengeType.Token:
                         return !string.IsNullOrEmpty(TokenResponseBox.Text);
-                    case ChallengeType.Confirmation:
-                    case ChallengeType.Codes:
+                    case ChallengeType.RealGrid:
+                    case ChallengeType.VirtualGrid:
                         return !string.IsNullOrEmpty(Code0Box.Text)
                                && !string.IsNullOrEmpty(Code1Box.Text)
                                && !string.IsNullOrEmpty(Code2Box.Text);

@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Yandex.Money.WP.Database;
 using Yandex.Money.API.Methods.Operations;
-using Yandex.Money.WP.ViewModel.Operations.Interfaces;
 using Yandex.Threading.Interfaces;
-using Yandex.Money.WP.Database.Migrations.Collections;
-using Yandex.Money.WP.ViewModel.Synchronization.Interfaces;
 
 namespace Yandex.Money.WP.View.Controls
 {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using JetBrains.Annotations;
-using Yandex.Money.API.Exceptions;
 using Yandex.Money.API.Interfaces;
 using Yandex.Money.API.Methods;
 using Yandex.Money.API.Methods.Payments;

@@ -26,14 +26,14 @@ namespace Yandex.Money.WP.View.Dialogs
 
             // The card code panel starts hidden when no card source exists; selection changes
             // update it afterwards.
-            if (content.MoneySources.FirstOrDefault(ms => ms.Type == MoneySourceType.PaymentCard) == null)
+            if (content.MoneySources.FirstOrDefault(ms => ms.Type == MoneySourceType.BankCard) == null)
             {
                 CvcPanel.Visibility = Visibility.Collapsed;
             }
 
             // A None challenge is not passed to ChallengeControl, whose setter throws for that
             // type.
-            if (content.Challenge == null || content.Challenge.Type == ChallengeType.None)
+            if (content.Challenge == null || content.Challenge.Type == ChallengeType.Unknown)
             {
                 ChallengeControl.Visibility = Visibility.Collapsed;
             }
@@ -66,7 +66,7 @@ namespace Yandex.Money.WP.View.Dialogs
                 // Assumes a source is selected; with no selection this read throws.
                 MoneySource ms = (MoneySource)MoneySourceBox.SelectedItem;
                 return ChallengeControl.HasResult &&
-                       (ms.Type == MoneySourceType.Wallet || ms.Type == MoneySourceType.PaymentCard && !string.IsNullOrEmpty(CvcBox.Text));
+                       (ms.Type == MoneySourceType.YandexMoneyAccount || ms.Type == MoneySourceType.BankCard && !string.IsNullOrEmpty(CvcBox.Text));
             }
         }
 
@@ -92,7 +92,7 @@ namespace Yandex.Money.WP.View.Dialogs
             }
 
             CvcPanel.Visibility =
-                e.AddedItems.Cast<MoneySource>().FirstOrDefault(ms => ms.Type == MoneySourceType.PaymentCard) == null
+                e.AddedItems.Cast<MoneySource>().FirstOrDefault(ms => ms.Type == MoneySourceType.BankCard) == null
                     ? Visibility.Collapsed
                     : Visibility.Visible;
             OnResultChanged(e);

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using Microsoft.Phone.Shell;
-using Yandex.WP;
 
 namespace Yandex.Money.WP.View.Dialogs
 {

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using Yandex.Money.API.Entities;
 using Yandex.Money.WP.View.Controls;
 using Yandex.Money.WP.ViewModel;
 using Yandex.Money.WP.ViewModel.Interfaces;

@@ -13,7 +13,6 @@ using System.Net.NetworkInformation;
 using System.Windows;
 using Yandex.Money.WP.View.Dialogs;
 using Yandex.Money.WP.View;
-using Yandex.Phone.Controls;
 
 namespace Yandex.Money.WP.ViewModel.Interfaces
 {

@@ -9,7 +9,6 @@ using Yandex.Money.WP.Navigation.Interfaces;
 using System.Net.NetworkInformation;
 using Microsoft.Phone.Tasks;
 using Yandex.Money.WP.Navigation.States;
-using Yandex.Phone.Controls;
 
 namespace Yandex.Money.WP.ViewModel.Interfaces
 {

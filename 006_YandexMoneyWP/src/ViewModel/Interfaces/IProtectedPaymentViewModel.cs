@@ -7,7 +7,6 @@ using Yandex.Money.API.DTO;
 using Yandex.Money.API.Methods.Operations;
 using Yandex.Money.API;
 using Yandex.Money.WP.Navigation.Interfaces;
-using Yandex.Phone.Controls;
 using Yandex.Money.WP.Navigation.States;
 
 namespace Yandex.Money.WP.ViewModel.Interfaces

@@ -2,17 +2,14 @@ using System;
 using Yandex.MVVM;
 using Yandex.Money.WP.Database.Interfaces;
 using Yandex.MVVM.Interfaces;
-using Yandex.Money.WP.View.Controls.Dynamic;
 using Yandex.Money.WP.Navigation.Interfaces;
 using Yandex.Money.API;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
-using Yandex.Money.WP.Utils;
 using Yandex.Money.WP.View;
 using Yandex.Money.WP.View.Dialogs;
 using Yandex.Money.API.Methods;
-using fyr.Controls;
 using Yandex.Money.WP.View.Controls.Interfaces;
 
 namespace Yandex.Money.WP.ViewModel.Interfaces

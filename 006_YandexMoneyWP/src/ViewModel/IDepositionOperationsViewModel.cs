@@ -1,0 +1,8 @@
+using Yandex.Money.WP.ViewModel.Interfaces;
+
+namespace Yandex.Money.WP.ViewModel
+{
+    public interface IDepositionOperationsViewModel : IHistoryOperationsViewModel
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Yandex.Money.WP.ViewModel
+{
+    public interface IOutgoingsVirtualList : IOperationsVirtualList
+    {
+    }
+}

@@ -1,0 +1,110 @@
+using System.Collections.Generic;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Windows.Navigation;
+using Microsoft.Phone.Controls;
+using Yandex.Serialization.Interfaces;
+
+namespace Yandex.Controls.Navigation
+{
+	/// <summary>
+	/// Keeps one state per page of the frame's journal (the last one is the page shown) and gives
+	/// each page its state once the frame has navigated to it.
+	/// </summary>
+	public class NavigationService : INavigationService
+	{
+		private const string StatesFileName = "NavigationStates.dat";
+
+		private readonly IGenericXmlSerializer<NavigationState[]> _serializer;
+		private readonly List<NavigationState> _states = new List<NavigationState>();
+		private PhoneApplicationFrame _frame;
+		private NavigationState _pendingState;
+		private bool _activating;
+
+		public NavigationService(IGenericXmlSerializer<NavigationState[]> serializer)
+		{
+			_serializer = serializer;
+		}
+
+		public bool CanGoBack
+		{
+			get { return _frame.CanGoBack; }
+		}
+
+		public void Init(PhoneApplicationFrame frame, NavigationState firstState)
+		{
+			_frame = frame;
+			_frame.Navigated += FrameNavigated;
+			Navigate(firstState);
+		}
+
+		public void Navigate(NavigationState state)
+		{
+			_pendingState = state;
+			_frame.Navigate(state.Uri);
+		}
+
+		public void GoBack()
+		{
+			_frame.GoBack();
+		}
+
+		public void RemoveBackEntry()
+		{
+			_frame.RemoveBackEntry();
+			if (_states.Count > 1)
+				_states.RemoveAt(_states.Count - 2);
+		}
+
+		public void SaveStates()
+		{
+			using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+			using (var stream = store.CreateFile(StatesFileName))
+			{
+				_serializer.Serialize(_states.ToArray(), stream);
+			}
+		}
+
+		public void LoadStates()
+		{
+			NavigationState[] states;
+			using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+			{
+				if (!store.FileExists(StatesFileName))
+					return;
+				using (var stream = store.OpenFile(StatesFileName, FileMode.Open))
+				{
+					states = _serializer.Deserialize(stream);
+				}
+			}
+			if (states == null || states.Length == 0)
+				return;
+
+			// The page shown when the app was left is built again from its state.
+			_states.Clear();
+			_states.AddRange(states.Take(states.Length - 1));
+			_activating = true;
+			Navigate(states[states.Length - 1]);
+		}
+
+		private void FrameNavigated(object sender, NavigationEventArgs e)
+		{
+			if (e.NavigationMode == NavigationMode.Back)
+			{
+				if (_states.Count > 0)
+					_states.RemoveAt(_states.Count - 1);
+			}
+			else if (_pendingState != null)
+			{
+				_states.Add(_pendingState);
+				_pendingState = null;
+			}
+
+			var page = e.Content as PhoneApplicationPage;
+			if (page != null && _states.Count > 0)
+				_states[_states.Count - 1].TryInitialize(page, _activating);
+			_activating = false;
+		}
+	}
+}

@@ -1,0 +1,9 @@
+// Stand-in for the controls library's C1BrushBuilder (brush editor part), which only the design table names.
+using System.Windows.Controls;
+
+namespace C1.Phone
+{
+    public class C1BrushBuilder : Control
+    {
+    }
+}

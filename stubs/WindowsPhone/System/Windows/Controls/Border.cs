@@ -1,0 +1,74 @@
+// Stands in for Silverlight's System.Windows.Controls.Border.
+using System.Collections.Generic;
+using System.Windows.Markup;
+using System.Windows.Media;
+
+namespace System.Windows.Controls
+{
+    [ContentProperty("Child")]
+    public sealed class Border : FrameworkElement
+    {
+        public static readonly DependencyProperty ChildProperty = DependencyProperty.Register("Child", typeof(UIElement), typeof(Border), null);
+        public static readonly DependencyProperty BackgroundProperty = DependencyProperty.Register("Background", typeof(Brush), typeof(Border), null);
+        public static readonly DependencyProperty BorderBrushProperty = DependencyProperty.Register("BorderBrush", typeof(Brush), typeof(Border), null);
+        public static readonly DependencyProperty BorderThicknessProperty = DependencyProperty.Register("BorderThickness", typeof(Thickness), typeof(Border), null);
+        public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(Border), null);
+        public static readonly DependencyProperty PaddingProperty = DependencyProperty.Register("Padding", typeof(Thickness), typeof(Border), null);
+
+        public UIElement Child
+        {
+            get { return (UIElement)GetValue(ChildProperty); }
+            set { SetValue(ChildProperty, value); }
+        }
+
+        public Brush Background
+        {
+            get { return (Brush)GetValue(BackgroundProperty); }
+            set { SetValue(BackgroundProperty, value); }
+        }
+
+        public Brush BorderBrush
+        {
+            get { return (Brush)GetValue(BorderBrushProperty); }
+            set { SetValue(BorderBrushProperty, value); }
+        }
+
+        public Thickness BorderThickness
+        {
+            get { return (Thickness)GetValue(BorderThicknessProperty); }
+            set { SetValue(BorderThicknessProperty, value); }
+        }
+
+        public CornerRadius CornerRadius
+        {
+            get { return (CornerRadius)GetValue(CornerRadiusProperty); }
+            set { SetValue(CornerRadiusProperty, value); }
+        }
+
+        public Thickness Padding
+        {
+            get { return (Thickness)GetValue(PaddingProperty); }
+            set { SetValue(PaddingProperty, value); }
+        }
+
+        internal override IEnumerable<FrameworkElement> LogicalChildren
+        {
+            get
+            {
+                var child = Child as FrameworkElement;
+                if (child != null)
+                    yield return child;
+            }
+        }
+
+        internal override void OnValueChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnValueChanged(e);
+            if (e.Property == ChildProperty)
+            {
+                SetParent(e.OldValue, null);
+                SetParent(e.NewValue, this);
+            }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+// Stands in for Silverlight's System.Windows.Controls.ColumnDefinition.
+namespace System.Windows.Controls
+{
+    public sealed class ColumnDefinition : DependencyObject
+    {
+        public static readonly DependencyProperty WidthProperty = DependencyProperty.Register("Width", typeof(GridLength), typeof(ColumnDefinition), new PropertyMetadata(new GridLength(1, GridUnitType.Star)));
+
+        public GridLength Width
+        {
+            get { return (GridLength)GetValue(WidthProperty); }
+            set { SetValue(WidthProperty, value); }
+        }
+
+        public double ActualWidth
+        {
+            get { return 0; }
+        }
+    }
+}

@@ -1,0 +1,155 @@
+// Stands in for Silverlight's System.Windows.Controls.Control: look properties, IsEnabled, focus and the control template.
+using System.Collections.Generic;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace System.Windows.Controls
+{
+    public class Control : FrameworkElement
+    {
+        public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.Register("IsEnabled", typeof(bool), typeof(Control), new PropertyMetadata(true));
+        public static readonly DependencyProperty ForegroundProperty = DependencyProperty.Register("Foreground", typeof(Brush), typeof(Control), null);
+        public static readonly DependencyProperty BackgroundProperty = DependencyProperty.Register("Background", typeof(Brush), typeof(Control), null);
+        public static readonly DependencyProperty BorderBrushProperty = DependencyProperty.Register("BorderBrush", typeof(Brush), typeof(Control), null);
+        public static readonly DependencyProperty BorderThicknessProperty = DependencyProperty.Register("BorderThickness", typeof(Thickness), typeof(Control), null);
+        public static readonly DependencyProperty PaddingProperty = DependencyProperty.Register("Padding", typeof(Thickness), typeof(Control), null);
+        public static readonly DependencyProperty FontSizeProperty = DependencyProperty.Register("FontSize", typeof(double), typeof(Control), new PropertyMetadata(20.0));
+        public static readonly DependencyProperty FontFamilyProperty = DependencyProperty.Register("FontFamily", typeof(FontFamily), typeof(Control), null);
+        public static readonly DependencyProperty HorizontalContentAlignmentProperty = DependencyProperty.Register("HorizontalContentAlignment", typeof(HorizontalAlignment), typeof(Control), null);
+        public static readonly DependencyProperty VerticalContentAlignmentProperty = DependencyProperty.Register("VerticalContentAlignment", typeof(VerticalAlignment), typeof(Control), null);
+        public static readonly DependencyProperty TemplateProperty = DependencyProperty.Register("Template", typeof(ControlTemplate), typeof(Control), null);
+        public static readonly DependencyProperty IsTabStopProperty = DependencyProperty.Register("IsTabStop", typeof(bool), typeof(Control), new PropertyMetadata(true));
+
+        FrameworkElement _templateRoot;
+
+        public bool IsEnabled
+        {
+            get { return (bool)GetValue(IsEnabledProperty); }
+            set { SetValue(IsEnabledProperty, value); }
+        }
+
+        public Brush Foreground
+        {
+            get { return (Brush)GetValue(ForegroundProperty); }
+            set { SetValue(ForegroundProperty, value); }
+        }
+
+        public Brush Background
+        {
+            get { return (Brush)GetValue(BackgroundProperty); }
+            set { SetValue(BackgroundProperty, value); }
+        }
+
+        public Brush BorderBrush
+        {
+            get { return (Brush)GetValue(BorderBrushProperty); }
+            set { SetValue(BorderBrushProperty, value); }
+        }
+
+        public Thickness BorderThickness
+        {
+            get { return (Thickness)GetValue(BorderThicknessProperty); }
+            set { SetValue(BorderThicknessProperty, value); }
+        }
+
+        public Thickness Padding
+        {
+            get { return (Thickness)GetValue(PaddingProperty); }
+            set { SetValue(PaddingProperty, value); }
+        }
+
+        public double FontSize
+        {
+            get { return (double)GetValue(FontSizeProperty); }
+            set { SetValue(FontSizeProperty, value); }
+        }
+
+        public FontFamily FontFamily
+        {
+            get { return (FontFamily)GetValue(FontFamilyProperty); }
+            set { SetValue(FontFamilyProperty, value); }
+        }
+
+        public HorizontalAlignment HorizontalContentAlignment
+        {
+            get { return (HorizontalAlignment)GetValue(HorizontalContentAlignmentProperty); }
+            set { SetValue(HorizontalContentAlignmentProperty, value); }
+        }
+
+        public VerticalAlignment VerticalContentAlignment
+        {
+            get { return (VerticalAlignment)GetValue(VerticalContentAlignmentProperty); }
+            set { SetValue(VerticalContentAlignmentProperty, value); }
+        }
+
+        public ControlTemplate Template
+        {
+            get { return (ControlTemplate)GetValue(TemplateProperty); }
+            set { SetValue(TemplateProperty, value); }
+        }
+
+        public bool IsTabStop
+        {
+            get { return (bool)GetValue(IsTabStopProperty); }
+            set { SetValue(IsTabStopProperty, value); }
+        }
+
+        protected object DefaultStyleKey { get; set; }
+
+        public event DependencyPropertyChangedEventHandler IsEnabledChanged;
+
+        /// <summary>Builds the template's tree once (no layout here, so Loaded does it) and calls OnApplyTemplate.</summary>
+        public bool ApplyTemplate()
+        {
+            if (Template == null && Style == null)
+                ThemeStyles.Apply(this, DefaultStyleKey as Type);
+            if (_templateRoot != null || Template == null)
+                return false;
+            _templateRoot = Template.LoadContent(this) as FrameworkElement;
+            if (_templateRoot == null)
+                return false;
+            SetParent(_templateRoot, this);
+            OnApplyTemplate();
+            return true;
+        }
+
+        public virtual void OnApplyTemplate()
+        {
+        }
+
+        protected virtual void OnTap(GestureEventArgs e)
+        {
+        }
+
+        internal override void OnTapInternal(GestureEventArgs e)
+        {
+            OnTap(e);
+        }
+
+        protected DependencyObject GetTemplateChild(string childName)
+        {
+            return _templateRoot == null ? null : _templateRoot.FindName(childName) as DependencyObject;
+        }
+
+        public bool Focus()
+        {
+            return FocusManager.SetFocusedElement(this);
+        }
+
+        internal override IEnumerable<FrameworkElement> LogicalChildren
+        {
+            get
+            {
+                if (_templateRoot != null)
+                    yield return _templateRoot;
+            }
+        }
+
+        internal override void OnValueChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnValueChanged(e);
+            if (e.Property == IsEnabledProperty && IsEnabledChanged != null)
+                IsEnabledChanged(this, e);
+        }
+    }
+}

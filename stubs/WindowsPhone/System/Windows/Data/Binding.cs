@@ -1,0 +1,38 @@
+// Stands in for Silverlight's System.Windows.Data.Binding: what a target property is bound to.
+using System.Globalization;
+
+namespace System.Windows.Data
+{
+    public class Binding
+    {
+        public Binding()
+        {
+            Mode = BindingMode.OneWay;
+        }
+
+        public Binding(string path) : this()
+        {
+            Path = new PropertyPath(path);
+        }
+
+        public PropertyPath Path { get; set; }
+
+        public BindingMode Mode { get; set; }
+
+        public IValueConverter Converter { get; set; }
+
+        public object ConverterParameter { get; set; }
+
+        public CultureInfo ConverterCulture { get; set; }
+
+        public object Source { get; set; }
+
+        public string ElementName { get; set; }
+
+        public string StringFormat { get; set; }
+
+        public object FallbackValue { get; set; }
+
+        public object TargetNullValue { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+// Stands in for Silverlight's System.Windows.DataTemplate.
+namespace System.Windows
+{
+    public class DataTemplate : FrameworkTemplate
+    {
+        public DependencyObject LoadContent()
+        {
+            return LoadContent(null);
+        }
+    }
+}

@@ -1,0 +1,13 @@
+// Stands in for the phone's System.Windows.Input.GestureEventArgs (Tap, DoubleTap, Hold).
+namespace System.Windows.Input
+{
+    public class GestureEventArgs : RoutedEventArgs
+    {
+        public bool Handled { get; set; }
+
+        public Point GetPosition(UIElement relativeTo)
+        {
+            return new Point();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+// Stands in for Silverlight's System.Windows.Input.KeyEventArgs.
+namespace System.Windows.Input
+{
+    public sealed class KeyEventArgs : RoutedEventArgs
+    {
+        public KeyEventArgs(Key key)
+        {
+            Key = key;
+        }
+
+        public Key Key { get; private set; }
+
+        public int PlatformKeyCode { get; set; }
+
+        public bool Handled { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+// Stands in for the phone's System.Windows.Input.ManipulationStartedEventArgs.
+namespace System.Windows.Input
+{
+    public sealed class ManipulationStartedEventArgs : RoutedEventArgs
+    {
+        public bool Handled { get; set; }
+
+        public Point ManipulationOrigin { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+// Stands in for Silverlight's System.Windows.Input.MouseEventArgs.
+namespace System.Windows.Input
+{
+    public class MouseEventArgs : RoutedEventArgs
+    {
+        public Point GetPosition(UIElement relativeTo)
+        {
+            return new Point();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+// Stands in for Silverlight's System.Windows.Media.Animation.QuadraticEase.
+namespace System.Windows.Media.Animation
+{
+    public sealed class QuadraticEase : EasingFunctionBase
+    {
+        protected override double EaseInCore(double normalizedTime)
+        {
+            return normalizedTime * normalizedTime;
+        }
+    }
+}

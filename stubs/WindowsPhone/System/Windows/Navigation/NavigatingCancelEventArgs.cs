@@ -1,0 +1,26 @@
+// Stands in for Silverlight's System.Windows.Navigation.NavigatingCancelEventArgs.
+using System.ComponentModel;
+
+namespace System.Windows.Navigation
+{
+    public sealed class NavigatingCancelEventArgs : CancelEventArgs
+    {
+        public NavigatingCancelEventArgs(Uri uri, NavigationMode mode)
+        {
+            Uri = uri;
+            NavigationMode = mode;
+            IsCancelable = true;
+        }
+
+        public Uri Uri { get; private set; }
+
+        public NavigationMode NavigationMode { get; private set; }
+
+        public bool IsCancelable { get; private set; }
+
+        public bool IsNavigationInitiator
+        {
+            get { return true; }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+// Stands in for Silverlight's System.Windows.SetterBase.
+namespace System.Windows
+{
+    public abstract class SetterBase : DependencyObject
+    {
+    }
+}

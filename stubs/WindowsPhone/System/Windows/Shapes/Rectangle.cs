@@ -1,0 +1,10 @@
+// Stands in for Silverlight's System.Windows.Shapes.Rectangle.
+namespace System.Windows.Shapes
+{
+    public sealed class Rectangle : Shape
+    {
+        public double RadiusX { get; set; }
+
+        public double RadiusY { get; set; }
+    }
+}

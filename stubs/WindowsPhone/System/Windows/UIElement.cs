@@ -1,0 +1,154 @@
+// Stands in for Silverlight's System.Windows.UIElement: visibility, transforms and the input events (raised by the phone host).
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace System.Windows
+{
+    public class UIElement : DependencyObject
+    {
+        public static readonly DependencyProperty VisibilityProperty = DependencyProperty.Register("Visibility", typeof(Visibility), typeof(UIElement), null);
+        public static readonly DependencyProperty OpacityProperty = DependencyProperty.Register("Opacity", typeof(double), typeof(UIElement), new PropertyMetadata(1.0));
+        public static readonly DependencyProperty IsHitTestVisibleProperty = DependencyProperty.Register("IsHitTestVisible", typeof(bool), typeof(UIElement), new PropertyMetadata(true));
+        public static readonly DependencyProperty RenderTransformProperty = DependencyProperty.Register("RenderTransform", typeof(Transform), typeof(UIElement), null);
+        public static readonly DependencyProperty RenderTransformOriginProperty = DependencyProperty.Register("RenderTransformOrigin", typeof(Point), typeof(UIElement), null);
+
+        public Visibility Visibility
+        {
+            get { return (Visibility)GetValue(VisibilityProperty); }
+            set { SetValue(VisibilityProperty, value); }
+        }
+
+        public double Opacity
+        {
+            get { return (double)GetValue(OpacityProperty); }
+            set { SetValue(OpacityProperty, value); }
+        }
+
+        public bool IsHitTestVisible
+        {
+            get { return (bool)GetValue(IsHitTestVisibleProperty); }
+            set { SetValue(IsHitTestVisibleProperty, value); }
+        }
+
+        public Transform RenderTransform
+        {
+            get { return (Transform)GetValue(RenderTransformProperty); }
+            set { SetValue(RenderTransformProperty, value); }
+        }
+
+        public Point RenderTransformOrigin
+        {
+            get { return (Point)GetValue(RenderTransformOriginProperty); }
+            set { SetValue(RenderTransformOriginProperty, value); }
+        }
+
+        public event EventHandler<GestureEventArgs> Tap;
+
+        public event EventHandler<GestureEventArgs> DoubleTap;
+
+        public event EventHandler<GestureEventArgs> Hold;
+
+        public event KeyEventHandler KeyDown;
+
+        public event KeyEventHandler KeyUp;
+
+        public event RoutedEventHandler GotFocus;
+
+        public event RoutedEventHandler LostFocus;
+
+        public event MouseEventHandler MouseEnter;
+
+        public event MouseEventHandler MouseLeave;
+
+        public event EventHandler<ManipulationStartedEventArgs> ManipulationStarted;
+
+        /// <summary>The phone's tap on this element (the phone host calls it).</summary>
+        public void RaiseTap()
+        {
+            var args = new GestureEventArgs { OriginalSource = this };
+            OnTapInternal(args);
+            var handler = Tap;
+            if (handler != null)
+                handler(this, args);
+        }
+
+        /// <summary>Lets controls see the tap first (Control.OnTap).</summary>
+        internal virtual void OnTapInternal(GestureEventArgs e)
+        {
+        }
+
+        /// <summary>The phone's touch-and-hold on this element (the phone host calls it).</summary>
+        public void RaiseHold()
+        {
+            var handler = Hold;
+            if (handler != null)
+                handler(this, new GestureEventArgs { OriginalSource = this });
+        }
+
+        Size? _lastAvailableSize;
+        bool _measureQueued;
+
+        public Size DesiredSize { get; private set; }
+
+        /// <summary>No layout system here: an element is measured when asked, and a measured element that is invalidated is measured again from the UI queue.</summary>
+        public void Measure(Size availableSize)
+        {
+            _lastAvailableSize = availableSize;
+            DesiredSize = MeasureCore(availableSize);
+        }
+
+        public void Arrange(Rect finalRect)
+        {
+            ArrangeCore(new Size(finalRect.Width, finalRect.Height));
+        }
+
+        public void InvalidateMeasure()
+        {
+            if (_lastAvailableSize == null || _measureQueued)
+                return;
+            _measureQueued = true;
+            Dispatcher.BeginInvoke(() =>
+            {
+                _measureQueued = false;
+                Measure(_lastAvailableSize.Value);
+                Arrange(new Rect(0, 0, DesiredSize.Width, DesiredSize.Height));
+            });
+        }
+
+        public void InvalidateArrange()
+        {
+            InvalidateMeasure();
+        }
+
+        internal virtual Size MeasureCore(Size availableSize)
+        {
+            return new Size();
+        }
+
+        internal virtual void ArrangeCore(Size finalSize)
+        {
+        }
+
+        /// <summary>No layout here, so every element sits at the origin: the identity.</summary>
+        public GeneralTransform TransformToVisual(UIElement visual)
+        {
+            return GeneralTransform.Identity;
+        }
+
+        /// <summary>The phone's key press on this element (the phone host calls it).</summary>
+        public void RaiseKeyDown(Key key)
+        {
+            var handler = KeyDown;
+            if (handler != null)
+                handler(this, new KeyEventArgs(key) { OriginalSource = this });
+        }
+
+        /// <summary>Focus entering (true) or leaving (false) this element.</summary>
+        internal void RaiseFocus(bool got)
+        {
+            var handler = got ? GotFocus : LostFocus;
+            if (handler != null)
+                handler(this, new RoutedEventArgs { OriginalSource = this });
+        }
+    }
+}
