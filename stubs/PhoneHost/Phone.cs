@@ -36,6 +36,8 @@ namespace PhoneHost
         public Phone(TextWriter output)
         {
             _output = output ?? TextWriter.Null;
+            _messagesShown = MessageBox.Shown.Count;
+            _addressesShown = WebBrowserTask.Shown.Count;
             Commands["type"] = rest =>
             {
                 int space = rest.IndexOf(' ');
@@ -74,6 +76,7 @@ namespace PhoneHost
         {
             Server = StandInServer.Shared;
             App = (Application)Activator.CreateInstance(System.Type.GetType(AppTypeName, true));
+            Frame.Navigated += (sender, e) => _output.WriteLine("-> " + (e.Content == null ? "nothing" : e.Content.GetType().Name) + " (" + e.Uri + ", " + e.NavigationMode + ")");
             PhoneApplicationService.Current.RaiseLaunching();
             IsRunning = true;
             Pump();

@@ -57,7 +57,7 @@ namespace Yandex.Money.WP.Ioc
                                                                                              ()
                                                                                          },
                                                                                      {
-                                                                                         "yamoneyPostWebClientFactory",
+                                                                                         "zenladorPostWebClientFactory",
                                                                                          new HttpWebRequestPostWebClientFactory
                                                                                              ()
                                                                                          }

@@ -1,22 +1,6 @@
 using System;
 using SBASN1;
-using SBSHA1;
-using SBMD5;
-using SBRSA;
-using SBConstants;
-using SBRandom;
-using SBAES;
-using SBIDEA;
-using SBRandomProvider;
-using SBMath;
-using SBDES;
-using SBMD5Core;
-using SBRandomKAT;
-using SBSHA1Core;
-using SBSUDES;
-using SBTwofish;
 using SBUtils;
-using SBX509;
 namespace SBASN1 {
 internal class TTypeEqu
 {

@@ -10,7 +10,7 @@ namespace SBASN1
   /// Contains helper functions to facilitate ASN.1 encoding.
   /// </summary>
   [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-  public class __Global
+  public partial class __Global
   {
     /// <summary>
     /// The delegate that needs to be set to the function that writes ASN.1 data to the destination

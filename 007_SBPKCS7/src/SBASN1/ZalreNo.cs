@@ -8,8 +8,8 @@ using SBUtils;
 
 namespace SBASN1 {
     public delegate void TSBASN1ReadEvent(object Sender, byte[] Buffer, ref int Size);
-    public delegate void TSBASN1TagEvent(object Sender, int TagType, bool TagConstrained, byte[] Tag, int TagSize, long Size, byte[] Data, int BitRest, ref SBUtils.TSBBoolean Valid);
-    public delegate void TSBASN1TagHeaderEvent(object Sender, int TagType, long Size, int HeaderSize, Boolean Undefsize);
+    public delegate void TSBASN1TagEvent(object Sender, short TagType, bool TagConstrained, byte[] Tag, int TagSize, long Size, byte[] Data, int BitRest, ref SBUtils.TSBBoolean Valid);
+    public delegate void TSBASN1TagHeaderEvent(object Sender, byte TagType, long Size, int HeaderSize, Boolean Undefsize);
     public delegate void TSBASN1SkipEvent(object Sender, ref long Count);
 
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
@@ -767,7 +767,7 @@ namespace SBUtils
     using System.IO;
 
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public class TSBDisposableBase : IDisposable
+    public partial class TSBDisposableBase : IDisposable
     {
         /// <summary>
         /// Set once Dispose has run. The base class does nothing else on disposal.

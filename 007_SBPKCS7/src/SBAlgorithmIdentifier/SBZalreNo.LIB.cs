@@ -856,6 +856,12 @@ namespace SBUtils
             FCode = Code;
         }
 
+        public EZalreNoError(string Message, int Code, bool InsertCodeToErrorMessage, [Optional, DefaultParameterValue(0)] int Fake)
+            : base(InsertCodeToErrorMessage ? Message + " " + "(error code is " + Convert.ToString(Code) + ")" : Message)
+        {
+            FCode = Code;
+        }
+
         public int ErrorCode
         {
             get { return (FCode); }

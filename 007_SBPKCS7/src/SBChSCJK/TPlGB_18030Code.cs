@@ -162,6 +162,7 @@ namespace SBChSCJK
         
         public TPlGB_18030Code(int Shift) : 
                 base(Shift) {
+            this.LoadResources(false);
         }
         
         /// <summary>

@@ -18,7 +18,7 @@ namespace SBChSCJK
       0x81, 0x30, 0x81, 0x30};
 
     internal static readonly int[] GB_18030_Ranges = new int[] {
-      99, 16, 126, 16};
+      99, 10, 126, 10};
 
     /// <summary>
     /// Forces the static constructor to run so static data is set before first use.

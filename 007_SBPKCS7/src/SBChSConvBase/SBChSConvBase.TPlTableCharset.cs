@@ -546,16 +546,16 @@ namespace SBChSConvBase
             TPlTableCharset _this = this;
             int b = default(int);
             int bs = default(int);
-            TSBBoolean notenoughdata = default(TSBBoolean);
+            TSBBoolean gotbyte = default(TSBBoolean);
             int pageid = 0;
             Char = 65533;
             pageid = 0;
             bs = 0;
-            notenoughdata = false;
+            gotbyte = false;
             for (; ; )
             {
-                b = _this.Buffer.GetByte(Stream, ref notenoughdata);
-                if ((TSBBoolean)(notenoughdata))
+                b = _this.Buffer.GetByte(Stream, ref gotbyte);
+                if (!(bool)gotbyte)
                 {
                     break;
                 }
@@ -615,7 +615,7 @@ namespace SBChSConvBase
                 _this.Buffer.ReturnBytes(bs);
                 bs = 0;
             }
-            if ((TSBBoolean)(notenoughdata))
+            if (!(bool)gotbyte)
             {
                 Char = 65533;
                 bs = 0;

@@ -44,12 +44,12 @@ namespace SBChSConvBase
 
 		public TPlConvertingCharset()
 		{
-			// Only the parameterless constructor creates fBase. The other constructors leave it
-			// null.
+			// The NoInit constructor leaves fBase null.
 			fBase = (TPlCharset)GetBaseCharsetClass().@new();
 		}
 		public TPlConvertingCharset(int Shift) : base (Shift)
 		{
+			fBase = (TPlCharset)GetBaseCharsetClass().@new();
 		}
 		public TPlConvertingCharset(bool NoInit) : base (NoInit)
 		{

@@ -36,7 +36,7 @@ namespace SBComprStream
             // The buffer is cleared before each chunk so the result holds only this chunk's
             // output.
             SBUtils.__Global.SetLength(ref FDecompressionBuffer, 0);
-            SBZlib.__Global.DecompressEx(ref FZlibCtx, Buffer, (uint)Size, new SBZlib.TSBZLibOutputFunc(DecomprFunc), null);
+            SBZlib.__Global.DecompressEx(ref FZlibCtx, SBUtils.__Global.CloneBuffer(Buffer, StartIndex, Size), (uint)Size, new SBZlib.TSBZLibOutputFunc(DecomprFunc), null);
             // Returns a copy, so the next chunk's clearing does not change what the caller got.
             result = SBUtils.__Global.CloneArray(FDecompressionBuffer);
             return result;

@@ -518,6 +518,13 @@ namespace SBCryptoProvBuiltInPKI
 				throw new SBCryptoProvBuiltIn.EElBuiltInCryptoProviderError(string.Format("Unsupported algorithm ({0})", SBUtils.__Global.OIDToStr(OID)));
 		}
 
+		public TElBuiltInRSAPublicKeyCrypto() : base()
+		{
+			Reset();
+			FHashAlgorithm = AlgUnknown;
+			FOID = SBUtils.__Global.EmptyBuffer;
+		}
+
 		/// <summary>
 		/// Unlisted Alg values leave FOID empty and are rejected by the check after the switch.
 		/// </summary>

@@ -101,6 +101,11 @@ namespace SBCryptoProvBuiltInPKI
 			}
 		}
 
+		public TElBuiltInDSAPublicKeyCrypto()
+		{
+			FOID = SBUtils.__Global.EmptyBuffer;
+		}
+
 		public TElBuiltInDSAPublicKeyCrypto(byte[] OID)
 			:
 			base()

@@ -5,13 +5,13 @@ using System.Security.Cryptography;
 
 namespace SBCryptoProvBuiltInPKI
 {
-	using SBCryptoProvBuiltIn = _SBCryptoProvBuiltIn_Unit;
-	using SBCryptoProvBuiltInHash = _SBCryptoProvBuiltInHash_Unit;
-	using SBCryptoProv = _SBCryptoProv_Unit;
-	using SBCryptoProvUtils = _SBCryptoProvUtils_Unit;
-	using SBDSA = _SBDSA_Unit;
-	using SBConstants = _SBConstants_Unit;
-	using SBECDSA = _SBECDSA_Unit;
+	using SBCryptoProvBuiltIn = global::SBCryptoProvBuiltIn;
+	using SBCryptoProvBuiltInHash = global::SBCryptoProvBuiltInHash;
+	using SBCryptoProv = global::SBCryptoProv;
+	using SBCryptoProvUtils = global::SBCryptoProvUtils;
+	using SBDSA = global::SBDSA;
+	using SBConstants = global::SBConstants;
+	using SBECDSA = global::SBECDSA;
 	
 	[StructLayout(LayoutKind.Auto)]
 	public class TElBuiltInECDSAPublicKeyCrypto : TElBuiltInPublicKeyCrypto
@@ -161,6 +161,12 @@ namespace SBCryptoProvBuiltInPKI
 			}
 		}
 		
+		public TElBuiltInECDSAPublicKeyCrypto() : base()
+		{
+			Reset();
+			FHashAlgorithm = 0x7101;
+		}
+
 		public TElBuiltInECDSAPublicKeyCrypto(Byte[] OID) : base()
 		{
 			Reset();

@@ -67,6 +67,11 @@ namespace SBCryptoProvBuiltInPKI
 			}
 		}
 
+		public TElBuiltInElgamalPublicKeyCrypto()
+		{
+			FHashAlgorithm = 28929;
+		}
+
 		public TElBuiltInElgamalPublicKeyCrypto(byte[] OID)
 		{
 			// The constructor refuses algorithms the metaclass does not list. Since the OID check

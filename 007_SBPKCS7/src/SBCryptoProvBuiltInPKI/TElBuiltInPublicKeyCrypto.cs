@@ -180,6 +180,19 @@ namespace SBCryptoProvBuiltInPKI
 		{
 		}
 
+		/// <summary>
+		/// This base class supports no algorithm, so these constructors always throw; derived classes provide their own.
+		/// </summary>
+		public TElBuiltInPublicKeyCrypto(int Alg)
+		{
+			throw new EElBuiltInCryptoProviderError(string.Format("Unsupported algorithm ({0})", Alg));
+		}
+
+		public TElBuiltInPublicKeyCrypto(byte[] OID)
+		{
+			throw new EElBuiltInCryptoProviderError(string.Format("Unsupported algorithm ({0})", SBUtils.__Global.OIDToStr(OID)));
+		}
+
 
 		/// <summary>
 		/// Initializes a signing operation.

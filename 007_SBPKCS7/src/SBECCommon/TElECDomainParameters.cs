@@ -7,7 +7,6 @@ using global::System.IO.IsolatedStorage;
 using global::System.Net;
 using global::System.Threading;
 using global::System.Security.Cryptography;
-using global::System.Windows.Threading;
 using global::System.Runtime.InteropServices;
 using global::System.Runtime.Serialization;
 

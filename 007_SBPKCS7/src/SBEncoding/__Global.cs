@@ -6,7 +6,7 @@ using static SBUtils.__Global;
 namespace SBEncoding
 {
 [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-public class __Global
+public partial class __Global
 {
 
     public const int SB_BASE32_ERROR_BASE = 288;

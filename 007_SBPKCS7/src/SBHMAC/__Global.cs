@@ -135,21 +135,21 @@ namespace SBHMAC
     // The inner digest goes into oKey after the 64-byte outer pad, low byte of each word first
     // (MD5 byte order). Hashing all 80 bytes then gives H(oKey || inner digest).
     Context.oKey[((64) + (0))] = (byte)((uint)(uint)((byte)(Context.A)) & (uint)(255));
-    Context.oKey[((64) + (1))] = (byte)(((uint)(uint)((uint)(Context.A) & (uint)(65280)) >> (uint)(8)));
-    Context.oKey[((64) + (2))] = (byte)(((uint)(uint)((uint)(Context.A) & (uint)(16711680)) >> (uint)(16)));
-    Context.oKey[((64) + (3))] = (byte)(((uint)(uint)((uint)(Context.A) & (uint)(4278190080)) >> (uint)(24)));
+    Context.oKey[((64) + (1))] = (byte)(((uint)(uint)((uint)(Context.A) & (uint)(65280)) >> (int)(8)));
+    Context.oKey[((64) + (2))] = (byte)(((uint)(uint)((uint)(Context.A) & (uint)(16711680)) >> (int)(16)));
+    Context.oKey[((64) + (3))] = (byte)(((uint)(uint)((uint)(Context.A) & (uint)(4278190080)) >> (int)(24)));
     Context.oKey[((64) + (4))] = (byte)((uint)(uint)((byte)(Context.B)) & (uint)(255));
-    Context.oKey[((64) + (5))] = (byte)(((uint)(uint)((uint)(Context.B) & (uint)(65280)) >> (uint)(8)));
-    Context.oKey[((64) + (6))] = (byte)(((uint)(uint)((uint)(Context.B) & (uint)(16711680)) >> (uint)(16)));
-    Context.oKey[((64) + (7))] = (byte)(((uint)(uint)((uint)(Context.B) & (uint)(4278190080)) >> (uint)(24)));
+    Context.oKey[((64) + (5))] = (byte)(((uint)(uint)((uint)(Context.B) & (uint)(65280)) >> (int)(8)));
+    Context.oKey[((64) + (6))] = (byte)(((uint)(uint)((uint)(Context.B) & (uint)(16711680)) >> (int)(16)));
+    Context.oKey[((64) + (7))] = (byte)(((uint)(uint)((uint)(Context.B) & (uint)(4278190080)) >> (int)(24)));
     Context.oKey[((64) + (8))] = (byte)((uint)(uint)((byte)(Context.C)) & (uint)(255));
-    Context.oKey[((64) + (9))] = (byte)(((uint)(uint)((uint)(Context.C) & (uint)(65280)) >> (uint)(8)));
-    Context.oKey[((64) + (10))] = (byte)(((uint)(uint)((uint)(Context.C) & (uint)(16711680)) >> (uint)(16)));
-    Context.oKey[((64) + (11))] = (byte)(((uint)(uint)((uint)(Context.C) & (uint)(4278190080)) >> (uint)(24)));
+    Context.oKey[((64) + (9))] = (byte)(((uint)(uint)((uint)(Context.C) & (uint)(65280)) >> (int)(8)));
+    Context.oKey[((64) + (10))] = (byte)(((uint)(uint)((uint)(Context.C) & (uint)(16711680)) >> (int)(16)));
+    Context.oKey[((64) + (11))] = (byte)(((uint)(uint)((uint)(Context.C) & (uint)(4278190080)) >> (int)(24)));
     Context.oKey[((64) + (12))] = (byte)((uint)(uint)((byte)(Context.D)) & (uint)(255));
-    Context.oKey[((64) + (13))] = (byte)(((uint)(uint)((uint)(Context.D) & (uint)(65280)) >> (uint)(8)));
-    Context.oKey[((64) + (14))] = (byte)(((uint)(uint)((uint)(Context.D) & (uint)(16711680)) >> (uint)(16)));
-    Context.oKey[((64) + (15))] = (byte)(((uint)(uint)((uint)(Context.D) & (uint)(4278190080)) >> (uint)(24)));
+    Context.oKey[((64) + (13))] = (byte)(((uint)(uint)((uint)(Context.D) & (uint)(65280)) >> (int)(8)));
+    Context.oKey[((64) + (14))] = (byte)(((uint)(uint)((uint)(Context.D) & (uint)(16711680)) >> (int)(16)));
+    Context.oKey[((64) + (15))] = (byte)(((uint)(uint)((uint)(Context.D) & (uint)(4278190080)) >> (int)(24)));
 
     // The outer hash is a fresh one-shot MD5 over pad plus inner digest, independent of the
     // context's chaining state.
@@ -305,21 +305,21 @@ namespace SBHMAC
     while(FillIdx != (Size + iVector + 72));
 
     oKey[((64) + (0))] = (byte)((uint)(uint)((byte)(A)) & (uint)(255));
-    oKey[((64) + (1))] = (byte)(((uint)(uint)((uint)(A) & (uint)(65280)) >> (uint)(8)));
-    oKey[((64) + (2))] = (byte)(((uint)(uint)((uint)(A) & (uint)(16711680)) >> (uint)(16)));
-    oKey[((64) + (3))] = (byte)(((uint)(uint)((uint)(A) & (uint)(4278190080)) >> (uint)(24)));
+    oKey[((64) + (1))] = (byte)(((uint)(uint)((uint)(A) & (uint)(65280)) >> (int)(8)));
+    oKey[((64) + (2))] = (byte)(((uint)(uint)((uint)(A) & (uint)(16711680)) >> (int)(16)));
+    oKey[((64) + (3))] = (byte)(((uint)(uint)((uint)(A) & (uint)(4278190080)) >> (int)(24)));
     oKey[((64) + (4))] = (byte)((uint)(uint)((byte)(B)) & (uint)(255));
-    oKey[((64) + (5))] = (byte)(((uint)(uint)((uint)(B) & (uint)(65280)) >> (uint)(8)));
-    oKey[((64) + (6))] = (byte)(((uint)(uint)((uint)(B) & (uint)(16711680)) >> (uint)(16)));
-    oKey[((64) + (7))] = (byte)(((uint)(uint)((uint)(B) & (uint)(4278190080)) >> (uint)(24)));
+    oKey[((64) + (5))] = (byte)(((uint)(uint)((uint)(B) & (uint)(65280)) >> (int)(8)));
+    oKey[((64) + (6))] = (byte)(((uint)(uint)((uint)(B) & (uint)(16711680)) >> (int)(16)));
+    oKey[((64) + (7))] = (byte)(((uint)(uint)((uint)(B) & (uint)(4278190080)) >> (int)(24)));
     oKey[((64) + (8))] = (byte)((uint)(uint)((byte)(C)) & (uint)(255));
-    oKey[((64) + (9))] = (byte)(((uint)(uint)((uint)(C) & (uint)(65280)) >> (uint)(8)));
-    oKey[((64) + (10))] = (byte)(((uint)(uint)((uint)(C) & (uint)(16711680)) >> (uint)(16)));
-    oKey[((64) + (11))] = (byte)(((uint)(uint)((uint)(C) & (uint)(4278190080)) >> (uint)(24)));
+    oKey[((64) + (9))] = (byte)(((uint)(uint)((uint)(C) & (uint)(65280)) >> (int)(8)));
+    oKey[((64) + (10))] = (byte)(((uint)(uint)((uint)(C) & (uint)(16711680)) >> (int)(16)));
+    oKey[((64) + (11))] = (byte)(((uint)(uint)((uint)(C) & (uint)(4278190080)) >> (int)(24)));
     oKey[((64) + (12))] = (byte)((uint)(uint)((byte)(D)) & (uint)(255));
-    oKey[((64) + (13))] = (byte)(((uint)(uint)((uint)(D) & (uint)(65280)) >> (uint)(8)));
-    oKey[((64) + (14))] = (byte)(((uint)(uint)((uint)(D) & (uint)(16711680)) >> (uint)(16)));
-    oKey[((64) + (15))] = (byte)(((uint)(uint)((uint)(D) & (uint)(4278190080)) >> (uint)(24)));
+    oKey[((64) + (13))] = (byte)(((uint)(uint)((uint)(D) & (uint)(65280)) >> (int)(8)));
+    oKey[((64) + (14))] = (byte)(((uint)(uint)((uint)(D) & (uint)(16711680)) >> (int)(16)));
+    oKey[((64) + (15))] = (byte)(((uint)(uint)((uint)(D) & (uint)(4278190080)) >> (int)(24)));
     return SBMD.__Global.HashMD5(((byte [])(oKey)), (uint)((oKey != null) ? ((int)oKey.Length) : ((int)0)));
    }
 
@@ -432,21 +432,21 @@ namespace SBHMAC
     while (!Finalized);
 
     oKey[((64) + (0))] = (byte)((uint)(uint)((byte)(A)) & (uint)(255));
-    oKey[((64) + (1))] = (byte)(((uint)(uint)((uint)(A) & (uint)(65280)) >> (uint)(8)));
-    oKey[((64) + (2))] = (byte)(((uint)(uint)((uint)(A) & (uint)(16711680)) >> (uint)(16)));
-    oKey[((64) + (3))] = (byte)(((uint)(uint)((uint)(A) & (uint)(4278190080)) >> (uint)(24)));
+    oKey[((64) + (1))] = (byte)(((uint)(uint)((uint)(A) & (uint)(65280)) >> (int)(8)));
+    oKey[((64) + (2))] = (byte)(((uint)(uint)((uint)(A) & (uint)(16711680)) >> (int)(16)));
+    oKey[((64) + (3))] = (byte)(((uint)(uint)((uint)(A) & (uint)(4278190080)) >> (int)(24)));
     oKey[((64) + (4))] = (byte)((uint)(uint)((byte)(B)) & (uint)(255));
-    oKey[((64) + (5))] = (byte)(((uint)(uint)((uint)(B) & (uint)(65280)) >> (uint)(8)));
-    oKey[((64) + (6))] = (byte)(((uint)(uint)((uint)(B) & (uint)(16711680)) >> (uint)(16)));
-    oKey[((64) + (7))] = (byte)(((uint)(uint)((uint)(B) & (uint)(4278190080)) >> (uint)(24)));
+    oKey[((64) + (5))] = (byte)(((uint)(uint)((uint)(B) & (uint)(65280)) >> (int)(8)));
+    oKey[((64) + (6))] = (byte)(((uint)(uint)((uint)(B) & (uint)(16711680)) >> (int)(16)));
+    oKey[((64) + (7))] = (byte)(((uint)(uint)((uint)(B) & (uint)(4278190080)) >> (int)(24)));
     oKey[((64) + (8))] = (byte)((uint)(uint)((byte)(C)) & (uint)(255));
-    oKey[((64) + (9))] = (byte)(((uint)(uint)((uint)(C) & (uint)(65280)) >> (uint)(8)));
-    oKey[((64) + (10))] = (byte)(((uint)(uint)((uint)(C) & (uint)(16711680)) >> (uint)(16)));
-    oKey[((64) + (11))] = (byte)(((uint)(uint)((uint)(C) & (uint)(4278190080)) >> (uint)(24)));
+    oKey[((64) + (9))] = (byte)(((uint)(uint)((uint)(C) & (uint)(65280)) >> (int)(8)));
+    oKey[((64) + (10))] = (byte)(((uint)(uint)((uint)(C) & (uint)(16711680)) >> (int)(16)));
+    oKey[((64) + (11))] = (byte)(((uint)(uint)((uint)(C) & (uint)(4278190080)) >> (int)(24)));
     oKey[((64) + (12))] = (byte)((uint)(uint)((byte)(D)) & (uint)(255));
-    oKey[((64) + (13))] = (byte)(((uint)(uint)((uint)(D) & (uint)(65280)) >> (uint)(8)));
-    oKey[((64) + (14))] = (byte)(((uint)(uint)((uint)(D) & (uint)(16711680)) >> (uint)(16)));
-    oKey[((64) + (15))] = (byte)(((uint)(uint)((uint)(D) & (uint)(4278190080)) >> (uint)(24)));
+    oKey[((64) + (13))] = (byte)(((uint)(uint)((uint)(D) & (uint)(65280)) >> (int)(8)));
+    oKey[((64) + (14))] = (byte)(((uint)(uint)((uint)(D) & (uint)(16711680)) >> (int)(16)));
+    oKey[((64) + (15))] = (byte)(((uint)(uint)((uint)(D) & (uint)(4278190080)) >> (int)(24)));
 
     return SBMD.__Global.HashMD5(((byte [])(oKey)), (uint)((oKey != null) ? ((int)oKey.Length) : ((int)0)));
   }
@@ -767,25 +767,25 @@ namespace SBHMAC
 
     // The inner digest goes after the outer pad.
     oKey[((0 + 64))] = (byte)((uint)((A)) & (uint)(255));
-    oKey[((1 + 64))] = (byte)(((uint)((uint)(A) & (uint)(65280)) >> (uint)(8)));
-    oKey[((2 + 64))] = (byte)(((uint)((uint)(A) & (uint)(16711680)) >> (uint)(16)));
-    oKey[((3 + 64))] = (byte)(((uint)((uint)(A) & (uint)(4278190080)) >> (uint)(24)));
+    oKey[((1 + 64))] = (byte)(((uint)((uint)(A) & (uint)(65280)) >> (int)(8)));
+    oKey[((2 + 64))] = (byte)(((uint)((uint)(A) & (uint)(16711680)) >> (int)(16)));
+    oKey[((3 + 64))] = (byte)(((uint)((uint)(A) & (uint)(4278190080)) >> (int)(24)));
     oKey[((4 + 64))] = (byte)((uint)((B)) & (uint)(255));
-    oKey[((5 + 64))] = (byte)(((uint)((uint)(B) & (uint)(65280)) >> (uint)(8)));
-    oKey[((6 + 64))] = (byte)(((uint)((uint)(B) & (uint)(16711680)) >> (uint)(16)));
-    oKey[((7 + 64))] = (byte)(((uint)((uint)(B) & (uint)(4278190080)) >> (uint)(24)));
+    oKey[((5 + 64))] = (byte)(((uint)((uint)(B) & (uint)(65280)) >> (int)(8)));
+    oKey[((6 + 64))] = (byte)(((uint)((uint)(B) & (uint)(16711680)) >> (int)(16)));
+    oKey[((7 + 64))] = (byte)(((uint)((uint)(B) & (uint)(4278190080)) >> (int)(24)));
     oKey[((8 + 64))] = (byte)((uint)((C)) & (uint)(255));
-    oKey[((9 + 64))] = (byte)(((uint)((uint)(C) & (uint)(65280)) >> (uint)(8)));
-    oKey[((10 + 64))] = (byte)(((uint)((uint)(C) & (uint)(16711680)) >> (uint)(16)));
-    oKey[((11 + 64))] = (byte)(((uint)((uint)(C) & (uint)(4278190080)) >> (uint)(24)));
+    oKey[((9 + 64))] = (byte)(((uint)((uint)(C) & (uint)(65280)) >> (int)(8)));
+    oKey[((10 + 64))] = (byte)(((uint)((uint)(C) & (uint)(16711680)) >> (int)(16)));
+    oKey[((11 + 64))] = (byte)(((uint)((uint)(C) & (uint)(4278190080)) >> (int)(24)));
     oKey[((12 + 64))] = (byte)((uint)((D)) & (uint)(255));
-    oKey[((13 + 64))] = (byte)(((uint)((uint)(D) & (uint)(65280)) >> (uint)(8)));
-    oKey[((14 + 64))] = (byte)(((uint)((uint)(D) & (uint)(16711680)) >> (uint)(16)));
-    oKey[((15 + 64))] = (byte)(((uint)((uint)(D) & (uint)(4278190080)) >> (uint)(24)));
+    oKey[((13 + 64))] = (byte)(((uint)((uint)(D) & (uint)(65280)) >> (int)(8)));
+    oKey[((14 + 64))] = (byte)(((uint)((uint)(D) & (uint)(16711680)) >> (int)(16)));
+    oKey[((15 + 64))] = (byte)(((uint)((uint)(D) & (uint)(4278190080)) >> (int)(24)));
     oKey[((16 + 64))] = (byte)((uint)((E)) & (uint)(255));
-    oKey[((17 + 64))] = (byte)(((uint)((uint)(E) & (uint)(65280)) >> (uint)(8)));
-    oKey[((18 + 64))] = (byte)(((uint)((uint)(E) & (uint)(16711680)) >> (uint)(16)));
-    oKey[((19 + 64))] = (byte)(((uint)((uint)(E) & (uint)(4278190080)) >> (uint)(24)));
+    oKey[((17 + 64))] = (byte)(((uint)((uint)(E) & (uint)(65280)) >> (int)(8)));
+    oKey[((18 + 64))] = (byte)(((uint)((uint)(E) & (uint)(16711680)) >> (int)(16)));
+    oKey[((19 + 64))] = (byte)(((uint)((uint)(E) & (uint)(4278190080)) >> (int)(24)));
 
     return SBSHA.__Global.HashSHA1(oKey, (uint)((oKey != null) ? ((int)oKey.Length) : ((int)0)));
   }

@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using SBCMS;
 using SBConstants;
 
 namespace SBMSKeyBlob

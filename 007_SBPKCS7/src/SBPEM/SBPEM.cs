@@ -10,7 +10,7 @@ using SBSymmetricCrypto;
 using static SBUtils.__Global;
 #endregion
 
-public class __Global {
+public partial class __Global {
 
 public const int PEM_DECODE_RESULT_OK = 0;
 public const int PEM_DECODE_RESULT_INVALID_FORMAT = 7425;

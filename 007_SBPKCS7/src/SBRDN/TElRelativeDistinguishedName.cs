@@ -67,7 +67,7 @@ namespace SBRDN {
 
 				FTypes.Add(null);
 				FValues.Add(null);
-				__Global.SetLength(ref FTags, ((FTags == null) ? 0 : FTags.Length) + 1);
+				SBUtils.__Global.SetLength(ref FTags, ((FTags == null) ? 0 : FTags.Length) + 1);
 				FGroups.Add(Group);
 			}
 
@@ -75,7 +75,7 @@ namespace SBRDN {
 				FTypes.RemoveAt(FTypes.Count - 1);
 				FValues.RemoveAt(FValues.Count - 1);
 				FGroups.RemoveAt(FGroups.Count - 1);
-				__Global.SetLength(ref FTags, ((FTags == null) ? 0 : FTags.Length) - 1);
+				SBUtils.__Global.SetLength(ref FTags, ((FTags == null) ? 0 : FTags.Length) - 1);
 			}
 		}
 
@@ -169,13 +169,13 @@ namespace SBRDN {
 			try {
 				if (Disposing) {
 					object Obj = FTypes;
-					__Global.FreeAndNil(ref Obj);
+					SBUtils.__Global.FreeAndNil(ref Obj);
 					FTypes = Obj as ArrayList;
 					Obj = FValues;
-					__Global.FreeAndNil(ref Obj);
+					SBUtils.__Global.FreeAndNil(ref Obj);
 					FValues = Obj as ArrayList;
 					Obj = FGroups;
-					__Global.FreeAndNil(ref Obj);
+					SBUtils.__Global.FreeAndNil(ref Obj);
 					FGroups = Obj as ArrayList;
 					FTags = null;
 				}
@@ -199,7 +199,7 @@ namespace SBRDN {
 			FTypes.Clear();
 			FValues.Clear();
 			FGroups.Clear();
-			__Global.SetLength(ref FTags, 0);
+			SBUtils.__Global.SetLength(ref FTags, 0);
 
 			// ArrayList.Clone is shallow, so both objects share the same OID and value arrays.
 			// Changing their bytes in place affects both.
@@ -207,7 +207,7 @@ namespace SBRDN {
 			FValues = Source.FValues.Clone() as ArrayList;
 			FGroups = Source.FGroups.Clone() as ArrayList;
 
-			__Global.SetLength(ref FTags, (Source.FTags == null) ? 0 : Source.FTags.Length);
+			SBUtils.__Global.SetLength(ref FTags, (Source.FTags == null) ? 0 : Source.FTags.Length);
 			for (int i = 0; i <= ((FTags == null) ? 0 : FTags.Length) - 1; i++)
 				FTags[i] = Source.FTags[i];
 		}
@@ -257,11 +257,11 @@ namespace SBRDN {
 							// second writes into a buffer of that size, and the final resize trims
 							// it to the bytes written.
 							int Size = 0;
-							__Global.SetLength(ref buf, Size);
+							SBUtils.__Global.SetLength(ref buf, Size);
 							TempTag.GetField(1).SaveToBuffer(ref buf, ref Size);
-							__Global.SetLength(ref buf, Size);
+							SBUtils.__Global.SetLength(ref buf, Size);
 							TempTag.GetField(1).SaveToBuffer(ref buf, ref Size);
-							__Global.SetLength(ref buf, Size);
+							SBUtils.__Global.SetLength(ref buf, Size);
 							byte TL = TempTag.GetField(1).TagId;
 
 							// If the encoded value parses again, the stored tag becomes the first
@@ -271,19 +271,19 @@ namespace SBRDN {
 							if (CT.LoadFromBuffer(buf) && CT.Count > 0) {
 								TL = buf[0];
 								Size = 0;
-								__Global.SetLength(ref buf, Size);
+								SBUtils.__Global.SetLength(ref buf, Size);
 								CT.GetField(0).SaveToBuffer(ref buf, ref Size);
-								__Global.SetLength(ref buf, Size);
+								SBUtils.__Global.SetLength(ref buf, Size);
 								CT.GetField(0).WriteHeader = false;
 								CT.GetField(0).SaveToBuffer(ref buf, ref Size);
-								__Global.SetLength(ref buf, Size);
+								SBUtils.__Global.SetLength(ref buf, Size);
 							}
 
 							FValues.Add(buf);
 
 							FTypes.Add(OID);
 							FGroups.Add(i);
-							__Global.SetLength(ref FTags, ((FTags == null) ? 0 : FTags.Length) + 1);
+							SBUtils.__Global.SetLength(ref FTags, ((FTags == null) ? 0 : FTags.Length) + 1);
 							FTags[((FTags == null) ? 0 : FTags.Length) - 1] = TL;
 						}
 					}
@@ -310,7 +310,7 @@ namespace SBRDN {
 					converter.LoadFromDNString(this, S, LiberalMode);
 				} finally {
 					object Obj = converter;
-					__Global.FreeAndNil(ref Obj);
+					SBUtils.__Global.FreeAndNil(ref Obj);
 					converter = Obj as TElRDNConverter;
 					}
 			} catch {
@@ -369,7 +369,7 @@ namespace SBRDN {
 				return converter.SaveToDNString(this);
 			} finally {
 				object Obj = converter;
-				__Global.FreeAndNil(ref Obj);
+				SBUtils.__Global.FreeAndNil(ref Obj);
 				converter = Obj as TElRDNConverter;
 				}
 		}
@@ -385,8 +385,8 @@ namespace SBRDN {
 		{
 			int i = Count;
 			Count++;
-			set_OIDs(i,__Global.CloneBuffer(OID));
-			this[i] = __Global.CloneBuffer(Value);
+			set_OIDs(i,SBUtils.__Global.CloneBuffer(OID));
+			this[i] = SBUtils.__Global.CloneBuffer(Value);
 			// Each added entry gets its own group. If the existing groups are 0,0,1, the new entry
 			// gets 2.
 			set_Groups(i, (i == 0) ? 0 : get_Groups(i - 1) + 1);
@@ -416,7 +416,7 @@ namespace SBRDN {
 			// with the lists.
 			for (int i = Index; i <= ((FTags == null) ? 0 : FTags.Length) - 2; i++)
 				FTags[i] = FTags[i + 1];
-			__Global.SetLength(ref FTags, ((FTags == null) ? 0 : FTags.Length) - 1);
+			SBUtils.__Global.SetLength(ref FTags, ((FTags == null) ? 0 : FTags.Length) - 1);
 		}
 
 		/// <summary>
@@ -432,7 +432,7 @@ namespace SBRDN {
 			// arrays, not copies.
 			Values.Clear();
 			for (int i = 0; i <= FTypes.Count - 1; i++) {
-				if (__Global.CompareMem(FTypes[i] as byte[], OID))
+				if (SBUtils.__Global.CompareMem(FTypes[i] as byte[], OID))
 					Values.Add(FValues[i]);
 			}
 		}
@@ -448,10 +448,10 @@ namespace SBRDN {
 				if (List.Count > 0)
 					return List[0] as byte[];
 				else
-					return __Global.EmptyBuffer;
+					return SBUtils.__Global.EmptyBuffer;
 			} finally {
 				object Obj = List;
-				__Global.FreeAndNil(ref Obj);
+				SBUtils.__Global.FreeAndNil(ref Obj);
 				List = Obj as ArrayList;
 			}
 		}
@@ -466,7 +466,7 @@ namespace SBRDN {
 			int result = -1;
 			for (int i = 0; i <= FTypes.Count - 1; i++)
 			{
-				if (__Global.CompareContent(FTypes[i] as byte[], OID))
+				if (SBUtils.__Global.CompareContent(FTypes[i] as byte[], OID))
 				{
 					result = i;
 					break;
@@ -483,7 +483,7 @@ namespace SBRDN {
 			FTypes.Clear();
 			FValues.Clear();
 			FGroups.Clear();
-			__Global.SetLength(ref FTags, 0);
+			SBUtils.__Global.SetLength(ref FTags, 0);
 		}
 
 		/// <summary>
@@ -503,8 +503,8 @@ namespace SBRDN {
 				bool Found = false;
 
 				for (int j = 0; j <= this.Count - 1; j++) {
-					if (__Global.CompareContent(this.get_OIDs(j), RDNType) &&
-						__Global.CompareContent(this[j], RDNValue) &&
+					if (SBUtils.__Global.CompareContent(this.get_OIDs(j), RDNType) &&
+						SBUtils.__Global.CompareContent(this[j], RDNValue) &&
 						(IgnoreTags || (this.get_Tags(j) == RDNTag))) {
 						Found = true;
 						break;

@@ -249,7 +249,7 @@ namespace SBStringList
         /// </returns>
         public int Add(byte[] Value)
         {
-            return Add(__Global.StringOfBytes(Value));
+            return Add(SBUtils.__Global.StringOfBytes(Value));
         }
         /// <summary>
         /// Adds a name-value pair To the end of the list. Returns the position of the string In the list.
@@ -395,7 +395,7 @@ namespace SBStringList
  */
         public virtual SBUtils.ArrayList GetObjectsRange(int index, int Count)
         {
-            return fObjects.GetRange(index, Count);
+            return new SBUtils.ArrayList(fObjects.GetRange(index, Count));
         }
         /**
   * Return index of the first string item which equals to value
@@ -614,7 +614,7 @@ namespace SBStringList
         public void LoadFromStream(Stream Stream, Encoding Encoding)
         {
             byte[] bs = new byte[0];
-            __Global.SetLength(ref bs, (int)(Stream.Length - Stream.Position));
+            SBUtils.__Global.SetLength(ref bs, (int)(Stream.Length - Stream.Position));
             Stream.Read(bs, 0, (int)(Stream.Length - Stream.Position));
             Text = Encoding.GetString(bs, 0, bs != null ? bs.Length : 0);
         }

@@ -2,7 +2,7 @@ namespace SBStringList
 {
     #region Global methods
     // Global scope
-    public sealed class __Global
+    public sealed partial class __Global
     {
         /// <summary>
         /// The private constructor stops this holder class from being created.

@@ -14,13 +14,6 @@ namespace SBZlib
 	using TIntegerSet = SBUtils.TIntegerSet;
 
 
-	/// <summary>
-	/// Receives each decompressed chunk; only the first size bytes of buffer are valid, and the
-	/// buffer is reused for the next chunk.
-	/// </summary>
-	public delegate void TSBZLibOutputFunc(byte[] buffer, int size, object param);
-
-
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public class __Global
 	{

@@ -313,10 +313,12 @@ namespace C1.Phone
 				// The year is clamped into FirstYear..LastYear before being offset. With FirstYear
 				// 1 and year 2024 the index is 2023. SelectedDate itself is not changed by the
 				// clamp.
+				// Read once: each list's selection change writes SelectedDate back from all three lists.
+				var date = SelectedDate;
 				this._elementYearsList.SelectedIndex = Math.Max(this.FirstYear,
-						Math.Min(this.LastYear, SelectedDate.Year)) - this.FirstYear;
-				this._elementMonthsList.SelectedIndex = SelectedDate.Month - 1;
-				this._elementDaysList.SelectedIndex = SelectedDate.Day - 1;
+						Math.Min(this.LastYear, date.Year)) - this.FirstYear;
+				this._elementMonthsList.SelectedIndex = date.Month - 1;
+				this._elementDaysList.SelectedIndex = date.Day - 1;
 			}
 		}
 

@@ -114,12 +114,14 @@ namespace C1.Phone
             {
                 // In 12-hour mode 14:35 becomes hour index 2, AM/PM index 1 and minute index 35.
                 // Noon and midnight both select index 0 in the hours list.
-                _elementHoursList.SelectedIndex = UsesTwentyFourHourClock ? SelectedTime.Hours : SelectedTime.Hours % 12;
-                _elementMinutesList.SelectedIndex = SelectedTime.Minutes;
+                // Read once: each list's selection change writes SelectedTime back from all lists.
+                var time = SelectedTime;
+                _elementHoursList.SelectedIndex = UsesTwentyFourHourClock ? time.Hours : time.Hours % 12;
+                _elementMinutesList.SelectedIndex = time.Minutes;
 
                 if (!UsesTwentyFourHourClock)
                 {
-                    _elementAMPMList.SelectedIndex = SelectedTime.Hours < 12 ? 0 : 1;
+                    _elementAMPMList.SelectedIndex = time.Hours < 12 ? 0 : 1;
                 }
             }
         }

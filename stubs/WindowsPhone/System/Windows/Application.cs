@@ -52,6 +52,8 @@ namespace System.Windows
         /// <summary>Raises UnhandledException as the phone does for an exception on the UI thread; true when handled.</summary>
         public static bool RaiseUnhandledException(Exception exception)
         {
+            if (Environment.GetEnvironmentVariable("PHONE_TRACE") != null)
+                Console.Error.WriteLine("unhandled: " + exception);
             var app = _current;
             var handler = app != null ? app.UnhandledException : null;
             if (handler == null)

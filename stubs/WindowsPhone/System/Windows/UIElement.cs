@@ -86,15 +86,29 @@ namespace System.Windows
         }
 
         Size? _lastAvailableSize;
-        bool _measureQueued;
+        bool _measuring;
+        bool _measureAgain;
 
         public Size DesiredSize { get; private set; }
 
-        /// <summary>No layout system here: an element is measured when asked, and a measured element that is invalidated is measured again from the UI queue.</summary>
+        /// <summary>No layout system here: an element is measured when asked, and a measured element is measured again at once when invalidated.</summary>
         public void Measure(Size availableSize)
         {
             _lastAvailableSize = availableSize;
-            DesiredSize = MeasureCore(availableSize);
+            _measuring = true;
+            try
+            {
+                _measureAgain = true;
+                for (int pass = 0; pass < 8 && _measureAgain; pass++)
+                {
+                    _measureAgain = false;
+                    DesiredSize = MeasureCore(availableSize);
+                }
+            }
+            finally
+            {
+                _measuring = false;
+            }
         }
 
         public void Arrange(Rect finalRect)
@@ -104,15 +118,15 @@ namespace System.Windows
 
         public void InvalidateMeasure()
         {
-            if (_lastAvailableSize == null || _measureQueued)
+            if (_lastAvailableSize == null)
                 return;
-            _measureQueued = true;
-            Dispatcher.BeginInvoke(() =>
+            if (_measuring)
             {
-                _measureQueued = false;
-                Measure(_lastAvailableSize.Value);
-                Arrange(new Rect(0, 0, DesiredSize.Width, DesiredSize.Height));
-            });
+                _measureAgain = true;
+                return;
+            }
+            Measure(_lastAvailableSize.Value);
+            Arrange(new Rect(0, 0, DesiredSize.Width, DesiredSize.Height));
         }
 
         public void InvalidateArrange()

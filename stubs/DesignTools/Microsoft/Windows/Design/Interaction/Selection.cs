@@ -18,10 +18,5 @@ namespace Microsoft.Windows.Design.Interaction
         {
             get { return items.Count > 0 ? items[0] : null; }
         }
-
-        public IEnumerable<ModelItem> SelectedObjects
-        {
-            get { return items; }
-        }
     }
 }

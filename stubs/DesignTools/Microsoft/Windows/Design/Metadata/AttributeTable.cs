@@ -17,22 +17,6 @@ namespace Microsoft.Windows.Design.Metadata
             this.memberAttributes = memberAttributes;
         }
 
-        /// <summary>The types that have attributes of their own or on a member.</summary>
-        public IEnumerable<Type> AttributedTypes
-        {
-            get
-            {
-                var types = new HashSet<Type>(typeAttributes.Keys);
-                types.UnionWith(memberAttributes.Keys);
-                return types;
-            }
-        }
-
-        public bool ContainsAttributes(Type type)
-        {
-            return typeAttributes.ContainsKey(type) || memberAttributes.ContainsKey(type);
-        }
-
         public IEnumerable GetCustomAttributes(Type type)
         {
             List<Attribute> list;

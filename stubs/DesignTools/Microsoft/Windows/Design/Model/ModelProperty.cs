@@ -17,11 +17,6 @@ namespace Microsoft.Windows.Design.Model
             this.info = info;
         }
 
-        public string Name
-        {
-            get { return info.Name; }
-        }
-
         /// <summary>True while the property holds a value other than its type's default.</summary>
         public bool IsSet
         {

@@ -1,0 +1,7 @@
+namespace SBCryptoProvBuiltIn
+{
+	public enum TSBBuiltInCryptoContextType
+	{
+		cctUndefined, cctSymCrypto, cctHash, cctPKICrypto
+	}
+}

@@ -1,0 +1,7 @@
+namespace SBCryptoProvBuiltInPKI
+{
+	public enum TSBBuiltInPublicKeyOperation
+	{
+		pkoEncrypt, pkoDecrypt, pkoSign, pkoSignDetached, pkoVerify, pkoVerifyDetached
+	}
+}

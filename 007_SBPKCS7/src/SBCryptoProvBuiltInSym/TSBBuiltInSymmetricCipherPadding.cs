@@ -1,0 +1,7 @@
+namespace SBCryptoProvBuiltInSym
+{
+	public enum TSBBuiltInSymmetricCipherPadding
+	{
+		cpNone, cpPKCS5
+	}
+}

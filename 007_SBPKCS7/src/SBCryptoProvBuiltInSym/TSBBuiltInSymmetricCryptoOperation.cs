@@ -1,0 +1,7 @@
+namespace SBCryptoProvBuiltInSym
+{
+	public enum TSBBuiltInSymmetricCryptoOperation
+	{
+		coNone, coEncryption, coDecryption
+	}
+}

@@ -1,0 +1,7 @@
+// Stands in for the library's SBPrivateKeyInfo unit, which SBPublicKeyCrypto imports and calls nothing from.
+namespace SBPrivateKeyInfo
+{
+	public class __Global
+	{
+	}
+}
