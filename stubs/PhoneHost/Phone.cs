@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -30,7 +29,10 @@ namespace PhoneHost
         int _messagesShown;
         int _addressesShown;
 
-        /// <summary>The phone's input commands by their first word; each gets the rest of the line.</summary>
+        /// <summary>
+        /// The phone's input commands by their first word; each gets the rest of the line. "type", "tap" and "back" are
+        /// here; the app's other jobs add theirs ("deactivate"/"activate", "tile").
+        /// </summary>
         public readonly Dictionary<string, Action<string>> Commands = new Dictionary<string, Action<string>>(StringComparer.OrdinalIgnoreCase);
 
         public Phone(TextWriter output)
@@ -74,28 +76,36 @@ namespace PhoneHost
         /// <summary>Starts the app as the phone does: server and proxy, App, Launching, then the UI queue until it settles.</summary>
         public void Launch()
         {
-            Server = StandInServer.Shared;
-            App = (Application)Activator.CreateInstance(System.Type.GetType(AppTypeName, true));
-            Frame.Navigated += (sender, e) => _output.WriteLine("-> " + (e.Content == null ? "nothing" : e.Content.GetType().Name) + " (" + e.Uri + ", " + e.NavigationMode + ")");
+            CreateApp();
             PhoneApplicationService.Current.RaiseLaunching();
-            IsRunning = true;
             Pump();
         }
 
+        /// <summary>A new App in this process (at launch, or when the phone brings back an app whose process had ended).</summary>
+        public void CreateApp()
+        {
+            Server = StandInServer.Shared;
+            App = (Application)Activator.CreateInstance(System.Type.GetType(AppTypeName, true));
+            Frame.Navigated += (sender, e) => _output.WriteLine("-> " + (e.Content == null ? "nothing" : e.Content.GetType().Name) + " (" + e.Uri + ", " + e.NavigationMode + ")");
+            IsRunning = true;
+        }
+
         /// <summary>
-        /// Runs the UI queue until it settles: nothing queued for a while and the thread pool (web requests, the
-        /// server's answers, which come back through the queue) idle too.
+        /// Runs the UI queue until it settles: nothing queued for a while, no web request in flight and no work running
+        /// on the thread pool (the server's answers and the app's background work come back through the queue).
         /// </summary>
         public void Pump()
         {
-            long completed = -1;
-            Dispatcher.RunPending(TimeSpan.FromMilliseconds(200), TimeSpan.FromSeconds(30), () =>
-            {
-                long now = ThreadPool.CompletedWorkItemCount;
-                bool busy = now != completed || ThreadPool.PendingWorkItemCount > 0;
-                completed = now;
-                return busy;
-            });
+            Dispatcher.RunPending(TimeSpan.FromMilliseconds(200), TimeSpan.FromSeconds(30), () => HttpActivity.Busy || WorkingThreads() > 0);
+        }
+
+        /// <summary>Thread-pool threads running work now (background workers, the crypto library's blocking requests).</summary>
+        static int WorkingThreads()
+        {
+            int max, available, io;
+            System.Threading.ThreadPool.GetMaxThreads(out max, out io);
+            System.Threading.ThreadPool.GetAvailableThreads(out available, out io);
+            return max - available;
         }
 
         /// <summary>A named element of the page on screen (its own names first, then those of the controls in it).</summary>
@@ -110,6 +120,9 @@ namespace PhoneHost
         public void Type(string name, string text)
         {
             var element = Find(name);
+            // A control holding a text box (a sum box, say) takes the text into its first box.
+            if (element != null && !(element is TextBox) && !(element is PasswordBox))
+                element = Elements(element).FirstOrDefault(e => e is TextBox || e is PasswordBox) ?? element;
             var textBox = element as TextBox;
             var passwordBox = element as PasswordBox;
             if (textBox != null)

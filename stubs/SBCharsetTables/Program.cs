@@ -255,7 +255,8 @@ static class Program
 		};
 		foreach ((string key, int cp) in single)
 			t[key] = CodePage(cp);
-		t["@:TPlJIS_0201"] = CodePage(932, 0xA1, 0xDF);
+		// TPlJIS_0201 has no aliases of its own and takes TPlASCII's name.
+		t["us-ascii:TPlJIS_0201"] = CodePage(932, 0xA1, 0xDF);
 		t["@:TPlJIS_0208"] = Set94(20932, new byte[0]);
 		t["@:TPlJIS_0212"] = Set94(20932, new byte[] { 0x8F });
 		t["@:TPlGB_2312"] = Set94(20936, new byte[0]);

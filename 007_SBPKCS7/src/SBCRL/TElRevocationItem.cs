@@ -4,8 +4,6 @@ using System;
 using System.Runtime.InteropServices;
 using SBUtils; using System.Collections.Generic;
 using SBCustomCertStorage;
-using SBAsn1;
-using SBAsn1Tree;
 using SBConstants;
 using System.Security.Cryptography;
 using SBCRL;

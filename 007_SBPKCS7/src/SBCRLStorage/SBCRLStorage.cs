@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using Component = SBUtils.Component;
 using System.Runtime.CompilerServices;
 using SBCRL;
 using SBRDN;

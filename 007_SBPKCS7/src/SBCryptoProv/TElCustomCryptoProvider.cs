@@ -629,6 +629,7 @@ namespace SBCryptoProv
 				this.VerifyUpdate(Context, InBuffer, InStartIndex, InSize, ref FinalBuffer, 0, ref Size, Params);
 
 				Size = 0;
+				FinalBuffer = null;
 				VerifyFinal(Context, ref FinalBuffer, 0, ref Size, Params);
 				SBUtils.__Global.SetLength(ref FinalBuffer, Size);
 				return VerifyFinal(Context, ref FinalBuffer, 0, ref Size, Params);

@@ -1,7 +1,5 @@
 using System;
 using SBASN1;
-using SBSHA1;
-using SBMD5;
 using SBRSA;
 using SBConstants;
 using SBRandom;
@@ -17,7 +15,6 @@ using SBSUDES;
 using SBTwofish;
 using SBUtils;
 using SBX509;
-using SBBase64;
 namespace SBCryptoProvBuiltInEx {
 public sealed class __Global
 {
@@ -76,6 +73,12 @@ protected override void DecryptBlock8(ref uint B0, ref uint B1)
    // Same routine as encryption: InitializeDecryption has already placed the decryption schedule
    // in FKey when one is needed.
    SBIDEA.__Global.Encrypt(ref B0, ref B1, FKey);
+}
+
+public TElBuiltInIDEASymmetricCrypto(SBCryptoProvBuiltInSym.TSBBuiltInSymmetricCryptoMode Mode) : base(Mode)
+{
+	FBlockSize = 8;
+	FKeySize = 16;
 }
 
 public TElBuiltInIDEASymmetricCrypto(int AlgID, [System.Runtime.InteropServices.DefaultParameterValue(SBCryptoProvBuiltInSym.TSBBuiltInSymmetricCryptoMode.cmDefault)]SBCryptoProvBuiltInSym.TSBBuiltInSymmetricCryptoMode Mode) : base(Mode)

@@ -6,8 +6,6 @@ using System.Runtime.InteropServices;
 using SBUtils;
 using SBCryptoProv;
 using SBCryptoProvBuiltIn;
-using SBMD5;
-using SBSHA1;
 using SBSHA2;
 using static SBUtils.__Global;
 

@@ -517,6 +517,10 @@ namespace SBCryptoProvBuiltInHash
 				throw new EElHashFunctionUnsupportedError(string.Format("Unsupported algorithm ({0})", Algorithm));
 		}
 
+		public TElBuiltInHashFunction(byte[] OID, TElCPParameters Parameters = null, TElCustomCryptoKey Key = null) : this(GetHashAlgorithmByOID(OID), Parameters, Key)
+		{
+		}
+
 		/// <summary>
 		/// Properties are accepted but ignored, and GetHashFunctionProp always returns the supplied
 		/// Default.
@@ -548,7 +552,7 @@ namespace SBCryptoProvBuiltInHash
 						FDigest = null;
 						GC.SuppressFinalize(this);
 					}
-					FDestroyed = true;
+					em = true;
 				}
 				finally
 				{

@@ -342,16 +342,16 @@ namespace SBCryptoProvBuiltInPKI
 			try
 			{
 				if (seq.LoadFromBuffer(Value, 0, SBUtils.__Global.BufferLength(Value)))
-					if (seq.Count == 1 && seq.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
+					if (seq.Count == 1 && seq.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
 					{
 						ElementSeq = (object)seq.GetField(0) as SBASN1Tree.TElASN1ConstrainedTag;
-						if (ElementSeq.Count == 2 && ElementSeq.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true) && ElementSeq.GetField(1).CheckType(SBASN1.__Global.SB_ASN1_OCTETSTRING, false))
+						if (ElementSeq.Count == 2 && ElementSeq.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true) && ElementSeq.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_OCTETSTRING, false))
 						{
 							Result = ((object)ElementSeq.GetField(1) as SBASN1Tree.TElASN1SimpleTag).Content;
 							ElementSeq = (object)ElementSeq.GetField(0) as SBASN1Tree.TElASN1ConstrainedTag;
 							// Count <= 2 lets the AlgorithmIdentifier omit its parameters, as well
 							// as carry them.
-							if (ElementSeq.Count <= 2 && ElementSeq.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_OBJECT, false))
+							if (ElementSeq.Count <= 2 && ElementSeq.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_OBJECT, false))
 							{
 								HashAlg = ((object)ElementSeq.GetField(0) as SBASN1Tree.TElASN1SimpleTag).Content;
 								if (ElementSeq.Count == 2)

@@ -43,7 +43,7 @@ public class TElBuiltInDHPublicKeyCrypto : TElBuiltInPublicKeyCrypto {
     }
     
 	protected override void Dispose(bool Disposing) {
-		if (!IsDisposed())
+		if (!IsDisposed)
 		{
 		try
 		{

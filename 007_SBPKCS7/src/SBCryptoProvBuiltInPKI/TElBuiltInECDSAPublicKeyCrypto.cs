@@ -22,6 +22,7 @@ namespace SBCryptoProvBuiltInPKI
 		internal protected SBCryptoProvBuiltInHash.TElBuiltInHashFunction FHashFunction;
 		internal protected Byte[] FSignature;
 		internal protected bool FPlainECDSA;
+		internal protected bool EstablishingLongProcessState;
 
 		internal protected int GetUsedHashFunction()
 		{

@@ -39,6 +39,12 @@ namespace SBCryptoProvBuiltInSym {
 			SBCAST128.__Global.ExpandKey( FKeyMaterial.Value, out FKey);
 		}
 
+		public TElBuiltInCAST128SymmetricCrypto(TSBBuiltInSymmetricCryptoMode Mode) : base(Mode)
+		{
+			FBlockSize = 8;
+			FKeySize = 16;
+		}
+
 		/// <summary>
 		/// Only the numeric identifier 28691 is accepted, and anything else throws. Block and key
 		/// sizes are fixed at 8 and 16 bytes.
@@ -219,6 +225,11 @@ namespace SBCryptoProvBuiltInSym {
 			SBRC2.__Global.ExpandKey ( FKeyMaterial.Value, out FKey);
 		}
 
+		public TElBuiltInRC2SymmetricCrypto(TSBBuiltInSymmetricCryptoMode Mode) : base(Mode)
+		{
+			FBlockSize = 8;
+		}
+
 		/// <summary>
 		/// Unlike the other ciphers, this constructor sets no FKeySize, because the RC2 key length
 		/// varies. Only the block size is fixed at 8.
@@ -385,6 +396,12 @@ namespace SBCryptoProvBuiltInSym {
 
 		protected override void ExpandKeyForDecryption() {
 			SBDES.__Global.ExpandKeyForDecryption( FKeyMaterial.Value, ref FKey);
+		}
+
+		public TElBuiltInDESSymmetricCrypto(TSBBuiltInSymmetricCryptoMode Mode) : base(Mode)
+		{
+			FBlockSize = 8;
+			FKeySize = 8;
 		}
 
 		/// <summary>
@@ -563,6 +580,12 @@ namespace SBCryptoProvBuiltInSym {
 			SBDES.__Global.ExpandKeyForDecryption( Key3, ref FKey1);
 			SBDES.__Global.ExpandKeyForEncryption( Key2, ref FKey2);
 			SBDES.__Global.ExpandKeyForDecryption( Key1, ref FKey3);
+		}
+
+		public TElBuiltIn3DESSymmetricCrypto(TSBBuiltInSymmetricCryptoMode Mode) : base(Mode)
+		{
+			FBlockSize = 8;
+			FKeySize = 24;
 		}
 
 		/// <summary>

@@ -80,6 +80,11 @@ namespace SBCryptoProvBuiltInSym {
 			}
 		}
 
+		public TElBuiltInAESSymmetricCrypto(TSBBuiltInSymmetricCryptoMode Mode) : base(Mode)
+		{
+			FBlockSize = 16;
+		}
+
 		/// <summary>
 		/// Maps the numeric algorithm ID to an AES key size; every variant has a 16-byte block.
 		/// Unknown IDs throw.
@@ -339,6 +344,11 @@ namespace SBCryptoProvBuiltInSym {
 			SBBlowfish.__Global.Initialize(ref FContext, FKeyMaterial.Value);
 		}
 
+		public TElBuiltInBlowfishSymmetricCrypto(TSBBuiltInSymmetricCryptoMode Mode) : base(Mode)
+		{
+			FBlockSize = 8;
+		}
+
 		/// <summary>
 		/// The numeric ID sets only the block size; FKeySize is not set here, unlike the identifier
 		/// constructor.
@@ -512,6 +522,11 @@ namespace SBCryptoProvBuiltInSym {
 		protected override void ExpandKeyForDecryption()
 		{
 			SBTwofish.__Global.ExpandKey(FKeyMaterial.Value, ref FKey);
+		}
+
+		public TElBuiltInTwofishSymmetricCrypto(TSBBuiltInSymmetricCryptoMode Mode) : base(Mode)
+		{
+			FBlockSize = 16;
 		}
 
 		/// <summary>

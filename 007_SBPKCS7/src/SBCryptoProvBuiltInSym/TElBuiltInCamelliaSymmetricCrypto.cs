@@ -63,6 +63,11 @@ namespace SBCryptoProvBuiltInSym
         }
                 
 
+        public TElBuiltInCamelliaSymmetricCrypto(TSBBuiltInSymmetricCryptoMode Mode) : base(Mode)
+        {
+        	FBlockSize = 16;
+        }
+
         public TElBuiltInCamelliaSymmetricCrypto(int AlgID, 
             [DefaultParameterValue(TSBBuiltInSymmetricCryptoMode.cmDefault)] TSBBuiltInSymmetricCryptoMode Mode) : 
             base(Mode)

@@ -76,6 +76,12 @@ namespace SBCryptoProvBuiltInSym
         {
         }
 
+        public TElBuiltInRabbitSymmetricCrypto(TSBBuiltInSymmetricCryptoMode Mode) : base(Mode)
+        {
+        	FBlockSize = 16;
+        	FKeySize = 16;
+        }
+
         public TElBuiltInRabbitSymmetricCrypto(int AlgID, 
             [DefaultParameterValue(TSBBuiltInSymmetricCryptoMode.cmDefault)] TSBBuiltInSymmetricCryptoMode Mode) : 
             base(Mode)

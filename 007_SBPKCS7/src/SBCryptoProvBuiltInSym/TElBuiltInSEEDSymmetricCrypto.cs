@@ -50,6 +50,12 @@ namespace SBCryptoProvBuiltInSym
         {
         }
 
+        public TElBuiltInSEEDSymmetricCrypto(TSBBuiltInSymmetricCryptoMode Mode) : base(Mode)
+        {
+        	FBlockSize = 16;
+        	FKeySize = 16;
+        }
+
         public TElBuiltInSEEDSymmetricCrypto(int AlgID, 
             [DefaultParameterValue(TSBBuiltInSymmetricCryptoMode.cmDefault)] TSBBuiltInSymmetricCryptoMode Mode) : 
             base(Mode)

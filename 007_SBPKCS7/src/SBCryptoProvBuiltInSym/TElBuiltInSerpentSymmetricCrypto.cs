@@ -60,6 +60,11 @@ namespace SBCryptoProvBuiltInSym
         }
 
 
+        public TElBuiltInSerpentSymmetricCrypto(TSBBuiltInSymmetricCryptoMode Mode) : base(Mode)
+        {
+        	FBlockSize = 16;
+        }
+
         public TElBuiltInSerpentSymmetricCrypto(int AlgID, 
             [DefaultParameterValue(TSBBuiltInSymmetricCryptoMode.cmDefault)] TSBBuiltInSymmetricCryptoMode Mode) : 
             base(Mode)

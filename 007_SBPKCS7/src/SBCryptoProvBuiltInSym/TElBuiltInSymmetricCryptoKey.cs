@@ -263,7 +263,7 @@ namespace SBCryptoProvBuiltInSym
         {
             FMode = 0;
             SBUtils.__Global.SetLength(ref FIV, 0);
-            SBUtils.__Global.SetLength(ref gg, 0);
+            SBUtils.__Global.SetLength(ref FValue, 0);
         }
 
         public override TElCustomCryptoKey Clone(TElCPParameters Params = default(TElCPParameters ))
@@ -275,7 +275,7 @@ namespace SBCryptoProvBuiltInSym
             TElCustomCryptoKey result = new TElBuiltInSymmetricCryptoKey(FCryptoProvider);
             ((TElBuiltInSymmetricCryptoKey)result).Mode = FMode;
             ((TElBuiltInSymmetricCryptoKey)result).IV = FIV;
-            ((TElBuiltInSymmetricCryptoKey)result).Value = gg;
+            ((TElBuiltInSymmetricCryptoKey)result).Value = FValue;
             return result;
         }
 
@@ -310,9 +310,9 @@ namespace SBCryptoProvBuiltInSym
                 return res;
             res = true;
             b = (Source as TElBuiltInSymmetricCryptoKey).Value;
-            int ValueLength = gg == null ? 0 : gg.Length;
+            int ValueLength = FValue == null ? 0 : FValue.Length;
             res = res && (b == null ? 0 : b.Length) == ValueLength;
-            res = res && SBUtils.__Global.CompareMem(gg, 0, b, 0, ValueLength);
+            res = res && SBUtils.__Global.CompareMem(FValue, 0, b, 0, ValueLength);
             b = (Source as TElBuiltInSymmetricCryptoKey).IV;
             int IvLength = FIV == null ? 0 : FIV.Length;
             res = res && (b == null ? 0 : b.Length) == IvLength;

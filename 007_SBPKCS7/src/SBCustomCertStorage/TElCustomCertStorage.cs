@@ -1,11 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
 using SBUtils;
-using SBBinaryReader;
-using SBBinaryWriter;
 using SBStrUtils;
 using SBCryptoProv;
-using SBStreamWrappers;
 using SBSymmetricCrypto;
 using SBSharedResource;
 namespace SBCustomCertStorage

@@ -37,7 +37,7 @@ namespace SBDSA
 				if ((SBMath.__Global.LBitCount(BigQ) & 7) != 0)
 					return false;
 
-				ABitCount = SBMath.__Global.LBitCount(BigP);
+				ABitCount = (uint)SBMath.__Global.LBitCount(BigP);
 				// p must be at least 512 bits and a multiple of 64 bits.
 				if (ABitCount < 512 || 0 != (ABitCount & 63))
 					return false;

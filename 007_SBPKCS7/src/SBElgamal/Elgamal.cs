@@ -537,12 +537,12 @@ namespace SBElgamal
             }
 
             Result = new SBASN1Tree.TElASN1ConstrainedTag();
-            Result.TagId = SBASN1.Unit.SB_ASN1_SEQUENCE;
+            Result.TagId = SBASN1Tree.Unit.SB_ASN1_SEQUENCE;
             Tag1 = (SBASN1Tree.TElASN1SimpleTag)Result.GetField(Result.AddField(false));
-            Tag1.TagId = SBASN1.Unit.SB_ASN1_INTEGER;
+            Tag1.TagId = SBASN1Tree.Unit.SB_ASN1_INTEGER;
             Tag1.Content = Data;
             Tag1 = (SBASN1Tree.TElASN1SimpleTag)Result.GetField(Result.AddField(false));
-            Tag1.TagId = SBASN1.Unit.SB_ASN1_INTEGER;
+            Tag1.TagId = SBASN1Tree.Unit.SB_ASN1_INTEGER;
             Tag1.Content = Data2;
             return Result.SaveToBuffer(ref Blob, ref BlobSize);
         }
@@ -565,15 +565,15 @@ namespace SBElgamal
                     return result;
                 InternalNode = (SBASN1Tree.TElASN1ConstrainedTag)BlobTree.GetField(0);
                 // now, as we already known, there's a sequence there
-                if (InternalNode.TagId != SBASN1.Unit.SB_ASN1_SEQUENCE)
+                if (InternalNode.TagId != SBASN1Tree.Unit.SB_ASN1_SEQUENCE)
                     return result;
                 // and that's it - two integers inside
                 if (InternalNode.Count != 2)
                     return result;
                 // and they should be integers.
                 if (InternalNode.GetField(0).IsConstrained || InternalNode.GetField(1).IsConstrained ||
-                   (InternalNode.GetField(0).TagId != SBASN1.Unit.SB_ASN1_INTEGER) ||
-                   (InternalNode.GetField(1).TagId != SBASN1.Unit.SB_ASN1_INTEGER))
+                   (InternalNode.GetField(0).TagId != SBASN1Tree.Unit.SB_ASN1_INTEGER) ||
+                   (InternalNode.GetField(1).TagId != SBASN1Tree.Unit.SB_ASN1_INTEGER))
                     return result;
                 S1 = ((SBASN1Tree.TElASN1SimpleTag)InternalNode.GetField(0)).Content;
                 S2 = ((SBASN1Tree.TElASN1SimpleTag)InternalNode.GetField(1)).Content;

@@ -4,7 +4,6 @@ using SBUtils;
 using SBRandom;
 using SBConstants;
 using SBCustomCertStorage;
-using SBRSA;
 using SBDSA;
 using SBX509;
 using SBPEM;

@@ -6,8 +6,6 @@ using SBConstants;
 
 namespace SBMessages
 {
-	public delegate void TSBCertIDsEvent(object Sender, SBUtils.ArrayList CertIDs);
-	
 	public enum TSBMessageSignatureType
 	{
 		mstPublicKey, mstMAC

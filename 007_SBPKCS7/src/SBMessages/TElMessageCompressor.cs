@@ -5,7 +5,6 @@ using System.Threading;
 
 using SBUtils;
 using SBPKCS7;
-using SBMIME;
 using SBZlib;
 
 namespace SBMessages

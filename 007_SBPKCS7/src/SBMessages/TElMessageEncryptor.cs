@@ -10,13 +10,11 @@ using SBRandom;
 
 using SBSymmetricCrypto;
 
-using SBRSA;
 
 using SBPKCS7;
 
 using SBPKCS7Utils;
 
-using SBSMIME;
 
 using SBUtils;
 using SBCryptoProv;

@@ -11,8 +11,6 @@ using SBConstants;
 using SBX509;
 using SBASN1;
 using SBMessages;
-using SBOCSPParser;
-using SBASN1Content;
 
 namespace SBOCSPCommon
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Security.Cryptography;
 using SBStrUtils;
-using SBRndUtils;
 using SBUtils;
 using SBConstants;
 using SBMath;

@@ -9,22 +9,14 @@ using SBASN1;
 using SBASN1Tree;
 using SBBlowfish;
 using SBCustomCertStorage;
-using SBRSA;
-using SBRC5;
-using SBSHA1;
 using SBAES;
-using SBMD2;
-using SBMD4;
-using SBMD5;
 using SBRC2;
 using SBRIPEMD;
-using SBTiger;
 using SBDES;
 using SBSHA2;
 using SBPKCS7Utils;
 using SBX509;
 using SBRDN;
-using SBDSTOU;
 
 namespace SBPKCS7
 {

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using SBUtils;
 using SBConstants;
 using SBX509;
-using SBRSA;
 using SBMD;
 using SBSHA;
 using SBDSA;
@@ -15,7 +14,6 @@ using SBRDN;
 using SBBlowfish;
 using SBRC4;
 using SBPEM;
-using SBTripleDES;
 using SBPKCS7;
 
 using static SBUtils.__Global;

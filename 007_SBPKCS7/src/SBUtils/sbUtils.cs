@@ -57,7 +57,7 @@ public class ArrayListEnumerator: System.Collections.IEnumerator {
 /// dereference and falls back to false, so null operands never throw.
 /// </summary>
 [StructLayout(LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
-public class TSBBoolean {
+public partial class TSBBoolean {
     protected bool FValue;
     public TSBBoolean() {
         FValue = false;

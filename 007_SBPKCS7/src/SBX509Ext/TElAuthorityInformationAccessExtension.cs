@@ -89,26 +89,26 @@ namespace SBX509Ext
 				// several top-level tags or a non-sequence all raise the invalid-extension error.
 				if (mainTag.LoadFromBuffer(Value))
 				{
-					if (mainTag.Count == 1 && mainTag[0].CheckType((byte)(SBASN1.ASN1SEQUENCE | SBASN1.ASN1CONSTRUCTED), true))
+					if (mainTag.Count == 1 && mainTag.GetField(0).CheckType((byte)(SBASN1.__Global.ASN1SEQUENCE | SBASN1.__Global.ASN1CONSTRUCTED), true))
 					{
-						TElASN1ConstrainedTag tag = mainTag[0] as TElASN1ConstrainedTag;
+						TElASN1ConstrainedTag tag = mainTag.GetField(0) as TElASN1ConstrainedTag;
 						for (int i = 0, last = tag.Count - 1; i <= last; i++)
 						{
 							// Every child must itself be a SEQUENCE, and any other tag aborts
 							// parsing with an error. A sequence of the wrong shape is skipped
 							// without an error.
-							if (tag[i].CheckType((byte)(SBASN1.ASN1SEQUENCE | SBASN1.ASN1CONSTRUCTED), true))
+							if (tag.GetField(i).CheckType((byte)(SBASN1.__Global.ASN1SEQUENCE | SBASN1.__Global.ASN1CONSTRUCTED), true))
 							{
-								TElASN1ConstrainedTag AccessDescriptionSequence = tag[i] as TElASN1ConstrainedTag;
+								TElASN1ConstrainedTag AccessDescriptionSequence = tag.GetField(i) as TElASN1ConstrainedTag;
 								// An access description is an access-method OID followed by
 								// exactly one general name, which is loaded from the second
 								// element.
-								if ((AccessDescriptionSequence.Count == 2) && (AccessDescriptionSequence[0].CheckType((byte)(SBASN1.ASN1OBJECT), false)))
+								if ((AccessDescriptionSequence.Count == 2) && (AccessDescriptionSequence.GetField(0).CheckType((byte)(SBASN1.__Global.ASN1OBJECT), false)))
 								{
 									//got the required parameters, so we may save access description into the list now.
 									TElAccessDescription access = new TElAccessDescription();
-									access.FAccessMethod = (AccessDescriptionSequence[0] as TElASN1SimpleTag).Content;
-									access.FGeneralName.LoadFromTag(AccessDescriptionSequence[1]);
+									access.FAccessMethod = (AccessDescriptionSequence.GetField(0) as TElASN1SimpleTag).Content;
+									access.FGeneralName.LoadFromTag(AccessDescriptionSequence.GetField(1));
 									// Parsed entries are appended after whatever FList already
 									// holds, because this method does not clear the list first.
 									FList.Add(access);

@@ -6,15 +6,8 @@ using SBX509;
 using SBASN1;
 using SBASN1Tree;
 using SBPublicKeyCrypto;
-using SBRSA;
 using SBDSA;
-using SBECDSA;
 using SBConstants;
-using TSBSymmetricCryptoClass = SBCCStructures.TSBSymmetricCryptoClass;
-using IL2ByteArr = SBUtils.IL2Array<byte, SBUtils.TByteConstArr, byte[]>;
-using TLongintArr = SBUtils.TArray<int>;
-using TByteArr1 = SBUtils.TArray<byte>;
-using TLongintArrArr = SBUtils.TArray<SBUtils.TArray<int>>;
 using System.Security.Cryptography;
 
 

@@ -66,34 +66,34 @@ namespace SBX509Ext
 				// empty, or holds only the items parsed before the bad one.
 				if (mainTag.LoadFromBuffer(Value))
 				{
-					if (mainTag.Count == 1 && mainTag[0].CheckType((byte)(SBASN1.ASN1SEQUENCE | SBASN1.ASN1CONSTRUCTED), true))
+					if (mainTag.Count == 1 && mainTag.GetField(0).CheckType((byte)(SBASN1.__Global.ASN1SEQUENCE | SBASN1.__Global.ASN1CONSTRUCTED), true))
 					{
-						AttrList = mainTag[0] as TElASN1ConstrainedTag;
+						AttrList = mainTag.GetField(0) as TElASN1ConstrainedTag;
 						for (int lastItem = AttrList.Count - 1, itemIndex = 0; itemIndex <= lastItem; itemIndex++)
 						{
 							i = itemIndex;
-							if (AttrList[i].CheckType((byte)(SBASN1.ASN1SEQUENCE | SBASN1.ASN1CONSTRUCTED), true))
+							if (AttrList.GetField(i).CheckType((byte)(SBASN1.__Global.ASN1SEQUENCE | SBASN1.__Global.ASN1CONSTRUCTED), true))
 							{
-								AttrItem = AttrList[i] as TElASN1ConstrainedTag;
+								AttrItem = AttrList.GetField(i) as TElASN1ConstrainedTag;
 								// An attribute is a type OID followed by a SET of values. Items of
 								// any other shape are skipped silently.
-								if ((AttrItem.Count == 2) && (AttrItem[0].CheckType((byte)SBASN1.ASN1OBJECT, false)) && (AttrItem[1].CheckType((byte)(SBASN1.ASN1SET | SBASN1.ASN1CONSTRUCTED), true)))
+								if ((AttrItem.Count == 2) && (AttrItem.GetField(0).CheckType((byte)SBASN1.__Global.ASN1OBJECT, false)) && (AttrItem.GetField(1).CheckType((byte)(SBASN1.__Global.ASN1SET | SBASN1.__Global.ASN1CONSTRUCTED), true)))
 								{
 									//got the required parameters, so we may save attribute stuff now.
 									FAttributes.Count++;
 									// The count is grown by one first, so the new last slot exists
 									// and receives the type OID.
-									FAttributes[FAttributes.Count - 1] = (AttrItem[0] as TElASN1SimpleTag).Content;
-									AttrSet = AttrItem[1] as TElASN1ConstrainedTag;
+									FAttributes[FAttributes.Count - 1] = (AttrItem.GetField(0) as TElASN1SimpleTag).Content;
+									AttrSet = AttrItem.GetField(1) as TElASN1ConstrainedTag;
 									for (int lastValue = AttrSet.Count - 1, valueIndex = 0; valueIndex <= lastValue; valueIndex++)
 									{
 										j = valueIndex;
 										Pos = 0;
-										AttrSet[j].SaveToBuffer(ref EncodedValue, ref Pos);
+										AttrSet.GetField(j).SaveToBuffer(ref EncodedValue, ref Pos);
 										SBUtils.__Global.SetLength(ref EncodedValue, Pos);
-										AttrSet[j].SaveToBuffer(ref EncodedValue, ref Pos);
+										AttrSet.GetField(j).SaveToBuffer(ref EncodedValue, ref Pos);
 										SBUtils.__Global.SetLength(ref EncodedValue, Pos);
-										FAttributes.Values[i].Add(EncodedValue);
+										FAttributes.get_Values(i).Add(EncodedValue);
 									}
 								}
 							}

@@ -19,8 +19,8 @@ namespace Yandex.Controls.Navigation
 		private readonly IGenericXmlSerializer<NavigationState[]> _serializer;
 		private readonly List<NavigationState> _states = new List<NavigationState>();
 		private PhoneApplicationFrame _frame;
-		private NavigationState _pendingState;
-		private bool _activating;
+		// States asked for and not yet navigated to, in order; a restored one is set up as activating.
+		private readonly Queue<KeyValuePair<NavigationState, bool>> _pendingStates = new Queue<KeyValuePair<NavigationState, bool>>();
 
 		public NavigationService(IGenericXmlSerializer<NavigationState[]> serializer)
 		{
@@ -32,8 +32,13 @@ namespace Yandex.Controls.Navigation
 			get { return _frame.CanGoBack; }
 		}
 
+		/// <summary>A new root frame starts with an empty journal, so no state is kept from another.</summary>
 		public void Init(PhoneApplicationFrame frame, NavigationState firstState)
 		{
+			if (_frame != null)
+				_frame.Navigated -= FrameNavigated;
+			_states.Clear();
+			_pendingStates.Clear();
 			_frame = frame;
 			_frame.Navigated += FrameNavigated;
 			Navigate(firstState);
@@ -41,7 +46,12 @@ namespace Yandex.Controls.Navigation
 
 		public void Navigate(NavigationState state)
 		{
-			_pendingState = state;
+			Navigate(state, false);
+		}
+
+		private void Navigate(NavigationState state, bool activating)
+		{
+			_pendingStates.Enqueue(new KeyValuePair<NavigationState, bool>(state, activating));
 			_frame.Navigate(state.Uri);
 		}
 
@@ -84,27 +94,27 @@ namespace Yandex.Controls.Navigation
 			// The page shown when the app was left is built again from its state.
 			_states.Clear();
 			_states.AddRange(states.Take(states.Length - 1));
-			_activating = true;
-			Navigate(states[states.Length - 1]);
+			Navigate(states[states.Length - 1], true);
 		}
 
 		private void FrameNavigated(object sender, NavigationEventArgs e)
 		{
+			bool activating = false;
 			if (e.NavigationMode == NavigationMode.Back)
 			{
 				if (_states.Count > 0)
 					_states.RemoveAt(_states.Count - 1);
 			}
-			else if (_pendingState != null)
+			else if (_pendingStates.Count > 0)
 			{
-				_states.Add(_pendingState);
-				_pendingState = null;
+				var pending = _pendingStates.Dequeue();
+				_states.Add(pending.Key);
+				activating = pending.Value;
 			}
 
 			var page = e.Content as PhoneApplicationPage;
 			if (page != null && _states.Count > 0)
-				_states[_states.Count - 1].TryInitialize(page, _activating);
-			_activating = false;
+				_states[_states.Count - 1].TryInitialize(page, activating);
 		}
 	}
 }

@@ -390,7 +390,7 @@ namespace SBUtils
 		{
 			byte[] r = new byte[W.Length * 8];
 			for (int i = 0; i < W.Length; i++)
-				for (int j = 0; j < 8; j++) r[i * 8 + j] = (byte)((ulong)W[i] >> (56 - 8 * j));
+				Array.Copy(BitConverter.GetBytes(W[i]), 0, r, i * 8, 8);
 			return r;
 		}
 

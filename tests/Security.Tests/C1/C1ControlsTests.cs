@@ -12,6 +12,8 @@ using Xunit;
 
 namespace Security.Tests.C1
 {
+    /// <summary>In the app's collection: the popup's job sets the application's root visual, which the app's start uses too.</summary>
+    [Collection("App")]
     public class C1ControlsTests
     {
         /// <summary>No screen here: an open popup loads the tree and applies the default templates.</summary>
@@ -177,6 +179,7 @@ namespace Security.Tests.C1
         public void PopupOpensAndTheBackKeyClosesItInsteadOfLeaving()
         {
             var app = Application.Current ?? new Application();
+            var savedRoot = app.RootVisual;
             var frame = new PhoneApplicationFrame();
             var page = new PhoneApplicationPage();
             var popup = new C1Popup { Content = new TextBlock() };
@@ -185,16 +188,23 @@ namespace Security.Tests.C1
             page.Content = root;
             frame.Content = page;
             app.RootVisual = frame;
-            new Popup { Child = frame, IsOpen = true };
-            var changes = 0;
-            popup.IsOpenChanged += (s, e) => changes++;
+            try
+            {
+                new Popup { Child = frame, IsOpen = true };
+                var changes = 0;
+                popup.IsOpenChanged += (s, e) => changes++;
 
-            popup.IsOpen = true;
-            Assert.True(frame.RaiseBackKeyPress());
-            Assert.False(popup.IsOpen);
-            Assert.Equal(2, changes);
-            // Closed, it no longer holds the back key.
-            Assert.False(frame.RaiseBackKeyPress());
+                popup.IsOpen = true;
+                Assert.True(frame.RaiseBackKeyPress());
+                Assert.False(popup.IsOpen);
+                Assert.Equal(2, changes);
+                // Closed, it no longer holds the back key.
+                Assert.False(frame.RaiseBackKeyPress());
+            }
+            finally
+            {
+                app.RootVisual = savedRoot;
+            }
         }
 
         sealed class Command : ICommand

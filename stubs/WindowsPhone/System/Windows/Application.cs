@@ -13,6 +13,7 @@ namespace System.Windows
     public class Application
     {
         static Application _current;
+        ResourceDictionary _resources;
 
         public Application()
         {
@@ -27,7 +28,16 @@ namespace System.Windows
             get { return _current; }
         }
 
-        public ResourceDictionary Resources { get; set; }
+        public ResourceDictionary Resources
+        {
+            get { return _resources; }
+            set
+            {
+                _resources = value;
+                if (value != null)
+                    value.Fallback = PhoneTheme.Resources;
+            }
+        }
 
         public UIElement RootVisual { get; set; }
 

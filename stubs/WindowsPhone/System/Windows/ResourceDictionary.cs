@@ -9,6 +9,9 @@ namespace System.Windows
     public class ResourceDictionary : DependencyObject, IEnumerable
     {
         readonly Dictionary<object, object> _items = new Dictionary<object, object>();
+
+        /// <summary>Looked in last (the application's resources fall back to the phone's theme).</summary>
+        internal ResourceDictionary Fallback;
         Uri _source;
 
         public ResourceDictionary()
@@ -82,7 +85,7 @@ namespace System.Windows
                 if (MergedDictionaries[i].TryFind(key, out value))
                     return true;
             }
-            return false;
+            return Fallback != null && Fallback.TryFind(key, out value);
         }
 
         public IEnumerator GetEnumerator()

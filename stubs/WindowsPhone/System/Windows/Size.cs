@@ -9,11 +9,6 @@ namespace System.Windows
             Height = height;
         }
 
-        public static Size Empty
-        {
-            get { return new Size(double.NegativeInfinity, double.NegativeInfinity); }
-        }
-
         public double Width { get; set; }
 
         public double Height { get; set; }

@@ -9,8 +9,6 @@ namespace System.Windows
         public static readonly DependencyProperty VisibilityProperty = DependencyProperty.Register("Visibility", typeof(Visibility), typeof(UIElement), null);
         public static readonly DependencyProperty OpacityProperty = DependencyProperty.Register("Opacity", typeof(double), typeof(UIElement), new PropertyMetadata(1.0));
         public static readonly DependencyProperty IsHitTestVisibleProperty = DependencyProperty.Register("IsHitTestVisible", typeof(bool), typeof(UIElement), new PropertyMetadata(true));
-        public static readonly DependencyProperty RenderTransformProperty = DependencyProperty.Register("RenderTransform", typeof(Transform), typeof(UIElement), null);
-        public static readonly DependencyProperty RenderTransformOriginProperty = DependencyProperty.Register("RenderTransformOrigin", typeof(Point), typeof(UIElement), null);
 
         public Visibility Visibility
         {
@@ -30,27 +28,11 @@ namespace System.Windows
             set { SetValue(IsHitTestVisibleProperty, value); }
         }
 
-        public Transform RenderTransform
-        {
-            get { return (Transform)GetValue(RenderTransformProperty); }
-            set { SetValue(RenderTransformProperty, value); }
-        }
-
-        public Point RenderTransformOrigin
-        {
-            get { return (Point)GetValue(RenderTransformOriginProperty); }
-            set { SetValue(RenderTransformOriginProperty, value); }
-        }
-
         public event EventHandler<GestureEventArgs> Tap;
-
-        public event EventHandler<GestureEventArgs> DoubleTap;
 
         public event EventHandler<GestureEventArgs> Hold;
 
         public event KeyEventHandler KeyDown;
-
-        public event KeyEventHandler KeyUp;
 
         public event RoutedEventHandler GotFocus;
 

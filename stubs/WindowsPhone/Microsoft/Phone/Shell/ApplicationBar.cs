@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Markup;
-using System.Windows.Media;
 
 namespace Microsoft.Phone.Shell
 {
@@ -14,7 +13,6 @@ namespace Microsoft.Phone.Shell
         {
             IsVisible = true;
             IsMenuEnabled = true;
-            Opacity = 1.0;
             Buttons = new List<object>();
             MenuItems = new List<object>();
         }
@@ -22,14 +20,6 @@ namespace Microsoft.Phone.Shell
         public bool IsVisible { get; set; }
 
         public bool IsMenuEnabled { get; set; }
-
-        public double Opacity { get; set; }
-
-        public ApplicationBarMode Mode { get; set; }
-
-        public Color BackgroundColor { get; set; }
-
-        public Color ForegroundColor { get; set; }
 
         public IList Buttons { get; private set; }
 

@@ -24,8 +24,6 @@ namespace Microsoft.Phone.Shell
 
         public IdleDetectionMode UserIdleDetectionMode { get; set; }
 
-        public IdleDetectionMode ApplicationIdleDetectionMode { get; set; }
-
         public event EventHandler<LaunchingEventArgs> Launching;
 
         public event EventHandler<ActivatedEventArgs> Activated;

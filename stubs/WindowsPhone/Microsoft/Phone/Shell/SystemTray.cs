@@ -8,7 +8,6 @@ namespace Microsoft.Phone.Shell
     public static class SystemTray
     {
         public static readonly DependencyProperty IsVisibleProperty = DependencyProperty.RegisterAttached("IsVisible", typeof(bool), typeof(SystemTray), new PropertyMetadata(true));
-        public static readonly DependencyProperty OpacityProperty = DependencyProperty.RegisterAttached("Opacity", typeof(double), typeof(SystemTray), new PropertyMetadata(1.0));
         public static readonly DependencyProperty ProgressIndicatorProperty = DependencyProperty.RegisterAttached("ProgressIndicator", typeof(ProgressIndicator), typeof(SystemTray), null);
 
         static readonly Page NoPage = new Page();
@@ -27,12 +26,6 @@ namespace Microsoft.Phone.Shell
         {
             get { return GetIsVisible(Shown); }
             set { SetIsVisible(Shown, value); }
-        }
-
-        public static double Opacity
-        {
-            get { return GetOpacity(Shown); }
-            set { SetOpacity(Shown, value); }
         }
 
         /// <summary>The shown page's indicator; a page without one gets one, as the phone's tray always has one to show.</summary>
@@ -57,16 +50,6 @@ namespace Microsoft.Phone.Shell
         public static void SetIsVisible(DependencyObject element, bool isVisible)
         {
             element.SetValue(IsVisibleProperty, isVisible);
-        }
-
-        public static double GetOpacity(DependencyObject element)
-        {
-            return (double)element.GetValue(OpacityProperty);
-        }
-
-        public static void SetOpacity(DependencyObject element, double opacity)
-        {
-            element.SetValue(OpacityProperty, opacity);
         }
 
         public static ProgressIndicator GetProgressIndicator(DependencyObject element)

@@ -56,10 +56,10 @@ namespace System.IO.IsolatedStorage
                 if (pair.Value == null)
                     continue;
                 var type = pair.Value.GetType();
-                var doc = new XDocument();
-                using (var writer = doc.CreateWriter())
+                var text = new System.Text.StringBuilder();
+                using (var writer = XmlWriter.Create(text))
                     new DataContractSerializer(type).WriteObject(writer, pair.Value);
-                root.Add(new XElement("entry", new XAttribute("key", pair.Key), new XAttribute("type", type.AssemblyQualifiedName), doc.Root));
+                root.Add(new XElement("entry", new XAttribute("key", pair.Key), new XAttribute("type", type.AssemblyQualifiedName), XElement.Parse(text.ToString())));
             }
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
             using (var stream = store.OpenFile(FileName, FileMode.Create, FileAccess.Write))

@@ -22,10 +22,6 @@ namespace System.Windows.Controls
             set { SetValue(ContentTemplateProperty, value); }
         }
 
-        protected virtual void OnContentChanged(object oldContent, object newContent)
-        {
-        }
-
         internal override IEnumerable<FrameworkElement> LogicalChildren
         {
             get
@@ -45,7 +41,6 @@ namespace System.Windows.Controls
             {
                 SetParent(e.OldValue, null);
                 SetParent(e.NewValue, this);
-                OnContentChanged(e.OldValue, e.NewValue);
             }
         }
     }

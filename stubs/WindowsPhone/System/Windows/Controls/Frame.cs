@@ -30,11 +30,6 @@ namespace System.Windows.Controls
             get { return _backStack.Count > 0; }
         }
 
-        public bool CanGoForward
-        {
-            get { return false; }
-        }
-
         /// <summary>Most recent first.</summary>
         public IEnumerable<JournalEntry> BackStack
         {

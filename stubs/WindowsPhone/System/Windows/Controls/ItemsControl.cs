@@ -106,6 +106,13 @@ namespace System.Windows.Controls
 
         void OnItemsChangedCore(NotifyCollectionChangedEventArgs e)
         {
+            // With no items host, items that are elements themselves (panorama and pivot items) are its children.
+            if (e.OldItems != null)
+                foreach (var item in e.OldItems)
+                    SetParent(item, null);
+            foreach (var item in _items)
+                if (ItemsHost == null && item is FrameworkElement)
+                    SetParent(item, this);
             ItemContainerGenerator.Reset();
             RefreshItemsHost();
             OnItemsChanged(e);
@@ -200,6 +207,11 @@ namespace System.Windows.Controls
                 PrepareContainerForItem(container, _items[i]);
                 ItemsHost.Children.Add(container);
             }
+        }
+
+        internal override System.Collections.Generic.IEnumerable<FrameworkElement> LogicalChildren
+        {
+            get { return ItemsHost != null ? base.LogicalChildren : base.LogicalChildren.Concat(_items.OfType<FrameworkElement>()); }
         }
 
         /// <summary>What the control shows: ItemsSource when set, else Items.</summary>

@@ -18,8 +18,6 @@ namespace System.Windows.Controls
             set { SetValue(MaxLengthProperty, value); }
         }
 
-        public char PasswordChar { get; set; }
-
         public event RoutedEventHandler PasswordChanged;
 
         internal override void OnValueChanged(DependencyPropertyChangedEventArgs e)

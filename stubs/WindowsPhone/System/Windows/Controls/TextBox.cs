@@ -10,7 +10,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(TextBox), null);
         public static readonly DependencyProperty AcceptsReturnProperty = DependencyProperty.Register("AcceptsReturn", typeof(bool), typeof(TextBox), null);
         public static readonly DependencyProperty TextWrappingProperty = DependencyProperty.Register("TextWrapping", typeof(TextWrapping), typeof(TextBox), new PropertyMetadata(TextWrapping.NoWrap));
-        public static readonly DependencyProperty TextAlignmentProperty = DependencyProperty.Register("TextAlignment", typeof(TextAlignment), typeof(TextBox), new PropertyMetadata(TextAlignment.Left));
         public static readonly DependencyProperty InputScopeProperty = DependencyProperty.Register("InputScope", typeof(InputScope), typeof(TextBox), null);
 
         public string Text
@@ -43,12 +42,6 @@ namespace System.Windows.Controls
             set { SetValue(TextWrappingProperty, value); }
         }
 
-        public TextAlignment TextAlignment
-        {
-            get { return (TextAlignment)GetValue(TextAlignmentProperty); }
-            set { SetValue(TextAlignmentProperty, value); }
-        }
-
         public InputScope InputScope
         {
             get { return (InputScope)GetValue(InputScopeProperty); }
@@ -59,15 +52,6 @@ namespace System.Windows.Controls
 
         public int SelectionLength { get; set; }
 
-        public string SelectedText
-        {
-            get
-            {
-                int start = Math.Min(SelectionStart, Text.Length);
-                return Text.Substring(start, Math.Min(SelectionLength, Text.Length - start));
-            }
-        }
-
         public event TextChangedEventHandler TextChanged;
 
         public event RoutedEventHandler SelectionChanged;
@@ -76,11 +60,6 @@ namespace System.Windows.Controls
         {
             SelectionStart = start;
             SelectionLength = length;
-        }
-
-        public void SelectAll()
-        {
-            Select(0, Text.Length);
         }
 
         internal override void OnValueChanged(DependencyPropertyChangedEventArgs e)

@@ -1,6 +1,4 @@
 // Stands in for Silverlight's System.Windows.Data.Binding: what a target property is bound to.
-using System.Globalization;
-
 namespace System.Windows.Data
 {
     public class Binding
@@ -23,16 +21,6 @@ namespace System.Windows.Data
 
         public object ConverterParameter { get; set; }
 
-        public CultureInfo ConverterCulture { get; set; }
-
         public object Source { get; set; }
-
-        public string ElementName { get; set; }
-
-        public string StringFormat { get; set; }
-
-        public object FallbackValue { get; set; }
-
-        public object TargetNullValue { get; set; }
     }
 }

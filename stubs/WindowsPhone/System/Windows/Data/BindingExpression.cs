@@ -28,13 +28,11 @@ namespace System.Windows.Data
 
         public Binding ParentBinding { get; private set; }
 
-        public object DataItem { get; private set; }
-
         internal bool Updating { get; private set; }
 
         internal bool UsesDataContext
         {
-            get { return ParentBinding.Source == null && ParentBinding.ElementName == null; }
+            get { return ParentBinding.Source == null; }
         }
 
         Type TargetType
@@ -74,11 +72,8 @@ namespace System.Windows.Data
         {
             Unsubscribe();
             object source = ParentBinding.Source;
-            if (source == null && ParentBinding.ElementName != null && _mentor != null)
-                source = _mentor.FindName(ParentBinding.ElementName);
-            else if (source == null && _mentor != null)
+            if (source == null && _mentor != null)
                 source = _mentor.DataContext;
-            DataItem = source;
             _leaf = null;
             _leafProperty = null;
 
@@ -91,7 +86,7 @@ namespace System.Windows.Data
                 for (int i = 0; i < parts.Length && resolved; i++)
                 {
                     Listen(value, parts[i]);
-                    var property = value.GetType().GetProperty(parts[i], BindingFlags.Public | BindingFlags.Instance);
+                    var property = XamlLoader.FindProperty(value.GetType(), parts[i]);
                     if (property == null)
                     {
                         resolved = false;
@@ -104,19 +99,13 @@ namespace System.Windows.Data
                         resolved = false;
                 }
             }
-            if (!resolved && ParentBinding.FallbackValue == null)
+            if (!resolved)
             {
                 SetTarget(_property != null ? _property.DefaultValue : null);
                 return;
             }
-            if (!resolved)
-                value = ParentBinding.FallbackValue;
             if (ParentBinding.Converter != null)
-                value = ParentBinding.Converter.Convert(value, TargetType, ParentBinding.ConverterParameter, ParentBinding.ConverterCulture ?? CultureInfo.CurrentCulture);
-            if (value == null && ParentBinding.TargetNullValue != null)
-                value = ParentBinding.TargetNullValue;
-            if (value != null && ParentBinding.StringFormat != null)
-                value = string.Format(CultureInfo.CurrentCulture, ParentBinding.StringFormat.Contains("{") ? ParentBinding.StringFormat : "{0:" + ParentBinding.StringFormat + "}", value);
+                value = ParentBinding.Converter.Convert(value, TargetType, ParentBinding.ConverterParameter, CultureInfo.CurrentCulture);
             SetTarget(XamlValues.ConvertTo(value, TargetType));
         }
 
@@ -169,7 +158,7 @@ namespace System.Windows.Data
                 return;
             object value = _property != null ? _target.GetValue(_property) : _clrProperty.GetValue(_target, null);
             if (ParentBinding.Converter != null)
-                value = ParentBinding.Converter.ConvertBack(value, _leafProperty.PropertyType, ParentBinding.ConverterParameter, ParentBinding.ConverterCulture ?? CultureInfo.CurrentCulture);
+                value = ParentBinding.Converter.ConvertBack(value, _leafProperty.PropertyType, ParentBinding.ConverterParameter, CultureInfo.CurrentCulture);
             try
             {
                 value = XamlValues.ConvertTo(value, _leafProperty.PropertyType);

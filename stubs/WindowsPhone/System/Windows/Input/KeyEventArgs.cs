@@ -10,8 +10,6 @@ namespace System.Windows.Input
 
         public Key Key { get; private set; }
 
-        public int PlatformKeyCode { get; set; }
-
         public bool Handled { get; set; }
     }
 }

@@ -441,18 +441,6 @@ namespace System.Windows.Markup
                         var parameter = ParseValue(value, element);
                         binding.ConverterParameter = parameter == Missing ? null : parameter;
                         break;
-                    case "ElementName":
-                        binding.ElementName = value;
-                        break;
-                    case "StringFormat":
-                        binding.StringFormat = value;
-                        break;
-                    case "FallbackValue":
-                        binding.FallbackValue = value;
-                        break;
-                    case "TargetNullValue":
-                        binding.TargetNullValue = value;
-                        break;
                     case "Source":
                         var source = ParseValue(value, element);
                         binding.Source = source == Missing ? null : source;
@@ -607,7 +595,7 @@ namespace System.Windows.Markup
             return null;
         }
 
-        static PropertyInfo FindProperty(Type type, string name)
+        internal static PropertyInfo FindProperty(Type type, string name)
         {
             for (; type != null; type = type.BaseType)
             {

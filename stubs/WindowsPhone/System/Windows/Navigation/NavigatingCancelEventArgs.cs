@@ -9,14 +9,11 @@ namespace System.Windows.Navigation
         {
             Uri = uri;
             NavigationMode = mode;
-            IsCancelable = true;
         }
 
         public Uri Uri { get; private set; }
 
         public NavigationMode NavigationMode { get; private set; }
-
-        public bool IsCancelable { get; private set; }
 
         public bool IsNavigationInitiator
         {

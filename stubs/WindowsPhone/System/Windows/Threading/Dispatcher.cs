@@ -9,6 +9,9 @@ namespace System.Windows.Threading
     {
         static readonly Dispatcher _current = new Dispatcher();
 
+        /// <summary>The shortest time between two ticks of a timer, as the phone ticks no faster than its frames.</summary>
+        static readonly TimeSpan Frame = TimeSpan.FromMilliseconds(16);
+
         readonly ConcurrentQueue<Action> _queue = new ConcurrentQueue<Action>();
         readonly AutoResetEvent _queued = new AutoResetEvent(false);
         internal readonly List<DispatcherTimer> Timers = new List<DispatcherTimer>();
@@ -51,16 +54,7 @@ namespace System.Windows.Threading
         {
             var d = _current;
             d._uiThread = Thread.CurrentThread;
-            var previousContext = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext());
-            try
-            {
-                return d.RunUntilQuiet(quiet, timeout, busy);
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(previousContext);
-            }
+            return d.RunUntilQuiet(quiet, timeout, busy);
         }
 
         int RunUntilQuiet(TimeSpan quiet, TimeSpan timeout, Func<bool> busy)
@@ -134,7 +128,7 @@ namespace System.Windows.Threading
                     }
                 }
                 if (due != null)
-                    due.Due = now + due.Interval;
+                    due.Due = now + (due.Interval > Frame ? due.Interval : Frame);
             }
             if (due == null)
                 return false;

@@ -11,8 +11,6 @@ namespace System.Windows.Controls.Primitives
             set { SetValue(IsCheckedProperty, value); }
         }
 
-        public bool IsThreeState { get; set; }
-
         public event RoutedEventHandler Checked;
 
         public event RoutedEventHandler Unchecked;

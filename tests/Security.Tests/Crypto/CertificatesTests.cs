@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using SBX509;
+using Xunit;
+
+namespace Security.Tests.Crypto
+{
+	public class CertificatesTests
+	{
+		private static readonly DateTimeOffset NotBefore = new DateTimeOffset(2024, 1, 2, 3, 4, 5, TimeSpan.Zero);
+		private static readonly DateTimeOffset NotAfter = new DateTimeOffset(2034, 1, 2, 3, 4, 5, TimeSpan.Zero);
+
+		/// <summary>A CA certificate (self-signed, basic constraints CA) and a leaf it signed, both made here.</summary>
+		internal static void MakeCertificates(out byte[] CaDer, out byte[] LeafDer)
+		{
+			using (RSA caKey = RSA.Create(2048))
+			using (RSA leafKey = RSA.Create(2048))
+			{
+				CertificateRequest caReq = new CertificateRequest("CN=Test CA, O=Example Org, C=RU", caKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+				caReq.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, true, 1, true));
+				caReq.CertificateExtensions.Add(new X509SubjectKeyIdentifierExtension(caReq.PublicKey, false));
+				using (X509Certificate2 ca = caReq.CreateSelfSigned(NotBefore, NotAfter))
+				{
+					CaDer = ca.RawData;
+					CertificateRequest leafReq = new CertificateRequest("CN=leaf.example, O=Example Org", leafKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+					using (X509Certificate2 leaf = leafReq.Create(ca, NotBefore, NotAfter, new byte[] { 0x01, 0x23, 0x45 }))
+						LeafDer = leaf.RawData;
+				}
+			}
+		}
+
+		private static TElX509Certificate Load(byte[] Der)
+		{
+			TElX509Certificate cert = new TElX509Certificate();
+			cert.LoadFromBuffer(Der);
+			return cert;
+		}
+
+		[Fact]
+		public void LoadsTheFieldsOfACertificate()
+		{
+			byte[] caDer, leafDer;
+			MakeCertificates(out caDer, out leafDer);
+			TElX509Certificate leaf = Load(leafDer);
+
+			Assert.Equal("leaf.example", leaf.SubjectName.CommonName);
+			Assert.Equal("Example Org", leaf.SubjectName.Organization);
+			Assert.Equal("Test CA", leaf.IssuerName.CommonName);
+			Assert.Equal("RU", leaf.IssuerName.Country);
+			Assert.Equal(3, leaf.IssuerRDN.Count);
+			Assert.Equal(new byte[] { 0x01, 0x23, 0x45 }, leaf.SerialNumber);
+			Assert.Equal(NotBefore.UtcDateTime, leaf.ValidFrom);
+			Assert.Equal(NotAfter.UtcDateTime, leaf.ValidTo);
+			Assert.Equal(3, leaf.Version);
+			Assert.Equal(SBConstants.__Global.SB_CERT_ALGORITHM_ID_RSA_ENCRYPTION, leaf.PublicKeyAlgorithm);
+			Assert.Equal(SBConstants.__Global.SB_CERT_ALGORITHM_SHA256_RSA_ENCRYPTION, leaf.SignatureAlgorithm);
+			Assert.Equal(2048, leaf.GetPublicKeySize());
+			Assert.False(leaf.SelfSigned);
+			Assert.Equal(leafDer, leaf.CertificateBinary);
+		}
+
+		[Fact]
+		public void ReadsExtensionsAndChecksSignatures()
+		{
+			byte[] caDer, leafDer;
+			MakeCertificates(out caDer, out leafDer);
+			TElX509Certificate ca = Load(caDer);
+			TElX509Certificate leaf = Load(leafDer);
+
+			Assert.True(ca.SelfSigned);
+			Assert.True((ca.Extensions.Included & 256) == 256);
+			Assert.True(ca.Extensions.BasicConstraints.CA);
+			Assert.Equal(1, ca.Extensions.BasicConstraints.PathLenConstraint);
+			Assert.True(ca.Validate());
+			Assert.True(leaf.ValidateWithCA(ca));
+			Assert.False(leaf.ValidateWithCA(leaf));
+		}
+
+		[Fact]
+		public void ATamperedSignatureFailsValidation()
+		{
+			byte[] caDer, leafDer;
+			MakeCertificates(out caDer, out leafDer);
+			caDer[caDer.Length - 5] ^= 0x40;
+			Assert.False(Load(caDer).Validate());
+		}
+
+		[Fact]
+		public void LoadsPemAndRefusesAnythingElse()
+		{
+			byte[] caDer, leafDer;
+			MakeCertificates(out caDer, out leafDer);
+			string pem = "-----BEGIN CERTIFICATE-----\n" + Convert.ToBase64String(leafDer, Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n";
+			TElX509Certificate cert = new TElX509Certificate();
+			Assert.Equal(0, cert.LoadFromStreamPEM(new MemoryStream(Encoding.ASCII.GetBytes(pem)), "", 0));
+			Assert.Equal(leafDer, cert.CertificateBinary);
+
+			Assert.NotEqual(0, new TElX509Certificate().LoadFromBufferPEM(Encoding.ASCII.GetBytes("no certificate here"), ""));
+			Assert.Throws<SBUtils.EElCertificateError>(() => Load(new byte[] { 0x30, 0x03, 0x02, 0x01, 0x00 }));
+		}
+	}
+}

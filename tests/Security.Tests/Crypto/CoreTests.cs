@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using SBASN1Tree;
+using SBUtils;
+using Xunit;
+
+namespace Security.Tests.Crypto
+{
+	public class CoreTests
+	{
+		static byte[] A(string s) { return Encoding.ASCII.GetBytes(s); }
+
+		static string Hex(byte[] b) { return SBUtils.__Global.BinaryToString(b).ToLowerInvariant(); }
+
+		static byte[] Save(TElASN1CustomTag tag)
+		{
+			byte[] buf = null; int size = 0;
+			tag.SaveToBuffer(ref buf, ref size);
+			buf = new byte[size];
+			Assert.True(tag.SaveToBuffer(ref buf, ref size));
+			return buf;
+		}
+
+		[Fact]
+		public void Asn1TreeWritesAndReadsDer()
+		{
+			TElASN1ConstrainedTag seq = new TElASN1ConstrainedTag();
+			seq.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
+			SBASN1Tree.__Global.ASN1WriteInteger((TElASN1SimpleTag)seq.GetField(seq.AddField(false)), 300);
+			TElASN1SimpleTag str = (TElASN1SimpleTag)seq.GetField(seq.AddField(false));
+			str.TagId = SBASN1Tree.__Global.SB_ASN1_OCTETSTRING;
+			str.Content = A("abc");
+			byte[] der = Save(seq);
+			Assert.Equal("30090202012c0403616263", Hex(der));
+
+			TElASN1ConstrainedTag back = new TElASN1ConstrainedTag();
+			Assert.True(back.LoadFromBuffer(der));
+			TElASN1ConstrainedTag top = (TElASN1ConstrainedTag)back.GetField(0);
+			Assert.Equal(300, SBASN1Tree.__Global.ASN1ReadInteger((TElASN1SimpleTag)top.GetField(0)));
+			Assert.Equal("abc", Encoding.ASCII.GetString(((TElASN1SimpleTag)top.GetField(1)).Content));
+			Assert.Equal(der, Save(top));
+		}
+
+		[Fact]
+		public void Asn1TreeRejectsTruncatedDer()
+		{
+			Assert.False(new TElASN1ConstrainedTag().LoadFromBuffer(new byte[] { 0x30, 0x09, 0x02, 0x02, 0x01 }));
+		}
+
+		[Fact]
+		public void Asn1ParserReportsEachTag()
+		{
+			byte[] der = { 0x30, 0x06, 0x02, 0x01, 0x05, 0x04, 0x01, 0x41 };
+			int pos = 0;
+			List<string> seen = new List<string>();
+			SBASN1.TElASN1Parser parser = new SBASN1.TElASN1Parser();
+			parser.MaxDataLength = der.Length;
+			parser.MaxSimpleTagLength = der.Length;
+			parser.OnRead += (object s, byte[] buf, ref int size) =>
+			{
+				size = Math.Min(size, der.Length - pos);
+				Array.Copy(der, pos, buf, 0, size);
+				pos += size;
+			};
+			parser.OnTag += (object s, short type, bool constrained, byte[] tag, int tagSize, long size, byte[] data, int bitRest, ref TSBBoolean valid) =>
+			{
+				if (tag != null) seen.Add(tag[0] + (constrained ? "" : ":" + Hex(data)));
+			};
+			parser.Parse();
+			Assert.Equal(new[] { "16", "2:05", "4:41" }, seen);
+		}
+
+		[Fact]
+		public void Base64AndBase32FollowRfc4648()
+		{
+			Assert.Equal("Zm9vYmFy", SBEncoding.__Global.Base64EncodeArray(A("foobar"), false));
+			Assert.Equal("foob", Encoding.ASCII.GetString(SBEncoding.__Global.Base64DecodeArray("Zm9v\r\nYg==")));
+			Assert.Equal("MZXW6YQ=", SBEncoding.__Global.Base32EncodeString("foob", false));
+		}
+
+		[Fact]
+		public void Base64DecodeRefusesForeignSymbols()
+		{
+			byte[] outBuf = new byte[16]; int size = 16;
+			Assert.NotEqual(0, SBEncoding.__Global.Base64Decode(A("Zm9v!mFy"), ref outBuf, ref size));
+		}
+
+		[Fact]
+		public void HashesMatchKnownVectors()
+		{
+			byte[] abc = A("abc");
+			Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Hex(SBUtils.__Global.DigestToByteArray128(SBMD.__Global.HashMD5(abc))));
+			Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", Hex(SBUtils.__Global.DigestToByteArray160(SBSHA.__Global.HashSHA1(abc))));
+			Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad",
+				Hex(SBUtils.__Global.DigestToByteArray256(SBSHA2.__Global.HashSHA256(abc, 0, 3))));
+			Assert.Equal("cb00753f45a35e8bb5a03d699ac65007272c32ab0eded1631a8b605a43ff5bed8086072ba1e7cc2358baeca134c825a7",
+				Hex(SBUtils.__Global.DigestToByteArray384(SBSHA2.__Global.HashSHA384(abc, 0, 3))));
+			Assert.Equal("8eb208f7e05d987a9b044a8e98c6b087f15a0bfc", Hex(SBUtils.__Global.DigestToByteArray160(SBRIPEMD.__Global.HashRMD160(abc, 3))));
+		}
+
+		[Fact]
+		public void Md5SpansBlocks()
+		{
+			byte[] msg = A("12345678901234567890123456789012345678901234567890123456789012345678901234567890");
+			Assert.Equal("57edf4a22be3c955ac49da2e2107b67a", Hex(SBUtils.__Global.DigestToByteArray128(SBMD.__Global.HashMD5(msg))));
+		}
+
+		[Fact]
+		public void HmacMatchesRfc2202()
+		{
+			byte[] key = A("Jefe"), data = A("what do ya want for nothing?");
+			Assert.Equal("750c783e6ab0b503eaa86e310a5db738", Hex(SBUtils.__Global.DigestToByteArray128(SBHMAC.__Global.HashMACMD5(data, (uint)data.Length, key))));
+			Assert.Equal("effcdf6ae5eb2fa2d27416d5f184df9c259a7c79", Hex(SBUtils.__Global.DigestToByteArray160(SBHMAC.__Global.HashMACSHA1(data, key))));
+		}
+
+		[Fact]
+		public void HmacHashesLongKeysFirst()
+		{
+			byte[] key = new byte[80], data = A("Test Using Larger Than Block-Size Key - Hash Key First");
+			for (int i = 0; i < key.Length; i++) key[i] = 0xaa;
+			Assert.Equal("aa4ae5e15272d00e95705637ce8a3b55ed402112", Hex(SBUtils.__Global.DigestToByteArray160(SBHMAC.__Global.HashMACSHA1(data, key))));
+		}
+
+		[Fact]
+		public void UmacMatchesRfc4418()
+		{
+			byte[] tag;
+			new SBUMAC.TElUMAC(A("abcdefghijklmnop"), 8).Calculate(A("abc"), 0, 3, A("bcdefghi"), out tag);
+			Assert.Equal("d4d7b9f6bd4fbfcf", Hex(tag));
+		}
+
+		[Fact]
+		public void RandomGivesRequestedBytes()
+		{
+			SBRandom.TElRandom rnd = new SBRandom.TElRandom();
+			byte[] a = rnd.Generate(16), b = rnd.Generate(16);
+			Assert.Equal(16, a.Length);
+			Assert.NotEqual(a, b);
+		}
+
+		[Fact]
+		public void PunycodeFollowsRfc3492()
+		{
+			Assert.Equal("xn--bcher-kva.example", SBPunycode.__Global.ToASCII("bücher.example"));
+			Assert.Equal("bücher.example", SBPunycode.__Global.ToUnicode("xn--bcher-kva.example"));
+		}
+
+		[Fact]
+		public void SaslPlainSendsUserAndPasswordOnce()
+		{
+			SBSASL.TElSASLPlainClient sasl = new SBSASL.TElSASLPlainClient();
+			sasl["UserName"] = "user";
+			sasl["Password"] = "pass";
+			byte[] response;
+			sasl.ProcessChallenge(new byte[0], out response);
+			Assert.Equal("\0user\0pass", Encoding.ASCII.GetString(response));
+			Assert.True(sasl.Complete);
+			sasl.ProcessChallenge(new byte[0], out response);
+			Assert.Empty(response);
+		}
+
+		[Fact]
+		public void DistinguishedNameSurvivesDer()
+		{
+			SBRDN.TElRelativeDistinguishedName rdn = new SBRDN.TElRelativeDistinguishedName();
+			Assert.True(rdn.LoadFromDNString("/C=RU/O=Example/CN=Test", false));
+			TElASN1ConstrainedTag tag = new TElASN1ConstrainedTag();
+			Assert.True(rdn.SaveToTag(tag));
+			TElASN1ConstrainedTag loaded = new TElASN1ConstrainedTag();
+			Assert.True(loaded.LoadFromBuffer(Save(tag)));
+			SBRDN.TElRelativeDistinguishedName back = new SBRDN.TElRelativeDistinguishedName();
+			Assert.True(back.LoadFromTag((TElASN1ConstrainedTag)loaded.GetField(0), false));
+			Assert.Equal("Test", Encoding.UTF8.GetString(back.GetFirstValueByOID(SBUtils.__Global.SB_CERT_OID_COMMON_NAME)));
+			Assert.True(SBRDN.__Global.CompareRDN(rdn, back));
+		}
+
+		[Fact]
+		public void AlgorithmIdentifierWritesOidAndNullParams()
+		{
+			SBAlgorithmIdentifier.TElAlgorithmIdentifier alg =
+				SBAlgorithmIdentifier.TElAlgorithmIdentifier.CreateByAlgorithmOID(SBConstants.__Global.SB_OID_SHA256_RSAENCRYPTION);
+			byte[] der = null; int size = 0;
+			alg.SaveToBuffer(ref der, ref size);
+			der = new byte[size];
+			alg.SaveToBuffer(ref der, ref size);
+			Assert.Equal("300d06092a864886f70d01010b0500", Hex(SBUtils.__Global.Copy(der, 0, size)));
+			SBAlgorithmIdentifier.TElAlgorithmIdentifier back = SBAlgorithmIdentifier.TElAlgorithmIdentifier.CreateFromBuffer(der);
+			Assert.Equal("1.2.840.113549.1.1.11", SBUtils.__Global.OIDToStr(back.AlgorithmOID));
+		}
+
+		[Fact]
+		public void LicenceCheckRefusesEveryKey()
+		{
+			new SBLicenseManager.TElSBLicenseManager().LicenseKey = "0123-4567-89AB-CDEF";
+			Assert.Throws<EElLicenseError>(() => SBUtils.__Global.CheckLicenseKey());
+		}
+	}
+}
