@@ -33,5 +33,27 @@ namespace Yandex.Money.API
 				field.CollectValues(values);
 			return values;
 		}
+
+		/// <summary>
+		/// Fills each field whose parameter name (Bind) the values hold, in groups too (a repeated payment's form).
+		/// </summary>
+		public void SetAllValues(Dictionary<string, string> values)
+		{
+			if (values != null)
+				SetValues(Fields, values);
+		}
+
+		private static void SetValues(IEnumerable<XformField> fields, Dictionary<string, string> values)
+		{
+			foreach (var field in fields)
+			{
+				var group = field as XformGroupField;
+				string value;
+				if (group != null)
+					SetValues(group.Childs, values);
+				else if (field.Bind != null && values.TryGetValue(field.Bind, out value))
+					field.Value = value;
+			}
+		}
 	}
 }

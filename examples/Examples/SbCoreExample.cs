@@ -9,6 +9,13 @@ public static class SbCoreExample
 {
 	static string Hex(byte[] b) { return SBUtils.__Global.BinaryToString(b).ToLowerInvariant(); }
 
+	static byte[] KeyOf(byte[] Der)
+	{
+		System.Security.Cryptography.RSA r = System.Security.Cryptography.RSA.Create();
+		r.ImportRSAPrivateKey(Der, out _);
+		return r.ExportParameters(true).D;
+	}
+
 	public static int Run(string[] args)
 	{
 		byte[] abc = Encoding.ASCII.GetBytes("abc");
@@ -45,6 +52,42 @@ public static class SbCoreExample
 		byte[] key = Encoding.ASCII.GetBytes("key"), msg = Encoding.ASCII.GetBytes("The quick brown fox jumps over the lazy dog");
 		Console.WriteLine("hmac-md5: " + Hex(SBUtils.__Global.DigestToByteArray128(SBHMAC.__Global.HashMACMD5(msg, (uint)msg.Length, key))));
 		Console.WriteLine("hmac-sha1: " + Hex(SBUtils.__Global.DigestToByteArray160(SBHMAC.__Global.HashMACSHA1(msg, key))));
+
+		SBHashFunction.TElHashFunction sha256 = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, (SBCryptoProv.TElCustomCryptoProvider)null);
+		sha256.Update(abc);
+		Console.WriteLine("TElHashFunction sha256(abc): " + Hex(sha256.Finish()));
+		SBHashFunction.TElHashFunction rmd = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_RIPEMD160, (SBCryptoProv.TElCustomCryptoProvider)null);
+		rmd.Update(abc);
+		Console.WriteLine("TElHashFunction ripemd160(abc): " + Hex(rmd.Finish()));
+		SBHashFunction.TElHMACKeyMaterial hmacKey = new SBHashFunction.TElHMACKeyMaterial((SBCryptoProv.TElCustomCryptoProvider)null);
+		hmacKey.Key = key;
+		SBHashFunction.TElHashFunction hmac = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_MAC_HMACSHA256, hmacKey);
+		hmac.Update(msg);
+		Console.WriteLine("TElHashFunction hmac-sha256: " + Hex(hmac.Finish()));
+
+		// PEM
+		byte[] pem = null; int pemSize = 0;
+		SBPEM.__Global.Encode(abc, ref pem, ref pemSize, "TEST DATA", false, "");
+		pem = new byte[pemSize];
+		SBPEM.__Global.Encode(abc, ref pem, ref pemSize, "TEST DATA", false, "");
+		byte[] unpem = new byte[16]; int unpemSize = 16; string header = "";
+		int pemResult = SBPEM.__Global.Decode(pem, ref unpem, "", ref unpemSize, ref header);
+		Console.WriteLine("pem: " + Encoding.ASCII.GetString(pem).Replace("\r", " | ").Replace("\n", "") + "-> " + pemResult + " " + header + " " + Encoding.ASCII.GetString(unpem, 0, unpemSize));
+
+		// MS key blob of an RSA key, and back
+		System.Security.Cryptography.RSA rsa = System.Security.Cryptography.RSA.Create(1024);
+		byte[] rsaKey = rsa.ExportRSAPrivateKey();
+		byte[] blob = null; int blobSize = 0;
+		SBMSKeyBlob.__Global.WriteMSKeyBlob(rsaKey, ref blob, ref blobSize, SBMSKeyBlob.__Global.SB_KEY_BLOB_RSA);
+		blob = new byte[blobSize];
+		SBMSKeyBlob.__Global.WriteMSKeyBlob(rsaKey, ref blob, ref blobSize, SBMSKeyBlob.__Global.SB_KEY_BLOB_RSA);
+		blob = SBUtils.__Global.Copy(blob, 0, blobSize);
+		byte[] keyBack = null; int keyBackSize = 0; int blobType;
+		SBMSKeyBlob.__Global.ParseMSKeyBlob(blob, ref keyBack, ref keyBackSize, out blobType);
+		keyBack = new byte[keyBackSize];
+		int blobResult = SBMSKeyBlob.__Global.ParseMSKeyBlob(blob, ref keyBack, ref keyBackSize, out blobType);
+		Console.WriteLine("ms key blob: " + blobSize + " bytes, header " + Hex(SBUtils.__Global.Copy(blob, 0, 16)) + ", parsed " + blobResult
+			+ ", same key " + (Hex(KeyOf(SBUtils.__Global.Copy(keyBack, 0, keyBackSize))) == Hex(rsa.ExportParameters(true).D)));
 
 		// UMAC
 		byte[] tag;

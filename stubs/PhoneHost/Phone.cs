@@ -21,7 +21,7 @@ namespace PhoneHost
     /// lifetime events, runs the UI queue and passes on the user's input (typing, taps, the back key). The phone host
     /// and the tests drive the app through it.
     /// </summary>
-    public sealed class Phone
+    public sealed partial class Phone
     {
         const string AppTypeName = "Yandex.Money.WP.App, Yandex.Money.WP";
 
@@ -47,7 +47,13 @@ namespace PhoneHost
             };
             Commands["tap"] = Tap;
             Commands["back"] = rest => Back();
+            Commands["hold"] = Hold;
+            Commands["scroll"] = Scroll;
             Commands["tile"] = rest => Tile();
+            Commands["deactivate"] = rest => Deactivate();
+            Commands["activate"] = rest => Activate();
+            // "key NAME KEY": a key pressed in the named element (Enter in a search box, say).
+            Commands["key"] = rest => { var element = Find(rest.Split(' ')[0]); element.RaiseKeyDown((System.Windows.Input.Key)Enum.Parse(typeof(System.Windows.Input.Key), rest.Split(' ')[1], true)); Pump(); };
         }
 
         public StandInServer Server { get; private set; }
@@ -85,27 +91,32 @@ namespace PhoneHost
         public void CreateApp()
         {
             Server = StandInServer.Shared;
+            // The app runs in its install folder, where relative paths resolve as on the phone (the about page reads its manifest so).
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             App = (Application)Activator.CreateInstance(System.Type.GetType(AppTypeName, true));
             Frame.Navigated += (sender, e) => _output.WriteLine("-> " + (e.Content == null ? "nothing" : e.Content.GetType().Name) + " (" + e.Uri + ", " + e.NavigationMode + ")");
             IsRunning = true;
         }
 
         /// <summary>
-        /// Runs the UI queue until it settles: nothing queued for a while, no web request in flight and no work running
-        /// on the thread pool (the server's answers and the app's background work come back through the queue).
+        /// Runs the UI queue until it settles: nothing queued for a while, no background operation of the app pending, no
+        /// web request in flight and the process no longer busy (their answers come back through the queue).
         /// </summary>
         public void Pump()
         {
-            Dispatcher.RunPending(TimeSpan.FromMilliseconds(200), TimeSpan.FromSeconds(30), () => HttpActivity.Busy || WorkingThreads() > 0);
-        }
-
-        /// <summary>Thread-pool threads running work now (background workers, the crypto library's blocking requests).</summary>
-        static int WorkingThreads()
-        {
-            int max, available, io;
-            System.Threading.ThreadPool.GetMaxThreads(out max, out io);
-            System.Threading.ThreadPool.GetAvailableThreads(out available, out io);
-            return max - available;
+            var cpu = Environment.CpuUsage.TotalTime;
+            var clock = DateTime.UtcNow;
+            Dispatcher.RunPending(TimeSpan.FromMilliseconds(200), TimeSpan.FromSeconds(30), () =>
+            {
+                // Still working: a web request in flight, or the process busy on its processors (the app's background
+                // work, the crypto library's requests, the server answering) for a good part of the last while.
+                var nowCpu = Environment.CpuUsage.TotalTime;
+                var now = DateTime.UtcNow;
+                bool working = (nowCpu - cpu).TotalMilliseconds > 0.2 * (now - clock).TotalMilliseconds;
+                cpu = nowCpu;
+                clock = now;
+                return HttpActivity.Busy || working;
+            });
         }
 
         /// <summary>A named element of the page on screen (its own names first, then those of the controls in it).</summary>
@@ -114,7 +125,42 @@ namespace PhoneHost
             var page = Page;
             if (page == null)
                 return null;
-            return page.FindName(name) as FrameworkElement ?? Elements(page).FirstOrDefault(e => e.Name == name);
+            return page.FindName(name) as FrameworkElement ?? Elements(page).FirstOrDefault(e => e.Name == name)
+                ?? Elements(page).Select(e => e.FindName(name) as FrameworkElement).FirstOrDefault(e => e != null);
+        }
+
+        /// <summary>"NAME N": item N of the list NAME, selected as a finger on it selects it; else null.</summary>
+        Selector SelectItem(string nameAndIndex)
+        {
+            int space = nameAndIndex.LastIndexOf(' '), index;
+            var list = space < 0 ? null : Find(nameAndIndex.Substring(0, space)) as Selector;
+            if (list == null || !int.TryParse(nameAndIndex.Substring(space + 1), out index))
+                return null;
+            list.SelectedItem = list.Items[index];
+            return list;
+        }
+
+        /// <summary>"scroll LIST top|bottom": the list's scroll viewer moved to its top or its end (no layout here: any offset past 0 is the end).</summary>
+        public void Scroll(string nameAndEdge)
+        {
+            int space = nameAndEdge.LastIndexOf(' ');
+            var list = space < 0 ? null : Find(nameAndEdge.Substring(0, space));
+            var viewer = list == null ? null : Elements(list).OfType<ScrollViewer>().FirstOrDefault();
+            if (viewer == null)
+                throw new ArgumentException("No scrolling list: " + nameAndEdge);
+            viewer.ScrollToVerticalOffset(nameAndEdge.EndsWith("top") ? 0 : Math.Max(viewer.ScrollableHeight, 1));
+            Pump();
+        }
+
+        /// <summary>"hold LIST N": the list's context menu opened on item N (the menu's items then take "tap").</summary>
+        public void Hold(string nameAndIndex)
+        {
+            var list = SelectItem(nameAndIndex);
+            var menu = list == null ? null : ContextMenuService.GetContextMenu(list);
+            if (menu == null)
+                throw new ArgumentException("No list item with a context menu: " + nameAndIndex);
+            menu.DataContext = list.SelectedItem;
+            _output.WriteLine("context menu: " + string.Join(" | ", menu.Items.OfType<MenuItem>().Select(i => i.Name + " \"" + i.Header + "\"")));
         }
 
         public void Type(string name, string text)
@@ -143,7 +189,7 @@ namespace PhoneHost
         /// <summary>A named element's Click (buttons) or Tap, else the app bar's button or menu item with that text.</summary>
         public void Tap(string name)
         {
-            var element = Find(name);
+            var element = Find(name) ?? SelectItem(name);
             var button = element as ButtonBase;
             if (button != null)
                 button.RaiseClick();
@@ -226,6 +272,11 @@ namespace PhoneHost
                 {
                     string value = TextOf(element);
                     text.AppendLine("  " + element.Name + " (" + element.GetType().Name + ")" + (value == null ? "" : ": " + value) + (IsShown(element) ? "" : " [hidden]"));
+                    var list = element as ItemsControl;
+                    if (list != null)
+                        for (int i = 0; i < list.Items.Count; i++)
+                            if (!(list.Items[i] is UIElement))
+                                text.AppendLine("    [" + i + "] " + ItemText(list.Items[i]));
                 }
                 var bar = page.ApplicationBar;
                 if (bar != null && bar.IsVisible)
@@ -248,6 +299,16 @@ namespace PhoneHost
                 _addressesShown = WebBrowserTask.Shown.Count;
             }
             return text.ToString();
+        }
+
+        /// <summary>A list item's own text, else its non-empty text properties.</summary>
+        static string ItemText(object item)
+        {
+            string text = Convert.ToString(item);
+            if (text != item.GetType().ToString())
+                return text;
+            return string.Join(" | ", item.GetType().GetProperties().Where(p => p.PropertyType == typeof(string) && p.GetIndexParameters().Length == 0)
+                .Select(p => p.GetValue(item) as string).Where(v => !string.IsNullOrEmpty(v)));
         }
 
         static string ItemText(IApplicationBarMenuItem item)

@@ -11,6 +11,7 @@ namespace PhoneHost
     {
         public static int Main(string[] args)
         {
+            var script = args.Length > 0 ? Path.GetFullPath(args[0]) : null;
             var phone = new Phone(Console.Out);
             try
             {
@@ -22,7 +23,7 @@ namespace PhoneHost
                 return 1;
             }
             phone.PrintPage();
-            using (var input = args.Length > 0 ? File.OpenText(args[0]) : Console.In)
+            using (var input = args.Length > 0 ? File.OpenText(script) : Console.In)
             {
                 string line;
                 while (phone.IsRunning && (line = input.ReadLine()) != null)

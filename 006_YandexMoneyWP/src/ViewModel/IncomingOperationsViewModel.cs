@@ -87,7 +87,7 @@ namespace Yandex.Money.WP.ViewModel
         }
 
         /// <summary>
-        /// Requests only successful incoming operations of the single month held in _currentDate;
+        /// Requests only incompleted (protected, waiting) incoming operations of the single month held in _currentDate;
         /// args are ignored.
         /// </summary>
         public override void UpdateRequest(object[] args = null)
@@ -95,7 +95,7 @@ namespace Yandex.Money.WP.ViewModel
             IYandexMoneyClient client = YandexMoneyClient;
             var incomingsRequest =
                 new IncomingsRequest<OperationsHistoryResponse>(
-                    OperationStatus.Success, _currentDate.Year, _currentDate.Month)
+                    OperationStatus.Incompleted, _currentDate.Year, _currentDate.Month)
                     {
                         CallBackHandler = IncomingsResponseHandler
                     };

@@ -685,7 +685,7 @@ namespace SBCRL
         {
             // The OID is assigned again before saving so that the alternative-name object is
             // written as the issuer-name extension, whatever OID it currently holds.
-            FIssuerAlternativeName.OID = (byte[]) SB_OID_EXT_ISSUERALTERNATIVENAME.Clone();
+            FIssuerAlternativeName.OID = (byte[]) SB_OID_EXT_ISSUERALTERNATIVENAME.Data.Clone();
             maintag = Tag.GetField(Tag.AddField(true)) as TElASN1ConstrainedTag;
             FIssuerAlternativeName.SaveToTag(maintag);
         }

@@ -28,7 +28,7 @@ namespace SBCRL
         {
           if (Disposing)
           {
-            object tempObject = FExtensions; __Global.FreeAndNil(ref tempObject); FExtensions = tempObject as TElCRLEntryExtensions;
+            object tempObject = FExtensions; SBUtils.__Global.FreeAndNil(ref tempObject); FExtensions = tempObject as TElCRLEntryExtensions;
           }
         }
         finally

@@ -578,10 +578,10 @@ namespace SBCryptoProvBuiltInPKI
 			}
 			if (Operation == TSBBuiltInPublicKeyOperation.pkoSign && !(FKeyMaterial.IsSecret))
 				throw new SBCryptoProvBuiltIn.EElBuiltInCryptoProviderError("Bad key material");
-			// Reads the N property as an integer and reserves twice that plus 16 bytes for the
-			// encoded R, S and their framing; for 32 this gives 80. A zero or negative value is
-			// returned unchanged.
-			Result = SBCryptoProvUtils.__Global.GetIntegerPropFromBuffer(FKeyMaterial.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_EC_N, null), 0);
+			// Takes the byte length of the N property and reserves twice that plus 16 bytes for the
+			// encoded R, S and their framing; for 32 this gives 80. A zero length is returned
+			// unchanged.
+			Result = SBUtils.__Global.BufferLength(FKeyMaterial.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_EC_N, null));
 			if (Result > 0)
 				Result = Result * 2 + 16;
 			return Result;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SBUtils;
-using SBMath;
 
 namespace SBCryptoProvBuiltInPKI
 {
@@ -35,20 +34,8 @@ namespace SBCryptoProvBuiltInPKI
 			return !FSecretKey || SBRSA.__Global.IsValidKey(FPrivateKeyBlob);
 		}
 
-		protected override int GetBits()
-		{
-			TLInt m;
-			SBMath.__Global.LCreate(out m);
-			try
-			{
-				SBUtils.__Global.PointerToLInt(ref m, FM, 0, FM != null ? FM.Length : 0);
-				return SBMath.__Global.LBitCount(m);
-			}
-			finally
-			{
-				SBMath.__Global.LDestroy(ref m);
-			}
-		}
+		// The byte length of the modulus times 8, as the output sizes are reckoned in whole bytes.
+		protected override int GetBits() { return SBUtils.__Global.BufferLength(FM) << 3; }
 
 		protected override int GetAlgorithm() { return 29697; }
 

@@ -118,7 +118,6 @@ namespace SBDC
 			FPars = new TElRelativeDistinguishedName();
 			Self.GenerateID();
 			FOriginalMessage = null;
-			Disposed = false;
 		}
 
 		/// <summary>

@@ -80,7 +80,7 @@ public class __Global
         alg = 0x220000;
       else
         if (BlobType == SB_KEY_BLOB_RSA)
-        alg = 0xa40400;
+        alg = 0xa40000;
       else
         alg = 0x0;
 
@@ -91,7 +91,7 @@ public class __Global
 
       i += 8;
       
-      if (alg == 0xa40400)
+      if (alg == 0xa40000)
       {
         /* RSAPUBKEY struc */
 
@@ -391,7 +391,7 @@ public class __Global
         keyalg = 0x220000;
       else
         if (BlobType == SB_KEY_BLOB_RSA)
-        keyalg = 0xa40400;
+        keyalg = 0xa40000;
       else
         keyalg = 0x0;
 
@@ -408,7 +408,7 @@ public class __Global
       if (0x220000 == keyalg)
         __v = WriteDSSPrivateKey(Buffer, ref OutBuffer, Offset);
       else
-        if (0xa40400 == keyalg)
+        if (0xa40000 == keyalg)
         __v = WriteRSAPrivateKey(Buffer, ref OutBuffer, Offset);
       else
         __v = -1;

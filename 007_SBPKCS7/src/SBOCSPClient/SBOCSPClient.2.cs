@@ -92,7 +92,7 @@ namespace SBOCSPClient
 		
 		public TElFileOCSPClient(SBUtils.TSBComponentBase Owner) : base(Owner) {}
 
-		public TElFileOCSPClient() : base() {}
+		public TElFileOCSPClient() : base(null) {}
 
 		public event TSBOCSPValidationNeededEvent OnOCSPValidationNeeded 
 		{

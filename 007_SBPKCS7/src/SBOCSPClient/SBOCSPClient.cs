@@ -59,7 +59,7 @@ namespace SBOCSPClient
 			TMessageDigest160 Digest;
 
 			Digest = SBSHA.__Global.HashSHA1(d);
-			result = SBUtils.__Global.DigestToBinary160(Digest);
+			result = SBUtils.__Global.DigestToByteArray160(Digest);
 			return result;
 		}
 

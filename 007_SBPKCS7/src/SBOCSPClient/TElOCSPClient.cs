@@ -851,7 +851,7 @@ namespace SBOCSPClient
 		/// Defaults are: no request signature, certificates included when signing, no options, and
 		/// a signature algorithm chosen from the key.
 		/// </summary>
-		public TElOCSPClient(SBUtils.TSBComponentBase Owner) : base()
+		public TElOCSPClient(SBUtils.TSBComponentBase Owner) : base(Owner)
 		{
 			FServerName = new SBRDN.TElRelativeDistinguishedName();
 			FReplyCertificates = new SBCustomCertStorage.TElMemoryCertStorage(null);

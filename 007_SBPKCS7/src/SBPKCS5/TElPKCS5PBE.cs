@@ -48,7 +48,7 @@ namespace SBPKCS5
 			TElHashFunction HashObj;
 			try
 			{
-				HashObj = new TElHashFunction(FHashFunction, null);
+				HashObj = new TElHashFunction(FHashFunction, (SBCryptoProv.TElCustomCryptoProvider)null);
 			}
 			catch(EElHashFunctionUnsupportedError e)
 			{

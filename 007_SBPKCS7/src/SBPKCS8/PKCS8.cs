@@ -273,7 +273,7 @@ namespace SBPKCS8
 			}
 			else if (GetAlgorithmByOID(FEncryptedKeyInfo.FEncryptionAlgorithm, false) == ALGORITHM_RC4)
 			{
-				byte[] temp = DigestToBinary128(HashMD5(BytesOfString(Password)));
+				byte[] temp = DigestToByteArray128(HashMD5(BytesOfString(Password)));
 				SetLength(ref ba, 16);
 				Move(temp, 0, ba, 0, 16);
 				SBRC4.__Global.Initialize(ref RC4, ba);
@@ -344,7 +344,7 @@ namespace SBPKCS8
 
 		protected override void Dispose(bool Disposing)
 		{
-			if (!FDisposed)
+			if (!Disposed)
 			{
 				try
 				{
@@ -465,7 +465,7 @@ namespace SBPKCS8
 					FKeyInfo.SaveToBuffer(b, 0, ref Size);
 					SetLength(ref b, Size);
 
-					byte[] temp = DigestToBinary128(HashMD5(BytesOfString(Passphrase)));
+					byte[] temp = DigestToByteArray128(HashMD5(BytesOfString(Passphrase)));
 					TRC4Context RC4 = default(TRC4Context);
 					SBRC4.__Global.Initialize(ref RC4, temp);
 

@@ -52,7 +52,7 @@ namespace SBSMIMESignatures
 				AnMessageSigner.CertStorage = __self.CertStorage;
 				AnMessageSigner.SigningTime = __self.SigningTime;
 				AnMessageSigner.SigningOptions = __self.SigningOptions;
-				TElHashFunction MDC = new TElHashFunction(__self.HashAlgorithm, null);
+				TElHashFunction MDC = new TElHashFunction(__self.HashAlgorithm, (SBCryptoProv.TElCustomCryptoProvider)null);
 				MDC.Update(InBuffer, 0, ((InBuffer != null) ? ((System.Array)InBuffer).Length  : 0));
 				Digest = MDC.Finish();
 				if (((Digest != null) ? ((System.Array)Digest).Length  : 0) > 0)
@@ -277,7 +277,7 @@ namespace SBSMIMESignatures
 							RetVal = __Global.SB_MESSAGE_WARNING_OMITTED_MESSAGE_DIGEST;
 						else
 						{
-							MDC = new SBHashFunction.TElHashFunction(__self.HashAlgorithm, null);
+							MDC = new SBHashFunction.TElHashFunction(__self.HashAlgorithm, (SBCryptoProv.TElCustomCryptoProvider)null);
 							MDC.Update(OutBuffer, 0, OutSize);
 							Digest = MDC.Finish();
 							if (((Digest != null) ? ((System.Array)Digest).Length  : 0) > 0)
@@ -338,7 +338,7 @@ namespace SBSMIMESignatures
 				}
 				if (__self.Attributes.Count > 0)
 				{
-					TElHashFunction MDC = new SBHashFunction.TElHashFunction(__self.HashAlgorithm, null);
+					TElHashFunction MDC = new SBHashFunction.TElHashFunction(__self.HashAlgorithm, (SBCryptoProv.TElCustomCryptoProvider)null);
 					MDC.Update(Buffer, 0, ((Buffer != null) ? ((System.Array)Buffer).Length  : 0));
 					Digest = MDC.Finish();
 					if (((Digest != null) ? ((System.Array)Digest).Length  : 0) > 0)
@@ -368,7 +368,7 @@ namespace SBSMIMESignatures
 		{
 		}
 
-		public TElSMIMEMessageVerifier()
+		public TElSMIMEMessageVerifier() : base(null)
 		{
 		}
 	}

@@ -259,7 +259,7 @@ namespace SBTSPClient
 			FCertStorage = Value;
 		}
 		
-        public TElCustomTSPClient(TSBComponentBase Owner)
+        public TElCustomTSPClient(TSBComponentBase Owner) : base(Owner)
         {
 			FTSPInfo = new TElClientTSPInfo();
 			FTSPInfo.FOwner = this;
@@ -376,7 +376,7 @@ namespace SBTSPClient
         {
 		}
 
-		public TElFileTSPClient()
+		public TElFileTSPClient() : base(null)
         {
 		}
 		

@@ -744,7 +744,7 @@ namespace SBTSPClient
 			if ((verifier.Certificates.Count == 0) || (verifier.CertIDCount == 0)) return Result;
 
 			iss = verifier[0];
-			prototype = new TElCertificateLookup();
+			prototype = new TElCertificateLookup(null);
 			prototype.Criteria = 0;
 			prototype.Options = 0;
 			// The first signer is found either by subject key identifier alone or by issuer name
@@ -752,14 +752,14 @@ namespace SBTSPClient
 			if (iss.IssuerType == TSBPKCS7IssuerType.itSubjectKeyIdentifier)
 			{
 				prototype.SubjectKeyIdentifier = iss.SubjectKeyIdentifier;
-				prototype.Criteria |= SBCustomCertStorage.Unit.clmcSubjectKeyIdentifier;
+				prototype.Criteria |= SBCustomCertStorage.__Global.lcSubjectKeyIdentifier;
 			}
 			else
 			{
 				prototype.IssuerRDN.Assign(iss.Issuer);
 				prototype.SerialNumber = iss.SerialNumber;
-				prototype.Criteria |= SBCustomCertStorage.Unit.clmcSerialNumber | SBCustomCertStorage.Unit.clmcIssuerRDN;
-				prototype.Options = SBCustomCertStorage.Unit.cloRespectSerialNumber | SBCustomCertStorage.Unit.cloRespectIssuerRDN;
+				prototype.Criteria |= SBCustomCertStorage.__Global.lcSerialNumber | SBCustomCertStorage.__Global.lcIssuer;
+				prototype.Options = SBCustomCertStorage.__Global.loExactMatch | SBCustomCertStorage.__Global.loMatchAll;
 			}
 
 			Idx = verifier.Certificates.FindFirst(prototype);

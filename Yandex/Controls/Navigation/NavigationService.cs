@@ -19,8 +19,9 @@ namespace Yandex.Controls.Navigation
 		private readonly IGenericXmlSerializer<NavigationState[]> _serializer;
 		private readonly List<NavigationState> _states = new List<NavigationState>();
 		private PhoneApplicationFrame _frame;
-		// States asked for and not yet navigated to, in order; a restored one is set up as activating.
-		private readonly Queue<KeyValuePair<NavigationState, bool>> _pendingStates = new Queue<KeyValuePair<NavigationState, bool>>();
+		private NavigationState _pendingState;
+		private bool _activating;
+		private bool _stopped;
 
 		public NavigationService(IGenericXmlSerializer<NavigationState[]> serializer)
 		{
@@ -38,7 +39,7 @@ namespace Yandex.Controls.Navigation
 			if (_frame != null)
 				_frame.Navigated -= FrameNavigated;
 			_states.Clear();
-			_pendingStates.Clear();
+			_pendingState = null;
 			_frame = frame;
 			_frame.Navigated += FrameNavigated;
 			Navigate(firstState);
@@ -46,12 +47,7 @@ namespace Yandex.Controls.Navigation
 
 		public void Navigate(NavigationState state)
 		{
-			Navigate(state, false);
-		}
-
-		private void Navigate(NavigationState state, bool activating)
-		{
-			_pendingStates.Enqueue(new KeyValuePair<NavigationState, bool>(state, activating));
+			_pendingState = state;
 			_frame.Navigate(state.Uri);
 		}
 
@@ -94,27 +90,37 @@ namespace Yandex.Controls.Navigation
 			// The page shown when the app was left is built again from its state.
 			_states.Clear();
 			_states.AddRange(states.Take(states.Length - 1));
-			Navigate(states[states.Length - 1], true);
+			_activating = true;
+			Navigate(states[states.Length - 1]);
 		}
 
 		private void FrameNavigated(object sender, NavigationEventArgs e)
 		{
-			bool activating = false;
 			if (e.NavigationMode == NavigationMode.Back)
 			{
 				if (_states.Count > 0)
 					_states.RemoveAt(_states.Count - 1);
 			}
-			else if (_pendingStates.Count > 0)
+			else if (_pendingState != null)
 			{
-				var pending = _pendingStates.Dequeue();
-				_states.Add(pending.Key);
-				activating = pending.Value;
+				// A navigation asked for while an earlier one was pending stops that one (the start page
+				// when the app is activated): the earlier page gets no state and leaves the journal.
+				if (_pendingState.Uri != e.Uri)
+				{
+					_stopped = true;
+					return;
+				}
+				if (_stopped)
+					_frame.RemoveBackEntry();
+				_stopped = false;
+				_states.Add(_pendingState);
+				_pendingState = null;
 			}
 
 			var page = e.Content as PhoneApplicationPage;
 			if (page != null && _states.Count > 0)
-				_states[_states.Count - 1].TryInitialize(page, activating);
+				_states[_states.Count - 1].TryInitialize(page, _activating);
+			_activating = false;
 		}
 	}
 }

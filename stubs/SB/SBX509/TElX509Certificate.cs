@@ -19,7 +19,6 @@ namespace SBX509
 {
 	public partial class TElX509Certificate : TSBControlBase
 	{
-		private const int PEM_DECODE_RESULT_INVALID_FORMAT = 7425; // SBPEM's code for a block it cannot read
 		private byte[] FParsed;
 		private X509CertificateStructure FStructure;
 		private TElRelativeDistinguishedName FIssuerRDN = new TElRelativeDistinguishedName();
@@ -103,25 +102,18 @@ namespace SBX509
 			EnsureParsed();
 		}
 
-		/// <summary>Loads the first "CERTIFICATE" block of a PEM text; 0 on success, else a PEM error code.</summary>
+		/// <summary>Loads a PEM-armoured certificate (decoded by the library's PEM unit); 0 on success, else its error code.</summary>
 		public int LoadFromBufferPEM(byte[] Buffer, string PassPhrase)
 		{
-			string Text = Encoding.ASCII.GetString(Buffer ?? new byte[0]);
-			int Begin = Text.IndexOf("-----BEGIN CERTIFICATE-----", StringComparison.Ordinal);
-			int End = Begin < 0 ? -1 : Text.IndexOf("-----END CERTIFICATE-----", Begin, StringComparison.Ordinal);
-			if (End < 0)
-				return PEM_DECODE_RESULT_INVALID_FORMAT;
-			Begin += "-----BEGIN CERTIFICATE-----".Length;
-			byte[] Der;
-			try
-			{
-				Der = Convert.FromBase64String(Text.Substring(Begin, End - Begin).Trim());
-			}
-			catch (FormatException)
-			{
-				return PEM_DECODE_RESULT_INVALID_FORMAT;
-			}
-			LoadFromBuffer(Der);
+			byte[] Der = null;
+			int Size = 0;
+			string Header = "";
+			SBPEM.__Global.Decode(Buffer, ref Der, PassPhrase, ref Size, ref Header);
+			Der = new byte[Size];
+			int Result = SBPEM.__Global.Decode(Buffer, ref Der, PassPhrase, ref Size, ref Header);
+			if (Result != 0)
+				return Result;
+			LoadFromBuffer(SBUtils.__Global.CloneBuffer(Der, 0, Size));
 			return 0;
 		}
 
@@ -163,30 +155,6 @@ namespace SBX509
 			}
 			Array.Copy(FDER, 0, Buffer, 0, Len);
 			Size = Len;
-			return true;
-		}
-
-		public void SaveToStream(Stream Stream)
-		{
-			if (FDER != null)
-				Stream.Write(FDER, 0, FDER.Length);
-		}
-
-		/// <summary>The PEM text of the certificate ("-----BEGIN CERTIFICATE-----", base64 lines of 64).</summary>
-		public bool SaveToBufferPEM(ref byte[] Buffer, ref int Size)
-		{
-			StringBuilder Sb = new StringBuilder("-----BEGIN CERTIFICATE-----\r\n");
-			string B64 = Convert.ToBase64String(FDER ?? new byte[0]);
-			for (int i = 0; i < B64.Length; i += 64)
-				Sb.Append(B64, i, Math.Min(64, B64.Length - i)).Append("\r\n");
-			byte[] Pem = Encoding.ASCII.GetBytes(Sb.Append("-----END CERTIFICATE-----\r\n").ToString());
-			if (Size < Pem.Length || Buffer == null || Buffer.Length < Pem.Length)
-			{
-				Size = Pem.Length;
-				return false;
-			}
-			Array.Copy(Pem, 0, Buffer, 0, Pem.Length);
-			Size = Pem.Length;
 			return true;
 		}
 

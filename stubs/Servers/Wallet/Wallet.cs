@@ -116,6 +116,7 @@ namespace Stubs.Servers
                 } });
             card.SellsPin = true;
             AddShop(7002, "Закрытый магазин", "игры", 30, new[] { 3 }, sum).Deleted = true;
+            AddShop(767, "Перевод", "перевод", 0, new int[0], new Field { Name = "to-account", Label = "Получатель" }, sum);
             AddShop(1431, "Перевод с защитой", "перевод", 0, new int[0],
                 new Field { Name = "to-account", Label = "Получатель" }, sum);
             Shops.Last().Deleted = true;

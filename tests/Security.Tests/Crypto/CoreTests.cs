@@ -122,6 +122,68 @@ namespace Security.Tests.Crypto
 			Assert.Equal("aa4ae5e15272d00e95705637ce8a3b55ed402112", Hex(SBUtils.__Global.DigestToByteArray160(SBHMAC.__Global.HashMACSHA1(data, key))));
 		}
 
+		static byte[] Digest(int Algorithm, SBHashFunction.TElHMACKeyMaterial Key, byte[] Data)
+		{
+			SBHashFunction.TElHashFunction h = Key == null
+				? new SBHashFunction.TElHashFunction(Algorithm, (SBCryptoProv.TElCustomCryptoProvider)null)
+				: new SBHashFunction.TElHashFunction(Algorithm, Key);
+			h.Update(Data, 0, 1);
+			h.Update(Data, 1, Data.Length - 1);
+			return h.Finish();
+		}
+
+		[Fact]
+		public void HashFunctionUsesTheBuiltInProvider()
+		{
+			Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", Hex(Digest(SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, null, A("abc"))));
+			Assert.Equal("8eb208f7e05d987a9b044a8e98c6b087f15a0bfc", Hex(Digest(SBConstants.__Global.SB_ALGORITHM_DGST_RIPEMD160, null, A("abc"))));
+			SBHashFunction.TElHMACKeyMaterial key = new SBHashFunction.TElHMACKeyMaterial((SBCryptoProv.TElCustomCryptoProvider)null);
+			key.Key = A("Jefe");
+			Assert.Equal("5bdcc146bf60754e6a042426089575c75a003f089d2739839dec58b964ec3843",
+				Hex(Digest(SBConstants.__Global.SB_ALGORITHM_MAC_HMACSHA256, key, A("what do ya want for nothing?"))));
+		}
+
+		[Fact]
+		public void PemBlockEncodesAndDecodes()
+		{
+			byte[] pem = null; int size = 0;
+			SBPEM.__Global.Encode(A("abc"), ref pem, ref size, "TEST DATA", false, "");
+			pem = new byte[size];
+			Assert.True(SBPEM.__Global.Encode(A("abc"), ref pem, ref size, "TEST DATA", false, ""));
+			Assert.Equal("-----BEGIN TEST DATA-----\r\nYWJj\r-----END TEST DATA-----\r\n", Encoding.ASCII.GetString(pem, 0, size));
+			byte[] data = new byte[16]; int dataSize = 16; string header = "";
+			Assert.Equal(0, SBPEM.__Global.Decode(pem, ref data, "", ref dataSize, ref header));
+			Assert.Equal("TEST DATA", header);
+			Assert.Equal("abc", Encoding.ASCII.GetString(data, 0, dataSize));
+		}
+
+		[Fact]
+		public void PemDecodeRefusesTextWithoutBoundary()
+		{
+			byte[] data = new byte[16]; int dataSize = 16; string header = "";
+			Assert.Equal(SBPEM.__Global.PEM_DECODE_RESULT_INVALID_FORMAT, SBPEM.__Global.Decode(A("YWJj"), ref data, "", ref dataSize, ref header));
+		}
+
+		[Fact]
+		public void MsKeyBlobCarriesAnRsaKey()
+		{
+			System.Security.Cryptography.RSA rsa = System.Security.Cryptography.RSA.Create(1024);
+			byte[] blob = null; int size = 0;
+			SBMSKeyBlob.__Global.WriteMSKeyBlob(rsa.ExportRSAPrivateKey(), ref blob, ref size, SBMSKeyBlob.__Global.SB_KEY_BLOB_RSA);
+			blob = new byte[size];
+			Assert.True(SBMSKeyBlob.__Global.WriteMSKeyBlob(rsa.ExportRSAPrivateKey(), ref blob, ref size, SBMSKeyBlob.__Global.SB_KEY_BLOB_RSA));
+			blob = SBUtils.__Global.Copy(blob, 0, size);
+			Assert.Equal("0702000000a4000052534132", Hex(SBUtils.__Global.Copy(blob, 0, 12)));
+
+			byte[] der = null; int derSize = 0; int type;
+			Assert.Equal(SBMSKeyBlob.__Global.SB_MSKEYBLOB_ERROR_BUFFER_TOO_SMALL, SBMSKeyBlob.__Global.ParseMSKeyBlob(blob, ref der, ref derSize, out type));
+			der = new byte[derSize];
+			Assert.Equal(0, SBMSKeyBlob.__Global.ParseMSKeyBlob(blob, ref der, ref derSize, out type));
+			System.Security.Cryptography.RSA back = System.Security.Cryptography.RSA.Create();
+			back.ImportRSAPrivateKey(SBUtils.__Global.Copy(der, 0, derSize), out _);
+			Assert.Equal(rsa.ExportParameters(true).D, back.ExportParameters(true).D);
+		}
+
 		[Fact]
 		public void UmacMatchesRfc4418()
 		{

@@ -18,6 +18,7 @@ namespace System.Windows
         public Application()
         {
             _current = this;
+            System.Windows.Threading.DispatcherSynchronizationContext.Install();
             Resources = new ResourceDictionary();
             Host = new SilverlightHost();
             ApplicationLifetimeObjects = new List<object>();

@@ -210,8 +210,7 @@ namespace System.Windows
             if (element.IsLoadedInTree && parent == null)
                 RaiseUnloaded(element);
             element.Parent = parent;
-            if (element.ReadLocalValue(DataContextProperty) == DependencyProperty.UnsetValue)
-                DataContextChanged(element);
+            InheritedDataContextChanged(element);
             var parentElement = parent as FrameworkElement;
             if (parentElement != null && parentElement.IsLoadedInTree)
                 RaiseLoaded(element);
@@ -226,9 +225,19 @@ namespace System.Windows
             }
             foreach (var child in element.LogicalChildren.ToArray())
             {
-                if (child != null && child.ReadLocalValue(DataContextProperty) == DependencyProperty.UnsetValue)
-                    DataContextChanged(child);
+                if (child != null)
+                    InheritedDataContextChanged(child);
             }
+        }
+
+        /// <summary>The parent's DataContext changed: an unset DataContext follows it, a bound one reads its path from it again.</summary>
+        static void InheritedDataContextChanged(FrameworkElement element)
+        {
+            BindingExpression binding;
+            if (element.ReadLocalValue(DataContextProperty) == DependencyProperty.UnsetValue)
+                DataContextChanged(element);
+            else if (element.Bindings.TryGetValue(DataContextProperty, out binding))
+                binding.Refresh();
         }
 
         /// <summary>Raises Loaded on the element and its tree (parents first); controls get their templates first.</summary>

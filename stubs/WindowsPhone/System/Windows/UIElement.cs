@@ -44,6 +44,8 @@ namespace System.Windows
 
         public event EventHandler<ManipulationStartedEventArgs> ManipulationStarted;
 
+        public event EventHandler<TextCompositionEventArgs> TextInputStart;
+
         /// <summary>The phone's tap on this element (the phone host calls it).</summary>
         public void RaiseTap()
         {

@@ -93,7 +93,7 @@ namespace System.Windows.Controls
                 _items.Clear();
                 if (ItemsSource != null)
                 {
-                    foreach (var item in ItemsSource)
+                    foreach (var item in ReadItems(ItemsSource))
                         _items.Add(item);
                 }
             }
@@ -102,6 +102,17 @@ namespace System.Windows.Controls
                 _syncingItems = false;
             }
             OnItemsChangedCore(e ?? new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
+        /// <summary>A list is read by Count and index, as the platform's virtualizing lists are; anything else is enumerated.</summary>
+        static IEnumerable ReadItems(IEnumerable source)
+        {
+            var list = source.GetType().GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(System.Collections.Generic.IList<>));
+            if (source is IList || list == null)
+                return source;
+            var count = (int)typeof(System.Collections.Generic.ICollection<>).MakeGenericType(list.GetGenericArguments()).GetProperty("Count").GetValue(source);
+            var indexer = list.GetProperty("Item");
+            return Enumerable.Range(0, count).Select(i => indexer.GetValue(source, new object[] { i })).ToList();
         }
 
         void OnItemsChangedCore(NotifyCollectionChangedEventArgs e)

@@ -73,7 +73,8 @@ namespace System.Windows.Data
             Unsubscribe();
             object source = ParentBinding.Source;
             if (source == null && _mentor != null)
-                source = _mentor.DataContext;
+                // A bound DataContext reads its path from the parent's DataContext.
+                source = _property == FrameworkElement.DataContextProperty && _mentor.Parent is FrameworkElement ? ((FrameworkElement)_mentor.Parent).DataContext : _mentor.DataContext;
             _leaf = null;
             _leafProperty = null;
 

@@ -15,6 +15,9 @@ namespace System.Windows.Threading
         readonly ConcurrentQueue<Action> _queue = new ConcurrentQueue<Action>();
         readonly AutoResetEvent _queued = new AutoResetEvent(false);
         internal readonly List<DispatcherTimer> Timers = new List<DispatcherTimer>();
+
+        /// <summary>Async operations started on the UI thread and not yet completed (see DispatcherSynchronizationContext).</summary>
+        internal int PendingOperations;
         Thread _uiThread;
 
         Dispatcher()
@@ -48,12 +51,14 @@ namespace System.Windows.Threading
         /// are due, until nothing has been queued for <paramref name="quiet"/> (work on other threads, such as web
         /// requests, queues its answers back here) or <paramref name="timeout"/> has passed. Exceptions from queued
         /// work go to Application.UnhandledException as on the phone. Returns the number of items run.
-        /// While <paramref name="busy"/> says that work is still going on elsewhere, the quiet time starts again.
+        /// While async operations started on the UI thread are pending, or <paramref name="busy"/> says that work is
+        /// still going on elsewhere, the quiet time starts again.
         /// </summary>
         public static int RunPending(TimeSpan quiet, TimeSpan timeout, Func<bool> busy)
         {
             var d = _current;
             d._uiThread = Thread.CurrentThread;
+            DispatcherSynchronizationContext.Install();
             return d.RunUntilQuiet(quiet, timeout, busy);
         }
 
@@ -78,7 +83,7 @@ namespace System.Windows.Threading
                     continue;
                 }
                 var now = DateTime.UtcNow;
-                if (now >= quietEnd && busy != null && busy())
+                if (now >= quietEnd && (Volatile.Read(ref PendingOperations) > 0 || busy != null && busy()))
                     quietEnd = now + quiet;
                 else if (now >= quietEnd)
                     break;
