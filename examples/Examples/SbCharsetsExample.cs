@@ -36,19 +36,13 @@ public static class SbCharsetsExample
 		SBBzip2.__Global.FinalizeDecompression(ref ctx, null, null);
 		Console.WriteLine("bzip2: {0} -> {1} -> {2} bytes, same: {3}", data.Length, bzipped.Length, unbzipped.Length, unbzipped.ToArray().AsSpan().SequenceEqual(data));
 
-		// The HTTPS client checks the licence first, as every component of the library; the key the wallet's client sets is a placeholder.
-		SBUtils.__Global.SetLicenseKey("YOUR_ZALRENO_LICENSE_KEY");
-		SBStringList.TElStringList fields = new SBStringList.TElStringList();
-		fields.Add("pattern_id", "p2p");
-		try
-		{
-			int status = new SBHTTPSClient.TElHTTPSClient().Post("https://money.yandex.ru/api/request-payment", fields, "", "", null, "", true);
-			Console.WriteLine("https: status {0}", status);
-		}
-		catch (SBUtils.EElLicenseError e)
-		{
-			Console.WriteLine("https: refused: {0}: {1}", e.GetType().Name, e.Message);
-		}
+		// The wallet's HTTPS post client: the library checks the licence first, and the key the client sets is a placeholder.
+		var client = new Yandex.Money.API.Net.SbbPostWebClientFactory().CreatePostWebClient();
+		client.PostData["pattern_id"] = "p2p";
+		var done = new System.Threading.ManualResetEventSlim();
+		client.UploadDataCompleted += (s, e) => { Console.WriteLine("https upload: {0}: {1}", e.Error?.GetType().Name, e.Error?.Message); done.Set(); };
+		client.UploadDataAsync(new Uri("https://money.yandex.ru/api/request-payment"));
+		done.Wait(30000);
 		return 0;
 	}
 }

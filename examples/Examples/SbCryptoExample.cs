@@ -102,6 +102,20 @@ public static class SbCryptoExample
 		loaded.ImportPublic(pub, 0, size, null);
 		Console.WriteLine("RSA public key saved ({0} bytes DER), loaded key verifies: {1}", size, Verify(C.SB_ALGORITHM_PK_RSA, loaded, text, Sign(C.SB_ALGORITHM_PK_RSA, rsa, text, sha256), sha256));
 
+		// The same through the RSA key material and public-key crypto classes; the secret key in PKCS#8 is behind the licence check.
+		SBPublicKeyCrypto.TElRSAKeyMaterial km = new SBPublicKeyCrypto.TElRSAKeyMaterial((TElCustomCryptoProvider)null);
+		km.Generate(1024);
+		SBPublicKeyCrypto.TElRSAPublicKeyCrypto crypto = new SBPublicKeyCrypto.TElRSAPublicKeyCrypto((byte[])C.SB_OID_SHA256_RSAENCRYPTION);
+		crypto.KeyMaterial = km;
+		byte[] sig2 = null; int n2 = 0;
+		crypto.SignDetached(text, 0, text.Length, ref sig2, 0, ref n2); sig2 = new byte[n2];
+		crypto.SignDetached(text, 0, text.Length, ref sig2, 0, ref n2);
+		Console.WriteLine("TElRSAPublicKeyCrypto sha256WithRSA signature {0} bytes: {1}", n2, crypto.VerifyDetached(text, 0, text.Length, sig2, 0, n2));
+		km.StoreFormat = SBPublicKeyCrypto.TSBKeyStoreFormat.ksfPKCS8;
+		byte[] secret = null; int secretSize = 0;
+		try { km.SaveSecret(ref secret, 0, ref secretSize); Console.WriteLine("PKCS#8 secret key saved"); }
+		catch (SBUtils.EElLicenseError e) { Console.WriteLine("PKCS#8 secret key save refused: {0}", e.Message); }
+
 		// DH: each side's public value g^x, then the shared value from the other's public value.
 		TElCustomCryptoKey a = Key(C.SB_ALGORITHM_PK_DH, 512), b = Key(C.SB_ALGORITHM_PK_DH, 512);
 		b.SetKeyProp(P.SB_KEYPROP_DH_P, a.GetKeyProp(P.SB_KEYPROP_DH_P, null));

@@ -31,7 +31,8 @@ namespace PhoneHost
 
         /// <summary>
         /// The phone's input commands by their first word; each gets the rest of the line. "type", "tap" and "back" are
-        /// here; the app's other jobs add theirs ("deactivate"/"activate", "tile").
+        /// here, with "hold LIST N" (an item's context menu), "scroll LIST top|bottom" and "photo FILE" (the picture the photo chooser picks);
+        /// the app's other jobs add theirs ("deactivate"/"activate", "tile").
         /// </summary>
         public readonly Dictionary<string, Action<string>> Commands = new Dictionary<string, Action<string>>(StringComparer.OrdinalIgnoreCase);
 
@@ -49,6 +50,7 @@ namespace PhoneHost
             Commands["back"] = rest => Back();
             Commands["hold"] = Hold;
             Commands["scroll"] = Scroll;
+            Commands["photo"] = file => PhotoChooserTask.PictureToChoose = file;
             Commands["tile"] = rest => Tile();
             Commands["deactivate"] = rest => Deactivate();
             Commands["activate"] = rest => Activate();
@@ -301,14 +303,15 @@ namespace PhoneHost
             return text.ToString();
         }
 
-        /// <summary>A list item's own text, else its non-empty text properties.</summary>
+        /// <summary>A list item's own text, else its non-empty text properties and the names of its true flags.</summary>
         static string ItemText(object item)
         {
             string text = Convert.ToString(item);
             if (text != item.GetType().ToString())
                 return text;
-            return string.Join(" | ", item.GetType().GetProperties().Where(p => p.PropertyType == typeof(string) && p.GetIndexParameters().Length == 0)
-                .Select(p => p.GetValue(item) as string).Where(v => !string.IsNullOrEmpty(v)));
+            var properties = item.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0).ToList();
+            return string.Join(" | ", properties.Where(p => p.PropertyType == typeof(string)).Select(p => p.GetValue(item) as string).Where(v => !string.IsNullOrEmpty(v))
+                .Concat(properties.Where(p => p.PropertyType == typeof(bool) && (bool)p.GetValue(item)).Select(p => p.Name)));
         }
 
         static string ItemText(IApplicationBarMenuItem item)

@@ -154,8 +154,8 @@ static class Program
 	}
 
 	// A 94x94 set in its 7-bit form (rows and cells 0x21..0x7E), read from an EUC code page where it stands at
-	// prefix + (row | 0x80, cell | 0x80).
-	static byte[] Set94(int cp, byte[] prefix)
+	// (row | 0x80, cell | cellHigh).
+	static byte[] Set94(int cp, int cellHigh)
 	{
 		Encoding e = Enc(cp);
 		Page root = NewPage(0x21, 0x7E);
@@ -167,10 +167,7 @@ static class Program
 			bool any = false;
 			for (int t = 0x21; t <= 0x7E; t++)
 			{
-				byte[] b = new byte[prefix.Length + 2];
-				prefix.CopyTo(b, 0);
-				b[prefix.Length] = (byte)(r | 0x80);
-				b[prefix.Length + 1] = (byte)(t | 0x80);
+				byte[] b = { (byte)(r | 0x80), (byte)(t | cellHigh) };
 				int c = Decode(e, b);
 				if (c >= 0 && Roundtrips(e, c, b))
 				{
@@ -257,10 +254,11 @@ static class Program
 			t[key] = CodePage(cp);
 		// TPlJIS_0201 has no aliases of its own and takes TPlASCII's name.
 		t["us-ascii:TPlJIS_0201"] = CodePage(932, 0xA1, 0xDF);
-		t["@:TPlJIS_0208"] = Set94(20932, new byte[0]);
-		t["@:TPlJIS_0212"] = Set94(20932, new byte[] { 0x8F });
-		t["@:TPlGB_2312"] = Set94(20936, new byte[0]);
-		t["@:TPlKS_X_1001"] = Set94(51949, new byte[0]);
+		t["@:TPlJIS_0208"] = Set94(20932, 0x80);
+		// .NET's EUC-JP (20932) writes JIS X 0212 as (row | 0x80, cell), without the 0x8F prefix.
+		t["@:TPlJIS_0212"] = Set94(20932, 0);
+		t["@:TPlGB_2312"] = Set94(20936, 0x80);
+		t["@:TPlKS_X_1001"] = Set94(51949, 0x80);
 		t["@:TPlGB_18030Code"] = GB18030Ranges();
 		// No code page in .NET for these: the empty table.
 		foreach (string key in new[] { "koi8-t:TPlKOI8T", "armscii-8:TPlARMSCII_8", "viscii:TPlVISCII", "@:TPlHKSCSData",

@@ -336,7 +336,7 @@ namespace Yandex.Money.WP.ViewModel
 					// Otherwise the page overlapped with newer data, so the next page is
 					// requested; offsets advance by records received, e.g. 0, then 30, then 60
 					// with pages of 30.
-					NextRecordOffset += response.RecordsCount;
+					NextRecordOffset += response.History.Count;
 					UpdateRequest(new object[] {NextRecordOffset});
 				}
 			}

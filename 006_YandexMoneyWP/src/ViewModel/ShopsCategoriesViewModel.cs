@@ -300,16 +300,15 @@ namespace Yandex.Money.WP.ViewModel
                                                     (string)Application.Current.Resources.MergedDictionaries[1]["InternalExceptionShopsError"]));
           return;
         }
-        // A category is listed only if the response has at least one shop not marked deleted; a
-        // response with only deletions leaves it hidden.
-        if (res.Shops != null && res.Shops.Any(s => s.Deleted == false))
-        {
-          isNewCategory = true;
-          _uiDispatcher.BeginInvoke(() => _categories.Add(category));
-        }
-
+        // A category is listed only if the shops database holds a live shop of it once the response
+        // is saved: a response with a last-update time holds only the shops changed since then.
         lock (_storageManager)
+        {
           _storageManager.SaveShops(res.Shops);
+          isNewCategory = _storageManager.GetShopsByCategoryId(category.CategorytId).Count > 0;
+        }
+        if (isNewCategory)
+          _uiDispatcher.BeginInvoke(() => _categories.Add(category));
       }
       catch (Exception)
       {

@@ -63,8 +63,12 @@ namespace SBCryptoProvBuiltInPKI
 				throw new SBCryptoProvBuiltIn.EElBuiltInCryptoProviderError("Public key is too long");
 			byte[] m = null, e = null, d = null, blob = null;
 			int mSize = 0, eSize = 0, dSize = 0, blobSize = 0;
-			// A call with too small buffers only reports the sizes they need; the size of the encoded
-			// key is known only once a key is made, so a too small blob means another try.
+			// A call with too small buffers only reports the sizes they need. The encoded key's size
+			// is known only once a key is made, so the blob gets room to spare and a too small blob
+			// means another try; the public exponent (65537) needs 4 bytes.
+			SBRSA.__Global.Generate(Bits, ref m, ref mSize, ref e, ref eSize, ref d, ref dSize, ref blob, ref blobSize, null, null);
+			eSize = 4;
+			blobSize += Bits / 8;
 			bool done = false;
 			for (int attempt = 0; attempt < 4 && !done; attempt++)
 			{

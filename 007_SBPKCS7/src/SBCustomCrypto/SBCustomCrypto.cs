@@ -650,7 +650,7 @@ namespace SBCustomFSAdapter {
 			return false;
 		}
 		
-		protected virtual void  ReleaseHandle(System.Object FileHandle)
+		protected internal virtual void  ReleaseHandle(System.Object FileHandle)
 		{
 			int i;
 			// When the adapter is not accessible, or the handle is null, the open-file list is

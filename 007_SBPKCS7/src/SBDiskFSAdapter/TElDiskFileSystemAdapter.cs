@@ -201,7 +201,7 @@ namespace SBDiskFSAdapter
 		}
 
 		// Protected part
-		protected override void ReleaseHandle(object FileHandle)
+		protected internal override void ReleaseHandle(object FileHandle)
         {
 			base.ReleaseHandle(FileHandle);
 		}

@@ -59,10 +59,10 @@ namespace SBMessages
 			Result = false;
 			try
 			{
-				Encryptor = new TElRSAPublicKeyCrypto(FCryptoProviderManager);
+				Encryptor = new TElRSAPublicKeyCrypto(FCryptoProviderManager, null);
 				try
 				{
-					RSAKey = new TElRSAKeyMaterial(FCryptoProviderManager);
+					RSAKey = new TElRSAKeyMaterial(FCryptoProviderManager, null);
 					try
 					{
 						RSAKey.Assign(Certificate.KeyMaterial);
@@ -109,10 +109,10 @@ namespace SBMessages
 			Result = false;
 			try
 			{
-				Encryptor = new TElRSAPublicKeyCrypto(FCryptoProviderManager);
+				Encryptor = new TElRSAPublicKeyCrypto(FCryptoProviderManager, null);
 				try
 				{
-					RSAKey = new TElRSAKeyMaterial(FCryptoProviderManager);
+					RSAKey = new TElRSAKeyMaterial(FCryptoProviderManager, null);
 					try
 					{
 						RSAKey.Assign(Certificate.KeyMaterial);
@@ -156,10 +156,10 @@ namespace SBMessages
 			Result = true;
 			try
 			{
-				Encryptor = new TElRSAPublicKeyCrypto(FCryptoProviderManager);
+				Encryptor = new TElRSAPublicKeyCrypto(FCryptoProviderManager, null);
 				try
 				{
-					RSAKey = new TElRSAKeyMaterial(FCryptoProviderManager);
+					RSAKey = new TElRSAKeyMaterial(FCryptoProviderManager, null);
 					try
 					{
 						RSAKey.Assign(Certificate.KeyMaterial);
@@ -211,10 +211,10 @@ namespace SBMessages
 			Result = false;
 			try
 			{
-				Decryptor = new TElRSAPublicKeyCrypto(FCryptoProviderManager);
+				Decryptor = new TElRSAPublicKeyCrypto(FCryptoProviderManager, null);
 				try
 				{
-					RSAKey = new TElRSAKeyMaterial(FCryptoProviderManager);
+					RSAKey = new TElRSAKeyMaterial(FCryptoProviderManager, null);
 					try
 					{
 						RSAKey.Assign(Certificate.KeyMaterial);
@@ -256,10 +256,10 @@ namespace SBMessages
                 TElRSAPublicKeyCrypto Decryptor;
                 TElRSAKeyMaterial RSAKey;
                 byte[] Digest;
-                Decryptor = new TElRSAPublicKeyCrypto(FCryptoProviderManager);
+                Decryptor = new TElRSAPublicKeyCrypto(FCryptoProviderManager, null);
                 try
                 {
-                    RSAKey = new TElRSAKeyMaterial(FCryptoProviderManager);
+                    RSAKey = new TElRSAKeyMaterial(FCryptoProviderManager, null);
                     try
                     {
                         RSAKey.Assign(Certificate.KeyMaterial);
@@ -372,10 +372,10 @@ namespace SBMessages
 			TElDSAKeyMaterial DSAKey = null;
 			try
 			{
-				Verifier = new TElDSAPublicKeyCrypto(FCryptoProviderManager);
+				Verifier = new TElDSAPublicKeyCrypto(FCryptoProviderManager, null);
 				try
 				{
-					DSAKey = new TElDSAKeyMaterial(FCryptoProviderManager);
+					DSAKey = new TElDSAKeyMaterial(FCryptoProviderManager, null);
 					try
 					{
 						DSAKey.Assign(Certificate.KeyMaterial);
@@ -412,10 +412,10 @@ namespace SBMessages
 			{
 				// The verifier is built for the signer's digest encryption algorithm, and the hash
 				// algorithm comes from the signer's digest OID.
-				Verifier = new TElECDSAPublicKeyCrypto(Signer.DigestEncryptionAlgorithm, FCryptoProviderManager);
+				Verifier = new TElECDSAPublicKeyCrypto(Signer.DigestEncryptionAlgorithm, FCryptoProviderManager, null);
 				try
 				{
-					ECKey = new TElECKeyMaterial(FCryptoProviderManager);
+					ECKey = new TElECKeyMaterial(FCryptoProviderManager, null);
 					try
 					{
 						ECKey.Assign(Certificate.KeyMaterial);
@@ -450,7 +450,7 @@ namespace SBMessages
 			TElRSAPublicKeyCrypto Verifier = null;
 			try
 			{
-				Verifier = new TElRSAPublicKeyCrypto(FCryptoProviderManager);
+				Verifier = new TElRSAPublicKeyCrypto(FCryptoProviderManager, null);
 				try
 				{
 					// The certificate's key material is given to the verifier directly rather than
@@ -630,7 +630,7 @@ namespace SBMessages
 			HMACKey.Key = Key;
 			try
 			{
-				HF = new TElHashFunction(MacAlg, HMACKey, FCryptoProviderManager);
+				HF = new TElHashFunction(MacAlg, HMACKey, FCryptoProviderManager, null);
 			}
 			catch
 			{
@@ -857,7 +857,7 @@ namespace SBMessages
 				ArrayList HashFunctions = new ArrayList();
 				ArrayList Digests = new ArrayList();
 				try {
-					TElHashFunction HashFunction = new TElHashFunction(Alg, (TElCPParameters)null, FCryptoProviderManager);
+					TElHashFunction HashFunction = new TElHashFunction(Alg, (TElCPParameters)null, FCryptoProviderManager, null);
 					try {
 						HashFunctions.Add(HashFunction);
 						CalculateDigests(Buffer, StartIndex, Size, 

@@ -201,9 +201,9 @@ namespace SBOCSPCommon
 		public const int ERROR_FACILITY_OCSP = 0x13000;//= 77824
 		public const int ERROR_OCSP_PROTOCOL_ERROR_FLAG = 0x00000800;//= 2048
 		
-		public static readonly SBUtils.TBufferTypeConst SB_OCSP_OID_BASIC_RESPONSE = (SBUtils.TBufferTypeConst)"1.3.6.1.5.5.7.48.1.1";
-		public static readonly SBUtils.TBufferTypeConst SB_OCSP_OID_NONCE = (SBUtils.TBufferTypeConst)"1.3.6.1.5.5.7.48.1.2";
-		public static readonly SBUtils.TBufferTypeConst SB_OCSP_OID_OCSP_RESPONSE = (SBUtils.TBufferTypeConst)"1.3.6.1.5.5.7.48.1";
+		public static readonly SBUtils.TBufferTypeConst SB_OCSP_OID_BASIC_RESPONSE = (SBUtils.TBufferTypeConst)"\x2B\x06\x01\x05\x05\x07\x30\x01\x01";
+		public static readonly SBUtils.TBufferTypeConst SB_OCSP_OID_NONCE = (SBUtils.TBufferTypeConst)"\x2B\x06\x01\x05\x05\x07\x30\x01\x02";
+		public static readonly SBUtils.TBufferTypeConst SB_OCSP_OID_OCSP_RESPONSE = (SBUtils.TBufferTypeConst)"\x2B\x06\x01\x05\x05\x07\x30\x01";
 		
 		public const int SB_OCSP_ERROR_NO_CERTIFICATES = ERROR_FACILITY_OCSP + ERROR_OCSP_PROTOCOL_ERROR_FLAG + 0x0001;			// = $13801
 		public const int SB_OCSP_ERROR_NO_ISSUER_CERTIFICATES = ERROR_FACILITY_OCSP + ERROR_OCSP_PROTOCOL_ERROR_FLAG + 0x0002;	// = $13802

@@ -397,7 +397,7 @@ namespace SBOCSPClient
 			
 			// The factory is needed only to create the key object and is freed at once. The key
 			// itself is owned here and freed in the outer finally.
-			factory = new SBPublicKeyCrypto.TElPublicKeyCryptoFactory(null);
+			factory = new SBPublicKeyCrypto.TElPublicKeyCryptoFactory((SBCryptoProv.TElCustomCryptoProvider)null);
 			try
 			{
 				key = factory.CreateInstance(SignatureAlg);
@@ -656,7 +656,7 @@ namespace SBOCSPClient
 			int s;
 			byte[] result = new byte[0];
 			SBUtils.__Global.SetLength(ref result, 0);
-			factory = new SBPublicKeyCrypto.TElPublicKeyCryptoFactory(null);
+			factory = new SBPublicKeyCrypto.TElPublicKeyCryptoFactory((SBCryptoProv.TElCustomCryptoProvider)null);
 			try
 			{
 				pubkey = factory.CreateInstance(SigAlg);

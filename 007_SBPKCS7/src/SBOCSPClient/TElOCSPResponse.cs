@@ -779,7 +779,7 @@ namespace SBOCSPClient
 			
 			if (SignerCert != null)
 			{
-				PKFactory = new SBPublicKeyCrypto.TElPublicKeyCryptoFactory(null);
+				PKFactory = new SBPublicKeyCrypto.TElPublicKeyCryptoFactory((SBCryptoProv.TElCustomCryptoProvider)null);
 				object Obj;
 				try
 				{

@@ -14,15 +14,15 @@ namespace SBPKCS7
 	public class __Global
 	{
         
-        public static SBUtils.TBufferTypeConst SB_OID_PKCS7_DATA = "1.2.840.113549.1.7.1";
-		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_SIGNED_DATA = "1.2.840.113549.1.7.2";
-		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_ENVELOPED_DATA = "1.2.840.113549.1.7.3";
-		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_SIGNED_AND_ENVELOPED_DATA = "1.2.840.113549.1.7.4";
-		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_DIGESTED_DATA = "1.2.840.113549.1.7.5";
-		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_ENCRYPTED_DATA = "1.2.840.113549.1.7.6";
-		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_AUTHENTICATED_DATA = "1.2.840.113549.1.9.16.1.2";
-		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_COMPRESSED_DATA = "1.2.840.113549.1.9.16.1.9";
-        public static SBUtils.TBufferTypeConst SB_OID_PKCS7_COMPRESSION_ZLIB = "1.3.6.1.4.1.1466.20.1.1";
+        public static SBUtils.TBufferTypeConst SB_OID_PKCS7_DATA = "\x2A\x86\x48\x86\xF7\x0D\x01\x07\x01";
+		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_SIGNED_DATA = "\x2A\x86\x48\x86\xF7\x0D\x01\x07\x02";
+		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_ENVELOPED_DATA = "\x2A\x86\x48\x86\xF7\x0D\x01\x07\x03";
+		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_SIGNED_AND_ENVELOPED_DATA = "\x2A\x86\x48\x86\xF7\x0D\x01\x07\x04";
+		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_DIGESTED_DATA = "\x2A\x86\x48\x86\xF7\x0D\x01\x07\x05";
+		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_ENCRYPTED_DATA = "\x2A\x86\x48\x86\xF7\x0D\x01\x07\x06";
+		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_AUTHENTICATED_DATA = "\x2A\x86\x48\x86\xF7\x0D\x01\x09\x10\x01\x02";
+		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_COMPRESSED_DATA = "\x2A\x86\x48\x86\xF7\x0D\x01\x09\x10\x01\x09";
+        public static SBUtils.TBufferTypeConst SB_OID_PKCS7_COMPRESSION_ZLIB = "\x2B\x06\x01\x04\x01\x8B\x3A\x14\x01\x01";
 
         public const int SB_PKCS7_ERROR_INVALID_ASN_DATA = 7680 + 1;
 		public const int SB_PKCS7_ERROR_NO_DATA = 7680 + 2;

@@ -239,7 +239,7 @@ namespace SBPublicKeyCrypto
 			try
 			{
 				AdjustContextProps(param);
-				FContext = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoEncrypt, 29697, param).EncryptInit(29697, TSBPublicKeyCryptoEncoding.pkeBinary, FKeyMaterial.FKey, param, null, null);
+				FContext = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoEncrypt, 29697, param).EncryptInit(29697, (int)TSBPublicKeyCryptoEncoding.pkeBinary, FKeyMaterial.FKey, param, null, null);
 			}
 			finally
 			{
@@ -307,7 +307,7 @@ namespace SBPublicKeyCrypto
 			try
 			{
 				AdjustContextProps(param);
-                FContext = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoDecrypt, 29697, param).DecryptInit(29697, TSBPublicKeyCryptoEncoding.pkeBinary, FKeyMaterial.FKey, param, null, null);
+                FContext = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoDecrypt, 29697, param).DecryptInit(29697, (int)TSBPublicKeyCryptoEncoding.pkeBinary, FKeyMaterial.FKey, param, null, null);
 			}
 			finally
 			{

@@ -381,7 +381,7 @@ namespace SBRDN {
 		/// <param name="Tag">Attribute tag to add.</param>
 		/// </summary>
 		/// <returns>index of the added component</returns>
-		public int Add(byte[] OID, byte[] Value, byte Tag)
+		public int Add(byte[] OID, byte[] Value, byte Tag = 0)
 		{
 			int i = Count;
 			Count++;

@@ -486,6 +486,8 @@ namespace SBRSA
             SBMath.__Global.LModEx(m, P, ref h);
             SBMath.__Global.LMult(h, Q, ref E2);
             SBMath.__Global.LAdd(m2, E2, ref m);
+            // The signature is as long as the modulus without its sign byte.
+            SignatureSize = B.Length;
             SBUtils.__Global.LIntToPointer(m, ref Signature, ref SignatureSize);
 
             SBMath.__Global.LDestroy(ref k);

@@ -22,6 +22,7 @@ namespace Yandex.Controls.Navigation
 		private NavigationState _pendingState;
 		private bool _activating;
 		private bool _stopped;
+		private int _pagesWithoutState;
 
 		public NavigationService(IGenericXmlSerializer<NavigationState[]> serializer)
 		{
@@ -40,6 +41,7 @@ namespace Yandex.Controls.Navigation
 				_frame.Navigated -= FrameNavigated;
 			_states.Clear();
 			_pendingState = null;
+			_pagesWithoutState = 0;
 			_frame = frame;
 			_frame.Navigated += FrameNavigated;
 			Navigate(firstState);
@@ -98,8 +100,16 @@ namespace Yandex.Controls.Navigation
 		{
 			if (e.NavigationMode == NavigationMode.Back)
 			{
-				if (_states.Count > 0)
+				if (_pagesWithoutState > 0)
+					_pagesWithoutState--;
+				else if (_states.Count > 0)
 					_states.RemoveAt(_states.Count - 1);
+			}
+			else if (_pendingState == null && e.NavigationMode == NavigationMode.New)
+			{
+				// A page the frame was sent to directly (a picker's page) has no state of its own.
+				_pagesWithoutState++;
+				return;
 			}
 			else if (_pendingState != null)
 			{

@@ -43,35 +43,32 @@ namespace SBBlockCipher
 			return r;
 		}
 
-		static void Put(uint W, byte[] B, int Off, bool BigEndian)
+		static void Put(uint W, byte[] B, int Off)
 		{
 			for (int i = 0; i < 4; i++)
-				B[Off + i] = (byte)(W >> (BigEndian ? (3 - i) * 8 : i * 8));
+				B[Off + i] = (byte)(W >> (i * 8));
 		}
 
-		static uint Take(byte[] B, int Off, bool BigEndian)
+		static uint Take(byte[] B, int Off)
 		{
-			uint r = 0;
-			for (int i = 0; i < 4; i++)
-				r |= (uint)B[Off + i] << (BigEndian ? (3 - i) * 8 : i * 8);
-			return r;
+			return (uint)(B[Off] | (B[Off + 1] << 8) | (B[Off + 2] << 16) | (B[Off + 3] << 24));
 		}
 
-		/// <summary>Runs one 8-byte block given as two words (little-endian bytes unless BigEndian).</summary>
-		public static void Run8(IBlockCipher E, ref uint B0, ref uint B1, bool BigEndian = false)
+		/// <summary>Runs one 8-byte block given as two words holding its bytes little-endian, as the callers pack them.</summary>
+		public static void Run8(IBlockCipher E, ref uint B0, ref uint B1)
 		{
 			byte[] b = new byte[8];
-			Put(B0, b, 0, BigEndian); Put(B1, b, 4, BigEndian);
+			Put(B0, b, 0); Put(B1, b, 4);
 			E.ProcessBlock(b, 0, b, 0);
-			B0 = Take(b, 0, BigEndian); B1 = Take(b, 4, BigEndian);
+			B0 = Take(b, 0); B1 = Take(b, 4);
 		}
 
 		public static void Run16(IBlockCipher E, ref uint B0, ref uint B1, ref uint B2, ref uint B3)
 		{
 			byte[] b = new byte[16];
-			Put(B0, b, 0, false); Put(B1, b, 4, false); Put(B2, b, 8, false); Put(B3, b, 12, false);
+			Put(B0, b, 0); Put(B1, b, 4); Put(B2, b, 8); Put(B3, b, 12);
 			E.ProcessBlock(b, 0, b, 0);
-			B0 = Take(b, 0, false); B1 = Take(b, 4, false); B2 = Take(b, 8, false); B3 = Take(b, 12, false);
+			B0 = Take(b, 0); B1 = Take(b, 4); B2 = Take(b, 8); B3 = Take(b, 12);
 		}
 	}
 }

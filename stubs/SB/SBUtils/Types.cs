@@ -17,6 +17,8 @@ namespace SBUtils
 		public ArrayList(int Capacity) : base(Capacity) { }
 
 		public ArrayList(ICollection Source) : base(Source) { }
+
+		public override object Clone() { return new ArrayList(this); }
 	}
 
 	public enum TSBFileShareMode

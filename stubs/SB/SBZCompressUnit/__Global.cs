@@ -28,8 +28,8 @@ namespace SBZCompressUnit
 		}
 
 		/// <summary>
-		/// Negative windowBits give raw deflate, 8..15 the zlib wrapper, more than 15 gzip; .NET always
-		/// uses the 32 KB window, which any inflater reads.
+		/// Negative windowBits give raw deflate, positive ones the zlib wrapper; .NET always uses the 32 KB
+		/// window, which any inflater reads.
 		/// </summary>
 		public static int deflateInit2_(ref TZStreamRec strm, int level, int method, int windowBits, int memLevel, int strategy, byte[] version)
 		{
@@ -44,8 +44,6 @@ namespace SBZCompressUnit
 			opts.CompressionStrategy = (ZLibCompressionStrategy)strategy;
 			if (windowBits < 0)
 				s.Deflater = new DeflateStream(s.Output, opts, true);
-			else if (windowBits > 15)
-				s.Deflater = new GZipStream(s.Output, opts, true);
 			else
 				s.Deflater = new ZLibStream(s.Output, opts, true);
 			strm.@internal = s;
@@ -123,16 +121,14 @@ namespace SBZCompressUnit
 		}
 
 		/// <summary>
-		/// .NET writes nothing for a stream that got no bytes, where zlib writes an empty stream: header
-		/// (zlib or gzip), one empty fixed block, and the check value of no data.
+		/// .NET writes nothing for a stream that got no bytes, where zlib writes an empty stream: the zlib
+		/// header (if any), one empty fixed block, and the check value of no data.
 		/// </summary>
 		private static void WriteEmptyStream(internal_state_s s)
 		{
 			byte[] body;
 			if (s.WindowBits < 0)
 				body = new byte[] { 0x03, 0x00 };
-			else if (s.WindowBits > 15)
-				body = new byte[] { 0x1F, 0x8B, 8, 0, 0, 0, 0, 0, 0, 0xFF, 0x03, 0x00, 0, 0, 0, 0, 0, 0, 0, 0 };
 			else
 				body = new byte[] { 0x78, (byte)(s.Level < 2 ? 0x01 : s.Level < 6 ? 0x5E : s.Level == 6 ? 0x9C : 0xDA), 0x03, 0x00, 0, 0, 0, 1 };
 			s.Output.Write(body, 0, body.Length);

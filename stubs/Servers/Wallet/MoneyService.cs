@@ -121,9 +121,9 @@ namespace Stubs.Servers
                 case "account-history":
                     return History(call, Mine(me));
                 case "account-history-depositions":
-                    return History(call, Mine(me).Where(o => o.Incoming && !o.Protected));
+                    return History(call, Mine(me).Where(o => o.Incoming && !o.Protected), true);
                 case "account-history-payments":
-                    return History(call, Mine(me).Where(o => !o.Incoming));
+                    return History(call, Mine(me).Where(o => !o.Incoming), true);
                 case "account-history-favorite-payments":
                     return History(call, Mine(me).Where(o => !o.Incoming && o.Favorite));
                 case "account-history-in-protected-payments":
@@ -281,9 +281,11 @@ namespace Stubs.Servers
             if (protect && (!int.TryParse(call["protection-period"], out period) || period <= 0 || call["protection-code"] == ""))
                 return Fail(call, "correct", "illegal-param-protection", "Неверные параметры протекции");
             var values = call.Form.Keys.Where(k => !Transport.Contains(k)).ToDictionary(k => k, k => call[k]);
+            // The app sends the sum the payer pays, fee included; the payee gets the rest.
+            var net = Math.Round(sum / (1 + _wallet.TransferFeeRate), 2, MidpointRounding.AwayFromZero);
             return NewRequest(call, new Wallet.PaymentRequest
             {
-                Payee = payee.Number, Sum = sum, Fee = Math.Round(sum * (1 + _wallet.TransferFeeRate), 2, MidpointRounding.AwayFromZero) - sum,
+                Payee = payee.Number, Sum = net, Fee = sum - net,
                 Description = call["short-dest"] != "" ? call["short-dest"] : "Перевод на счет " + payee.Number, Params = values,
                 ProtectionCode = protect ? call["protection-code"] : null, ProtectionPeriod = period
             });
@@ -368,12 +370,15 @@ namespace Stubs.Servers
             return receiver.Professional ? "pro" : receiver.Identified ? "true" : "false";
         }
 
-        private Task History(Call call, IEnumerable<Wallet.Operation> list)
+        /// <summary>A page of the list; the deposition and payment lists answer a page past their end with the error noHistoryItems.</summary>
+        private Task History(Call call, IEnumerable<Wallet.Operation> list, bool noItemsError = false)
         {
             int start;
             int.TryParse(call["start-record"], out start);
             var all = list.OrderByDescending(o => o.Time).ThenByDescending(o => o.Id).ToList();
             var per = _wallet.RecordsPerPage;
+            if (noItemsError && start >= all.Count)
+                return WalletXml.Write(call.Context, true, call.Account.RequestDelay, "indefinite", null, WalletXml.Error("noHistoryItems", "Нет операций"));
             return Ok(call, new object[]
             {
                 new XElement("page-number", start / per + 1), new XElement("records-per-page", per), new XElement("record-count", all.Count),

@@ -101,7 +101,11 @@ namespace Stubs.Servers
             var phone = new Field { Name = "phone-number", Label = "Номер телефона", Type = "number" };
             var sum = new Field { Name = "sum", Label = "Сумма", Type = "number", Role = "sum" };
             var mobile = AddShop(5001, "Мобильный оператор", "сотовая связь телефон", 10, new[] { 1 }, phone, sum);
-            AddShop(5002, "Другой оператор", "сотовая связь", 20, new[] { 1 }, phone, sum);
+            var phoneParts = new Field { Name = "phone", Label = "Телефон", Kind = "group", Children = new List<Field>
+            {
+                new Field { Name = "PROPERTY1", Label = "Код", Type = "number" }, new Field { Name = "PROPERTY2", Label = "Номер", Type = "number" }
+            } };
+            AddShop(5002, "Другой оператор", "сотовая связь", 20, new[] { 1 }, phoneParts, sum);
             AddShop(6001, "Домашний интернет", "провайдер интернет", 10, new[] { 2 },
                 new Field { Name = "contract", Label = "Номер договора" }, sum);
             var card = AddShop(7001, "Игровая карта", "игры карта пин", 10, new[] { 3 },

@@ -28,7 +28,7 @@ namespace Security.Tests.Api
         {
             var created = _api.Result(new DirectPaymentCreateRequest<PaymentCreateResponse>(new DirectPaymentParams
             {
-                Payee = payee.Number, Sum = sum, ShortDescription = "rent", Destination = "rent", Comment = "for May",
+                Payee = payee.Number, Sum = SumUtils.CalcSumWithFee(sum, true), ShortDescription = "rent", Destination = "rent", Comment = "for May",
                 UseProtection = protect, ProtectionCode = 5555, ProtectionPeriod = 3
             }));
             Assert.Equal(YmResultCode.Success, created.ResultCode);
@@ -140,7 +140,7 @@ namespace Security.Tests.Api
             Assert.Equal("77", shopParams["contract"]);
             var direct = _api.Result(new RepeatPaymentParamsRequest<RepeatDirectPaymentParamsResponse>(outgoing.Single(o => o.Scid == null).PaymentId)).PaymentParams;
             Assert.Equal(payee.Number, direct.Payee);
-            Assert.Equal(20m, direct.Sum);
+            Assert.Equal(SumUtils.CalcSumWithFee(20m, true), direct.Sum);
             Assert.Equal("for May", direct.Comment);
         }
 

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using PhoneHost;
 using Security.Tests.Api;
@@ -33,14 +34,24 @@ namespace Security.Tests.App
             phone.Run("tap history");
             Assert.IsType<HistoryPage>(phone.Page);
             var before = phone.App;
+            // The other tests go on in the app's first container (its view models keep what they loaded): put it back after.
+            var container = typeof(IocSingleton<MoneyIocInitializer>).GetField("_container", BindingFlags.NonPublic | BindingFlags.Static);
+            var first = container.GetValue(null);
+            try
+            {
+                phone.Run("deactivate");
+                phone.Run("activate");
 
-            phone.Run("deactivate");
-            phone.Run("activate");
-
-            Assert.NotSame(before, phone.App);
-            var page = Assert.IsType<HistoryPage>(phone.Page);
-            Assert.Equal(account.Number, ((HistoryViewModel)page.DataContext).AccountId.Replace(" ", ""));
-            Assert.DoesNotContain("error:", output.ToString());
+                Assert.NotSame(before, phone.App);
+                Assert.NotSame(first, container.GetValue(null));
+                var page = Assert.IsType<HistoryPage>(phone.Page);
+                Assert.Equal(account.Number, ((HistoryViewModel)page.DataContext).AccountId.Replace(" ", ""));
+                Assert.DoesNotContain("error:", output.ToString());
+            }
+            finally
+            {
+                container.SetValue(null, first);
+            }
         }
 
         [Fact]

@@ -62,13 +62,16 @@ namespace Security.Tests.Crypto
 	public class HttpsClientTests
 	{
 		[Fact]
-		public void PostIsRefusedWithoutValidLicence()
+		public void SbbPostWebClientUploadEndsInTheLicenceRefusal()
 		{
-			SBUtils.__Global.SetLicenseKey("YOUR_ZALRENO_LICENSE_KEY");
-			SBHTTPSClient.TElHTTPSClient client = new SBHTTPSClient.TElHTTPSClient();
-			SBStringList.TElStringList fields = new SBStringList.TElStringList();
-			fields.Add("pattern_id", "p2p");
-			Assert.Throws<SBUtils.EElLicenseError>(() => client.Post("https://money.yandex.ru/api/request-payment", fields, "", "", null, "", true));
+			var client = new Yandex.Money.API.Net.SbbPostWebClientFactory().CreatePostWebClient();
+			client.PostData["pattern_id"] = "p2p";
+			Yandex.Money.API.UploadDataCompletedEventArgs result = null;
+			var done = new System.Threading.ManualResetEventSlim();
+			client.UploadDataCompleted += (s, e) => { result = e; done.Set(); };
+			client.UploadDataAsync(new System.Uri("https://money.yandex.ru/api/request-payment"));
+			Assert.True(done.Wait(30000));
+			Assert.IsType<SBUtils.EElLicenseError>(result.Error);
 		}
 	}
 }

@@ -72,6 +72,24 @@ namespace Security.Tests.Crypto
 			Assert.Equal(Cipher, Convert.ToHexString(enc));
 		}
 
+		// GCM test case 2 (zero key, zero 96-bit nonce, one zero block): ciphertext then tag.
+		[Fact]
+		public void AesGcmKnownAnswer()
+		{
+			TElSymmetricKeyMaterial km = new TElSymmetricKeyMaterial((TElCustomCryptoProvider)null);
+			km.Key = new byte[16];
+			TElSymmetricCrypto c = new TElSymmetricCrypto(C.SB_ALGORITHM_CNT_AES128, TSBSymmetricCryptoMode.cmGCM, (TElCustomCryptoProvider)null);
+			c.KeyMaterial = km;
+			c.Nonce = new byte[12];
+			c.TagSize = 16;
+			byte[] o = null;
+			int n = 0;
+			c.EncryptAEAD(null, 0, 0, new byte[16], 0, 16, ref o, 0, ref n);
+			o = new byte[n];
+			c.EncryptAEAD(null, 0, 0, new byte[16], 0, 16, ref o, 0, ref n);
+			Assert.Equal("0388DACE60B6A392F328C2B971B2FE78AB6E47D42CEC13BDF53A67B21257BDDF", Convert.ToHexString(o, 0, n));
+		}
+
 		[Fact]
 		public void Pkcs5PaddingAddsAFullBlockAndIsRemoved()
 		{

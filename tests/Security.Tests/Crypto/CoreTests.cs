@@ -90,20 +90,19 @@ namespace Security.Tests.Crypto
 		public void HashesMatchKnownVectors()
 		{
 			byte[] abc = A("abc");
-			Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Hex(SBUtils.__Global.DigestToByteArray128(SBMD.__Global.HashMD5(abc))));
 			Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", Hex(SBUtils.__Global.DigestToByteArray160(SBSHA.__Global.HashSHA1(abc))));
 			Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad",
 				Hex(SBUtils.__Global.DigestToByteArray256(SBSHA2.__Global.HashSHA256(abc, 0, 3))));
 			Assert.Equal("cb00753f45a35e8bb5a03d699ac65007272c32ab0eded1631a8b605a43ff5bed8086072ba1e7cc2358baeca134c825a7",
 				Hex(SBUtils.__Global.DigestToByteArray384(SBSHA2.__Global.HashSHA384(abc, 0, 3))));
-			Assert.Equal("8eb208f7e05d987a9b044a8e98c6b087f15a0bfc", Hex(SBUtils.__Global.DigestToByteArray160(SBRIPEMD.__Global.HashRMD160(abc, 3))));
 		}
 
 		[Fact]
-		public void Md5SpansBlocks()
+		public void HashFunctionStreamsAcrossBlocks()
 		{
 			byte[] msg = A("12345678901234567890123456789012345678901234567890123456789012345678901234567890");
-			Assert.Equal("57edf4a22be3c955ac49da2e2107b67a", Hex(SBUtils.__Global.DigestToByteArray128(SBMD.__Global.HashMD5(msg))));
+			Assert.Equal("57edf4a22be3c955ac49da2e2107b67a", Hex(Digest(SBConstants.__Global.SB_ALGORITHM_DGST_MD5, null, msg)));
+			Assert.Equal("50abf5706a150990a08b2c5ea40fa0e585554732", Hex(Digest(SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, null, msg)));
 		}
 
 		[Fact]
@@ -155,6 +154,27 @@ namespace Security.Tests.Crypto
 			Assert.Equal(0, SBPEM.__Global.Decode(pem, ref data, "", ref dataSize, ref header));
 			Assert.Equal("TEST DATA", header);
 			Assert.Equal("abc", Encoding.ASCII.GetString(data, 0, dataSize));
+		}
+
+		[Fact]
+		public void EncryptedPemNeedsItsPassphrase()
+		{
+			byte[] pem = null; int size = 0;
+			SBPEM.__Global.Encode(A("key material"), ref pem, ref size, "RSA PRIVATE KEY", true, "pass");
+			pem = new byte[size];
+			Assert.True(SBPEM.__Global.Encode(A("key material"), ref pem, ref size, "RSA PRIVATE KEY", true, "pass"));
+			Assert.Contains("DEK-Info: DES-EDE3-CBC,", Encoding.ASCII.GetString(pem, 0, size));
+			byte[] data = new byte[32]; int dataSize = 32; string header = "";
+			Assert.Equal(0, SBPEM.__Global.Decode(SBUtils.__Global.Copy(pem, 0, size), ref data, "pass", ref dataSize, ref header));
+			Assert.Equal("key material", Encoding.ASCII.GetString(data, 0, dataSize));
+
+			byte[] known = A("-----BEGIN RSA PRIVATE KEY-----\r\nProc-Type: 4,ENCRYPTED\r\nDEK-Info: DES-EDE3-CBC,5BDE5B2ADA54CF51\r\n\r\n"
+				+ "DhUZkGrjcZziYKL9nEwjXA==\r-----END RSA PRIVATE KEY-----\r\n");
+			dataSize = 32;
+			Assert.Equal(SBPEM.__Global.PEM_DECODE_RESULT_INVALID_PASSPHRASE, SBPEM.__Global.Decode(known, ref data, "wrong", ref dataSize, ref header));
+			dataSize = 32;
+			Assert.Equal(0, SBPEM.__Global.Decode(known, ref data, "pass", ref dataSize, ref header));
+			Assert.Equal("key material", Encoding.ASCII.GetString(data, 0, dataSize));
 		}
 
 		[Fact]

@@ -3,6 +3,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Polenter.Serialization.Advanced.Binary;
 using Polenter.Serialization.Advanced.Deserializing;
 using Polenter.Serialization.Core.Binary;
@@ -85,7 +87,9 @@ namespace Polenter.Serialization.Advanced
 				}
 				case Elements.ComplexObject:
 				{
-					var value = Activator.CreateInstance(type, true);
+					// An object whose class has no parameterless constructor is made without one; its properties follow.
+					var value = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+						? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
 					_references[reference] = value;
 					for (int i = 0; i < count; i++)
 					{

@@ -15,11 +15,11 @@ namespace Polenter.Serialization.Advanced
 
 		public IList<Type> AttributesToIgnore { get; private set; }
 
-		/// <summary>Public read-write instance properties without an ignored attribute.</summary>
+		/// <summary>Public instance properties with a setter (a private one too) and without an ignored attribute.</summary>
 		public IList<PropertyInfo> GetProperties(Type type)
 		{
 			return type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-				.Where(p => p.CanRead && p.CanWrite && p.GetSetMethod() != null && p.GetGetMethod() != null
+				.Where(p => p.CanRead && p.CanWrite && p.GetGetMethod() != null
 				            && p.GetIndexParameters().Length == 0
 				            && !AttributesToIgnore.Any(a => p.IsDefined(a, true)))
 				.ToList();

@@ -1,4 +1,4 @@
-// Stands in for the phone's Microsoft.Phone.Tasks.PhotoChooserTask: the stand-in phone has no photos, so the chooser ends cancelled.
+// Stands in for the phone's Microsoft.Phone.Tasks.PhotoChooserTask: the user picks the picture file set in PictureToChoose, else the chooser ends cancelled.
 using System;
 using System.Windows;
 
@@ -10,7 +10,10 @@ namespace Microsoft.Phone.Tasks
 
         public event EventHandler<PhotoResult> Completed;
 
-        /// <summary>Throws while the chooser is open, as the phone does; it comes back (cancelled) on the UI queue.</summary>
+        /// <summary>The picture file the user picks in the chooser; none (null) cancels it.</summary>
+        public static string PictureToChoose { get; set; }
+
+        /// <summary>Throws while the chooser is open, as the phone does; it comes back on the UI queue with the picture picked, or cancelled.</summary>
         public void Show()
         {
             if (_shown)
@@ -19,8 +22,10 @@ namespace Microsoft.Phone.Tasks
             Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 _shown = false;
+                string file = PictureToChoose;
+                PictureToChoose = null;
                 if (Completed != null)
-                    Completed(this, new PhotoResult(TaskResult.Cancel));
+                    Completed(this, file == null ? new PhotoResult(TaskResult.Cancel) : new PhotoResult(TaskResult.OK) { ChosenPhoto = System.IO.File.OpenRead(file), OriginalFileName = file });
             });
         }
     }

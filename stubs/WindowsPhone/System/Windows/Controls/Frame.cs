@@ -69,6 +69,15 @@ namespace System.Windows.Controls
             return entry;
         }
 
+        /// <summary>
+        /// The phone putting back the journal of an app whose process had ended (oldest first): the pages are made
+        /// again when the user goes back to them.
+        /// </summary>
+        public void RestoreBackStack(IEnumerable<Uri> sources)
+        {
+            _backStack.AddRange(sources.Select(source => new JournalEntry(source, null)));
+        }
+
         void NavigateNow(Uri uri, NavigationMode mode, JournalEntry entry)
         {
             if (entry != null && !_backStack.Contains(entry))
@@ -84,7 +93,7 @@ namespace System.Windows.Controls
 
             var mappedUri = UriMapper != null ? UriMapper.MapUri(uri) : uri;
             object page;
-            if (entry != null)
+            if (entry != null && entry.Content != null)
                 page = entry.Content;
             else
             {

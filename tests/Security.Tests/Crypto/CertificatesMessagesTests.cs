@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Cms;
+using SBCustomCertStorage;
+using SBMessages;
+using SBPKCS7;
+using SBUtils;
+using SBX509;
+using Xunit;
+
+namespace Security.Tests.Crypto
+{
+	public class CertificatesMessagesTests
+	{
+		private static TElX509Certificate Leaf()
+		{
+			byte[] caDer, leafDer;
+			CertificatesTests.MakeCertificates(out caDer, out leafDer);
+			TElX509Certificate cert = new TElX509Certificate();
+			cert.LoadFromBuffer(leafDer);
+			return cert;
+		}
+
+		[Fact]
+		public void SavesASignedDataStructureAsDer()
+		{
+			TElX509Certificate cert = Leaf();
+			TElPKCS7Message msg = new TElPKCS7Message();
+			msg.ContentType = TSBPKCS7ContentType.ctSignedData;
+			TElPKCS7SignedData data = msg.SignedData;
+			data.Version = 1;
+			data.ContentType = SBPKCS7.__Global.SB_OID_PKCS7_DATA;
+			data.Content = Encoding.ASCII.GetBytes("hello");
+			TElPKCS7Signer signer = data[data.AddSigner()];
+			signer.Version = 1;
+			for (int i = 0; i < cert.IssuerRDN.Count; i++)
+				signer.Issuer.Issuer.Add(cert.IssuerRDN.get_OIDs(i), cert.IssuerRDN[i], cert.IssuerRDN.get_Tags(i));
+			signer.Issuer.SerialNumber = cert.SerialNumber;
+			signer.DigestAlgorithm = SBUtils.__Global.GetOIDByHashAlgorithm(SBConstants.__Global.SB_ALGORITHM_DGST_SHA256);
+			signer.DigestEncryptionAlgorithm = SBConstants.__Global.SB_OID_RSAENCRYPTION;
+			signer.EncryptedDigest = new byte[] { 1, 2, 3 };
+			byte[] buf = null;
+			int size = 0;
+			msg.SaveToBuffer(ref buf, ref size);
+			buf = new byte[size];
+			Assert.True(msg.SaveToBuffer(ref buf, ref size));
+
+			ContentInfo info = ContentInfo.GetInstance(Asn1Object.FromByteArray(SBUtils.__Global.CloneBuffer(buf, 0, size)));
+			Assert.Equal("1.2.840.113549.1.7.2", info.ContentType.Id);
+			SignedData sd = SignedData.GetInstance(info.Content);
+			Assert.Equal("hello", Encoding.ASCII.GetString(((Asn1OctetString)sd.EncapContentInfo.Content).GetOctets()));
+			Assert.Equal("2.16.840.1.101.3.4.2.1", AlgorithmOf(sd.DigestAlgorithms[0]));
+			SignerInfo si = SignerInfo.GetInstance(sd.SignerInfos[0]);
+			IssuerAndSerialNumber issuer = IssuerAndSerialNumber.GetInstance(si.SignerID.ID);
+			Assert.Equal("C=RU,O=Example Org,CN=Test CA", issuer.Issuer.ToString());
+			Assert.Equal(new byte[] { 0x01, 0x23, 0x45 }, issuer.SerialNumber.Value.ToByteArray());
+			Assert.Equal(new byte[] { 1, 2, 3 }, si.EncryptedDigest.GetOctets());
+		}
+
+		private static string AlgorithmOf(Asn1Encodable Id)
+		{
+			return Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier.GetInstance(Id).Algorithm.Id;
+		}
+
+		public static IEnumerable<object[]> LicencedJobs()
+		{
+			byte[] data = Encoding.ASCII.GetBytes("message");
+			byte[] outBuf = new byte[4096];
+			int outSize = outBuf.Length;
+			TElMemoryCertStorage storage = new TElMemoryCertStorage();
+			yield return new object[] { "sign", (Action)(() => new TElMessageSigner().Sign(data, ref outBuf, ref outSize, false)) };
+			yield return new object[] { "verify", (Action)(() => new TElMessageVerifier(null).Verify(data, ref outBuf, ref outSize)) };
+			yield return new object[] { "encrypt", (Action)(() => new TElMessageEncryptor(null).Encrypt(data, ref outBuf, ref outSize)) };
+			yield return new object[] { "decrypt", (Action)(() => new TElMessageDecryptor(null).Decrypt(data, ref outBuf, ref outSize)) };
+			yield return new object[] { "compress", (Action)(() => new TElMessageCompressor(null).Compress(data, ref outBuf, ref outSize)) };
+			yield return new object[] { "storage", (Action)(() => storage.Add(Leaf(), false)) };
+			yield return new object[] { "pkcs12 load", (Action)(() => new SBPKCS12.TElPKCS12Message().LoadFromBuffer(data)) };
+			yield return new object[] { "pkcs8 load", (Action)(() => new SBPKCS8.TElPKCS8PrivateKey().LoadFromBuffer(data, 0, data.Length, "")) };
+			yield return new object[] { "jks load", (Action)(() => storage.LoadFromBufferJKS(data, "changeit", null)) };
+			yield return new object[] { "ocsp request", (Action)(() => OcspRequest()) };
+			yield return new object[] { "tsp request", (Action)(() => TspRequest()) };
+			yield return new object[] { "crl validation", (Action)(() => new SBCRL.TElCertificateRevocationList(null).Validate(Leaf())) };
+		}
+
+		private static void OcspRequest()
+		{
+			SBOCSPClient.TElFileOCSPClient client = new SBOCSPClient.TElFileOCSPClient();
+			client.CertStorage = new TElMemoryCertStorage();
+			client.CertStorage.Add(Leaf(), false);
+		}
+
+		private static void TspRequest()
+		{
+			SBTSPClient.TElFileTSPClient client = new SBTSPClient.TElFileTSPClient();
+			client.HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
+			client.RequestFormat = 0;
+			client.OnTimestampNeeded += (object Sender, System.IO.MemoryStream Input, System.IO.MemoryStream Output, ref TSBBoolean Success) => { };
+			int serverResult, failureInfo;
+			byte[] reply;
+			client.Timestamp(new byte[20], out serverResult, out failureInfo, out reply);
+		}
+
+		[Theory]
+		[MemberData(nameof(LicencedJobs))]
+		public void LicencedJobsRefuseWithoutAKey(string Job, Action Run)
+		{
+			Assert.Throws<EElLicenseError>(Run);
+		}
+	}
+}
