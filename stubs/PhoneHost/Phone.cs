@@ -81,9 +81,14 @@ namespace PhoneHost
             get { return Frame == null ? null : Frame.Content as PhoneApplicationPage; }
         }
 
-        /// <summary>Starts the app as the phone does: server and proxy, App, Launching, then the UI queue until it settles.</summary>
+        /// <summary>
+        /// Starts the app as the phone does, in a new process: no container or message registration of an earlier App in
+        /// this process is left; then server and proxy, App, Launching, and the UI queue until it settles.
+        /// </summary>
         public void Launch()
         {
+            typeof(Yandex.Ioc.IocSingleton<Yandex.Money.WP.Ioc.MoneyIocInitializer>).GetField("_container", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            GalaSoft.MvvmLight.Messaging.Messenger.Reset();
             CreateApp();
             PhoneApplicationService.Current.RaiseLaunching();
             Pump();

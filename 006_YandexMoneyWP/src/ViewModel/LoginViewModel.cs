@@ -232,10 +232,10 @@ namespace Yandex.Money.WP.ViewModel
 				};
 				var challengeMessage = new ChallengeMessage(challenge, challengeResult =>
 				{
-					// A null result means the challenge was dismissed; LoginInProgress then stays
-					// true.
+					// A null result means the challenge was dismissed: the login can be tried again.
 					if(challengeResult == null)
 					{
+						LoginInProgress = false;
 						return;
 					}
 					_yandexMoneyClient.LoginAsync(_login, _password, _lastLoginEror, challengeResult.CaptchaAnswer, RememberMe);
@@ -294,8 +294,8 @@ namespace Yandex.Money.WP.ViewModel
 					return;
 				}
 				var result = (AccountInfoResponse)args.Result;
-				// A failed-try-later result code shows the same no-account hint as an unidentified
-				// user, and the main page is not opened.
+				// A no-account result code shows the same no-account hint as a user with no account,
+				// and the main page is not opened.
 				if (result.UserState == YmUserState.NoAccount || result.ResultCode == YmResultCode.NoAccount)
 				{
 					SendDialogMessage((string)Application.Current.Resources.MergedDictionaries[1]["NoAccountHintMessage"],

@@ -220,13 +220,14 @@ namespace Stubs.Servers
                 case "check-offer":
                     if (pr == null || pr.Processed)
                         return Fail(call, "correct", "illegal-request-id", "Платеж не найден");
-                    return WalletXml.Write(call.Context, true, call.Account.RequestDelay, "success", call.PaymentsAuthorized ? null : "firstChallengeStrongAuth", null,
+                    // Every payment asks for the payment password (the app's confirm dialog can't be closed without a challenge).
+                    return WalletXml.Write(call.Context, true, call.Account.RequestDelay, "success", "firstChallengeStrongAuth", null,
                         new XElement("description", pr.Description), new XElement("request-id", pr.Id), new XElement("is-direct-payment", pr.Shop == null ? "1" : "0"),
                         new XElement("destination", pr.Payee), new XElement("sum", Sum(pr.Sum)),
                         new XElement("contract", string.Format(Inv, "{0}: {1:0.00} руб., комиссия {2:0.00} руб., на счете {3:0.00} руб.", pr.Description, pr.Sum, pr.Fee, me.Balance)),
                         pr.ProtectionCode == null ? null : new XElement("protection-period", pr.ProtectionPeriod),
                         pr.ProtectionCode == null ? null : new XElement("protection-code", pr.ProtectionCode),
-                        new XElement("account-sum", Sum(pr.Sum + pr.Fee)), call.PaymentsAuthorized ? null : Challenge(),
+                        new XElement("account-sum", Sum(pr.Sum + pr.Fee)), Challenge(),
                         new XElement("all-money-sources", new XElement("source", new XAttribute("code", "wallet"), new XAttribute("type", "yamoney-account"))));
                 case "process-payment":
                     return ProcessPayment(call, pr);
@@ -306,12 +307,10 @@ namespace Stubs.Servers
                 return Fail(call, "correct", "illegal-request-id", "Платеж не найден");
             if (call["pay-money-source"] != "wallet")
                 return Fail(call, "correct", "illegal-money-source", "Неверный источник средств");
+            if (call["passwd"] != me.PaymentPassword)
+                return Fail(call, "correctChallengeStrongAuth", "invalid-answer", "Неверный ответ на вопрос");
             if (!call.PaymentsAuthorized)
-            {
-                if (call["passwd"] != me.PaymentPassword)
-                    return Fail(call, "correctChallengeStrongAuth", "invalid-answer", "Неверный ответ на вопрос");
                 AuthorizePayments(call);
-            }
             if (me.Balance < pr.Sum + pr.Fee)
                 return Fail(call, "correct", "not-enough-funds", "Недостаточно средств на счете");
             if (pr.Shop == null)

@@ -104,6 +104,23 @@ namespace Security.Tests.App
         }
 
         [Fact]
+        public void RepeatingTransferOpensDirectPaymentAfterAuthorization()
+        {
+            Wallet.Operation outgoing, waiting;
+            var account = AccountWith(0, out outgoing, out waiting);
+            outgoing.Scid = 767;
+            outgoing.Params = new System.Collections.Generic.Dictionary<string, string> { { "to", outgoing.Payee }, { "sum", "20.10" } };
+            var phone = OpenHistory(account);
+
+            phone.Run("hold OutgoingsList 0");
+            phone.Run("tap RepeatPaymentMenuItem");
+            phone.Run("type PasswordBox " + account.PaymentPassword);
+            phone.Run("tap ок");
+
+            Assert.IsType<DirectPaymentPage>(phone.Page);
+        }
+
+        [Fact]
         public void WaitingIncomingOpensProtectedPaymentPage()
         {
             Wallet.Operation outgoing, waiting;

@@ -1,15 +1,11 @@
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
-using GalaSoft.MvvmLight.Messaging;
 using PhoneHost;
 using Security.Tests.Api;
 using Stubs.Servers;
 using Xunit;
-using Yandex.Ioc;
 using Yandex.Money.API;
-using Yandex.Money.WP.Ioc;
 using Yandex.Money.WP.View;
 using Yandex.Money.WP.View.Dialogs;
 
@@ -21,14 +17,9 @@ namespace Security.Tests.App
     {
         private static readonly PassportSessionManager Sessions = new PassportSessionManager(new RealYandexMoneyHostsProvider());
 
-        /// <summary>
-        /// Starts the app with no saved session, as a new process on the phone: no container, view model or message
-        /// registration of an earlier App in this test process is left.
-        /// </summary>
+        /// <summary>Starts the app with no saved session.</summary>
         internal static Phone Start(StringWriter output = null)
         {
-            typeof(IocSingleton<MoneyIocInitializer>).GetField("_container", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            Messenger.Reset();
             Sessions.ClearSession();
             var phone = new Phone(output ?? new StringWriter());
             phone.Launch();
@@ -117,6 +108,21 @@ namespace Security.Tests.App
             phone.Run("tap ок");
 
             Assert.IsType<MainPage>(phone.Page);
+        }
+
+        [Fact]
+        public void DismissedCaptchaLeavesTheLoginPageReadyToTryAgain()
+        {
+            var account = ApiClient.NewAccount(7m);
+            var phone = LogIn(new Wallet.Account { Login = account.Login, Password = "wrong" });
+            phone.Run("tap login");
+            phone.Run("tap login");
+            Assert.IsType<DialogPage>(phone.Page);
+
+            phone.Run("tap отмена");
+
+            Assert.IsType<LoginPage>(phone.Page);
+            Assert.Equal(System.Windows.Visibility.Collapsed, phone.Find("ProgressScreen").Visibility);
         }
     }
 }

@@ -44,6 +44,27 @@ namespace Security.Tests.App
         }
 
         [Fact]
+        public void RepeatedPaymentFillsTheFormAndAsksThePasswordAgain()
+        {
+            var account = ApiClient.NewAccount(500m);
+            var phone = OpenShop(account, 0);
+            phone.Run("type InputBox 9001234567");
+            phone.Run("type SumTextBox 100");
+            phone.Run("tap оплатить");
+            phone.Run("type PasswordBox " + account.PaymentPassword);
+            phone.Run("tap ок");
+
+            phone.Run("tap repeat");
+            Assert.Equal("9001234567", ((TextBox)phone.Find("InputBox")).Text);
+            phone.Run("tap оплатить");
+            phone.Run("type PasswordBox " + account.PaymentPassword);
+            phone.Run("tap ок");
+
+            Assert.IsType<PaymentSuccessPage>(phone.Page);
+            Assert.Equal(300m, account.Balance);
+        }
+
+        [Fact]
         public void GameCardPaymentShowsTheVisualPin()
         {
             var account = ApiClient.NewAccount(500m);
@@ -73,6 +94,21 @@ namespace Security.Tests.App
 
             Assert.True(phone.Page is ShopPage, output.ToString());
             Assert.Contains("Неверный ответ на вопрос", output.ToString());
+            Assert.Equal(500m, account.Balance);
+        }
+
+        [Fact]
+        public void CancelledConfirmationLeavesTheFormReadyToPayAgain()
+        {
+            var account = ApiClient.NewAccount(500m);
+            var phone = OpenShop(account, 0);
+            phone.Run("type InputBox 9001234567");
+            phone.Run("type SumTextBox 100");
+            phone.Run("tap оплатить");
+            phone.Run("tap отмена");
+
+            Assert.IsType<ShopPage>(phone.Page);
+            Assert.Contains("app bar: оплатить | главная", phone.Describe());
             Assert.Equal(500m, account.Balance);
         }
 

@@ -1,9 +1,11 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using PhoneHost;
 using Security.Tests.Api;
+using Stubs.Servers;
 using Xunit;
 using Yandex.Controls.Navigation;
 using Yandex.Ioc;
@@ -11,6 +13,7 @@ using Yandex.Money.API;
 using Yandex.Money.WP.Ioc;
 using Yandex.Money.WP.Navigation.States;
 using Yandex.Money.WP.View;
+using Yandex.Money.WP.View.Payments;
 using Yandex.Money.WP.ViewModel;
 using Yandex.Serialization.Interfaces;
 
@@ -18,40 +21,66 @@ namespace Security.Tests.App
 {
     /// <summary>Saving the navigation states when the phone sends the app away, and coming back to them in a new process.</summary>
     [Collection("App")]
-    public class StateTests
+    public class StateTests : IDisposable
     {
-        [Fact]
-        public void DeactivateThenActivateShowsTheHistoryPageOfTheAccountAgainInANewApp()
+        // Activating makes the app a new container; the other tests go on in the first one (its view models keep what
+        // they loaded), so it is put back after each test.
+        private static readonly FieldInfo Container = typeof(IocSingleton<MoneyIocInitializer>).GetField("_container", BindingFlags.NonPublic | BindingFlags.Static);
+        private readonly object _firstContainer = Container.GetValue(null);
+        private readonly StringWriter _output = new StringWriter();
+
+        public void Dispose()
+        {
+            Container.SetValue(null, _firstContainer);
+        }
+
+        private Phone LogIn(Wallet.Account account)
         {
             new PassportSessionManager(new RealYandexMoneyHostsProvider()).ClearSession();
-            var account = ApiClient.NewAccount(300m);
-            var output = new StringWriter();
-            var phone = new Phone(output);
+            var phone = new Phone(_output);
             phone.Launch();
             phone.Run("type LoginBox " + account.Login);
             phone.Run("type PasswordBox " + account.Password);
             phone.Run("tap login");
+            return phone;
+        }
+
+        [Fact]
+        public void DeactivateThenActivateShowsTheHistoryPageOfTheAccountAgainInANewApp()
+        {
+            var account = ApiClient.NewAccount(300m);
+            var phone = LogIn(account);
             phone.Run("tap history");
             Assert.IsType<HistoryPage>(phone.Page);
             var before = phone.App;
-            // The other tests go on in the app's first container (its view models keep what they loaded): put it back after.
-            var container = typeof(IocSingleton<MoneyIocInitializer>).GetField("_container", BindingFlags.NonPublic | BindingFlags.Static);
-            var first = container.GetValue(null);
-            try
-            {
-                phone.Run("deactivate");
-                phone.Run("activate");
 
-                Assert.NotSame(before, phone.App);
-                Assert.NotSame(first, container.GetValue(null));
-                var page = Assert.IsType<HistoryPage>(phone.Page);
-                Assert.Equal(account.Number, ((HistoryViewModel)page.DataContext).AccountId.Replace(" ", ""));
-                Assert.DoesNotContain("error:", output.ToString());
-            }
-            finally
-            {
-                container.SetValue(null, first);
-            }
+            phone.Run("deactivate");
+            phone.Run("activate");
+
+            Assert.NotSame(before, phone.App);
+            Assert.NotSame(_firstContainer, Container.GetValue(null));
+            var page = Assert.IsType<HistoryPage>(phone.Page);
+            Assert.Equal(account.Number, ((HistoryViewModel)page.DataContext).AccountId.Replace(" ", ""));
+            Assert.DoesNotContain("error:", _output.ToString());
+            phone.Run("back");
+            Assert.IsType<MainPage>(phone.Page);
+            Assert.Contains("300,00", phone.Describe());
+        }
+
+        [Fact]
+        public void PickerPageTakesNoStateSoThePageUnderItIsTheOneRestored()
+        {
+            var phone = LogIn(ApiClient.NewAccount(300m));
+            phone.Run("tap transfer");
+            phone.Run("tap ProtectionCodeSwitch");
+            phone.Run("tap ProtectionCodePeriodPicker");
+            phone.Run("back");
+
+            phone.Run("deactivate");
+            phone.Run("activate");
+
+            File.WriteAllText("/tmp/picker.txt", _output.ToString());
+            Assert.IsType<DirectPaymentPage>(phone.Page);
         }
 
         [Fact]
