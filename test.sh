@@ -2,6 +2,8 @@
 # Builds and runs every test: the net10 tests, then the designer-side (net48) tests under Mono.
 set -euo pipefail
 cd "$(dirname "$0")"
+# The phone stand-in keeps the app's isolated storage under the user's data folder: a fresh one for each run.
+export XDG_DATA_HOME="$(mktemp -d)"
 dotnet test Security.sln
 if [ -f tests/Design.Tests/Design.Tests.csproj ]; then
   dotnet build tests/Design.Tests/Design.Tests.csproj -nologo -v:q

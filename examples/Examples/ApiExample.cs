@@ -74,7 +74,9 @@ public static class ApiExample
     {
         var confirm = Call(new PaymentConfirmRequest<PaymentConfirmResponse>(requestId));
         Console.WriteLine("confirm: " + confirm.Contract);
-        var process = Call(new ProcessPaymentRequest<ProcessPaymentResponse>(requestId, null, confirm.MoneySourceList[0], ""));
+        // Every payment asks for the payment password.
+        var answer = new ChallengeResult { Type = confirm.Challenge.Type, Password = "pay-password" };
+        var process = Call(new ProcessPaymentRequest<ProcessPaymentResponse>(requestId, answer, confirm.MoneySourceList[0], ""));
         Console.WriteLine("process: " + process.ResultCode);
         return Call(new SuccessPaymentInfoRequest<SuccessPaymentInfoResponse>(requestId)).SuccessInfo;
     }

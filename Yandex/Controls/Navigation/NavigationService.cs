@@ -70,7 +70,7 @@ namespace Yandex.Controls.Navigation
 			using (var store = IsolatedStorageFile.GetUserStoreForApplication())
 			using (var stream = store.CreateFile(StatesFileName))
 			{
-				_serializer.Serialize(_states.Where(state => state != null).ToArray(), stream);
+				_serializer.Serialize(_states.ToArray(), stream);
 			}
 		}
 
@@ -98,7 +98,6 @@ namespace Yandex.Controls.Navigation
 
 		private void FrameNavigated(object sender, NavigationEventArgs e)
 		{
-			System.Console.Error.WriteLine("DBG in " + e.NavigationMode + " " + e.Uri + " pending=" + (_pendingState == null ? "-" : _pendingState.GetType().Name) + " states=" + string.Join(",", _states.Select(x => x == null ? "null" : x.GetType().Name)));
 			if (e.NavigationMode == NavigationMode.Back)
 			{
 				if (_pagesWithoutState > 0)
@@ -127,11 +126,9 @@ namespace Yandex.Controls.Navigation
 				_states.Add(_pendingState);
 				_pendingState = null;
 			}
-			else
-				{ }
 
 			var page = e.Content as PhoneApplicationPage;
-			if (page != null && _states.Count > 0 && _states[_states.Count - 1] != null)
+			if (page != null && _states.Count > 0)
 				_states[_states.Count - 1].TryInitialize(page, _activating);
 			_activating = false;
 		}

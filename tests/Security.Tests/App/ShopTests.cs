@@ -34,7 +34,7 @@ namespace Security.Tests.App
             phone.Run("tap CategoriesList 0");
             phone.Run("tap search");
 
-            phone.Run("type SearchStringBox Другой");
+            phone.Run("type SearchStringBox другой");
             phone.Run("key SearchStringBox Enter");
             phone.Run("tap ShopsList 0");
 

@@ -75,11 +75,11 @@ namespace Security.Tests.App
             phone.Run("tap ProtectionCodeSwitch");
             phone.Run("tap ProtectionCodePeriodPicker");
             phone.Run("back");
+            Assert.IsType<DirectPaymentPage>(phone.Page);
 
             phone.Run("deactivate");
             phone.Run("activate");
 
-            File.WriteAllText("/tmp/picker.txt", _output.ToString());
             Assert.IsType<DirectPaymentPage>(phone.Page);
         }
 

@@ -64,7 +64,7 @@ namespace System.Data.Linq
 
 		public IQueryProvider Provider
 		{
-			get { return Query.Provider; }
+			get { return new TextQueryProvider(Query.Provider); }
 		}
 
 		public IEnumerator<TEntity> GetEnumerator()
