@@ -214,8 +214,8 @@ namespace Stubs.Servers
         {
             _stop.Cancel();
             _proxy.Stop();
-            _app.StopAsync().GetAwaiter().GetResult();
-            _app.DisposeAsync().AsTask().GetAwaiter().GetResult();
+            // Stopped off the caller's thread: a UI thread's context would wait on itself.
+            Task.Run(async () => { await _app.StopAsync(); await _app.DisposeAsync(); }).GetAwaiter().GetResult();
         }
     }
 }
