@@ -6,8 +6,6 @@ namespace SBMath
 {
 	public partial class __Global
 	{
-		static BigInteger B(TLInt A) { return A.ToBig(); }
-
 		static void Put(ref TLInt R, BigInteger v) { if (R == null) R = new TLInt(); R.Set(v); }
 
 		static BigInteger Mod(BigInteger a, BigInteger n) { BigInteger r = BigInteger.Remainder(a, n); return r.Sign < 0 ? r + n : r; }

@@ -183,10 +183,21 @@ namespace System.Windows
             ArrangeOverride(finalSize);
         }
 
+        /// <summary>The property that holds this element's one child (Child, Content), if it has one.</summary>
+        internal virtual DependencyProperty ChildElementProperty
+        {
+            get { return null; }
+        }
+
         /// <summary>The elements this one holds (children, content, child, template root).</summary>
         internal virtual IEnumerable<FrameworkElement> LogicalChildren
         {
-            get { yield break; }
+            get
+            {
+                var child = ChildElementProperty == null ? null : GetValue(ChildElementProperty) as FrameworkElement;
+                if (child != null)
+                    yield return child;
+            }
         }
 
         internal static IEnumerable<FrameworkElement> Descendants(FrameworkElement root)
@@ -282,6 +293,11 @@ namespace System.Windows
             {
                 Style.Apply(this, e.OldValue as Style, false);
                 Style.Apply(this, e.NewValue as Style, true);
+            }
+            else if (e.Property == ChildElementProperty)
+            {
+                SetParent(e.OldValue, null);
+                SetParent(e.NewValue, this);
             }
         }
     }

@@ -1,5 +1,4 @@
 // Stands in for Silverlight's System.Windows.Controls.Border.
-using System.Collections.Generic;
 using System.Windows.Markup;
 using System.Windows.Media;
 
@@ -44,24 +43,9 @@ namespace System.Windows.Controls
             set { SetValue(PaddingProperty, value); }
         }
 
-        internal override IEnumerable<FrameworkElement> LogicalChildren
+        internal override DependencyProperty ChildElementProperty
         {
-            get
-            {
-                var child = Child as FrameworkElement;
-                if (child != null)
-                    yield return child;
-            }
-        }
-
-        internal override void OnValueChanged(DependencyPropertyChangedEventArgs e)
-        {
-            base.OnValueChanged(e);
-            if (e.Property == ChildProperty)
-            {
-                SetParent(e.OldValue, null);
-                SetParent(e.NewValue, this);
-            }
+            get { return ChildProperty; }
         }
     }
 }

@@ -1,5 +1,4 @@
 // Stands in for Silverlight's System.Windows.Controls.ContentControl.
-using System.Collections.Generic;
 using System.Windows.Markup;
 
 namespace System.Windows.Controls
@@ -22,26 +21,9 @@ namespace System.Windows.Controls
             set { SetValue(ContentTemplateProperty, value); }
         }
 
-        internal override IEnumerable<FrameworkElement> LogicalChildren
+        internal override DependencyProperty ChildElementProperty
         {
-            get
-            {
-                foreach (var child in base.LogicalChildren)
-                    yield return child;
-                var content = Content as FrameworkElement;
-                if (content != null)
-                    yield return content;
-            }
-        }
-
-        internal override void OnValueChanged(DependencyPropertyChangedEventArgs e)
-        {
-            base.OnValueChanged(e);
-            if (e.Property == ContentProperty)
-            {
-                SetParent(e.OldValue, null);
-                SetParent(e.NewValue, this);
-            }
+            get { return ContentProperty; }
         }
     }
 }

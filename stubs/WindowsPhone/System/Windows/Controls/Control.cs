@@ -114,6 +114,8 @@ namespace System.Windows.Controls
             {
                 if (_templateRoot != null)
                     yield return _templateRoot;
+                foreach (var child in base.LogicalChildren)
+                    yield return child;
             }
         }
 
