@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Windows;
+using Microsoft.Phone.Shell;
 
 [assembly: InternalsVisibleTo("Security.Tests")]
 
@@ -23,9 +24,24 @@ namespace Caldanix.Agent
             mService.StartActivity(activityName, extras);
         }
 
+        public static void EndActivity()
+        {
+            mService.EndActivity();
+        }
+
         public static void SendEvent(string eventName, Dictionary<object, object> extras = null)
         {
             mService.SendEvent(eventName, extras);
+        }
+
+        public static void SendSessionEvent(string eventName, Dictionary<object, object> extras = null)
+        {
+            mService.SendSessionEvent(eventName, extras);
+        }
+
+        public static void SendJobEvent(string name, string jobName, Dictionary<object, object> extras = null)
+        {
+            mService.SendJobEvent(name, jobName, extras);
         }
 
         public static void StartJob(string name, Dictionary<object, object> extras = null)
@@ -43,6 +59,16 @@ namespace Caldanix.Agent
             mService.SendError(errorName, extras);
         }
 
+        public static void SendSessionError(string errorName, Dictionary<object, object> extras = null)
+        {
+            mService.SendSessionError(errorName, extras);
+        }
+
+        public static void SendJobError(string name, string jobName, Dictionary<object, object> extras = null)
+        {
+            mService.SendJobError(name, jobName, extras);
+        }
+
         public static void SendLocation(string latitude, string longitude, string countrycode = "", string region = "", string locality = "")
         {
             mService.SendLocation(latitude, longitude, countrycode, region, locality);
@@ -51,6 +77,11 @@ namespace Caldanix.Agent
         public static void SendCrash(ApplicationUnhandledExceptionEventArgs e)
         {
             mService.SendCrash(e);
+        }
+
+        public static void OnTombstoned(ActivatedEventArgs e)
+        {
+            CaldanixService.OnTombstoned(e);
         }
 
         public static void Terminate()
