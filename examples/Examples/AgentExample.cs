@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Device.Location;
 using System.Threading;
 using System.Windows;
+using System.Windows.Threading;
 using Caldanix.Agent;
 using Microsoft.Phone.Shell;
 using Stubs.Servers;
@@ -25,15 +27,20 @@ public static class AgentExample
             Console.WriteLine("log server offline: received " + logs.Received("exampleapp").Count + " logs, the rest is spooled");
             logs.Offline = false;
 
-            CaldanixAgent.Init("ExampleApp", "ExampleKey");
+            GeoCoordinateWatcher.PhonePosition = new GeoCoordinate(59.94, 30.31);
+            CaldanixAgent.Init("ExampleApp", "ExampleKey", true);
             Thread.Sleep(1000);
             CaldanixAgent.StartActivity("MainPage");
+            CaldanixAgent.SendSessionEvent("opened");
             CaldanixAgent.SendEvent("purchase", new Dictionary<object, object> { { "sum", "100.50" }, { "currency", "RUB" } });
             CaldanixAgent.StartJob("sync");
+            CaldanixAgent.SendJobEvent("downloaded", "sync");
             CaldanixAgent.EndJob("sync");
             CaldanixAgent.SendError("timeout");
+            CaldanixAgent.SendSessionError("declined");
             CaldanixAgent.SendLocation("55.7558", "37.6173", "RU", "Moscow", "Moscow");
-            CaldanixAgent.Terminate();
+            CaldanixAgent.EndActivity();
+            Dispatcher.RunPending(TimeSpan.FromSeconds(1.5), TimeSpan.FromSeconds(5), null);
             try
             {
                 throw new InvalidOperationException("example crash");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Device.Location;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -94,6 +95,40 @@ namespace Security.Tests.Agent
         }
 
         [Fact]
+        public void SessionEventAndError_CarryTheSessionId_AndAreDroppedOutsideASession()
+        {
+            string app = Init("session-event-app");
+
+            CaldanixAgent.SendSessionEvent("dropped");
+            CaldanixAgent.StartActivity("Main");
+            CaldanixAgent.SendSessionEvent("opened");
+            CaldanixAgent.SendSessionError("declined");
+
+            string sid = (string)Logs(app, "startSession").Single().Attribute("sid");
+            var ev = Logs(app, "event").Single();
+            Assert.Equal("opened", (string)ev.Attribute("name"));
+            Assert.Equal(sid, (string)ev.Attribute("sid"));
+            Assert.Equal(sid, (string)Logs(app, "error").Single().Attribute("sid"));
+        }
+
+        [Fact]
+        public void JobEventAndError_CarryTheJobId_AndAreDroppedForAJobNotStarted()
+        {
+            string app = Init("job-event-app");
+
+            CaldanixAgent.SendJobEvent("dropped", "sync");
+            CaldanixAgent.StartJob("sync");
+            CaldanixAgent.SendJobEvent("downloaded", " sync ");
+            CaldanixAgent.SendJobError("failed", "sync");
+
+            string jobId = (string)Logs(app, "startJob").Single().Attribute("jobid");
+            var ev = Logs(app, "event").Single();
+            Assert.Equal("downloaded", (string)ev.Attribute("name"));
+            Assert.Equal(jobId, (string)ev.Attribute("jobid"));
+            Assert.Equal(jobId, (string)Logs(app, "error").Single().Attribute("jobid"));
+        }
+
+        [Fact]
         public void SendError_SendsAnErrorLog()
         {
             string app = Init("error-app");
@@ -141,6 +176,21 @@ namespace Security.Tests.Agent
             var locations = Logs(app, "location");
             Assert.Equal(2, locations.Count);
             Assert.Equal("55.75", locations[0].Descendants().First(e => e.Name.LocalName == "lat").Value);
+        }
+
+        [Fact]
+        public void LocationTracking_SendsTheLocalityGeocodedFromThePhonePosition()
+        {
+            GeoCoordinateWatcher.PhonePosition = new GeoCoordinate(48.86, 2.35);
+            _server.RegisterApp("tracking-app", "key");
+
+            CaldanixAgent.Init("tracking-app", "key", true);
+
+            Assert.True(SpinWait.SpinUntil(() => Logs("tracking-app", "location").Any(), 10000));
+            GeoCoordinateWatcher.PhonePosition = null;
+            var geoloc = Logs("tracking-app", "location").Single().Descendants().ToDictionary(e => e.Name.LocalName, e => e.Value);
+            Assert.Equal("Paris", geoloc["locality"]);
+            Assert.Equal("FR", geoloc["countrycode"]);
         }
 
         [Fact]
