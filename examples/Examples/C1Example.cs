@@ -37,6 +37,13 @@ public static class C1Example
         ((C1LoopingList)picker.FindName("DaysList")).SelectedIndex = 19;
         ((Button)picker.FindName("ButtonCancel")).RaiseClick();
         Console.WriteLine("after Cancel on day 20: " + picker.SelectedDateString);
+        // Time pick: in Time mode the button opens the time editor; hours and minutes chosen, OK sets the time, keeping the day.
+        picker.EditMode = C1DateTimePickerEditMode.Time;
+        ((Button)picker.FindName("Button")).RaiseTap();
+        ((C1LoopingList)picker.FindName("HoursList")).SelectedIndex = 9;
+        ((C1LoopingList)picker.FindName("MinutesList")).SelectedIndex = 45;
+        ((Button)picker.FindName("ButtonOK")).RaiseClick();
+        Console.WriteLine("after OK on 9:45 in Time mode: " + picker.SelectedTimeString + " (selected " + picker.SelectedDate.ToString("yyyy-MM-dd HH:mm") + ", popup open: " + popup.IsOpen + ")");
 
         // Looping list: circular selection and item tap.
         var list = new C1LoopingList { Height = 444, ItemsSource = Enumerable.Range(1, 12).Select(i => "item " + i).ToList() };
