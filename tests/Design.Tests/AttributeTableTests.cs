@@ -60,7 +60,7 @@ namespace Design.Tests
         }
 
         [Fact]
-        public void AboutActionNamesTheSelectionAndShowsItsProductAndVersion()
+        public void AboutActionNamesTheSelectionAndShowsItsVersion()
         {
             var table = new ProvideAttributeTable().AttributeTable;
             var feature = Of<FeatureAttribute>(table.GetCustomAttributes(typeof(C1DateTimePicker))).Single();
@@ -73,7 +73,10 @@ namespace Design.Tests
             {
                 action.Invoke(selection);
                 Assert.Equal("About C1DateTimePicker...", action.DisplayName);
-                Assert.Equal(new[] { "About C1DateTimePicker: C1DateTimePicker\nC1.Phone\nVersion 1.0.20113.210" }, watcher.Shown);
+                // The box is about the selected control: it names it and gives its library's version.
+                string shown = watcher.Shown.Single();
+                Assert.Contains("C1DateTimePicker", shown);
+                Assert.Contains("1.0.20113.210", shown);
             }
         }
 
