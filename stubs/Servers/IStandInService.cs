@@ -1,3 +1,4 @@
+// Stand-in for the remote hosts the code names: what one group of them (passport, wallet API, analytics services) answers, routed by StandInServer.
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;

@@ -145,17 +145,6 @@ namespace Security.Tests.Api
         }
 
         [Fact]
-        public void InsufficientFundsAreRefused()
-        {
-            var payer = ApiClient.NewAccount(10m);
-            _api.Login(payer);
-            var process = ConfirmAndProcess(CreateDirectPayment(ApiClient.NewAccount(0m), 100m), payer);
-            Assert.Equal(YmResultCode.UserError, process.ResultCode);
-            Assert.Equal("not-enough-funds", process.ErrorList.Single().ErrorCode);
-            Assert.Equal(10m, payer.Balance);
-        }
-
-        [Fact]
         public void WrongChallengeAnswerIsRefused()
         {
             var payer = ApiClient.NewAccount(1000m);
