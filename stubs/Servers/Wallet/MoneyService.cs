@@ -121,7 +121,7 @@ namespace Stubs.Servers
                 case "account-history":
                     return History(call, Mine(me));
                 case "account-history-depositions":
-                    return History(call, Mine(me).Where(o => o.Incoming && !o.Protected), true);
+                    return History(call, Mine(me).Where(o => o.Incoming && o.Status == "success"), true);
                 case "account-history-payments":
                     return History(call, Mine(me).Where(o => !o.Incoming), true);
                 case "account-history-favorite-payments":
@@ -156,7 +156,8 @@ namespace Stubs.Servers
                     var payer = _wallet.FindAccount(op.Payer);
                     if (method == "recover-incoming-payment")
                     {
-                        if (call["protection-code"] != op.ProtectionCode)
+                        int code;
+                        if (!int.TryParse(call["protection-code"], out code) || code != int.Parse(op.ProtectionCode))
                             return Fail(call, "correct", "invalid-protection-code", "Неверный код протекции");
                         me.Balance += op.Sum;
                         op.Status = op.Counterpart.Status = "success";

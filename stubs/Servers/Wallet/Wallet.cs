@@ -90,6 +90,7 @@ namespace Stubs.Servers
             demo.Identified = true;
             demo.PaymentPassword = "pay-password";
             demo.Phones.Add("79001234567");
+            demo.Avatar = DigitsImage.Jpeg("");
             var friend = AddAccount("friend", "friend-password", "41001000000002", 1150m, "friend@example.org");
             friend.PaymentPassword = "friend-pay";
             AddAccount("taxi", "taxi-password", "41001000000003", 0m, "taxi@example.org").Professional = true;

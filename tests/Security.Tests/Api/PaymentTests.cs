@@ -29,7 +29,7 @@ namespace Security.Tests.Api
             var created = _api.Result(new DirectPaymentCreateRequest<PaymentCreateResponse>(new DirectPaymentParams
             {
                 Payee = payee.Number, Sum = SumUtils.CalcSumWithFee(sum, true), ShortDescription = "rent", Destination = "rent", Comment = "for May",
-                UseProtection = protect, ProtectionCode = 5555, ProtectionPeriod = 3
+                UseProtection = protect, ProtectionCode = 581, ProtectionPeriod = 3
             }));
             Assert.Equal(YmResultCode.Success, created.ResultCode);
             return created.RequestId;
@@ -121,7 +121,7 @@ namespace Security.Tests.Api
             var receiver = new ApiClient();
             receiver.Login(payee);
             var incoming = receiver.Result(new IncomingsRequest<OperationsHistoryResponse>(OperationStatus.Incompleted)).History.Single();
-            receiver.Result(new ReceiveProtectedPaymentRequest<ReceiveProtectedPaymentResponse>(incoming.PaymentId.ToString(), "5555"));
+            receiver.Result(new ReceiveProtectedPaymentRequest<ReceiveProtectedPaymentResponse>(incoming.PaymentId.ToString(), "0581"));
             Assert.Equal(100m, payee.Balance);
         }
 

@@ -50,6 +50,7 @@ namespace Security.Tests.App
 
             Assert.IsType<HistoryPage>(phone.Page);
             Assert.Equal(100m, payee.Item1.Balance);
+            Assert.Single(((ItemsControl)phone.Find("DepositionsList")).Items);
         }
 
         [Fact]
