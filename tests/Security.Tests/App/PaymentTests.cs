@@ -33,14 +33,16 @@ namespace Security.Tests.App
 
             phone.Run("type InputBox 9001234567");
             Assert.Contains("оплатить [disabled]", phone.Describe());
-            phone.Run("type SumTextBox 100");
+            phone.Run("type SumTextBox 250");
             phone.Run("tap оплатить");
             Assert.IsType<DialogPage>(phone.Page);
             phone.Run("type PasswordBox " + account.PaymentPassword);
             phone.Run("tap ок");
 
             Assert.IsType<PaymentSuccessPage>(phone.Page);
-            Assert.Equal(400m, account.Balance);
+            Assert.Equal("250,00", ((TextBlock)phone.Find("SumTextBlock")).Text);
+            Assert.Equal("Мобильный оператор", ((TextBlock)phone.Find("PaymentDescriptionTextBlock")).Text);
+            Assert.Equal(250m, account.Balance);
         }
 
         [Fact]
@@ -71,12 +73,13 @@ namespace Security.Tests.App
             var phone = OpenShop(account, 2);
             Assert.Contains("500 руб.", phone.Describe());
 
+            phone.Run("tap ChoiceList 1");
             phone.Run("tap оплатить");
             phone.Run("type PasswordBox " + account.PaymentPassword);
             phone.Run("tap ок");
 
             Assert.IsType<PaymentSuccessPage>(phone.Page);
-            Assert.Equal(400m, account.Balance);
+            Assert.Equal(0m, account.Balance);
             Assert.Contains(PhoneElements(phone), e => e.Name == "VisualValue" && ((Image)e).Source != null);
         }
 

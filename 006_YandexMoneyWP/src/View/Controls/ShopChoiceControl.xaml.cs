@@ -1,6 +1,8 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using Yandex.Money.API;
 using Yandex.Money.WP.View.Controls.Interfaces;
 
 namespace Yandex.Money.WP.View.Controls
@@ -42,5 +44,11 @@ namespace Yandex.Money.WP.View.Controls
         }
 
         #endregion
+
+        private void ChoiceList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            foreach (var item in e.AddedItems.OfType<XformChoiceItem>())
+                item.IsSelected = true;
+        }
     }
 }
