@@ -201,7 +201,7 @@ namespace Yandex.Money.WP.ViewModel
                 AccountInfo accountInfo = new AccountInfo
                 {
                     AccountId = r.AccountId,
-                    SumWithCurrency = string.Format("{0} {1}", Yandex.Money.API.Methods.Common.Sum(r.Sum, true), Yandex.Money.API.Methods.Common.Currency(r.Currency)),
+                    SumWithCurrency = string.Format("{0} {1}", r.Sum, Yandex.Money.API.Methods.Common.Currency(r.Currency)),
                     Identified = r.Identification,
                     IdentificationText = r.Identification
                         ? (string)Application.Current.Resources.MergedDictionaries[1]["Identified"]

@@ -51,7 +51,7 @@ namespace Security.Tests.App
             var phone = LogIn(account);
 
             Assert.IsType<MainPage>(phone.Page);
-            Assert.Contains("234,50", phone.Describe());
+            Assert.Contains("\"1 234,50 руб.\"", phone.Describe());
             Assert.True(SessionSaved());
         }
 
@@ -85,6 +85,7 @@ namespace Security.Tests.App
         public void EmptyLoginKeepsLoginButtonDisabled()
         {
             var phone = Start();
+            Assert.Contains("app bar: login [disabled]", phone.Describe());
             phone.Run("type LoginBox ");
             phone.Run("type PasswordBox secret");
 

@@ -41,6 +41,7 @@ namespace Security.Tests.App
         {
             var payee = OpenProtectedPayment();
             var phone = payee.Item2;
+            Assert.Contains("app bar: receive [disabled]", phone.Describe());
 
             phone.Run("type ProtectionCodeBox 1111");
             phone.Run("tap receive");
