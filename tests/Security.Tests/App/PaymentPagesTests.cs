@@ -41,6 +41,7 @@ namespace Security.Tests.App
         {
             var payee = OpenProtectedPayment();
             var phone = payee.Item2;
+            Assert.Contains("app bar: receive [disabled]", phone.Describe());
 
             phone.Run("type ProtectionCodeBox 1111");
             phone.Run("tap receive");
@@ -50,6 +51,7 @@ namespace Security.Tests.App
 
             Assert.IsType<HistoryPage>(phone.Page);
             Assert.Equal(100m, payee.Item1.Balance);
+            Assert.Single(((ItemsControl)phone.Find("DepositionsList")).Items);
         }
 
         [Fact]
