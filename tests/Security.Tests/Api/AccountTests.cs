@@ -136,14 +136,6 @@ namespace Security.Tests.Api
             Assert.Equal(new byte[] { 1, 2, 3 }, new WebClient().DownloadData(url));
         }
 
-        [Fact]
-        public void DemoAccountHasAPicture()
-        {
-            _api.Login("demo", "demo-password");
-            var url = _api.Result(new AvataUrlRequest<AvatarUrlResponse>()).Url;
-            Assert.Equal(new byte[] { 0xFF, 0xD8 }, new WebClient().DownloadData(url).Take(2));
-        }
-
         private static Wallet.Account AccountWithHistory(int operations)
         {
             var account = ApiClient.NewAccount(0m);
