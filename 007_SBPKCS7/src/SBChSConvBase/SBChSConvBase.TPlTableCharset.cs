@@ -260,8 +260,8 @@ namespace SBChSConvBase
                             }
                         }
                     }
-                    // Additional entries are 3-byte records: a big-endian code point in 2 bytes,
-                    // then the target byte. Example: 20 AC 80 maps U+20AC to byte 0x80. Such an
+                    // Additional entries are 3-byte records: a code point in 2 bytes, low byte
+                    // first, then the target byte. Example: AC 20 80 maps U+20AC to byte 0x80. Such an
                     // entry applies only above MaxDirectMapped and only where the slot is still 0.
                     add = GetAdditionalFromUCS();
                     addend = ((add != null) ? add.Length : 0);
@@ -272,7 +272,7 @@ namespace SBChSConvBase
                         addi = 0;
                         while (l < addend)
                         {
-                            j = (add[addi] << 8) + add[addi + 1];
+                            j = add[addi] + (add[addi + 1] << 8);
                             addi += 2;
                             i = add[addi];
                             addi++;
@@ -380,7 +380,7 @@ namespace SBChSConvBase
                             {
                                 break;
                             }
-                            j = ((add[addi] << 8) + add[addi + 1]) & 16777215;
+                            j = (add[addi] + (add[addi + 1] << 8)) & 16777215;
                             addi += 3;
                             addcount += 3;
                             i = 0;

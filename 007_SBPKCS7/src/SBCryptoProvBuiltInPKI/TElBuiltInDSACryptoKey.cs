@@ -188,6 +188,8 @@ namespace SBCryptoProvBuiltInPKI
 				return FY;
 			else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_DSA_X))
 				return FX;
+			else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_DSA_QBITS))
+				return SBCryptoProvUtils.__Global.GetBufferFromInteger(SBUtils.__Global.BufferLength(FQ) * 8);
 			else if (FProps.TryGetValue(SBUtils.__Global.StringOfBytes(PropID), out v))
 				return v;
 			else

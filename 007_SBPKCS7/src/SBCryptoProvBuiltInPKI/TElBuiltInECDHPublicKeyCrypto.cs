@@ -299,16 +299,12 @@ namespace SBCryptoProvBuiltInPKI
                         }
                     }
                     
-                    // Allocates four bytes for each element of X, enough for LIntToPointer to
-                    // write the whole coordinate.
-                    X1 = X.Length * 0x4;
-                    SBUtils.__Global.SetLength(ref xRes, X1);
-                    SBUtils.__Global.LIntToPointer(X, ref xRes, ref X1);
-                    
-                    // Only the first ceil(FieldBits / 8) bytes are written out, e.g. 521 field
-                    // bits give 66 bytes. This matches the pkoDecrypt estimate.
+                    // The coordinate is written in ceil(FieldBits / 8) bytes, padded on the left,
+                    // e.g. 521 field bits give 66 bytes. This matches the pkoDecrypt estimate.
                     X1 = (FKeyMaterial as TElBuiltInECCryptoKey).FDomainParameters.FieldBits;
                     X1 = ((X1 + 7) / 8);
+                    SBUtils.__Global.SetLength(ref xRes, X1);
+                    SBUtils.__Global.LIntToPointer(X, ref xRes, ref X1);
                     WriteToOutput(xRes, 0, X1);
                 } finally
                 {

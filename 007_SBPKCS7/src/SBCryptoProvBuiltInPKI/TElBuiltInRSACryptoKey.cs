@@ -65,16 +65,13 @@ namespace SBCryptoProvBuiltInPKI
 			int mSize = 0, eSize = 0, dSize = 0, blobSize = 0;
 			// A call with too small buffers only reports the sizes they need. The encoded key's size
 			// is known only once a key is made, so the blob gets room to spare and a too small blob
-			// means another try; the public exponent (65537) needs 4 bytes.
+			// means another try; the key's numbers get no buffers, so each comes in its own bytes.
 			SBRSA.__Global.Generate(Bits, ref m, ref mSize, ref e, ref eSize, ref d, ref dSize, ref blob, ref blobSize, null, null);
-			eSize = 4;
 			blobSize += Bits / 8;
 			bool done = false;
 			for (int attempt = 0; attempt < 4 && !done; attempt++)
 			{
-				SBUtils.__Global.SetLength(ref m, mSize);
-				SBUtils.__Global.SetLength(ref e, eSize);
-				SBUtils.__Global.SetLength(ref d, dSize);
+				m = e = d = null;
 				SBUtils.__Global.SetLength(ref blob, blobSize);
 				done = SBRSA.__Global.Generate(Bits, ref m, ref mSize, ref e, ref eSize, ref d, ref dSize, ref blob, ref blobSize, null, null);
 			}

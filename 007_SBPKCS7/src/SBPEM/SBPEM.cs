@@ -168,7 +168,7 @@ public static bool EncodeEx(byte[] InBuffer, ref byte[] OutBuffer, ref int OutSi
 		HeaderB = SBConcatBuffers(HeaderB, FiveHyphens);
 		HeaderB = SBConcatBuffers(HeaderB, CRLFByteArray);
 		HeaderB = SBConcatBuffers(HeaderB, EncHdr);
-		FooterB = SBConcatBuffers(CRByteArray, EndLine);
+		FooterB = SBConcatBuffers(CRLFByteArray, EndLine);
 		FooterB = SBConcatBuffers(FooterB, BytesOfString(Header));
 		FooterB = SBConcatBuffers(FooterB, FiveHyphens);
 		FooterB = SBConcatBuffers(FooterB, CRLFByteArray);

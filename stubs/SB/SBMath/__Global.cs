@@ -142,12 +142,12 @@ namespace SBMath
 			return true;
 		}
 
-		/// <summary>A random prime of exactly Bits bits.</summary>
+		/// <summary>A random prime of exactly Bits bits, its top two bits set so that two of them make 2 * Bits bits.</summary>
 		public static void LGenPrimeEx(TLInt P, int Bits, bool UseStrongPrime, TSBMathProgressFunc ProgressFunc, object Data, bool RaiseExceptionOnCancel)
 		{
 			do
 			{
-				BigInteger v = Mod(Random((Bits + 7) / 8), BigInteger.One << Bits) | (BigInteger.One << (Bits - 1)) | 1;
+				BigInteger v = Mod(Random((Bits + 7) / 8), BigInteger.One << Bits) | (new BigInteger(3) << (Bits - 2)) | 1;
 				P.Set(v);
 			} while (!LIsPrime(P, ProgressFunc, Data, RaiseExceptionOnCancel));
 		}

@@ -339,10 +339,12 @@ namespace SBUtils
 
 		/// <summary>
 		/// Writes A big-endian at StartIndex; when Size already holds enough room the value is padded
-		/// on the left to Size bytes, otherwise Size becomes the length written.
+		/// on the left to Size bytes, otherwise Size becomes the length written. A caller that hands
+		/// no buffer gets the value's own bytes, as from LIntToPointerTrunc.
 		/// </summary>
 		static bool PutLInt(TLInt A, ref byte[] P, int StartIndex, ref int Size, bool Trunc)
 		{
+			Trunc |= P == null;
 			byte[] v = LIntBytes(A, Trunc);
 			byte[] t = TrimLeadingZeros(v);
 			if (!Trunc && Size >= t.Length && Size < v.Length) v = Copy(v, v.Length - Size, Size);

@@ -40,7 +40,9 @@ namespace SBZCompressUnit
 			s.WindowBits = windowBits;
 			s.Output = new MemoryStream();
 			ZLibCompressionOptions opts = new ZLibCompressionOptions();
-			opts.CompressionLevel = s.Level;
+			// .NET's zlib codes every level 1 block with the fixed Huffman codes, which grows random data
+			// by up to an eighth; level 2 stores such blocks, keeping zlib's bound of a few bytes a block.
+			opts.CompressionLevel = s.Level == 1 ? 2 : s.Level;
 			opts.CompressionStrategy = (ZLibCompressionStrategy)strategy;
 			if (windowBits < 0)
 				s.Deflater = new DeflateStream(s.Output, opts, true);

@@ -32,10 +32,19 @@ namespace Security.Tests.Crypto
 		[Fact]
 		public void Gb18030FourByteFormRoundTrips()
 		{
-			// U+00A5 is not in GBK, so GB 18030 writes it in its four-byte form.
-			byte[] encoded = Convert("utf-8", "gb18030", Utf8("¥€"));
-			Assert.Equal("81 30 84 36 A2 E3", BitConverter.ToString(encoded).Replace('-', ' '));
-			Assert.Equal("¥€", System.Text.Encoding.UTF8.GetString(Convert("gb18030", "utf-8", encoded)));
+			// U+00B5 is not in GBK, so GB 18030 writes it in its four-byte form.
+			byte[] encoded = Convert("utf-8", "gb18030", Utf8("µ€"));
+			Assert.Equal("81 30 85 38 A2 E3", BitConverter.ToString(encoded).Replace('-', ' '));
+			Assert.Equal("µ€", System.Text.Encoding.UTF8.GetString(Convert("gb18030", "utf-8", encoded)));
+		}
+
+		[Theory]
+		[InlineData("windows-1251", "丁À", "3F 41")]
+		[InlineData("koi8-r", "\u2001Ą", "20 41")]
+		[InlineData("gbk", "Ё丁", "A7 A7 B6 A1")]
+		public void LackingCharacterGetsALookAlike(string charset, string text, string hex)
+		{
+			Assert.Equal(hex, BitConverter.ToString(Convert("utf-8", charset, Utf8(text))).Replace('-', ' '));
 		}
 
 		[Fact]

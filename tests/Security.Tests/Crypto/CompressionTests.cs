@@ -16,9 +16,9 @@ namespace Security.Tests.Crypto
 			return data;
 		}
 
-		private static byte[] ZlibCompress(byte[] data)
+		private static byte[] ZlibCompress(byte[] data, int level = 6)
 		{
-			TElZlibCompressingStream z = new TElZlibCompressingStream(6, new MemoryStream(data), 0, false);
+			TElZlibCompressingStream z = new TElZlibCompressingStream(level, new MemoryStream(data), 0, false);
 			MemoryStream packed = new MemoryStream();
 			z.CopyTo(packed);
 			return packed.ToArray();
@@ -48,12 +48,20 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
+		public void ZlibLevel1TakesRandomBytes()
+		{
+			byte[] data = new byte[300000];
+			new Random(1).NextBytes(data);
+			Assert.Equal(data, ZlibDecompress(ZlibCompress(data, 1)));
+		}
+
+		[Fact]
 		public void ZlibRejectsDamagedData()
 		{
 			byte[] packed = ZlibCompress(Sample(5000));
 			packed[packed.Length / 2] ^= 0x55;
 			packed[packed.Length - 2] ^= 0x55;
-			Assert.ThrowsAny<Exception>(() => ZlibDecompress(packed));
+			Assert.Throws<Exception>(() => ZlibDecompress(packed));
 		}
 
 		private static byte[] Bzip2(bool compress, byte[] input, int level = 9)
@@ -91,7 +99,7 @@ namespace Security.Tests.Crypto
 		{
 			byte[] packed = Bzip2(true, Sample(20000));
 			packed[packed.Length / 2] ^= 0x55;
-			Assert.ThrowsAny<Exception>(() => Bzip2(false, packed));
+			Assert.Throws<Exception>(() => Bzip2(false, packed));
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Security.Cryptography;
 using System.Text;
 using SBCryptoProv;
 using Xunit;
@@ -69,14 +70,17 @@ namespace Security.Tests.Crypto
 		[Theory]
 		[InlineData("RSA")]
 		[InlineData("DSA")]
+		[InlineData("DSA-256")]
 		[InlineData("ECDSA-P256")]
+		[InlineData("ECDSA-P521")]
 		[InlineData("ECDSA-sect163k1")]
 		public void SignVerifyAndTamperedSignatureFails(string Kind)
 		{
 			TElCPParameters sha256 = Par(P.SB_CTXPROP_HASH_ALGORITHM, C.SB_OID_SHA256);
-			int alg = Kind == "RSA" ? C.SB_ALGORITHM_PK_RSA : Kind == "DSA" ? C.SB_ALGORITHM_PK_DSA : EcdsaSign;
+			int alg = Kind == "RSA" ? C.SB_ALGORITHM_PK_RSA : Kind.StartsWith("DSA") ? C.SB_ALGORITHM_PK_DSA : EcdsaSign;
 			TElCustomCryptoKey key = Kind == "RSA" ? Key(alg, 1024) : Kind == "DSA" ? Key(alg, 1024)
-				: EcKeyOn(Kind == "ECDSA-P256" ? C.SB_OID_EC_SECP256R1 : C.SB_OID_EC_SECT163K1);
+				: Kind == "DSA-256" ? Key(alg, 2048, Par(P.SB_KEYPROP_DSA_QBITS, SBCryptoProvUtils.__Global.GetBufferFromInteger(256)))
+				: EcKeyOn(Kind == "ECDSA-P256" ? C.SB_OID_EC_SECP256R1 : Kind == "ECDSA-P521" ? C.SB_OID_EC_SECP521R1 : C.SB_OID_EC_SECT163K1);
 			byte[] sig = Sign(alg, key, sha256);
 			Assert.True(Verify(alg, key, sig, sha256));
 			sig[sig.Length / 2] ^= 0x01;
@@ -104,10 +108,27 @@ namespace Security.Tests.Crypto
 			b.SetKeyProp(P.SB_KEYPROP_DH_PEER_Y, Crypt(true, C.SB_ALGORITHM_PK_DH, a, new byte[0]));
 			Assert.Equal(Crypt(false, C.SB_ALGORITHM_PK_DH, a, new byte[0]), Crypt(false, C.SB_ALGORITHM_PK_DH, b, new byte[0]));
 
-			TElCustomCryptoKey ea = EcKeyOn(C.SB_OID_EC_SECP256R1), eb = EcKeyOn(C.SB_OID_EC_SECP256R1);
-			byte[] sa = Crypt(false, Ecdh, ea, Crypt(true, Ecdh, eb, new byte[0]));
-			Assert.Equal(32, sa.Length);
-			Assert.Equal(sa, Crypt(false, Ecdh, eb, Crypt(true, Ecdh, ea, new byte[0])));
+			// P-521 against .NET's ECDH.
+			TElCustomCryptoKey ea = EcKeyOn(C.SB_OID_EC_SECP521R1);
+			byte[] pa = Crypt(true, Ecdh, ea, new byte[0]);
+			ECDiffieHellman net = ECDiffieHellman.Create(ECCurve.NamedCurves.nistP521);
+			ECPoint q = net.ExportParameters(false).Q;
+			ECParameters peer = new ECParameters { Curve = ECCurve.NamedCurves.nistP521, Q = new ECPoint { X = pa[1..67], Y = pa[67..] } };
+			Assert.Equal(net.DeriveRawSecretAgreement(ECDiffieHellman.Create(peer).PublicKey), Crypt(false, Ecdh, ea, [4, .. q.X, .. q.Y]));
+		}
+
+		[Fact]
+		public void RsaKeyHasFullModulusAndDerExponent()
+		{
+			for (int i = 0; i < 8; i++)
+			{
+				TElCustomCryptoKey key = Key(C.SB_ALGORITHM_PK_RSA, 1024);
+				byte[] m = key.GetKeyProp(P.SB_KEYPROP_RSA_M, null), der = new byte[999];
+				int size = 999;
+				key.ExportSecret(ref der, 0, ref size, null);
+				Assert.True(m.Length == 128 && m[0] >= 0x80);
+				Assert.Equal("0203010001", Convert.ToHexString(der, 139, 5));
+			}
 		}
 
 		[Fact]
