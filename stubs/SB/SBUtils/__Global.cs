@@ -410,10 +410,6 @@ namespace SBUtils
 
 		public static byte[] DigestToByteArray512(TMessageDigest512 D) { return Words64(D.A1, D.B1, D.C1, D.D1, D.A2, D.B2, D.C2, D.D2); }
 
-		public static string DigestToBinary128(TMessageDigest128 D) { return StringOfBytes(DigestToByteArray128(D)); }
-
-		public static string DigestToBinary160(TMessageDigest160 D) { return StringOfBytes(DigestToByteArray160(D)); }
-
 		public static string DigestToStr128(TMessageDigest128 D, bool LowerCase)
 		{
 			string s = BinaryToString(DigestToByteArray128(D));

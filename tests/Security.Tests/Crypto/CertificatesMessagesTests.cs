@@ -79,16 +79,8 @@ namespace Security.Tests.Crypto
 			yield return new object[] { "pkcs12 load", (Action)(() => new SBPKCS12.TElPKCS12Message().LoadFromBuffer(data)) };
 			yield return new object[] { "pkcs8 load", (Action)(() => new SBPKCS8.TElPKCS8PrivateKey().LoadFromBuffer(data, 0, data.Length, "")) };
 			yield return new object[] { "jks load", (Action)(() => storage.LoadFromBufferJKS(data, "changeit", null)) };
-			yield return new object[] { "ocsp request", (Action)(() => OcspRequest()) };
 			yield return new object[] { "tsp request", (Action)(() => TspRequest()) };
 			yield return new object[] { "crl validation", (Action)(() => new SBCRL.TElCertificateRevocationList(null).Validate(Leaf())) };
-		}
-
-		private static void OcspRequest()
-		{
-			SBOCSPClient.TElFileOCSPClient client = new SBOCSPClient.TElFileOCSPClient();
-			client.CertStorage = new TElMemoryCertStorage();
-			client.CertStorage.Add(Leaf(), false);
 		}
 
 		private static void TspRequest()

@@ -47,19 +47,13 @@ namespace Security.Tests.Crypto
 		[InlineData(C.SB_ALGORITHM_CNT_CAMELLIA128, "0123456789ABCDEFFEDCBA9876543210", "0123456789ABCDEFFEDCBA9876543210", "67673138549669730857065648EABE43")]
 		[InlineData(C.SB_ALGORITHM_CNT_SEED, "00000000000000000000000000000000", "000102030405060708090A0B0C0D0E0F", "5EBAC6E0054E166819AFF1CC6D346CDB")]
 		[InlineData(C.SB_ALGORITHM_CNT_RC2, "FFFFFFFFFFFFFFFF", "FFFFFFFFFFFFFFFF", "278B27E42E2F0D49")]
+		[InlineData(C.SB_ALGORITHM_CNT_RC4, "4B6579", "506C61696E74657874", "BBF316E8D940AF0AD3")]
 		[InlineData(C.SB_ALGORITHM_CNT_RABBIT, "00000000000000000000000000000000", "00000000000000000000000000000000", "02F74A1C26456BF5ECD6A536F05457B1")]
 		public void BlockCipherKnownAnswer(int Alg, string Key, string Plain, string Cipher)
 		{
 			byte[] enc = Run(Alg, TSBSymmetricCryptoMode.cmECB, Key, null, Convert.FromHexString(Plain), true);
 			Assert.Equal(Cipher, Convert.ToHexString(enc));
 			Assert.Equal(Plain, Convert.ToHexString(Run(Alg, TSBSymmetricCryptoMode.cmECB, Key, null, enc, false)));
-		}
-
-		[Fact]
-		public void StreamCipherKnownAnswer()
-		{
-			byte[] enc = Run(C.SB_ALGORITHM_CNT_RC4, TSBSymmetricCryptoMode.cmDefault, "4B6579", null, System.Text.Encoding.ASCII.GetBytes("Plaintext"), true);
-			Assert.Equal("BBF316E8D940AF0AD3", Convert.ToHexString(enc));
 		}
 
 		// SP 800-38A F.2.1 (CBC) and F.5.1 (CTR), first block.
