@@ -339,10 +339,12 @@ namespace SBUtils
 
 		/// <summary>
 		/// Writes A big-endian at StartIndex; when Size already holds enough room the value is padded
-		/// on the left to Size bytes, otherwise Size becomes the length written.
+		/// on the left to Size bytes, otherwise Size becomes the length written. A caller that hands
+		/// no buffer gets the value's own bytes, as from LIntToPointerTrunc.
 		/// </summary>
 		static bool PutLInt(TLInt A, ref byte[] P, int StartIndex, ref int Size, bool Trunc)
 		{
+			Trunc |= P == null;
 			byte[] v = LIntBytes(A, Trunc);
 			byte[] t = TrimLeadingZeros(v);
 			if (!Trunc && Size >= t.Length && Size < v.Length) v = Copy(v, v.Length - Size, Size);
@@ -407,10 +409,6 @@ namespace SBUtils
 		public static byte[] DigestToByteArray384(TMessageDigest384 D) { return Words64(D.A, D.B, D.C, D.D, D.E, D.F); }
 
 		public static byte[] DigestToByteArray512(TMessageDigest512 D) { return Words64(D.A1, D.B1, D.C1, D.D1, D.A2, D.B2, D.C2, D.D2); }
-
-		public static string DigestToBinary128(TMessageDigest128 D) { return StringOfBytes(DigestToByteArray128(D)); }
-
-		public static string DigestToBinary160(TMessageDigest160 D) { return StringOfBytes(DigestToByteArray160(D)); }
 
 		public static string DigestToStr128(TMessageDigest128 D, bool LowerCase)
 		{
