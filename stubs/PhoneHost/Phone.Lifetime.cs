@@ -14,11 +14,12 @@ namespace PhoneHost
         /// <summary>The frame's journal (oldest first) that the phone keeps while the app is away.</summary>
         List<Uri> _journal;
 
-        /// <summary>Raises Deactivated, keeps the journal, then ends the app's process: App and the container with all it made are gone.</summary>
+        /// <summary>Navigates the page on screen away, raises Deactivated, keeps the journal, then ends the app's process: App and the container with all it made are gone.</summary>
         public void Deactivate()
         {
             if (App == null)
                 throw new InvalidOperationException("The app is not running.");
+            Frame.RaiseNavigatedAway();
             PhoneApplicationService.Current.RaiseDeactivated();
             Pump();
             _journal = Frame.BackStack.Reverse().Select(entry => entry.Source).ToList();

@@ -2,6 +2,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Controls;
+using System.Windows.Navigation;
 
 namespace Microsoft.Phone.Controls
 {
@@ -27,6 +28,14 @@ namespace Microsoft.Phone.Controls
                 return false;
             GoBack();
             return true;
+        }
+
+        /// <summary>The app leaving for another (the phone host calls it before Deactivated): the page on screen is navigated from, to app://external/.</summary>
+        public void RaiseNavigatedAway()
+        {
+            var page = Content as Page;
+            if (page != null)
+                page.RaiseNavigatedFrom(new NavigationEventArgs(null, new Uri("app://external/"), NavigationMode.New, false));
         }
     }
 }

@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Reflection;
+using System.Windows.Controls;
+using PhoneHost;
+using Security.Tests.Api;
+using Xunit;
+using Yandex.Money.WP.View;
+using Yandex.Money.WP.View.Payments;
+
+namespace Security.Tests.App
+{
+    /// <summary>Leaving the app and coming back: typed pages restored, settings and the local database kept for the next start.</summary>
+    [Collection("App")]
+    public class PhoneLifetimeTests
+    {
+        [Theory]
+        [InlineData("tap transfer|type PayeeBox friend", "PayeeBox", "friend")]
+        [InlineData("tap transfer|type PaymentSumBox 12", "SumTextBox", "12")]
+        [InlineData("tap CategoriesList 0|tap search|type SearchStringBox другой", "SearchStringBox", "другой")]
+        public void TypedPageComesBackAfterDeactivation(string steps, string box, string text)
+        {
+            var phone = LoginTests.LogIn(ApiClient.NewAccount(300m));
+            foreach (var step in steps.Split('|'))
+                phone.Run(step);
+
+            phone.Run("deactivate");
+            phone.Run("activate");
+
+            Assert.Equal(text, ((TextBox)phone.Find(box)).Text);
+        }
+
+        [Fact]
+        public void RestoredShopFormPaysOnce()
+        {
+            var account = ApiClient.NewAccount(500m);
+            var phone = PaymentTests.OpenShop(account, 0);
+            phone.Run("type InputBox 9001234567");
+            phone.Run("type SumTextBox 100");
+            phone.Run("deactivate");
+            phone.Run("activate");
+
+            phone.Run("tap оплатить");
+            phone.Run("type PasswordBox " + account.PaymentPassword);
+            phone.Run("tap ок");
+
+            Assert.IsType<PaymentSuccessPage>(phone.Page);
+            Assert.Equal(400m, account.Balance);
+        }
+    }
+}
