@@ -48,5 +48,24 @@ namespace Security.Tests.App
             Assert.IsType<PaymentSuccessPage>(phone.Page);
             Assert.Equal(400m, account.Balance);
         }
+
+        [Theory]
+        [InlineData(false, typeof(MainPage))]
+        [InlineData(true, typeof(LoginPage))]
+        public void NextStartAfterClosingShowsWhetherTheLoginIsRemembered(bool exit, Type firstPage)
+        {
+            var phone = LoginTests.LogIn(ApiClient.NewAccount(1m));
+            if (exit)
+                phone.Run("tap exit");
+            phone.Run("back");
+            Assert.False(phone.IsRunning);
+
+            // A new process reads the settings from their file.
+            typeof(IsolatedStorageSettings).GetField("_applicationSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            phone = new Phone(TextWriter.Null);
+            phone.Launch();
+
+            Assert.IsType(firstPage, phone.Page);
+        }
     }
 }

@@ -1,6 +1,7 @@
 // Stands in for the phone's Microsoft.Phone.Shell.PhoneApplicationService: the app's lifetime events (raised by the phone host) and its State, kept over a deactivation.
 using System;
 using System.Collections.Generic;
+using System.IO.IsolatedStorage;
 
 namespace Microsoft.Phone.Shell
 {
@@ -51,19 +52,21 @@ namespace Microsoft.Phone.Shell
                 Activated(this, new ActivatedEventArgs(isApplicationInstancePreserved));
         }
 
-        /// <summary>The phone sending the app away; State is kept for its return.</summary>
+        /// <summary>The phone sending the app away; State is kept for its return, the settings are saved.</summary>
         public void RaiseDeactivated()
         {
             if (Deactivated != null)
                 Deactivated(this, new DeactivatedEventArgs());
+            IsolatedStorageSettings.SaveApplicationSettings();
             _savedState = new Dictionary<string, object>(State);
         }
 
-        /// <summary>The app closing (the back key on its first page).</summary>
+        /// <summary>The app closing (the back key on its first page); the settings are saved.</summary>
         public void RaiseClosing()
         {
             if (Closing != null)
                 Closing(this, new ClosingEventArgs());
+            IsolatedStorageSettings.SaveApplicationSettings();
         }
     }
 }

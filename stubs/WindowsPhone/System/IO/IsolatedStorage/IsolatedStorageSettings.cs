@@ -66,6 +66,13 @@ namespace System.IO.IsolatedStorage
                 root.Save(stream);
         }
 
+        /// <summary>The phone saving the settings when the app is closed or deactivated (PhoneApplicationService calls it after its handlers).</summary>
+        internal static void SaveApplicationSettings()
+        {
+            if (_applicationSettings != null)
+                _applicationSettings.Save();
+        }
+
         private void Load()
         {
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
