@@ -97,6 +97,10 @@ namespace PhoneHost
         /// <summary>A new App in this process (at launch, or when the phone brings back an app whose process had ended).</summary>
         public void CreateApp()
         {
+            // The local database's rows that the last process kept in memory are gone; what it submitted is in its files.
+            var databases = (System.Collections.IDictionary)typeof(System.Data.Linq.DataContext).GetField("Databases", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            lock (databases)
+                databases.Clear();
             Server = StandInServer.Shared;
             // The app runs in its install folder, where relative paths resolve as on the phone (the about page reads its manifest so).
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);

@@ -67,5 +67,21 @@ namespace Security.Tests.App
 
             Assert.IsType(firstPage, phone.Page);
         }
+
+        [Fact]
+        public void StoredHistoryIsFoundAfterARestart()
+        {
+            var account = ApiClient.NewAccount(1000m);
+            lock (ApiClient.Wallet.Sync)
+                ApiClient.Wallet.AddOperation(account, "bank", 10m, "Пополнение", DateTime.Now.AddMinutes(-10), true, null);
+            LoginTests.LogIn(account).Run("tap history");
+            lock (ApiClient.Wallet.Sync)
+                ApiClient.Wallet.Operations.RemoveAll(o => o.Owner == account.Number);
+
+            var phone = LoginTests.LogIn(account);
+            phone.Run("tap history");
+
+            Assert.Contains("[0] 10,00 руб. | Пополнение", phone.Describe());
+        }
     }
 }

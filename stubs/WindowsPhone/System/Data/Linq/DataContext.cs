@@ -1,8 +1,13 @@
-// Stands in for System.Data.Linq.DataContext (the phone's local database): rows kept in memory per connection string.
+// Stands in for System.Data.Linq.DataContext (the phone's local database): rows kept in memory per connection string and in the isolated-store file it names (read on first use, written on SubmitChanges).
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
 using System.Reflection;
+using System.Xml.Linq;
+using System.Xml.Serialization;
 
 namespace System.Data.Linq
 {
@@ -29,19 +34,25 @@ namespace System.Data.Linq
 			}
 		}
 
+		/// <summary>The file in the isolated store that the connection string names ("datasource='isostore:/name.sdf'").</summary>
+		private string FileName
+		{
+			get { return _connectionString.Substring(_connectionString.IndexOf("isostore:/", StringComparison.OrdinalIgnoreCase) + "isostore:/".Length).TrimEnd('\'', ';', ' '); }
+		}
+
 		public bool DatabaseExists()
 		{
 			lock (Databases)
-				return Databases.ContainsKey(_connectionString);
+				return Database() != null;
 		}
 
 		public void CreateDatabase()
 		{
 			lock (Databases)
 			{
-				if (Databases.ContainsKey(_connectionString))
+				if (Database() != null)
 					throw new InvalidOperationException("Database exists: " + _connectionString);
-				Databases[_connectionString] = new Dictionary<Type, IList>();
+				Save(Databases[_connectionString] = new Dictionary<Type, IList>());
 			}
 		}
 
@@ -49,6 +60,8 @@ namespace System.Data.Linq
 		{
 			foreach (var table in _tables)
 				table.Submit();
+			lock (Databases)
+				Save(Database());
 		}
 
 		public void Dispose()
@@ -59,14 +72,53 @@ namespace System.Data.Linq
 		{
 			lock (Databases)
 			{
-				Dictionary<Type, IList> database;
-				if (!Databases.TryGetValue(_connectionString, out database))
+				var database = Database();
+				if (database == null)
 					throw new InvalidOperationException("The database does not exist: " + _connectionString);
 				IList rows;
 				if (!database.TryGetValue(typeof(T), out rows))
 					database[typeof(T)] = rows = new List<T>();
 				return (List<T>)rows;
 			}
+		}
+
+		/// <summary>The database's tables, read from its file when this process first uses it; null when there is none.</summary>
+		private Dictionary<Type, IList> Database()
+		{
+			Dictionary<Type, IList> database;
+			if (Databases.TryGetValue(_connectionString, out database))
+				return database;
+			using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+			{
+				if (!store.FileExists(FileName))
+					return null;
+				using (var stream = store.OpenFile(FileName, FileMode.Open, FileAccess.Read))
+					database = XElement.Load(stream).Elements("table").Select(table => new { Type = Type.GetType((string)table.Attribute("type"), true), Rows = table.Elements().First() })
+						.ToDictionary(table => table.Type, table => (IList)Serializer(table.Type).Deserialize(table.Rows.CreateReader()));
+			}
+			return Databases[_connectionString] = database;
+		}
+
+		/// <summary>Writes every table of the database to its file, each as its list of rows.</summary>
+		private void Save(Dictionary<Type, IList> database)
+		{
+			var root = new XElement("database");
+			foreach (var table in database)
+			{
+				var rows = new XDocument();
+				lock (table.Value)
+					using (var writer = rows.CreateWriter())
+						Serializer(table.Key).Serialize(writer, table.Value);
+				root.Add(new XElement("table", new XAttribute("type", table.Key.AssemblyQualifiedName), rows.Root));
+			}
+			using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+			using (var stream = store.OpenFile(FileName, FileMode.Create, FileAccess.Write))
+				root.Save(stream);
+		}
+
+		private static XmlSerializer Serializer(Type rowType)
+		{
+			return new XmlSerializer(typeof(List<>).MakeGenericType(rowType));
 		}
 	}
 }
