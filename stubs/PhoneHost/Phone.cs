@@ -379,7 +379,21 @@ namespace PhoneHost
             var content = element as ContentControl;
             if (content != null && content.Content != null && !(content.Content is UIElement))
                 return Quote(Convert.ToString(content.Content));
-            return null;
+            var image = element as Image;
+            return image == null || image.Source == null ? null : PictureFile(image.Source);
+        }
+
+        /// <summary>The picture's bytes (a bitmap's or a downloaded GIF's) written to a file in the temp folder, named by its content; that file's path, or null when it holds none.</summary>
+        static string PictureFile(ImageSource source)
+        {
+            var property = source.GetType().GetProperty("Bytes", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            var bytes = property == null ? null : property.GetValue(source) as byte[];
+            if (bytes == null || bytes.Length == 0)
+                return null;
+            string file = Path.Combine(Path.GetTempPath(), "phone-picture-" + Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(bytes), 0, 8)
+                + (bytes[0] == 0xFF ? ".jpg" : bytes[0] == 0x89 ? ".png" : ".gif"));
+            File.WriteAllBytes(file, bytes);
+            return file;
         }
 
         static string Quote(string text)

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using PhoneHost;
 using Security.Tests.Api;
 using Stubs.Servers;
@@ -101,10 +102,13 @@ namespace Security.Tests.App
             phone.Run("tap login");
             Assert.IsType<DialogPage>(phone.Page);
 
-            phone = LogIn(account);
+            var output = new StringWriter();
+            phone = LogIn(account, output);
             Assert.IsType<DialogPage>(phone.Page);
+            // The digits are read off the printed picture: the captcha whose drawing it is.
+            var picture = File.ReadAllBytes(Regex.Match(output.ToString(), @"CaptchaImage \(Image\): (\S+)").Groups[1].Value);
             lock (ApiClient.Wallet.Sync)
-                phone.Run("type CaptchaAnswerBox " + ApiClient.Wallet.Captchas.Values.Last());
+                phone.Run("type CaptchaAnswerBox " + ApiClient.Wallet.Captchas.Values.First(digits => DigitsImage.Jpeg(digits).SequenceEqual(picture)));
             phone.Run("tap ок");
 
             Assert.IsType<MainPage>(phone.Page);
