@@ -1,3 +1,4 @@
+// Part of the phone host (stands in for the phone): counts the process's web requests in flight, so the UI queue runs until their answers are back.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,3 +1,4 @@
+// Part of the phone host (stands in for the phone): the phone sending the app away ("deactivate") and bringing it back after its process ended ("activate").
 using System;
 using System.Collections.Generic;
 using System.Linq;

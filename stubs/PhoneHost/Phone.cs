@@ -1,3 +1,4 @@
+// Stands in for the phone itself (the phone host): launches the wallet app, raises its lifetime events, runs the UI queue, passes on the user's input and prints the page shown.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,3 +1,4 @@
+// The phone host's entry (stands in for the phone): starts the app and takes the phone's input as lines from standard input or a file.
 using System;
 using System.IO;
 
