@@ -1,3 +1,4 @@
+// Stands in for the phone itself (the phone host): launches the wallet app, raises its lifetime events, runs the UI queue, passes on the user's input and prints the page shown.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -97,6 +98,10 @@ namespace PhoneHost
         /// <summary>A new App in this process (at launch, or when the phone brings back an app whose process had ended).</summary>
         public void CreateApp()
         {
+            // The local database's rows that the last process kept in memory are gone; what it submitted is in its files.
+            var databases = (System.Collections.IDictionary)typeof(System.Data.Linq.DataContext).GetField("Databases", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            lock (databases)
+                databases.Clear();
             Server = StandInServer.Shared;
             // The app runs in its install folder, where relative paths resolve as on the phone (the about page reads its manifest so).
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
@@ -375,7 +380,21 @@ namespace PhoneHost
             var content = element as ContentControl;
             if (content != null && content.Content != null && !(content.Content is UIElement))
                 return Quote(Convert.ToString(content.Content));
-            return null;
+            var image = element as Image;
+            return image == null || image.Source == null ? null : PictureFile(image.Source);
+        }
+
+        /// <summary>The picture's bytes (a bitmap's or a downloaded GIF's) written to a file in the temp folder, named by its content; that file's path, or null when it holds none.</summary>
+        static string PictureFile(ImageSource source)
+        {
+            var property = source.GetType().GetProperty("Bytes", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            var bytes = property == null ? null : property.GetValue(source) as byte[];
+            if (bytes == null || bytes.Length == 0)
+                return null;
+            string file = Path.Combine(Path.GetTempPath(), "phone-picture-" + Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(bytes), 0, 8)
+                + (bytes[0] == 0xFF ? ".jpg" : bytes[0] == 0x89 ? ".png" : ".gif"));
+            File.WriteAllBytes(file, bytes);
+            return file;
         }
 
         static string Quote(string text)
