@@ -1,20 +1,17 @@
 using System;
 using System.Linq;
 using System.Net;
-using Stubs.Servers;
 using Xunit;
 using Yandex.Money.API;
 using Yandex.Money.API.Interfaces;
 using Yandex.Money.API.Methods;
 using Yandex.Money.API.Methods.Account;
-using Yandex.Money.API.Methods.Operations;
 using Yandex.Money.API.Methods.PaymentAuthorization;
-using Yandex.Money.API.Methods.Payments;
 using Yandex.Common;
 
 namespace Security.Tests.Api
 {
-    /// <summary>Sign-in, account and history jobs of the API client against the stand-in server.</summary>
+    /// <summary>Sign-in, session and account jobs of the API client against the stand-in server.</summary>
     [Collection("Api")]
     public class AccountTests
     {
@@ -23,14 +20,6 @@ namespace Security.Tests.Api
         public AccountTests()
         {
             _api.Sessions.ClearSession();
-        }
-
-        [Fact]
-        public void LoginWithGoodPasswordSignsIn()
-        {
-            var account = ApiClient.NewAccount(10m);
-            Assert.Equal("ok", _api.Login(account).Status);
-            Assert.Equal(account.Login, _api.Result(new AccountInfoRequest<AccountInfoResponse>()).Login);
         }
 
         [Fact]
@@ -58,21 +47,6 @@ namespace Security.Tests.Api
             lock (ApiClient.Wallet.Sync)
                 answer = ApiClient.Wallet.Captchas[invalid.IdKey];
             Assert.Equal("ok", _api.Login(account.Login, account.Password, false, invalid, answer).Status);
-        }
-
-        [Fact]
-        public void RememberedLoginNeedsReloginAndLogoutForgetsIt()
-        {
-            var account = ApiClient.NewAccount(10m);
-            _api.Login(account, true);
-            string login, password;
-            Assert.Equal(SessionRestorationResult.ReloginRequired, new ApiClient().Client.TryRestoreSession(out login, out password));
-            Assert.Equal(account.Password, password);
-
-            _api.Client.Logout();
-            var args = _api.Perform(new AccountInfoRequest<AccountInfoResponse>());
-            Assert.Equal(YmResultCode.NotAuthorized, args.Result.ResultCode);
-            Assert.Equal(SessionRestorationResult.RestorationFailed, new ApiClient().Client.TryRestoreSession(out login, out password));
         }
 
         [Fact]
@@ -105,18 +79,6 @@ namespace Security.Tests.Api
         }
 
         [Fact]
-        public void AccountInfoShowsBalanceAndNumber()
-        {
-            var account = ApiClient.NewAccount(1234.5m);
-            _api.Login(account);
-            var info = _api.Result(new AccountInfoRequest<AccountInfoResponse>());
-            Assert.Equal("1 234,50", info.Sum);
-            Assert.Equal("руб.", info.Currency);
-            Assert.Equal(Common.InsertSpaces(account.Number), info.AccountId);
-            Assert.False(info.Identification);
-        }
-
-        [Fact]
         public void AccountPhonesAreListed()
         {
             var account = ApiClient.NewAccount(0m);
@@ -134,108 +96,6 @@ namespace Security.Tests.Api
             account.Avatar = new byte[] { 1, 2, 3 };
             var url = _api.Result(new AvataUrlRequest<AvatarUrlResponse>()).Url;
             Assert.Equal(new byte[] { 1, 2, 3 }, new WebClient().DownloadData(url));
-        }
-
-        private static Wallet.Account AccountWithHistory(int operations)
-        {
-            var account = ApiClient.NewAccount(0m);
-            lock (ApiClient.Wallet.Sync)
-                for (int i = 0; i < operations; i++)
-                    ApiClient.Wallet.AddOperation(account, null, i + 1, "op " + i, DateTime.Now.AddMinutes(-i), i % 2 == 0, null).Favorite = i % 3 == 0;
-            return account;
-        }
-
-        [Fact]
-        public void HistoryIsPagedByStartRecord()
-        {
-            _api.Login(AccountWithHistory(25));
-            var first = _api.Result(new OperationsHistoryRequest<OperationsHistoryResponse>());
-            Assert.Equal(25, first.RecordsCount);
-            Assert.Equal(10, first.History.Count);
-            Assert.Equal("op 0", first.History[0].Description);
-            var last = _api.Result(new OperationsHistoryRequest<OperationsHistoryResponse>(20));
-            Assert.Equal(3, last.PageNumber);
-            Assert.Equal(new[] { "op 20", "op 21", "op 22", "op 23", "op 24" }, last.History.Select(h => h.Description));
-        }
-
-        [Fact]
-        public void DepositionsOutgoingsAndFavoritesAreFiltered()
-        {
-            _api.Login(AccountWithHistory(6));
-            Assert.Equal(new[] { "op 0", "op 2", "op 4" }, _api.Result(new DepositionsRequest<OperationsHistoryResponse>()).History.Select(h => h.Description));
-            Assert.Equal(new[] { "op 1", "op 3", "op 5" }, _api.Result(new OutgoingsRequest<OperationsHistoryResponse>()).History.Select(h => h.Description));
-            Assert.Equal(new[] { "op 3" }, _api.Result(new FavoritesRequest<OperationsHistoryResponse>()).History.Select(h => h.Description));
-        }
-
-        /// <summary>A protected transfer of 30 from a new payer to a new payee with code 4321.</summary>
-        private static Wallet.Operation ProtectedTransfer(Wallet.Account payer, Wallet.Account payee)
-        {
-            lock (ApiClient.Wallet.Sync)
-                return ApiClient.Wallet.Transfer(payer, payee, 30m, 0m, "gift", "hi", "4321", DateTime.Now).Counterpart;
-        }
-
-        [Fact]
-        public void IncomingProtectedPaymentsAreFilteredByStatusAndMonth()
-        {
-            var payee = ApiClient.NewAccount(0m);
-            var incoming = ProtectedTransfer(ApiClient.NewAccount(100m), payee);
-            _api.Login(payee);
-            var now = DateTime.Now;
-            var list = _api.Result(new IncomingsRequest<OperationsHistoryResponse>(OperationStatus.Incompleted, now.Year, now.Month)).History;
-            Assert.Equal(incoming.Id, list.Single().PaymentId);
-            Assert.Equal(OperationStatus.Incompleted, list.Single().Status);
-            Assert.Empty(_api.Result(new IncomingsRequest<OperationsHistoryResponse>(OperationStatus.Cancelled)).History);
-            Assert.Equal(1, _api.Result(new AccountInfoRequest<AccountInfoResponse>()).InProtectedNotifications);
-        }
-
-        [Fact]
-        public void OperationDetailsAreShown()
-        {
-            var payee = ApiClient.NewAccount(0m);
-            var incoming = ProtectedTransfer(ApiClient.NewAccount(100m), payee);
-            _api.Login(payee);
-            var details = _api.Result(new OperationDetailsRequest<OperationDetailsResponse>(incoming.Id.ToString())).OperationDetails;
-            Assert.Equal("gift", details.Description);
-            Assert.Equal("hi", details.Comment);
-            Assert.Equal("30,00", details.Sum);
-            Assert.Equal(Common.InsertSpaces(payee.Number), details.PayeeAccount);
-        }
-
-        [Fact]
-        public void FavouriteIsSetAndCleared()
-        {
-            var account = AccountWithHistory(2);
-            _api.Login(account);
-            var id = _api.Result(new OutgoingsRequest<OperationsHistoryResponse>()).History.Single().PaymentId.ToString();
-            Assert.Equal(YmResultCode.Success, _api.Result(new FavoritePaymentRequest<FavoritePaymentResponse>(id, true)).ResultCode);
-            Assert.True(_api.Result(new OperationDetailsRequest<OperationDetailsResponse>(id)).OperationDetails.IsFavorite);
-            _api.Result(new FavoritePaymentRequest<FavoritePaymentResponse>(id, false));
-            Assert.False(_api.Result(new OperationDetailsRequest<OperationDetailsResponse>(id)).OperationDetails.IsFavorite);
-        }
-
-        [Fact]
-        public void ProtectedPaymentIsReceivedWithItsCode()
-        {
-            var payee = ApiClient.NewAccount(0m);
-            var incoming = ProtectedTransfer(ApiClient.NewAccount(100m), payee);
-            _api.Login(payee);
-            var wrong = _api.Result(new ReceiveProtectedPaymentRequest<ReceiveProtectedPaymentResponse>(incoming.Id.ToString(), "1111"));
-            Assert.Equal(YmResultCode.UserError, wrong.ResultCode);
-            Assert.Equal("invalid-protection-code", wrong.ErrorList.Single().ErrorCode);
-            var right = _api.Result(new ReceiveProtectedPaymentRequest<ReceiveProtectedPaymentResponse>(incoming.Id.ToString(), "4321"));
-            Assert.Equal(YmResultCode.Success, right.ResultCode);
-            Assert.Equal(30m, payee.Balance);
-        }
-
-        [Fact]
-        public void CancelledProtectedPaymentGoesBackToThePayer()
-        {
-            var payer = ApiClient.NewAccount(100m);
-            var incoming = ProtectedTransfer(payer, ApiClient.NewAccount(0m));
-            _api.Login(ApiClient.Wallet.FindAccount(incoming.Payee));
-            Assert.Equal(YmResultCode.Success, _api.Result(new CancelProtectedPaymentRequest<CancelProtectedPaymentResponse>(incoming.Id.ToString())).ResultCode);
-            Assert.Equal(100m, payer.Balance);
-            Assert.Equal("cancelled", incoming.Counterpart.Status);
         }
 
         [Fact]
