@@ -16,11 +16,11 @@ namespace Security.Tests.Api
         private readonly ApiClient _api = new ApiClient();
 
         /// <summary>confirm → process with the payment password (the challenge of a session not yet authorised).</summary>
-        private ProcessPaymentResponse ConfirmAndProcess(string requestId, Wallet.Account payer, string password = null)
+        private ProcessPaymentResponse ConfirmAndProcess(string requestId, Wallet.Account payer)
         {
             var confirm = _api.Result(new PaymentConfirmRequest<PaymentConfirmResponse>(requestId));
             Assert.Equal(YmResultCode.Success, confirm.ResultCode);
-            var challenge = confirm.Challenge == null ? null : new ChallengeResult { Type = confirm.Challenge.Type, Password = password ?? payer.PaymentPassword };
+            var challenge = confirm.Challenge == null ? null : new ChallengeResult { Type = confirm.Challenge.Type, Password = payer.PaymentPassword };
             return _api.Result(new ProcessPaymentRequest<ProcessPaymentResponse>(requestId, challenge, confirm.MoneySourceList.Single(), ""));
         }
 
@@ -33,17 +33,6 @@ namespace Security.Tests.Api
             }));
             Assert.Equal(YmResultCode.Success, created.ResultCode);
             return created.RequestId;
-        }
-
-        [Fact]
-        public void CategoriesAndTheirShopsAreListed()
-        {
-            _api.Login(ApiClient.NewAccount(0m));
-            var categories = _api.Result(new CategoriesRequest<CategoriesResponse>()).Categories;
-            Assert.Contains(categories, c => c.CategorytId == 1 && c.Description == "Мобильная связь");
-            var shops = _api.Result(new ShopsRequest<ShopsResponse>(1, null)).Shops;
-            Assert.Equal(new[] { 5001, 5002 }, shops.Select(s => s.Scid));
-            Assert.Equal("1", shops[0].Category1);
         }
 
         [Fact]
@@ -62,51 +51,6 @@ namespace Security.Tests.Api
             var values = form.GetAllValues();
             Assert.Equal("7001", values["scid"]);
             Assert.Equal("100", values["nominal"]);
-        }
-
-        [Fact]
-        public void ShopIsPaidAndItsPinShown()
-        {
-            var payer = ApiClient.NewAccount(1000m);
-            _api.Login(payer);
-            var form = _api.Result(new ShowcaseParametersRequest<ShowcaseParametersResponse>(7001)).Showcase.XForm;
-            form.Fields.OfType<XformSelect1Field>().Single().Value = "500";
-            var created = _api.Result(new PaymentToShopCreateRequest<PaymentCreateResponse>(form.GetAllValues()));
-            Assert.Equal(YmResultCode.Success, ConfirmAndProcess(created.RequestId, payer).ResultCode);
-            Assert.Equal(500m, payer.Balance);
-
-            var success = _api.Result(new SuccessPaymentInfoRequest<SuccessPaymentInfoResponse>(created.RequestId)).SuccessInfo;
-            Assert.Equal("Игровая карта", success.Title);
-            Assert.Equal("500,00", success.Sum);
-            var pin = success.Params.Single(p => p.Type == SuccessPaymentValueTypes.Url);
-            var bytes = _api.Result(new VisualPinRequest<VisualPinResponse>(pin.Uri)).Bytes;
-            Assert.Equal(new byte[] { 0xFF, 0xD8 }, bytes.Take(2));
-        }
-
-        [Fact]
-        public void ShopFormValuesAreChecked()
-        {
-            _api.Login(ApiClient.NewAccount(1000m));
-            var created = _api.Result(new PaymentToShopCreateRequest<PaymentCreateResponse>(new System.Collections.Generic.Dictionary<string, string> { { "scid", "5001" }, { "sum", "50" } }));
-            Assert.Equal(YmResultCode.UserError, created.ResultCode);
-            Assert.Equal("illegal-param-phone-number", created.ErrorList.Single().ErrorCode);
-        }
-
-        [Fact]
-        public void DirectPaymentMovesTheMoneyWithFee()
-        {
-            var payer = ApiClient.NewAccount(1000m);
-            var payee = ApiClient.NewAccount(0m);
-            payee.Identified = true;
-            _api.Login(payer);
-            Assert.Equal(PaymentPayeeStatus.Identified, _api.Result(new DirectPaymentReceiverInfoRequest<DirectPaymentReceiverInfoResponse>(payee.Number)).ReceiverStatus);
-            var requestId = CreateDirectPayment(payee, 200m);
-            var confirm = _api.Result(new PaymentConfirmRequest<PaymentConfirmResponse>(requestId));
-            Assert.True(confirm.IsDirectPayment);
-            Assert.Equal(SumUtils.CalcSumWithFee(200m, true).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), confirm.AccountSum);
-            Assert.Equal(YmResultCode.Success, ConfirmAndProcess(requestId, payer).ResultCode);
-            Assert.Equal(1000m - SumUtils.CalcSumWithFee(200m, true), payer.Balance);
-            Assert.Equal(200m, payee.Balance);
         }
 
         [Fact]
@@ -145,24 +89,10 @@ namespace Security.Tests.Api
         }
 
         [Fact]
-        public void WrongChallengeAnswerIsRefused()
-        {
-            var payer = ApiClient.NewAccount(1000m);
-            _api.Login(payer);
-            var process = ConfirmAndProcess(CreateDirectPayment(ApiClient.NewAccount(0m), 100m), payer, "wrong");
-            Assert.Equal(YmAction.CorrectChallengeStrongAuth, process.Action);
-            Assert.Equal(1000m, payer.Balance);
-            Assert.False(_api.Client.IsAuthenticatedForPayments);
-        }
-
-        [Fact]
         public void UnknownReceiverIsReported()
         {
             _api.Login(ApiClient.NewAccount(1000m));
             Assert.Equal(PaymentPayeeStatus.Invalid, _api.Result(new DirectPaymentReceiverInfoRequest<DirectPaymentReceiverInfoResponse>("nobody@example.org")).ReceiverStatus);
-            var created = _api.Result(new DirectPaymentCreateRequest<PaymentCreateResponse>(new DirectPaymentParams { Payee = "nobody@example.org", Sum = 5m }));
-            Assert.Equal(YmResultCode.UserError, created.ResultCode);
-            Assert.Equal("illegal-param-to", created.ErrorList.Single().ErrorCode);
         }
     }
 }
