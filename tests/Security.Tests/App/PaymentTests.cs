@@ -80,7 +80,7 @@ namespace Security.Tests.App
 
             Assert.IsType<PaymentSuccessPage>(phone.Page);
             Assert.Equal(0m, account.Balance);
-            Assert.Contains(PhoneElements(phone), e => e.Name == "VisualValue" && ((Image)e).Source != null);
+            Assert.Contains(Phone.Elements(phone.Page), e => e.Name == "VisualValue" && ((Image)e).Source != null);
         }
 
         [Fact]
@@ -137,11 +137,6 @@ namespace Security.Tests.App
         {
             GalaSoft.MvvmLight.Messaging.Messenger.Reset();
             return LoginTests.LogIn(account, output);
-        }
-
-        private static System.Collections.Generic.IEnumerable<System.Windows.FrameworkElement> PhoneElements(Phone phone)
-        {
-            return Phone.Elements(phone.Page);
         }
     }
 }

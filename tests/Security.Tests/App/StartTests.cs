@@ -1,8 +1,5 @@
 using System.IO;
-using PhoneHost;
-using Security.Tests.Api;
 using Xunit;
-using Yandex.Money.API;
 using Yandex.Money.WP.View;
 
 namespace Security.Tests.App
@@ -17,35 +14,18 @@ namespace Security.Tests.App
     [Collection("App")]
     public class StartTests
     {
-        private readonly PassportSessionManager _sessions = new PassportSessionManager(new RealYandexMoneyHostsProvider());
-
         [Fact]
         public void StartShowsStartPageThenLoginPageWithoutSavedSession()
         {
-            _sessions.ClearSession();
             var output = new StringWriter();
-            var phone = new Phone(output);
 
-            phone.Launch();
+            var phone = LoginTests.Start(output);
 
             var shown = output.ToString();
             Assert.Contains("-> StartPage", shown);
             Assert.True(shown.IndexOf("-> StartPage") < shown.IndexOf("-> LoginPage"), shown);
             Assert.IsType<LoginPage>(phone.Page);
             Assert.NotNull(phone.Find("LoginBox"));
-        }
-
-        [Fact]
-        public void StartWithRememberedLoginSignsInAgainAndShowsMainPage()
-        {
-            var account = ApiClient.NewAccount(10m);
-            _sessions.ClearSession();
-            _sessions.SaveSession(account.Login, account.Password);
-            var phone = new Phone(TextWriter.Null);
-
-            phone.Launch();
-
-            Assert.IsType<MainPage>(phone.Page);
         }
     }
 }

@@ -3,13 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using PhoneHost;
 using Security.Tests.Api;
-using Stubs.Servers;
 using Xunit;
 using Yandex.Controls.Navigation;
 using Yandex.Ioc;
-using Yandex.Money.API;
 using Yandex.Money.WP.Ioc;
 using Yandex.Money.WP.Navigation.States;
 using Yandex.Money.WP.View;
@@ -34,22 +31,11 @@ namespace Security.Tests.App
             Container.SetValue(null, _firstContainer);
         }
 
-        private Phone LogIn(Wallet.Account account)
-        {
-            new PassportSessionManager(new RealYandexMoneyHostsProvider()).ClearSession();
-            var phone = new Phone(_output);
-            phone.Launch();
-            phone.Run("type LoginBox " + account.Login);
-            phone.Run("type PasswordBox " + account.Password);
-            phone.Run("tap login");
-            return phone;
-        }
-
         [Fact]
         public void DeactivateThenActivateShowsTheHistoryPageOfTheAccountAgainInANewApp()
         {
             var account = ApiClient.NewAccount(300m);
-            var phone = LogIn(account);
+            var phone = LoginTests.LogIn(account, _output);
             phone.Run("tap history");
             Assert.IsType<HistoryPage>(phone.Page);
             var before = phone.App;
@@ -70,7 +56,7 @@ namespace Security.Tests.App
         [Fact]
         public void PickerPageTakesNoStateSoThePageUnderItIsTheOneRestored()
         {
-            var phone = LogIn(ApiClient.NewAccount(300m));
+            var phone = LoginTests.LogIn(ApiClient.NewAccount(300m), _output);
             phone.Run("tap transfer");
             phone.Run("tap ProtectionCodeSwitch");
             phone.Run("tap ProtectionCodePeriodPicker");

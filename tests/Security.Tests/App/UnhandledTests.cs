@@ -1,9 +1,6 @@
 using System;
-using System.IO;
 using System.Windows;
-using PhoneHost;
 using Xunit;
-using Yandex.Money.API;
 
 namespace Security.Tests.App
 {
@@ -14,9 +11,7 @@ namespace Security.Tests.App
         [Fact]
         public void AnUnhandledExceptionShowsItsMessageAndTheAppKeepsRunning()
         {
-            new PassportSessionManager(new RealYandexMoneyHostsProvider()).ClearSession();
-            var phone = new Phone(TextWriter.Null);
-            phone.Launch();
+            var phone = LoginTests.Start();
             var page = phone.Page;
 
             Deployment.Current.Dispatcher.BeginInvoke(() => { throw new InvalidOperationException("no answer from the wallet"); });
