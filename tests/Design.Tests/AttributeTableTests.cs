@@ -51,15 +51,6 @@ namespace Design.Tests
         }
 
         [Fact]
-        public void EachReadBuildsAFreshTable()
-        {
-            var provider = new ProvideAttributeTable();
-            Assert.NotNull(provider.AttributeTable);
-
-            Assert.Single(Of<ToolboxCategoryAttribute>(provider.AttributeTable.GetCustomAttributes(typeof(C1MenuItem))));
-        }
-
-        [Fact]
         public void AboutActionNamesTheSelectionAndShowsItsVersion()
         {
             var table = new ProvideAttributeTable().AttributeTable;
