@@ -14,10 +14,5 @@ namespace System.Windows
         {
             return _text;
         }
-
-        public static bool ContainsText()
-        {
-            return _text.Length > 0;
-        }
     }
 }

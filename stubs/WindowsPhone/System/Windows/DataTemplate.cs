@@ -3,9 +3,5 @@ namespace System.Windows
 {
     public class DataTemplate : FrameworkTemplate
     {
-        public DependencyObject LoadContent()
-        {
-            return LoadContent(null);
-        }
     }
 }

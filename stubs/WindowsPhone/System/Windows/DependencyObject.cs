@@ -18,11 +18,6 @@ namespace System.Windows
             get { return Dispatcher.Current; }
         }
 
-        public bool CheckAccess()
-        {
-            return Dispatcher.CheckAccess();
-        }
-
         /// <summary>The object whose values this one inherits (the element tree's parent).</summary>
         internal virtual DependencyObject InheritanceParent
         {

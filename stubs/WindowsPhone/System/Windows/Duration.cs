@@ -15,11 +15,6 @@ namespace System.Windows
             get { return new Duration(); }
         }
 
-        public bool HasTimeSpan
-        {
-            get { return _timeSpan.HasValue; }
-        }
-
         public TimeSpan TimeSpan
         {
             get { return _timeSpan ?? TimeSpan.Zero; }

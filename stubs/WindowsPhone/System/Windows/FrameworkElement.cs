@@ -11,7 +11,6 @@ namespace System.Windows
     {
         public static readonly DependencyProperty DataContextProperty = DependencyProperty.Register("DataContext", typeof(object), typeof(FrameworkElement), null);
         public static readonly DependencyProperty NameProperty = DependencyProperty.Register("Name", typeof(string), typeof(FrameworkElement), new PropertyMetadata(""));
-        public static readonly DependencyProperty TagProperty = DependencyProperty.Register("Tag", typeof(object), typeof(FrameworkElement), null);
         public static readonly DependencyProperty StyleProperty = DependencyProperty.Register("Style", typeof(Style), typeof(FrameworkElement), null);
         public static readonly DependencyProperty WidthProperty = DependencyProperty.Register("Width", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.NaN));
         public static readonly DependencyProperty HeightProperty = DependencyProperty.Register("Height", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.NaN));
@@ -53,12 +52,6 @@ namespace System.Windows
         {
             get { return (string)GetValue(NameProperty); }
             set { SetValue(NameProperty, value); }
-        }
-
-        public object Tag
-        {
-            get { return GetValue(TagProperty); }
-            set { SetValue(TagProperty, value); }
         }
 
         public Style Style

@@ -22,18 +22,5 @@ namespace System.Windows
         public double Width { get; set; }
 
         public double Height { get; set; }
-
-        public double Left { get { return X; } }
-
-        public double Top { get { return Y; } }
-
-        public double Right { get { return X + Width; } }
-
-        public double Bottom { get { return Y + Height; } }
-
-        public bool Contains(Point point)
-        {
-            return point.X >= X && point.X <= X + Width && point.Y >= Y && point.Y <= Y + Height;
-        }
     }
 }

@@ -33,16 +33,6 @@ namespace System.Windows
             }
         }
 
-        public int Count
-        {
-            get { return _items.Count; }
-        }
-
-        public ICollection<object> Keys
-        {
-            get { return _items.Keys; }
-        }
-
         /// <summary>Own entries first, then the merged dictionaries, last first; null when absent.</summary>
         public object this[object key]
         {
@@ -58,22 +48,6 @@ namespace System.Windows
         public void Add(object key, object value)
         {
             _items.Add(key, value);
-        }
-
-        public bool Contains(object key)
-        {
-            object value;
-            return TryFind(key, out value);
-        }
-
-        public void Remove(object key)
-        {
-            _items.Remove(key);
-        }
-
-        public void Clear()
-        {
-            _items.Clear();
         }
 
         internal bool TryFind(object key, out object value)

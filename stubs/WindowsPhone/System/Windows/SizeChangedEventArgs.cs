@@ -3,8 +3,5 @@ namespace System.Windows
 {
     public sealed class SizeChangedEventArgs : RoutedEventArgs
     {
-        public Size NewSize { get; internal set; }
-
-        public Size PreviousSize { get; internal set; }
     }
 }

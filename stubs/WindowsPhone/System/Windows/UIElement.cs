@@ -8,7 +8,6 @@ namespace System.Windows
     {
         public static readonly DependencyProperty VisibilityProperty = DependencyProperty.Register("Visibility", typeof(Visibility), typeof(UIElement), null);
         public static readonly DependencyProperty OpacityProperty = DependencyProperty.Register("Opacity", typeof(double), typeof(UIElement), new PropertyMetadata(1.0));
-        public static readonly DependencyProperty IsHitTestVisibleProperty = DependencyProperty.Register("IsHitTestVisible", typeof(bool), typeof(UIElement), new PropertyMetadata(true));
 
         public Visibility Visibility
         {
@@ -20,12 +19,6 @@ namespace System.Windows
         {
             get { return (double)GetValue(OpacityProperty); }
             set { SetValue(OpacityProperty, value); }
-        }
-
-        public bool IsHitTestVisible
-        {
-            get { return (bool)GetValue(IsHitTestVisibleProperty); }
-            set { SetValue(IsHitTestVisibleProperty, value); }
         }
 
         public event EventHandler<GestureEventArgs> Tap;

@@ -7,8 +7,6 @@ namespace System.Windows
     [ContentProperty("Storyboard")]
     public sealed class VisualState : DependencyObject
     {
-        public string Name { get; set; }
-
         public Storyboard Storyboard { get; set; }
     }
 }

@@ -12,8 +12,6 @@ namespace System.Windows
             States = new Collection<VisualState>();
         }
 
-        public string Name { get; set; }
-
         public Collection<VisualState> States { get; private set; }
     }
 }

@@ -1,6 +1,5 @@
-// Stands in for the phone's Microsoft.Phone.Controls.PhoneApplicationPage: application bar, page state, orientation and back key.
+// Stands in for the phone's Microsoft.Phone.Controls.PhoneApplicationPage: application bar, orientation and back key.
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -13,8 +12,6 @@ namespace Microsoft.Phone.Controls
         public static readonly DependencyProperty ApplicationBarProperty = DependencyProperty.Register("ApplicationBar", typeof(IApplicationBar), typeof(PhoneApplicationPage), null);
         public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(PageOrientation), typeof(PhoneApplicationPage), new PropertyMetadata(PageOrientation.PortraitUp));
         public static readonly DependencyProperty SupportedOrientationsProperty = DependencyProperty.Register("SupportedOrientations", typeof(SupportedPageOrientation), typeof(PhoneApplicationPage), new PropertyMetadata(SupportedPageOrientation.Portrait));
-
-        readonly Dictionary<string, object> _state = new Dictionary<string, object>();
 
         public IApplicationBar ApplicationBar
         {
@@ -32,11 +29,6 @@ namespace Microsoft.Phone.Controls
         {
             get { return (SupportedPageOrientation)GetValue(SupportedOrientationsProperty); }
             set { SetValue(SupportedOrientationsProperty, value); }
-        }
-
-        public IDictionary<string, object> State
-        {
-            get { return _state; }
         }
 
         public event EventHandler<CancelEventArgs> BackKeyPress;

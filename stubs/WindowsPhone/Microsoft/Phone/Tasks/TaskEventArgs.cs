@@ -11,7 +11,5 @@ namespace Microsoft.Phone.Tasks
         }
 
         public TaskResult TaskResult { get; private set; }
-
-        public Exception Error { get; set; }
     }
 }

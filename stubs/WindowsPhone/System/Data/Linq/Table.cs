@@ -10,7 +10,6 @@ namespace System.Data.Linq
 	{
 		private DataContext _context;
 		private readonly List<TEntity> _inserts = new List<TEntity>();
-		private readonly List<TEntity> _deletes = new List<TEntity>();
 
 		void ITable.Attach(DataContext context)
 		{
@@ -22,24 +21,14 @@ namespace System.Data.Linq
 			_inserts.Add(entity);
 		}
 
-		public void DeleteOnSubmit(TEntity entity)
-		{
-			_deletes.Add(entity);
-		}
-
 		void ITable.Submit()
 		{
-			if (_inserts.Count == 0 && _deletes.Count == 0)
+			if (_inserts.Count == 0)
 				return;
 			var rows = _context.Rows<TEntity>();
 			lock (rows)
-			{
 				rows.AddRange(_inserts);
-				foreach (var entity in _deletes)
-					rows.Remove(entity);
-			}
 			_inserts.Clear();
-			_deletes.Clear();
 		}
 
 		private IQueryable<TEntity> Query

@@ -10,10 +10,5 @@ namespace System.Windows.Controls
             get { return (GridLength)GetValue(WidthProperty); }
             set { SetValue(WidthProperty, value); }
         }
-
-        public double ActualWidth
-        {
-            get { return 0; }
-        }
     }
 }

@@ -20,11 +20,6 @@ namespace System.Windows.Controls
 
         public Collection<ColumnDefinition> ColumnDefinitions { get; private set; }
 
-        public static int GetRow(FrameworkElement element)
-        {
-            return (int)element.GetValue(RowProperty);
-        }
-
         public static void SetRow(FrameworkElement element, int value)
         {
             element.SetValue(RowProperty, value);
@@ -40,19 +35,9 @@ namespace System.Windows.Controls
             element.SetValue(ColumnProperty, value);
         }
 
-        public static int GetRowSpan(FrameworkElement element)
-        {
-            return (int)element.GetValue(RowSpanProperty);
-        }
-
         public static void SetRowSpan(FrameworkElement element, int value)
         {
             element.SetValue(RowSpanProperty, value);
-        }
-
-        public static int GetColumnSpan(FrameworkElement element)
-        {
-            return (int)element.GetValue(ColumnSpanProperty);
         }
 
         public static void SetColumnSpan(FrameworkElement element, int value)

@@ -224,11 +224,5 @@ namespace System.Windows.Controls
         {
             get { return ItemsHost != null ? base.LogicalChildren : base.LogicalChildren.Concat(_items.OfType<FrameworkElement>()); }
         }
-
-        /// <summary>What the control shows: ItemsSource when set, else Items.</summary>
-        public IList ShownItems
-        {
-            get { return ItemsSource != null ? ItemsSource.Cast<object>().ToList() : _items.ToList(); }
-        }
     }
 }

@@ -46,9 +46,5 @@ namespace System.Windows.Controls
             if (container != null)
                 container.IsSelected = item != null && Equals(item, SelectedItem);
         }
-
-        public void ScrollIntoView(object item)
-        {
-        }
     }
 }

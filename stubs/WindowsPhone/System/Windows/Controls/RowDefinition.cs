@@ -12,10 +12,5 @@ namespace System.Windows.Controls
             get { return (GridLength)GetValue(HeightProperty); }
             set { SetValue(HeightProperty, value); }
         }
-
-        public double ActualHeight
-        {
-            get { return 0; }
-        }
     }
 }

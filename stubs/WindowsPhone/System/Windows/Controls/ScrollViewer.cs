@@ -4,16 +4,10 @@ namespace System.Windows.Controls
     public sealed class ScrollViewer : ContentControl
     {
         public static readonly DependencyProperty VerticalOffsetProperty = DependencyProperty.Register("VerticalOffset", typeof(double), typeof(ScrollViewer), null);
-        public static readonly DependencyProperty HorizontalOffsetProperty = DependencyProperty.Register("HorizontalOffset", typeof(double), typeof(ScrollViewer), null);
 
         public double VerticalOffset
         {
             get { return (double)GetValue(VerticalOffsetProperty); }
-        }
-
-        public double HorizontalOffset
-        {
-            get { return (double)GetValue(HorizontalOffsetProperty); }
         }
 
         public double ScrollableHeight
@@ -29,11 +23,6 @@ namespace System.Windows.Controls
         public void ScrollToVerticalOffset(double offset)
         {
             SetValue(VerticalOffsetProperty, offset);
-        }
-
-        public void ScrollToHorizontalOffset(double offset)
-        {
-            SetValue(HorizontalOffsetProperty, offset);
         }
     }
 }

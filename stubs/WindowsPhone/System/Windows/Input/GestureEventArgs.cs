@@ -3,8 +3,6 @@ namespace System.Windows.Input
 {
     public class GestureEventArgs : RoutedEventArgs
     {
-        public bool Handled { get; set; }
-
         public Point GetPosition(UIElement relativeTo)
         {
             return new Point();

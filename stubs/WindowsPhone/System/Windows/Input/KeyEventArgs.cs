@@ -9,7 +9,5 @@ namespace System.Windows.Input
         }
 
         public Key Key { get; private set; }
-
-        public bool Handled { get; set; }
     }
 }

@@ -4,7 +4,5 @@ namespace System.Windows.Input
     public sealed class ManipulationStartedEventArgs : RoutedEventArgs
     {
         public bool Handled { get; set; }
-
-        public Point ManipulationOrigin { get; set; }
     }
 }

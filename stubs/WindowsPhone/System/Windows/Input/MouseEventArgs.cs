@@ -3,9 +3,5 @@ namespace System.Windows.Input
 {
     public class MouseEventArgs : RoutedEventArgs
     {
-        public Point GetPosition(UIElement relativeTo)
-        {
-            return new Point();
-        }
     }
 }

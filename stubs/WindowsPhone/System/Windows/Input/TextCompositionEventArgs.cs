@@ -9,7 +9,5 @@ namespace System.Windows.Input
         }
 
         public string Text { get; private set; }
-
-        public bool Handled { get; set; }
     }
 }

@@ -14,10 +14,5 @@ namespace System.Windows.Navigation
         public Uri Uri { get; private set; }
 
         public NavigationMode NavigationMode { get; private set; }
-
-        public bool IsNavigationInitiator
-        {
-            get { return true; }
-        }
     }
 }

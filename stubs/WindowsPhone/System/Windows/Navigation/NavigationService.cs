@@ -17,19 +17,9 @@ namespace System.Windows.Navigation
             get { return _frame.CanGoBack; }
         }
 
-        public bool Navigate(Uri source)
-        {
-            return _frame.Navigate(source);
-        }
-
         public void GoBack()
         {
             _frame.GoBack();
-        }
-
-        public JournalEntry RemoveBackEntry()
-        {
-            return _frame.RemoveBackEntry();
         }
     }
 }

@@ -3,8 +3,5 @@ namespace System.Windows.Shapes
 {
     public sealed class Rectangle : Shape
     {
-        public double RadiusX { get; set; }
-
-        public double RadiusY { get; set; }
     }
 }

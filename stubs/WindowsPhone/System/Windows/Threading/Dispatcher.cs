@@ -41,11 +41,6 @@ namespace System.Windows.Threading
             return new DispatcherOperation();
         }
 
-        public DispatcherOperation BeginInvoke(Delegate d, params object[] args)
-        {
-            return BeginInvoke(() => d.DynamicInvoke(args));
-        }
-
         /// <summary>
         /// The phone's UI loop, called by the phone host on its UI thread: runs what is queued and the timers that
         /// are due, until nothing has been queued for <paramref name="quiet"/> (work on other threads, such as web
@@ -95,12 +90,6 @@ namespace System.Windows.Threading
                     _queued.WaitOne(wait);
             }
             return count;
-        }
-
-        /// <summary>RunPending with the usual waits (0.3 s quiet, 20 s at most).</summary>
-        public static int RunPending()
-        {
-            return RunPending(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(20), null);
         }
 
         static void Run(Action action)

@@ -46,9 +46,5 @@ namespace System.Windows.Media.Animation
             if (Completed != null)
                 Completed(this, EventArgs.Empty);
         }
-
-        public void Stop()
-        {
-        }
     }
 }
