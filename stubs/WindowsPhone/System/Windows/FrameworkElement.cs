@@ -121,8 +121,6 @@ namespace System.Windows
 
         public event RoutedEventHandler Loaded;
 
-        public event RoutedEventHandler Unloaded;
-
         public event SizeChangedEventHandler SizeChanged;
 
 
@@ -268,9 +266,6 @@ namespace System.Windows
             if (!element.IsLoadedInTree)
                 return;
             element.IsLoadedInTree = false;
-            var handler = element.Unloaded;
-            if (handler != null)
-                handler(element, new RoutedEventArgs { OriginalSource = element });
             foreach (var child in element.LogicalChildren.ToArray())
             {
                 if (child != null)

@@ -18,15 +18,12 @@ namespace System.Windows
 
         public Type TargetType { get; set; }
 
-        public Style BasedOn { get; set; }
-
         public SetterBaseCollection Setters { get; private set; }
 
         internal static void Apply(DependencyObject target, Style style, bool apply)
         {
             if (style == null)
                 return;
-            Apply(target, style.BasedOn, apply);
             foreach (var setterBase in style.Setters)
             {
                 var setter = setterBase as Setter;

@@ -1,5 +1,4 @@
 // Stands in for the phone's Microsoft.Phone.Controls.PhoneApplicationPage: application bar, orientation and back key.
-using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -31,8 +30,6 @@ namespace Microsoft.Phone.Controls
             set { SetValue(SupportedOrientationsProperty, value); }
         }
 
-        public event EventHandler<CancelEventArgs> BackKeyPress;
-
         protected virtual void OnBackKeyPress(CancelEventArgs e)
         {
         }
@@ -40,8 +37,6 @@ namespace Microsoft.Phone.Controls
         internal void RaiseBackKeyPress(CancelEventArgs e)
         {
             OnBackKeyPress(e);
-            if (BackKeyPress != null)
-                BackKeyPress(this, e);
         }
     }
 }

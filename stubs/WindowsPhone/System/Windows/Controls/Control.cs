@@ -40,8 +40,6 @@ namespace System.Windows.Controls
 
         protected object DefaultStyleKey { get; set; }
 
-        public event DependencyPropertyChangedEventHandler IsEnabledChanged;
-
         /// <summary>Builds the template's tree once (no layout here, so Loaded does it) and calls OnApplyTemplate.</summary>
         public bool ApplyTemplate()
         {
@@ -89,13 +87,6 @@ namespace System.Windows.Controls
                 foreach (var child in base.LogicalChildren)
                     yield return child;
             }
-        }
-
-        internal override void OnValueChanged(DependencyPropertyChangedEventArgs e)
-        {
-            base.OnValueChanged(e);
-            if (e.Property == IsEnabledProperty && IsEnabledChanged != null)
-                IsEnabledChanged(this, e);
         }
     }
 }

@@ -19,8 +19,6 @@ namespace System.Windows.Controls
             _navigationService = new NavigationService(this);
         }
 
-        public Uri Source { get; set; }
-
         public Uri CurrentSource { get; private set; }
 
         public UriMapperBase UriMapper { get; set; }
@@ -37,8 +35,6 @@ namespace System.Windows.Controls
         }
 
         public event NavigatedEventHandler Navigated;
-
-        public event NavigatingCancelEventHandler Navigating;
 
         public event NavigationFailedEventHandler NavigationFailed;
 
@@ -83,14 +79,6 @@ namespace System.Windows.Controls
             if (entry != null && !_backStack.Contains(entry))
                 return;
             var old = Content as Page;
-            var navigating = new NavigatingCancelEventArgs(uri, mode);
-            if (Navigating != null)
-                Navigating(this, navigating);
-            if (old != null)
-                old.RaiseNavigatingFrom(navigating);
-            if (navigating.Cancel)
-                return;
-
             var mappedUri = UriMapper != null ? UriMapper.MapUri(uri) : uri;
             object page;
             if (entry != null && entry.Content != null)
@@ -125,11 +113,8 @@ namespace System.Windows.Controls
                 _backStack.Remove(entry);
             var newPage = page as Page;
             if (newPage != null)
-            {
                 newPage.NavigationService = _navigationService;
-                newPage.NavigationContext = new NavigationContext(ParseQuery(mappedUri));
-            }
-            Source = CurrentSource = uri;
+            CurrentSource = uri;
             IsLoadedInTree = false;
             Content = page;
             if (Navigated != null)
@@ -143,24 +128,6 @@ namespace System.Windows.Controls
                 if (element == page && element != null)
                     RaiseLoaded(element);
             });
-        }
-
-        static IDictionary<string, string> ParseQuery(Uri uri)
-        {
-            var result = new Dictionary<string, string>();
-            string text = uri.OriginalString;
-            int question = text.IndexOf('?');
-            if (question < 0)
-                return result;
-            foreach (var pair in text.Substring(question + 1).Split('&'))
-            {
-                if (pair.Length == 0)
-                    continue;
-                int equals = pair.IndexOf('=');
-                string key = Uri.UnescapeDataString(equals < 0 ? pair : pair.Substring(0, equals));
-                result[key] = equals < 0 ? "" : Uri.UnescapeDataString(pair.Substring(equals + 1).Replace('+', ' '));
-            }
-            return result;
         }
 
         /// <summary>The x:Class of the XAML that the Uri's path names, among the app assembly's embedded XAML.</summary>

@@ -7,8 +7,6 @@ namespace System.Windows.Controls
     {
         public NavigationService NavigationService { get; internal set; }
 
-        public NavigationContext NavigationContext { get; internal set; }
-
         public string Title { get; set; }
 
         protected virtual void OnNavigatedTo(NavigationEventArgs e)
@@ -16,10 +14,6 @@ namespace System.Windows.Controls
         }
 
         protected virtual void OnNavigatedFrom(NavigationEventArgs e)
-        {
-        }
-
-        protected virtual void OnNavigatingFrom(NavigatingCancelEventArgs e)
         {
         }
 
@@ -31,11 +25,6 @@ namespace System.Windows.Controls
         internal void RaiseNavigatedFrom(NavigationEventArgs e)
         {
             OnNavigatedFrom(e);
-        }
-
-        internal void RaiseNavigatingFrom(NavigatingCancelEventArgs e)
-        {
-            OnNavigatingFrom(e);
         }
     }
 }

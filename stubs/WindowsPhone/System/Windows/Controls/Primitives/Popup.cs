@@ -36,8 +36,6 @@ namespace System.Windows.Controls.Primitives
             set { SetValue(VerticalOffsetProperty, value); }
         }
 
-        public event EventHandler Opened;
-
         public event EventHandler Closed;
 
         internal override IEnumerable<FrameworkElement> LogicalChildren
@@ -70,9 +68,8 @@ namespace System.Windows.Controls.Primitives
                     else
                         RaiseUnloaded(child);
                 }
-                var handler = IsOpen ? Opened : Closed;
-                if (handler != null)
-                    handler(this, EventArgs.Empty);
+                if (!IsOpen && Closed != null)
+                    Closed(this, EventArgs.Empty);
             }
         }
     }

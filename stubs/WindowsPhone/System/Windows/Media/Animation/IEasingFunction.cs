@@ -3,6 +3,5 @@ namespace System.Windows.Media.Animation
 {
     public interface IEasingFunction
     {
-        double Ease(double normalizedTime);
     }
 }

@@ -3,9 +3,5 @@ namespace System.Windows.Media.Animation
 {
     public sealed class QuadraticEase : EasingFunctionBase
     {
-        protected override double EaseInCore(double normalizedTime)
-        {
-            return normalizedTime * normalizedTime;
-        }
     }
 }
