@@ -11,7 +11,6 @@ namespace System.Windows
     {
         public static readonly DependencyProperty DataContextProperty = DependencyProperty.Register("DataContext", typeof(object), typeof(FrameworkElement), null);
         public static readonly DependencyProperty NameProperty = DependencyProperty.Register("Name", typeof(string), typeof(FrameworkElement), new PropertyMetadata(""));
-        public static readonly DependencyProperty TagProperty = DependencyProperty.Register("Tag", typeof(object), typeof(FrameworkElement), null);
         public static readonly DependencyProperty StyleProperty = DependencyProperty.Register("Style", typeof(Style), typeof(FrameworkElement), null);
         public static readonly DependencyProperty WidthProperty = DependencyProperty.Register("Width", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.NaN));
         public static readonly DependencyProperty HeightProperty = DependencyProperty.Register("Height", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.NaN));
@@ -53,12 +52,6 @@ namespace System.Windows
         {
             get { return (string)GetValue(NameProperty); }
             set { SetValue(NameProperty, value); }
-        }
-
-        public object Tag
-        {
-            get { return GetValue(TagProperty); }
-            set { SetValue(TagProperty, value); }
         }
 
         public Style Style
@@ -127,8 +120,6 @@ namespace System.Windows
         }
 
         public event RoutedEventHandler Loaded;
-
-        public event RoutedEventHandler Unloaded;
 
         public event SizeChangedEventHandler SizeChanged;
 
@@ -275,9 +266,6 @@ namespace System.Windows
             if (!element.IsLoadedInTree)
                 return;
             element.IsLoadedInTree = false;
-            var handler = element.Unloaded;
-            if (handler != null)
-                handler(element, new RoutedEventArgs { OriginalSource = element });
             foreach (var child in element.LogicalChildren.ToArray())
             {
                 if (child != null)
