@@ -38,11 +38,6 @@ namespace Stubs.Servers
 
         public int Port { get; }
 
-        public IEnumerable<IStandInService> Services
-        {
-            get { return _services.Values.Distinct(); }
-        }
-
         public T GetService<T>() where T : IStandInService
         {
             return _services.Values.OfType<T>().FirstOrDefault();

@@ -15,8 +15,6 @@ namespace SBBzip2Utils
 	{
 		internal int[] Data;
 		public TSBInt32Array(int Size) { Data = new int[Size]; }
-		public int GetData(int Index) { return Data[Index]; }
-		public void SetData(int Value, int Index) { Data[Index] = Value; }
 	}
 
 	public class TSBUInt32Array
@@ -46,11 +44,6 @@ namespace SBBzip2Utils
 		private readonly TSBUInt32Array FBase;
 		public TSBUInt16onUInt32Array(TSBUInt32Array Base, string Name) { FBase = Base; }
 		public ushort GetData(int Index) { return (ushort)(FBase.Data[Index >> 1] >> ((Index & 1) * 16)); }
-		public void SetData(ushort Value, int Index)
-		{
-			int shift = (Index & 1) * 16;
-			FBase.Data[Index >> 1] = (FBase.Data[Index >> 1] & ~(0xFFFFu << shift)) | ((uint)Value << shift);
-		}
 	}
 
 	/// <summary>A moving position in a byte array, as the C code's byte pointers.</summary>

@@ -13,16 +13,12 @@ namespace SBConstants
 		public const int SB_ALGORITHM_CNT_AES128 = 0x7005;
 		public const int SB_ALGORITHM_CNT_AES192 = 0x7006;
 		public const int SB_ALGORITHM_CNT_AES256 = 0x7007;
-		public const int SB_ALGORITHM_CNT_IDENTITY = 0x700A;
 		public const int SB_ALGORITHM_CNT_BLOWFISH = 0x7010;
 		public const int SB_ALGORITHM_CNT_TWOFISH = 0x7011;
 		public const int SB_ALGORITHM_CNT_CAMELLIA = 0x7012;
 		public const int SB_ALGORITHM_CNT_CAST128 = 0x7013;
-		public const int SB_ALGORITHM_CNT_IDEA = 0x7014;
 		public const int SB_ALGORITHM_CNT_SERPENT = 0x7015;
 		public const int SB_ALGORITHM_CNT_TWOFISH128 = 0x7016;
-		public const int SB_ALGORITHM_CNT_TWOFISH192 = 0x7017;
-		public const int SB_ALGORITHM_CNT_TWOFISH256 = 0x7018;
 		public const int SB_ALGORITHM_CNT_CAMELLIA128 = 0x7019;
 		public const int SB_ALGORITHM_CNT_CAMELLIA192 = 0x701A;
 		public const int SB_ALGORITHM_CNT_CAMELLIA256 = 0x701B;
@@ -42,7 +38,6 @@ namespace SBConstants
 		public const int SB_ALGORITHM_DGST_MD4 = 0x7108;
 		public const int SB_ALGORITHM_DGST_RIPEMD160 = 0x7109;
 		public const int SB_ALGORITHM_CS_CRC32 = 0x710A;
-		public const int SB_ALGORITHM_DGST_STRONG = 0x710B;
 		// PBE (PKCS#12 and PKCS#5)
 		public const int SB_ALGORITHM_PBE_SHA1_RC4_128 = 0x7201;
 		public const int SB_ALGORITHM_PBE_SHA1_RC4_40 = 0x7202;
@@ -55,7 +50,6 @@ namespace SBConstants
 		public const int SB_ALGORITHM_P5_PBE_MD5_RC2 = 0x7224;
 		public const int SB_ALGORITHM_P5_PBE_SHA1_DES = 0x7225;
 		public const int SB_ALGORITHM_P5_PBE_SHA1_RC2 = 0x7226;
-		public const int SB_ALGORITHM_P5_PBES1 = 0x7241;
 		public const int SB_ALGORITHM_P5_PBES2 = 0x7242;
 		// MACs
 		public const int SB_ALGORITHM_MAC_HMACSHA1 = 0x7301;
@@ -65,7 +59,6 @@ namespace SBConstants
 		public const int SB_ALGORITHM_MAC_HMACSHA512 = 0x7305;
 		public const int SB_ALGORITHM_MAC_HMACMD5 = 0x7306;
 		public const int SB_ALGORITHM_MAC_HMACRIPEMD = 0x7307;
-		public const int SB_ALGORITHM_HMAC = 0x7308;
 		public const int SB_ALGORITHM_MAC_UMAC32 = 0x7310;
 		public const int SB_ALGORITHM_MAC_UMAC64 = 0x7311;
 		public const int SB_ALGORITHM_MAC_UMAC96 = 0x7312;
@@ -75,10 +68,7 @@ namespace SBConstants
 		public const int SB_ALGORITHM_PK_DSA = 0x7402;
 		public const int SB_ALGORITHM_PK_ELGAMAL = 0x7403;
 		public const int SB_ALGORITHM_PK_ECDSA = 0x7405;
-		public const int SB_ALGORITHM_PK_ECGDSA = 0x7406;
 		public const int SB_ALGORITHM_PK_DH = 0x7407;
-		public const int SB_ALGORITHM_DH = 0x7407;
-		public const int SB_ALGORITHM_PK_ECIES = 0x7409;
 		public const int SB_ALGORITHM_UNKNOWN = 0x7FFF;
 		// certificate (public key and signature) algorithms
 		public const int SB_CERT_ALGORITHM_ID_RSA_ENCRYPTION = 0;
@@ -109,8 +99,6 @@ namespace SBConstants
 		public static readonly TBufferTypeConst SB_OID_RABBIT = "rabbit";
 		public static readonly TBufferTypeConst SB_OID_SSL3 = "ssl3";
 		public static readonly TBufferTypeConst SB_OID_FLD_CUSTOM = "fld-custom";
-		public static readonly TBufferTypeConst SB_OID_DC_CERTIFICATE = "dc-certificate";
-		public static readonly TBufferTypeConst SB_OID_DC_SIGNING_CERTIFICATE = "dc-signing-certificate";
 
 		// standard OIDs (content bytes of the DER OBJECT IDENTIFIER)
 		public static readonly TBufferTypeConst SB_OID_RC4 = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x03, 0x04 }; // 1.2.840.113549.3.4
@@ -167,7 +155,6 @@ namespace SBConstants
 		public static readonly TBufferTypeConst SB_OID_OAEP_SRC_SPECIFIED = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x01, 0x09 }; // 1.2.840.113549.1.1.9
 		public static readonly TBufferTypeConst SB_OID_PBKDF2 = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x05, 0x0C }; // 1.2.840.113549.1.5.12
 		public static readonly TBufferTypeConst SB_OID_PBES2 = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x05, 0x0D }; // 1.2.840.113549.1.5.13
-		public static readonly TBufferTypeConst SB_OID_PBMAC1 = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x05, 0x0E }; // 1.2.840.113549.1.5.14
 		public static readonly TBufferTypeConst SB_OID_PBE_MD2_DES = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x05, 0x01 }; // 1.2.840.113549.1.5.1
 		public static readonly TBufferTypeConst SB_OID_PBE_MD2_RC2 = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x05, 0x04 }; // 1.2.840.113549.1.5.4
 		public static readonly TBufferTypeConst SB_OID_PBE_MD5_DES = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x05, 0x03 }; // 1.2.840.113549.1.5.3
@@ -265,29 +252,12 @@ namespace SBConstants
 		public static readonly TBufferTypeConst SB_OID_EC_GOST_CP_XCHA = new byte[] { 0x2A, 0x85, 0x03, 0x02, 0x02, 0x24, 0x00 }; // 1.2.643.2.2.36.0
 		public static readonly TBufferTypeConst SB_OID_EC_GOST_CP_XCHB = new byte[] { 0x2A, 0x85, 0x03, 0x02, 0x02, 0x24, 0x01 }; // 1.2.643.2.2.36.1
 		public static readonly TBufferTypeConst SB_OID_PKCS7_DATA = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x07, 0x01 }; // 1.2.840.113549.1.7.1
-		public static readonly TBufferTypeConst SB_OID_PKCS7_SIGNED_DATA = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x07, 0x02 }; // 1.2.840.113549.1.7.2
-		public static readonly TBufferTypeConst SB_OID_PKCS7_ENVELOPED_DATA = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x07, 0x03 }; // 1.2.840.113549.1.7.3
-		public static readonly TBufferTypeConst SB_OID_PKCS7_SIGNED_AND_ENVELOPED_DATA = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x07, 0x04 }; // 1.2.840.113549.1.7.4
-		public static readonly TBufferTypeConst SB_OID_PKCS7_DIGESTED_DATA = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x07, 0x05 }; // 1.2.840.113549.1.7.5
-		public static readonly TBufferTypeConst SB_OID_PKCS7_ENCRYPTED_DATA = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x07, 0x06 }; // 1.2.840.113549.1.7.6
-		public static readonly TBufferTypeConst SB_OID_PKCS7_AUTHENTICATED_DATA = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x09, 0x10, 0x01, 0x02 }; // 1.2.840.113549.1.9.16.1.2
-		public static readonly TBufferTypeConst SB_OID_PKCS7_COMPRESSED_DATA = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x09, 0x10, 0x01, 0x09 }; // 1.2.840.113549.1.9.16.1.9
-		public static readonly TBufferTypeConst SB_OID_PKCS7_COMPRESSION_ZLIB = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x09, 0x10, 0x03, 0x08 }; // 1.2.840.113549.1.9.16.3.8
 		public static readonly TBufferTypeConst SB_OID_CONTENT_TYPE = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x09, 0x03 }; // 1.2.840.113549.1.9.3
 		public static readonly TBufferTypeConst SB_OID_MESSAGE_DIGEST = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x09, 0x04 }; // 1.2.840.113549.1.9.4
 		public static readonly TBufferTypeConst SB_OID_SIGNING_TIME = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x09, 0x05 }; // 1.2.840.113549.1.9.5
 		public static readonly TBufferTypeConst SB_OID_COUNTER_SIGNATURE = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x09, 0x06 }; // 1.2.840.113549.1.9.6
 		public static readonly TBufferTypeConst SB_OID_SMIME_CAPABILITIES = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x09, 0x0F }; // 1.2.840.113549.1.9.15
 		public static readonly TBufferTypeConst SB_OID_TIMESTAMP_TOKEN = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x09, 0x10, 0x02, 0x0E }; // 1.2.840.113549.1.9.16.2.14
-		public static readonly TBufferTypeConst SB_OID_LOCAL_KEY_ID = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x09, 0x15 }; // 1.2.840.113549.1.9.21
-		public static readonly TBufferTypeConst SB_OID_KEY_BAG = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x0C, 0x0A, 0x01, 0x01 }; // 1.2.840.113549.1.12.10.1.1
-		public static readonly TBufferTypeConst SB_OID_PKCS8_SHROUDED_KEY_BAG = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x0C, 0x0A, 0x01, 0x02 }; // 1.2.840.113549.1.12.10.1.2
-		public static readonly TBufferTypeConst SB_OID_CERT_BAG = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x0C, 0x0A, 0x01, 0x03 }; // 1.2.840.113549.1.12.10.1.3
-		public static readonly TBufferTypeConst SB_OID_CRL_BAG = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x0C, 0x0A, 0x01, 0x04 }; // 1.2.840.113549.1.12.10.1.4
-		public static readonly TBufferTypeConst SB_OID_SECRET_BAG = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x0C, 0x0A, 0x01, 0x05 }; // 1.2.840.113549.1.12.10.1.5
-		public static readonly TBufferTypeConst SB_OID_SAFE_CONTENTS_BAG = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x0C, 0x0A, 0x01, 0x06 }; // 1.2.840.113549.1.12.10.1.6
-		public static readonly TBufferTypeConst SB_OID_CERT_TYPE_X509 = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x09, 0x16, 0x01 }; // 1.2.840.113549.1.9.22.1
-		public static readonly TBufferTypeConst SB_OID_CRL_TYPE_X509 = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x09, 0x17, 0x01 }; // 1.2.840.113549.1.9.23.1
 		public static readonly TBufferTypeConst SB_OID_SERVER_AUTH = new byte[] { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x03, 0x01 }; // 1.3.6.1.5.5.7.3.1
 		public static readonly TBufferTypeConst SB_OID_CLIENT_AUTH = new byte[] { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x03, 0x02 }; // 1.3.6.1.5.5.7.3.2
 		public static readonly TBufferTypeConst SB_OID_CODE_SIGNING = new byte[] { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x03, 0x03 }; // 1.3.6.1.5.5.7.3.3

@@ -21,8 +21,6 @@ namespace SBCryptoProvUtils
 			return r;
 		}
 
-		public static int GetIntegerPropFromBuffer(byte[] Value) { return GetIntegerPropFromBuffer(Value, 0); }
-
 		public static byte[] GetBufferFromBool(bool Value) { return new byte[] { (byte)(Value ? 1 : 0) }; }
 
 		public static bool GetBoolFromBuffer(byte[] Value, bool Default)
@@ -30,8 +28,6 @@ namespace SBCryptoProvUtils
 			if (Value == null || Value.Length == 0) return Default;
 			return Value[0] != 0;
 		}
-
-		public static bool GetBoolFromBuffer(byte[] Value) { return GetBoolFromBuffer(Value, false); }
 
 		// operation codes of the providers: 1 sign, 2 verify, 3 derive, 5 agree, 7 hash, 9 decrypt key,
 		// 11 create key, 12 generate random

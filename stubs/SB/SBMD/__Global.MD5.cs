@@ -97,7 +97,5 @@ namespace SBMD
 		public static TMessageDigest128 HashMD5(byte[] Buffer, uint Size) { return HashMD5(Buffer, 0, Size); }
 
 		public static TMessageDigest128 HashMD5(byte[] Buffer) { return HashMD5(Buffer, 0, (uint)(Buffer == null ? 0 : Buffer.Length)); }
-
-		public static TMessageDigest128 HashMD5(string S) { return HashMD5(SBUtils.__Global.BytesOfString(S)); }
 	}
 }

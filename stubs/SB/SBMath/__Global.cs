@@ -14,8 +14,6 @@ namespace SBMath
 
 		public static void LDestroy(ref TLInt A) { A = null; }
 
-		public static void LDestroy(TLInt A) { }
-
 		public static void LCopy(ref TLInt A, TLInt B) { Put(ref A, B.ToBig()); }
 
 		public static void LCopy2(TLInt A, TLInt B) { A.Set(B.ToBig()); }

@@ -4,7 +4,5 @@ namespace SBUtils
 	public partial class TSBBoolean
 	{
 		public static TSBBoolean bTrue { get { return new TSBBoolean(true); } }
-
-		public static TSBBoolean bFalse { get { return new TSBBoolean(false); } }
 	}
 }

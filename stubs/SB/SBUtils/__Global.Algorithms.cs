@@ -80,8 +80,6 @@ namespace SBUtils
 			return FindAlgorithm(FAlgorithms, OID);
 		}
 
-		public static int GetAlgorithmByOID(byte[] OID) { return GetAlgorithmByOID(OID, false); }
-
 		public static byte[] GetOIDByAlgorithm(int Algorithm) { return FindOID(FAlgorithms, Algorithm); }
 
 		public static int GetHashAlgorithmByOID(byte[] OID)

@@ -24,11 +24,6 @@ namespace SBUtils
 				throw new EElLicenseError(FLicenseKey.Length == 0 ? "License key is not set" : "Invalid license key");
 		}
 
-		public static void CheckLicenseKey(TSBLicenseType LicenseType)
-		{
-			CheckLicenseKey();
-		}
-
 		/// <summary>The licence types the key unlocks: none without a valid key.</summary>
 		public static TElSet GetLicense()
 		{

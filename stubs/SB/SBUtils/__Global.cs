@@ -62,8 +62,6 @@ namespace SBUtils
 
 		public static int Len(Array A) { return A == null ? 0 : A.Length; }
 
-		public static int Len(string S) { return S == null ? 0 : S.Length; }
-
 		/// <summary>
 		/// Copies Count bytes (Delphi Move). Indexes count elements of each array; between arrays of
 		/// different element types the raw bytes are copied.
@@ -78,20 +76,10 @@ namespace SBUtils
 				Buffer.BlockCopy(Source, SourceIndex * Buffer.ByteLength(Source) / Source.Length, Dest, DestIndex * Buffer.ByteLength(Dest) / Dest.Length, Count);
 		}
 
-		public static void Move(Array Source, Array Dest, int Count)
-		{
-			if (Count > 0) Array.Copy(Source, 0, Dest, 0, Count);
-		}
-
 		public static void FillChar(Array Dest, int Count, byte Value, int StartIndex)
 		{
 			byte[] b = (byte[])Dest;
 			for (int i = 0; i < Count; i++) b[StartIndex + i] = Value;
-		}
-
-		public static void FillChar(Array Dest, int Count, byte Value)
-		{
-			FillChar(Dest, Count, Value, 0);
 		}
 
 		public static void ZeroMemory(Array Dest, int StartIndex, int Count)
@@ -112,11 +100,6 @@ namespace SBUtils
 		public static T[] CloneArray<T>(T[] A)
 		{
 			return A == null ? new T[0] : (T[])A.Clone();
-		}
-
-		public static byte[] CloneArray(byte[] A, int StartIndex, int Count)
-		{
-			return Copy(A, StartIndex, Count);
 		}
 
 		/// <summary>Count bytes from StartIndex (0-based), clipped to the buffer.</summary>
@@ -142,8 +125,6 @@ namespace SBUtils
 
 		public static byte[] SBCopy(byte[] A, int StartIndex, int Count) { return Copy(A, StartIndex, Count); }
 
-		public static byte[] SBCopy(byte[] A) { return CloneBuffer(A); }
-
 		public static byte[] SubArray(byte[] A, int StartIndex, int Count) { return Copy(A, StartIndex, Count); }
 
 		public static byte[] SBConcatBuffers(byte[] A, byte[] B)
@@ -154,13 +135,6 @@ namespace SBUtils
 		public static byte[] SBConcatBuffers(byte[] A, byte[] B, byte[] C)
 		{
 			return SBConcatBuffers(SBConcatBuffers(A, B), C);
-		}
-
-		public static byte[] SBConcatBuffers(params byte[][] Buffers)
-		{
-			byte[] r = EmptyBuffer;
-			foreach (byte[] b in Buffers) r = SBConcatBuffers(r, b);
-			return r;
 		}
 
 		public static bool CompareMem(byte[] A, byte[] B)
@@ -176,8 +150,6 @@ namespace SBUtils
 				if (A[AIndex + i] != B[BIndex + i]) return false;
 			return true;
 		}
-
-		public static bool CompareMem(byte[] A, byte[] B, int Count) { return CompareMem(A, 0, B, 0, Count); }
 
 		/// <summary>Compares the rest of B from BIndex with A at AIndex.</summary>
 		public static bool CompareMem(byte[] A, int AIndex, byte[] B, int BIndex) { return CompareMem(A, AIndex, B, BIndex, Length(B) - BIndex); }
@@ -204,12 +176,6 @@ namespace SBUtils
 				if (CompareMem(Sub, 0, Buffer, i, n)) return i;
 			return -1;
 		}
-
-		public static int SBPos(byte[] Sub, byte[] Buffer) { return SBPos(Sub, Buffer, 0); }
-
-		public static int SBPos(byte Sub, byte[] Buffer) { return SBPos(new byte[] { Sub }, Buffer, 0); }
-
-		public static int SBPos(string Sub, string S) { return Pos(Sub, S) - 1; }
 
 		public static byte[] TrimLeadingZeros(byte[] A)
 		{
@@ -245,32 +211,16 @@ namespace SBUtils
 
 		public static uint Min(uint A, uint B) { return A < B ? A : B; }
 
-		public static long Max(long A, long B) { return A > B ? A : B; }
-
-		public static int Max(int A, int B) { return A > B ? A : B; }
-
 		// ---- bytes and integers
 
 		public static byte[] GetByteArrayFromByte(byte Value) { return new byte[] { Value }; }
 
 		public static byte[] GetByteArrayFromWordBE(int Value) { return new byte[] { (byte)(Value >> 8), (byte)Value }; }
 
-		public static void GetByteArrayFromWordBE(int Value, byte[] Dest, int Position)
-		{
-			Dest[Position] = (byte)(Value >> 8); Dest[Position + 1] = (byte)Value;
-		}
-
 		public static byte[] GetByteArrayFromDWordBE(uint Value)
 		{
 			return new byte[] { (byte)(Value >> 24), (byte)(Value >> 16), (byte)(Value >> 8), (byte)Value };
 		}
-
-		public static void GetByteArrayFromDWordBE(uint Value, byte[] Dest, int Position)
-		{
-			Array.Copy(GetByteArrayFromDWordBE(Value), 0, Dest, Position, 4);
-		}
-
-		public static byte[] GetByteArrayFromDWordLE(uint Value) { return BitConverter.GetBytes(Value); }
 
 		public static void GetByteArrayFromDWordLE(uint Value, byte[] Dest, int Position)
 		{
@@ -293,11 +243,6 @@ namespace SBUtils
 		public static uint SwapUInt32(byte[] Buffer, int Index)
 		{
 			return ((uint)Buffer[Index] << 24) | ((uint)Buffer[Index + 1] << 16) | ((uint)Buffer[Index + 2] << 8) | Buffer[Index + 3];
-		}
-
-		public static long SwapInt64(long Value)
-		{
-			return (long)(((ulong)SwapUInt32((uint)Value) << 32) | SwapUInt32((uint)((ulong)Value >> 32)));
 		}
 
 		/// <summary>Reads a big-endian 64-bit value.</summary>
@@ -416,8 +361,6 @@ namespace SBUtils
 			return LowerCase ? s.ToLowerInvariant() : s;
 		}
 
-		public static string DigestToStr128(TMessageDigest128 D) { return DigestToStr128(D, false); }
-
 		public static void ByteArrayToDigest128(byte[] B, int Index, ref TMessageDigest128 D)
 		{
 			D.A = Word(B, Index); D.B = Word(B, Index + 4); D.C = Word(B, Index + 8); D.D = Word(B, Index + 12);
@@ -487,11 +430,6 @@ namespace SBUtils
 			return B == null ? "" : Convert.ToHexString(B);
 		}
 
-		public static string BinaryToString(byte[] B, int StartIndex, int Count)
-		{
-			return BinaryToString(Copy(B, StartIndex, Count));
-		}
-
 		public static string IntToHex(long Value, int Digits) { return Value.ToString("X" + Digits); }
 
 		public static string IntToStr(long Value) { return Value.ToString(); }
@@ -509,8 +447,6 @@ namespace SBUtils
 		public static string UpperCase(string S) { return (S ?? "").ToUpperInvariant(); }
 
 		public static int CompareStr(string A, string B) { return string.CompareOrdinal(A ?? "", B ?? ""); }
-
-		public static int CompareAnsiStr(string A, string B) { return CompareStr(A, B); }
 
 		/// <summary>Delphi Pos: 1-based index of Sub in S, 0 when absent.</summary>
 		public static int Pos(string Sub, string S)
@@ -600,16 +536,9 @@ namespace SBUtils
 			return Value.ToString("yyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture) + "Z";
 		}
 
-		public static string DateTimeToUTCTime(DateTime Value) { return DateTimeToUTCTime(Value, false); }
-
 		public static string DateTimeToGeneralizedTime(DateTime Value)
 		{
 			return Value.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture) + "Z";
-		}
-
-		public static string DateTimeToGeneralizedTime(DateTime Value, bool ConvertToUTC)
-		{
-			return DateTimeToGeneralizedTime(ConvertToUTC ? Value.ToUniversalTime() : Value);
 		}
 
 		// ---- random

@@ -6,10 +6,6 @@ namespace SBX509
 {
 	public class EElX509Error : EElCertificateError
 	{
-		public EElX509Error(string Message) : base(Message)
-		{
-		}
-
 		public EElX509Error(string Message, int Code, [DefaultParameterValue(0)] int Fake) : base(Message, Code, Fake)
 		{
 		}

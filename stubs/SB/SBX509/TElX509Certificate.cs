@@ -116,12 +116,6 @@ namespace SBX509
 			return 0;
 		}
 
-		/// <summary>Loads Count bytes of the stream (all that is left when Count is 0).</summary>
-		public void LoadFromStream(Stream Stream, [Optional, DefaultParameterValue(0)] int Count)
-		{
-			LoadFromBuffer(ReadStream(Stream, Count));
-		}
-
 		public int LoadFromStreamPEM(Stream Stream, string PassPhrase, [Optional, DefaultParameterValue(0)] int Count)
 		{
 			return LoadFromBufferPEM(ReadStream(Stream, Count), PassPhrase);
