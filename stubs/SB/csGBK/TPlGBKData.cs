@@ -1,5 +1,4 @@
 // Stands in for the library's csGBK unit (not shipped): the GBK table charset, whose table comes from the charset tables resource.
-using System;
 using SBChSConvBase;
 
 namespace csGBK
@@ -38,14 +37,6 @@ namespace csGBK
 			}
 
 			internal static new readonly TPlGBKData.MetaClass instance = new TPlGBKData.MetaClass();
-
-			public override Type ActualType
-			{
-				get
-				{
-					return typeof(TPlGBKData);
-				}
-			}
 
 			public override object @new(bool NoInit)
 			{

@@ -1,5 +1,4 @@
 // Stands in for the library's csGB_18030 unit (not shipped): the GB 18030 table charset, whose table comes from the charset tables resource.
-using System;
 using SBChSConvBase;
 
 namespace csGB_18030
@@ -38,14 +37,6 @@ namespace csGB_18030
 			}
 
 			internal static new readonly TPlGB_18030Data.MetaClass instance = new TPlGB_18030Data.MetaClass();
-
-			public override Type ActualType
-			{
-				get
-				{
-					return typeof(TPlGB_18030Data);
-				}
-			}
 
 			public override object @new(bool NoInit)
 			{

@@ -1,5 +1,4 @@
 // Stands in for the library's csGB_2312 unit (not shipped): the GB 2312 table charset, whose table comes from the charset tables resource.
-using System;
 using SBChSConvBase;
 
 namespace csGB_2312
@@ -38,14 +37,6 @@ namespace csGB_2312
 			}
 
 			internal static new readonly TPlGB_2312.MetaClass instance = new TPlGB_2312.MetaClass();
-
-			public override Type ActualType
-			{
-				get
-				{
-					return typeof(TPlGB_2312);
-				}
-			}
 
 			public override object @new(bool NoInit)
 			{

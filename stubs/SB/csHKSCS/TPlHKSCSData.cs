@@ -1,5 +1,4 @@
 // Stands in for the library's csHKSCS unit (not shipped): the HKSCS table charset, whose table comes from the charset tables resource.
-using System;
 using SBChSConvBase;
 
 namespace csHKSCS
@@ -38,14 +37,6 @@ namespace csHKSCS
 			}
 
 			internal static new readonly TPlHKSCSData.MetaClass instance = new TPlHKSCSData.MetaClass();
-
-			public override Type ActualType
-			{
-				get
-				{
-					return typeof(TPlHKSCSData);
-				}
-			}
 
 			public override object @new(bool NoInit)
 			{

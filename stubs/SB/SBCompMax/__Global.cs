@@ -1,7 +1,0 @@
-// Stands in for the library's SBCompMax unit, which SBCustomCrypto imports and calls nothing from.
-namespace SBCompMax
-{
-	public class __Global
-	{
-	}
-}

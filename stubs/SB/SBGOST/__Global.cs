@@ -1,7 +1,0 @@
-// Stands in for the library's SBGOST unit, which SBSymmetricCrypto imports and calls nothing from.
-namespace SBGOST
-{
-	public class __Global
-	{
-	}
-}
