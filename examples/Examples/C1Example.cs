@@ -56,8 +56,9 @@ public static class C1Example
         Console.WriteLine("looping list, one item back from the first: " + list.SelectedItem);
         panel.SetVerticalOffset(12 * 148 + 2 * 148);
         Console.WriteLine("looping list, two items past the last: " + list.SelectedItem);
-        list.RaiseTap();
-        Console.WriteLine("looping list tapped: ItemTap raised " + taps + " time(s), one per prepared container");
+        var tappedItem = (C1LoopingListItem)panel.Children[2];
+        tappedItem.RaiseTap();
+        Console.WriteLine("looping list item tapped: ItemTap raised " + taps + " time(s)");
 
         // Popup: open and close; the back key closes it instead of leaving the page.
         var c1popup = new C1Popup { Content = new TextBlock { Text = "hello" } };

@@ -345,10 +345,10 @@ namespace C1.Phone
             loopingListBoxItem.IsPrepared = true;
 
             // Отслеживаем нажатия на айтем
-            var gestureListener = C1GestureService.GetGestureListener(this);
-            // This runs once per prepared container, and removing a delegate takes off only one
-            // instance. The number of subscriptions therefore follows the number of prepared
-            // containers, and ClearContainerForItemOverride must undo each one.
+            var gestureListener = C1GestureService.GetGestureListener(loopingListBoxItem);
+            // This runs once per prepared container and subscribes to that container's own
+            // listener, and removing a delegate takes off only one instance, so
+            // ClearContainerForItemOverride must undo each one.
             gestureListener.Tap += new EventHandler<C1GestureEventArgs>(this.OnItemTap);
 
             // The item's Style follows the list's ItemStyle through a binding, so later changes to
@@ -369,7 +369,7 @@ namespace C1.Phone
             loopingListBoxItem.IsPrepared = false;
 
             // Отписываемся от нажаний на айтем
-            var gestureListener = C1GestureService.GetGestureListener(this);
+            var gestureListener = C1GestureService.GetGestureListener(loopingListBoxItem);
             gestureListener.Tap -= new EventHandler<C1GestureEventArgs>(this.OnItemTap);
 
             // The ItemStyle binding is removed, so a recycled container does not keep the list's
