@@ -917,9 +917,9 @@ namespace C1.Phone
             public void StartAt(int startPosition)
             {
                 int itemsCount = _panel.GetItemsCount();
-                // Normalises a start index that can be negative. This only holds for values down
-                // to -count. Division by zero is avoided because the caller checks itemCount > 0.
-                _startPosition = (startPosition + itemsCount) % itemsCount;
+                // Normalises a start index that can be negative, for any negative value.
+                // Division by zero is avoided because the caller checks itemCount > 0.
+                _startPosition = (startPosition % itemsCount + itemsCount) % itemsCount;
                 GeneratorPosition current = _generator.GeneratorPositionFromIndex(_startPosition);
                 _currentGenerator = _generator.StartAt(current, GeneratorDirection.Forward, true);
             }
