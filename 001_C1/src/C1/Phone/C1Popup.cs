@@ -289,6 +289,9 @@ namespace C1.Phone
                     content.Width = page.ActualWidth;
                     content.Height = page.ActualHeight;
 
+                    if (popup._elementPopup == null)
+                        return;
+
                     var point = popup.C1TransformToVisual(page).Transform(new Point(0, 0));
 
                     if (popup.FlowDirection == System.Windows.FlowDirection.LeftToRight)
@@ -363,6 +366,9 @@ namespace C1.Phone
             }
             else
                 this.ChangeVisualStateOpen(false);
+
+            if (this.IsOpen && this.Page != null)
+                AdjustPopupPosition(this, this.Page);
         }
 
         /// <summary>
