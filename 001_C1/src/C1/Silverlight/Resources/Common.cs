@@ -31,7 +31,7 @@ namespace C1.Silverlight.Resources
                 {
                     // Any exception from the application's manager falls back to this assembly's
                     // own strings.
-                    try { return _resMgrApp.GetString(name, culture); }
+                    try { string s = _resMgrApp.GetString(name, culture); if (s != null) return s; }
                     catch { }
                 }
                 return _resMgrC1.GetString(name, culture);
