@@ -45,6 +45,7 @@ namespace Caldanix.Agent
         private double MovementThreshold = 100;
         private bool mActivity = false;
         private BackgroundWorker worker;
+        private GeoCoordinateWatcher watcher;
  
 
         public CaldanixService(string appId, string apiKey, bool reportLocation = false)
@@ -825,17 +826,19 @@ namespace Caldanix.Agent
         {
             worker = new BackgroundWorker();
             worker.DoWork += worker_DoWork;
-            var watcher = new GeoCoordinateWatcher();
+            watcher = new GeoCoordinateWatcher();
             watcher.MovementThreshold = MovementThreshold;
             watcher.PositionChanged += watcher_PositionChanged;
             watcher.StatusChanged += watcher_StatusChanged;
+            watcher.Start();
             UpdateLocation();
         }
 
         public void UpdateLocation()
         {
             // RunWorkerAsync runs reverse geocoding off the UI thread.
-            worker.RunWorkerAsync();
+            if (!worker.IsBusy)
+                worker.RunWorkerAsync();
         }
 
         private void worker_DoWork(object sender, DoWorkEventArgs e)

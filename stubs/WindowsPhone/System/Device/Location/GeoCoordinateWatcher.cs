@@ -14,6 +14,12 @@ namespace System.Device.Location
 
         public event EventHandler<GeoPositionStatusChangedEventArgs> StatusChanged;
 
+        /// <summary>Starts watching: with a phone position, the watcher becomes Ready at once, as in TryStart.</summary>
+        public void Start()
+        {
+            TryStart(false, TimeSpan.Zero);
+        }
+
         /// <summary>
         /// With a phone position, the watcher becomes Ready and reports that position at once; with none, no fix
         /// comes within any timeout and it returns false.
