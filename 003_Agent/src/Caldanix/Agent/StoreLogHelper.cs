@@ -45,8 +45,8 @@ namespace Caldanix.Agent
             }
             catch (Exception)
             {
-                // If opening or deserializing fails, this returns the null set above, not an empty
-                // list.
+                // If opening or deserializing fails, this returns an empty list.
+                loadedObject = new List<CaldanixExtension>();
                 return loadedObject;
             }
         }
