@@ -95,6 +95,10 @@ namespace Yandex.Money.API.Methods.Account
 
                 // account bindings
                 node = responseNode.Element("bindings");
+                Bindings = new List<string>();
+                if (node != null)
+                    foreach (var binding in node.Elements())
+                        Bindings.Add(binding.Value);
                 // Local time of parsing, not a time sent by the server.
                 UpdateTime = DateTime.Now;
             }
