@@ -40,7 +40,7 @@ namespace Yandex.Money.API.Methods.Payments
 				uiParams.Add("category-id", _categorytId.Value.ToString(CultureInfo.InvariantCulture));
 
 			if (_lastUpdateTime != null)
-				uiParams.Add("last-update-time", _lastUpdateTime.Value.ToString("yyyy-MM-dd HH:mm:ss"));
+				uiParams.Add("last-update-time", _lastUpdateTime.Value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
 		}
 	}
 	}
