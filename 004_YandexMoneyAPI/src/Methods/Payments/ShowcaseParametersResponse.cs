@@ -33,15 +33,16 @@ namespace Yandex.Money.API.Methods.Payments
 			{
 				var lastUpdateTimeUnformatted = response.Element(@"last-update-time");
 
-				// Only FullDateTimePattern is set here, and DateTime.TryParse still accepts any
-				// format it recognises; if parsing fails the time is set to null.
+				// The day.month.year hour:minute form given by FullDateTimePattern is tried first,
+				// then any format DateTime.TryParse recognises; if both fail the time is set to null.
 				var provider = new DateTimeFormatInfo
 					{
-						FullDateTimePattern = "dd.mm.yyyy hh:MM"
+						FullDateTimePattern = "dd.MM.yyyy HH:mm"
 					};
 
 				DateTime t;
-				if (DateTime.TryParse(lastUpdateTimeUnformatted.Value, provider, DateTimeStyles.None, out t))
+				if (DateTime.TryParseExact(lastUpdateTimeUnformatted.Value, provider.FullDateTimePattern, CultureInfo.InvariantCulture, DateTimeStyles.None, out t)
+					|| DateTime.TryParse(lastUpdateTimeUnformatted.Value, provider, DateTimeStyles.None, out t))
 					_showcase.LastUpdateTime = t;
 				else
 					_showcase.LastUpdateTime = new DateTime?();
