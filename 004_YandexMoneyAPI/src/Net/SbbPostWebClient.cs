@@ -20,6 +20,7 @@ namespace Yandex.Money.API.Net
 		private readonly BackgroundWorker _backgroundWorker = new BackgroundWorker();
 		private readonly TElHTTPSClient _httpsClient = new TElHTTPSClient();
         private readonly StringBuilder _responseBodyBuilder = new StringBuilder();
+        private readonly Decoder _responseDecoder = Encoding.UTF8.GetDecoder();
 		
         private IDictionary<string, string> _postData;
 		private WebHeaderCollection _requestHeaders;
@@ -89,13 +90,15 @@ namespace Yandex.Money.API.Net
         private void HttpsClientOnPreparedHeadersHandler(object sender, TElStringList headers)
         {
             if (_requestHeaders != null)
-                foreach (var key in _requestHeaders)
-                    headers.Add(key);
+                foreach (string key in _requestHeaders)
+                    headers.Add(key + ": " + _requestHeaders[key]);
         }
 
         private void HttpsClientOnDataHandler(object sender, byte[] buffer)
         {
-            _responseBodyBuilder.Append(Encoding.UTF8.GetString(buffer, 0, buffer.Length));
+            var chars = new char[_responseDecoder.GetCharCount(buffer, 0, buffer.Length)];
+            var count = _responseDecoder.GetChars(buffer, 0, buffer.Length, chars, 0);
+            _responseBodyBuilder.Append(chars, 0, count);
         }
 
 	    private static void HttpsClientOnCertificateValidateHandler(object sender, TElX509Certificate x509Certificate, ref TSBBoolean validate)
@@ -107,6 +110,7 @@ namespace Yandex.Money.API.Net
         {
             var uri = ((Uri)e.Argument);
             _responseBodyBuilder.Clear();
+            _responseDecoder.Reset();
 
             _httpsClient.ClearRequest();
 			_httpsClient.ClearResponse();
