@@ -73,7 +73,7 @@ namespace Yandex.Money.API
                 IsolatedStorageSettings settings = IsolatedStorageSettings.ApplicationSettings;
                 // Any exception here, including a storage failure, is logged and swallowed, so the
                 // caller gets no signal that saving failed.
-                settings.Add(SessionSettingName, text);
+                settings[SessionSettingName] = text;
                 settings.Save();
             }
             catch (Exception e)
@@ -146,7 +146,7 @@ namespace Yandex.Money.API
                 storedAccount.Password = ProtectedData.Protect(data, null);
 
                 IsolatedStorageSettings settings = IsolatedStorageSettings.ApplicationSettings;
-                settings.Add(UserAccountSettingName, storedAccount);
+                settings[UserAccountSettingName] = storedAccount;
                 settings.Save();
             }
             catch (Exception e)

@@ -31,6 +31,7 @@ namespace System.IO.IsolatedStorage
         public object this[string key]
         {
             get { return _values[key]; }
+            set { _values[key] = value; }
         }
 
         public void Add(string key, object value)
