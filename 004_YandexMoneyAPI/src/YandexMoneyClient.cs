@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Reflection;
 using System.Windows;
 using JetBrains.Annotations;
 using Microsoft.Phone.Controls;
@@ -77,6 +78,23 @@ namespace Yandex.Money.API
 				if (request.CallBackHandler != null)
 					request.CallBackHandler(request, new YmRequestCompletedEventArgs { Error = ex });
 			}
+		}
+
+		private void FailWaitingRequest<TYmResponse>(YmRequest<TYmResponse> request, Exception error)
+			where TYmResponse : YmResponse, new()
+		{
+			// Called off the UI thread (login completion), so the callback goes through the dispatcher like the others.
+			if (request.CallBackHandler != null)
+				Deployment.Current.Dispatcher.BeginInvoke(() => request.CallBackHandler(this, new YmRequestCompletedEventArgs { Error = error, Result = null }));
+		}
+
+		private void FailWaitingRequests(Exception error)
+		{
+			var waiting = _waitingForLoginRequests.ToList();
+			_waitingForLoginRequests.Clear();
+			var failMethod = typeof(YandexMoneyClient).GetMethod("FailWaitingRequest", BindingFlags.NonPublic | BindingFlags.Instance);
+			foreach (var keyValuePair in waiting)
+				failMethod.MakeGenericMethod(keyValuePair.Value).Invoke(this, new[] {keyValuePair.Key, error});
 		}
 
 		private IPostWebClient CreateWebClient(bool forPassport)
@@ -234,6 +252,9 @@ namespace Yandex.Money.API
 								}
 							}
 
+							if (error.Status != "ok")
+								return;
+
 							foreach (var keyValuePair in _waitingForLoginRequests)
 							{
 								var performMethod = GetType().GetMethod("PerformRequest").MakeGenericMethod(keyValuePair.Value);
@@ -262,6 +283,7 @@ namespace Yandex.Money.API
 						OnLoginCompleted(this, error);
 
 					_loginInProgress = false;
+					FailWaitingRequests(error ?? new PassportAuthorizationError(_loginRetpath + "&status=internal-exception"));
 				}
 			}
         }
@@ -313,7 +335,9 @@ namespace Yandex.Money.API
                 };
 				request.BuildRequestParameters(postData);
 
+				request.NextPossibleRequestTime -= NextPossibleRequestTimeHandler;
 				request.NextPossibleRequestTime += NextPossibleRequestTimeHandler;
+				request.PassportAuthorizationRequired -= PassportAuthorizationRequiredHandler;
 				request.PassportAuthorizationRequired += PassportAuthorizationRequiredHandler;
 
 				var webClient = CreateWebClient(false);
