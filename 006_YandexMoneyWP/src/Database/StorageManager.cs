@@ -123,7 +123,7 @@ namespace Yandex.Money.WP.Database
 			using (var db = new ShopsDataContext(ShopsDBConnectionString))
 			{
 				var shops = db.Shops
-					.Where(shop => shop.ShopName.Contains(searchString) || shop.Tags.Contains(searchString))
+					.Where(shop => (shop.ShopName.Contains(searchString) || shop.Tags.Contains(searchString)) && !shop.Deleted)
 					.Select(shop => new ShopDto
 					{
 						Scid = shop.Scid,
@@ -143,7 +143,8 @@ namespace Yandex.Money.WP.Database
 						shop =>
 						(shop.Category1 == categoryId || shop.Category2 == categoryId || shop.Category3 == categoryId)
 						&&
-						(shop.ShopName.Contains(searchString) || shop.Tags.Contains(searchString)))
+						(shop.ShopName.Contains(searchString) || shop.Tags.Contains(searchString))
+						&& !shop.Deleted)
 					.Select(shop => new ShopDto
 					{
 						Scid = shop.Scid,
