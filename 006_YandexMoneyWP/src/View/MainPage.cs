@@ -124,7 +124,7 @@ namespace Yandex.Money.WP.View
         /// </summary>
         private void AddFavorites(object sender, EventArgs e)
         {
-            if (_viewModel != null)
+            if (_viewModel != null && _viewModel.AccountInfoViewModel != null && _viewModel.AccountInfoViewModel.AccountInfo != null)
                 _viewModel.GoToHistoryCommand.Execute(_viewModel.AccountInfoViewModel.AccountInfo.InProtectedNotifications);
         }
 
