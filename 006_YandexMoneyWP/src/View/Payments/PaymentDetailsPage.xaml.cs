@@ -19,13 +19,15 @@ namespace Yandex.Money.WP.View.Payments
 			{
 				_viewModel = value;
 				if (_viewModel == null) return;
+				var repeatIndex = 1;
 				if (_viewModel.OperationDetails != null)
 				{
 					// Button removal shifts indexes: after removing index 0, the repeat button
-					// becomes index 0, and the later RemoveAt(1) then removes the home button.
+					// becomes index 0, so the later removal uses the shifted index.
 					if (_viewModel.OperationDetails.IsFavorite || (_viewModel.OperationType & Database.OperationType.Incomings) != 0)
 					{
 						ApplicationBar.Buttons.RemoveAt(0);
+						repeatIndex = 0;
 					}
 					else SetFavorite(_viewModel.OperationDetails.IsFavorite);
 					// Operations without a scid, or with a P2P scid, relabel the menu item as a
@@ -38,7 +40,7 @@ namespace Yandex.Money.WP.View.Payments
 				// Incoming operations cannot be repeated.
 				if ((_viewModel.OperationType & Database.OperationType.Incomings) != 0)
 				{
-					ApplicationBar.Buttons.RemoveAt(1);
+					ApplicationBar.Buttons.RemoveAt(repeatIndex);
 				}
 			}
 		}
