@@ -173,6 +173,9 @@ namespace Yandex.Money.WP.ViewModel
             {
                 return _copyAccountNumberCommand ?? (_copyAccountNumberCommand = new RelayCommand(() =>
                 {
+                    if (AccountInfo == null)
+                        return;
+
                     // The copied number leaves out the spaces used for display.
                     Clipboard.SetText(AccountInfo.AccountId.Replace(" ", string.Empty));
                 }));

@@ -176,6 +176,8 @@ namespace Yandex.Money.WP.ViewModel
 				        new RelayCommand(
 				       	()=>
 				        	{
+				        		if (AccountInfoViewModel.AccountInfo == null)
+				        			return;
 				        		string msg, caption;
 				       			if (AccountInfoViewModel.AccountInfo.Identified)
 				       			{
