@@ -114,6 +114,7 @@ namespace Yandex.Money.WP.ViewModel
             set
             {
                 _payee = value;
+                OnPropertyChanged("Payee");
                 RequestPaymentCommand.OnCanExecuteChanged(EventArgs.Empty);
             }
         }
