@@ -432,6 +432,7 @@ namespace Yandex.Money.WP.ViewModel
 					return;
 				}
 
+				needStopProcessing = false;
 				authorizedAction();
 			}
 			finally
