@@ -312,6 +312,7 @@ namespace Yandex.Money.WP.ViewModel
 						return;
 					}
 
+					var minTime = StorageManager.OperationMinTime(GetOperationType());
 					StorageManager.SaveOperations(response.History, GetOperationType());
 					_uiDispatcher.BeginInvoke(
 						() =>
@@ -327,7 +328,7 @@ namespace Yandex.Money.WP.ViewModel
 
 					// An older first operation means this page lies wholly beyond the cache, so
 					// paging stops here.
-					if (response.History[0].OperationTime < StorageManager.OperationMinTime(GetOperationType()))
+					if (response.History[0].OperationTime < minTime)
 					{
 						return;
 					}
