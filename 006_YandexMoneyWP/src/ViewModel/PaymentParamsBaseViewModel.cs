@@ -62,6 +62,7 @@ namespace Yandex.Money.WP.ViewModel
                 _operation = OperationByOperationInfo(_operationInfo);
                 if (_operation != null)
                 {
+                    IsFavorite = _operation.IsFavorite;
                     _operation.PropertyChanged += (s, a) =>
                     {
                         // Keeps the details object and the bound IsFavorite property in step with
@@ -97,7 +98,8 @@ namespace Yandex.Money.WP.ViewModel
                            Sum = OperationDetails.Sum,
                            Description = OperationDetails.Description,
                            OperationTime = OperationDetails.OpetationTime,
-                           IsRepeat = OperationDetails.IsRepeat
+                           IsRepeat = OperationDetails.IsRepeat,
+                           IsFavorite = OperationDetails.IsFavorite
 
                        };
         }
