@@ -73,6 +73,10 @@ namespace Yandex.Money.WP.ViewModel
 			                           			           	: _shopsStorageManager.GetShopsFromCategoryBySearchString(
 			                           			           		Category.CategorytId, SearchString);
 			                           		}
+			                           		if (((BackgroundWorker) s).CancellationPending)
+			                           		{
+			                           			e.Cancel = true;
+			                           		}
 			                           	};
 
 			backgroundWorker.RunWorkerCompleted += (s, e) =>
@@ -86,7 +90,7 @@ namespace Yandex.Money.WP.ViewModel
 			                                       		// worker, so its result is dropped and
 			                                       		// SearchInProgress stays true for the newer search
 			                                       		// to clear.
-			                                       		if (e.Cancelled)
+			                                       		if (e.Cancelled || !ReferenceEquals(s, _activeSearchWorker))
 			                                       		{
 			                                       			return;
 			                                       		}
@@ -142,6 +146,12 @@ namespace Yandex.Money.WP.ViewModel
 				_searchString = value;
 				// Any edit invalidates the shown results; they reappear only after SearchCommand
 				// runs again.
+				if (_activeSearchWorker.IsBusy)
+				{
+					_activeSearchWorker.CancelAsync();
+					_activeSearchWorker = CreateSearchWorker();
+					SearchInProgress = false;
+				}
 				Shops = null;
 				OnPropertyChanged("SearchString");
 
