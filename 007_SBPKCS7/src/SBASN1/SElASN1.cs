@@ -178,7 +178,7 @@ namespace SBASN1
         if (Revert)
           __Global.WriteRevertBytes(Stream, Data, J);
         else
-          __Global.asn1WriteFunc.Invoke(Stream, Data, J, 0);
+          __Global.asn1WriteFunc.Invoke(Stream, Data, J, I);
       }
       return true;
     }
@@ -339,7 +339,7 @@ namespace SBASN1
       ByteSize = (BitSize + 6) / 7;
       if (BitPos == 0)
         BitPos += 7;
-      V = 128;
+      V = (ByteSize > 1) ? 128 : 0;
       // The first output byte carries the BitSize % 7 high-order bits, so every later group holds
       // exactly 7 bits. Bit 7 (value 128) marks that more bytes follow.
       Rest = BitSize % 7;
@@ -444,7 +444,7 @@ namespace SBASN1
     public static byte[] WritePrimitiveSeq(byte Tag, byte[][] Strings)
     {
       int I;
-      ushort SeqSize = 0;
+      uint SeqSize = 0;
       {
         int LastIndex = ((Strings != null) ? Strings.Length : 0) - 1;
         I = 0;
@@ -453,8 +453,8 @@ namespace SBASN1
           LastIndex++;
           do
           {
-            // The total is summed as a ushort, and null elements count as zero bytes.
-            SeqSize = (ushort)(SeqSize + ((Strings[I] != null) ? Strings[I].Length : 0));
+            // The total is summed as a uint, and null elements count as zero bytes.
+            SeqSize = (uint)(SeqSize + ((Strings[I] != null) ? Strings[I].Length : 0));
             I++;
           } while (I != LastIndex);
         }
@@ -636,7 +636,7 @@ namespace SBASN1
 
 
     /// <summary>
-    /// Definite-length encoding in short form, or with one or two length bytes. For example, 200
+    /// Definite-length encoding in short form, or with one to four length bytes. For example, 200
     /// gives 0x81 0xC8 and 1000 gives 0x82 0x03 0xE8.
     /// </summary>
     public static byte[] WriteSize(uint Size)
@@ -657,10 +657,11 @@ namespace SBASN1
         }
         else
         {
-          Result = new byte[3];
-          Result[0] = 0x82;
-          Result[1] = (byte)(Size >> 8);
-          Result[2] = (byte)(Size & 0xFF);
+          int N = (Size < 0x10000) ? 2 : ((Size < 0x1000000) ? 3 : 4);
+          Result = new byte[N + 1];
+          Result[0] = (byte)(0x80 + N);
+          for (int K = 1; K <= N; K++)
+            Result[K] = (byte)(Size >> (8 * (N - K)));
         }
       }
       return Result;
@@ -699,12 +700,12 @@ namespace SBASN1
       byte[] Result;
       try
       {
-        Size = __Global.WriteSize((uint)((Data != null) ? Data.Length : 0));
-        Result = new byte[1 + ((Size != null) ? Size.Length : 0) + ((Data != null) ? Data.Length : 0)];
+        Ids = Encoding.UTF8.GetBytes(Data);
+        Size = __Global.WriteSize((uint)((Ids != null) ? Ids.Length : 0));
+        Result = new byte[1 + ((Size != null) ? Size.Length : 0) + ((Ids != null) ? Ids.Length : 0)];
         Result[0] = (byte)asn1OctetStr;
         SBUtils.__Global.Move(Size, 0, Result, 1, (Size != null) ? Size.Length : 0);
-        Ids = Encoding.UTF8.GetBytes(Data);
-        SBUtils.__Global.Move(Ids, 0, Result, 1 + ((Size != null) ? Size.Length : 0), (Data != null) ? Data.Length : 0);
+        SBUtils.__Global.Move(Ids, 0, Result, 1 + ((Size != null) ? Size.Length : 0), (Ids != null) ? Ids.Length : 0);
       }
       finally
       {
