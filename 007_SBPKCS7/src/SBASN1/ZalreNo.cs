@@ -25,6 +25,7 @@ namespace SBASN1 {
         private long FMaxDataLength;
         private int FMaxSimpleTagLength;
         private int FCurrDepth;
+        private bool FEOCRead;
         protected void asn1Read(ref byte[] Data, int Size, [Optional, DefaultParameterValueAttribute(0)] int FromIndex)
         {
             var ReadCount = Size;
@@ -181,6 +182,7 @@ namespace SBASN1 {
             // Starts at 1 because the identifier byte below is read through DoRead directly, not
             // through asn1Read, and so is not counted there.
             FReadSize = 1;
+            FEOCRead = false;
 
             Size = 1;
             Buffer1 = new byte[Size];
@@ -206,6 +208,7 @@ namespace SBASN1 {
                     Buffer1[0] = Tag;
                 DoTag(4, false, Buffer1, 1, 0, null, 0, ref InvokeCallBack_Ref);
                 result = 2;
+                FEOCRead = true;
                 return result;
             }
             
@@ -334,7 +337,7 @@ namespace SBASN1 {
 
             TempLenVal = 0;
             InnerLenVal = -1;
-            if (Constrained_Ref && LenVal > 0)
+            if (Constrained_Ref && (LenVal > 0 || UndefSize))
                 if ((bool)InvokeCallBack_Ref)
                 {
                     /*
@@ -365,11 +368,13 @@ namespace SBASN1 {
 
                         // Input that ends before the declared content is complete is an error, not
                         // a normal end.
-                        if ((InnerLenVal < 0) && (TempLenVal != LenVal))
+                        if ((InnerLenVal < 0) && (UndefSize || TempLenVal != LenVal))
                             throw new EElASN1Error("Unexpected stream end");
 
                         if (InnerLenVal > 0)
                             TempLenVal += InnerLenVal;
+                        if (UndefSize && InnerLenVal == 2 && FEOCRead)
+                            break;
                     } while (InnerLenVal != 0 || LenVal > 0);
 
                     // A DoTag call with class 0 and no tag bytes marks the end of a constructed
@@ -391,7 +396,7 @@ namespace SBASN1 {
 
         public TElASN1Parser()
         {
-
+            FMaxDataLength = long.MaxValue;
         }
 
         /// <summary>
