@@ -275,6 +275,12 @@ try
 		{
 			((TElASN1SimpleTag) NewTag).FDataSource.Init(FInputStream, ((TElASN1SimpleTag) NewTag).FTagOffset + FLastHeaderLen, ((TElASN1SimpleTag) NewTag).FTagSize - FLastHeaderLen);
 		}
+
+		if (FSingleLoad && (FStack.Count == 0))
+		{
+			FDataProcessed = true;
+			FSizeLeft = 0;
+		}
 	}
 }
 finally
