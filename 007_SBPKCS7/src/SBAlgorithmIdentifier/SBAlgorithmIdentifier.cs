@@ -376,7 +376,8 @@ namespace SBAlgorithmIdentifier
         || SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_SHA256_RSAENCRYPTION)
         || SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_SHA384_RSAENCRYPTION)
         || SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_SHA512_RSAENCRYPTION)
-        || SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_EA_RSA))
+        || SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_EA_RSA)
+        || SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_MD5))
         result = new TElRSAAlgorithmIdentifier();
       else if (SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_RSAPSS))
         result = new TElRSAPSSAlgorithmIdentifier();
