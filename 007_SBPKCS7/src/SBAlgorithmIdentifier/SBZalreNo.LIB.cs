@@ -304,7 +304,7 @@ namespace SBAlgorithmIdentifier
                         (SubTag.GetField(0) as SBASN1Tree.TElASN1SimpleTag).Content = SBConstants.__Global.SB_OID_FLD_TYPE_FP;
                         SubTag.AddField(false);
                         (SubTag.GetField(1) as SBASN1Tree.TElASN1SimpleTag).TagId = 2;
-                        (SubTag.GetField(1) as SBASN1Tree.TElASN1SimpleTag).Content = FP;
+                        (SubTag.GetField(1) as SBASN1Tree.TElASN1SimpleTag).Content = AddSignByte(FP);
                     }
                     else
                     {
@@ -364,7 +364,7 @@ namespace SBAlgorithmIdentifier
                     if ((_this.Seed != null) && (_this.Seed.Length > 0))
                     {
                         SubTag.AddField(false);
-                        SubTag.GetField(2).TagId = 4;
+                        SubTag.GetField(2).TagId = 3;
                         (SubTag.GetField(2) as SBASN1Tree.TElASN1SimpleTag).Content = FSeed;
                     }
 
@@ -373,7 +373,7 @@ namespace SBAlgorithmIdentifier
                     (System.GetField(3) as SBASN1Tree.TElASN1SimpleTag).Content = FBase;
                     System.AddField(false);
                     (System.GetField(4) as SBASN1Tree.TElASN1SimpleTag).TagId = 2;
-                    (System.GetField(4) as SBASN1Tree.TElASN1SimpleTag).Content = FN;
+                    (System.GetField(4) as SBASN1Tree.TElASN1SimpleTag).Content = AddSignByte(FN);
                     // A cofactor of zero or less is omitted from the output.
                     if (_this.H > 0)
                     {
@@ -400,6 +400,17 @@ namespace SBAlgorithmIdentifier
                 }
             }
         }
+        private static byte[] AddSignByte(byte[] Value)
+        {
+            if ((Value != null) && (Value.Length > 0) && ((Value[0] & 0x80) != 0))
+            {
+                byte[] Result = new byte[Value.Length + 1];
+                Array.Copy(Value, 0, Result, 1, Value.Length);
+                return Result;
+            }
+            return Value;
+        }
+
         internal override bool CheckAlgorithmOID(byte[] OID)
         {
             return ((SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_EC_KEY)));
