@@ -54,8 +54,9 @@ namespace SBBzip2 {
           Context.strm.next_out = dest;
           Context.strm.next_out.Offset = (int)( 0 );
           Context.strm.avail_out = (int)( OutSize );
-          // Action 0 is the run action, so only BZ_RUN_OK (1) counts as success here; any other
-          // code aborts the whole call.
+          // Action 0 is the run action, so BZ_RUN_OK (1) counts as success here; a parameter
+          // error (-2) with no input left means nothing remained to do; any other code aborts
+          // the whole call.
           err = SBBzlib.__Global.BZ2_bzCompress(Context.strm, 0);
           if (err == 1) {
             if (OutSize - Context.strm.avail_out > 0) {
@@ -70,6 +71,9 @@ namespace SBBzip2 {
               if (!OutputFunc( OutBuffer, 0, OutSize - Context.strm.avail_out, Param))
                 break;
             }
+          }
+          else if ((err == -2) && (Context.strm.avail_in == 0)) {
+            break;
           }
           else {
             throw new System.Exception (string.Format( "Compression failed, error {0}", err ));
