@@ -389,10 +389,10 @@ namespace SBCRL
                 if ((FReasonFlags & 0x00000020) == 0x00000020) tusnt |= 0x0004;
                 if ((FReasonFlags & 0x00000040) == 0x00000040) tusnt |= 0x0002;
 
-                // Values above 255 need two bytes, written big-endian. Otherwise a single byte is
+                // Values above 255 need two bytes, low byte first to match the reader. Otherwise a single byte is
                 // written, which keeps the encoding short when no high reason bits are set.
                 if (tusnt > 255)
-                    tus = WriteBitString(GetByteArrayFromWordBE(tusnt));
+                    tus = WriteBitString(new byte[] { (byte)(tusnt & 0xff), (byte)(tusnt >> 8) });
                 else
                     tus = WriteBitString(GetByteArrayFromByte( (byte)tusnt));
 
