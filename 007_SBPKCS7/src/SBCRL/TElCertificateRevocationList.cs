@@ -121,13 +121,15 @@ namespace SBCRL
             }
             if (Index >= Tag.Count)
                 return Result;
-            // The revoked-certificates sequence is optional. Its result is overwritten by later
-            // steps unless it is the last field present.
+            // The revoked-certificates sequence is optional. A parse error in it is returned at
+            // once.
             if (Tag.GetField(Index).IsConstrained
             &&
             Tag.GetField(Index).TagId == 0x30)
             {
                 Result = ParseRevokedCertificates(Tag.GetField(Index) as TElASN1ConstrainedTag);
+                if (Result != 0)
+                    return Result;
                 Index += 1;
             }
             if (Index >= Tag.Count)
@@ -802,6 +804,8 @@ namespace SBCRL
                 if ((0x10 & FExtensions.Included) == 0 && (0x10 & CRL.Extensions.Included) == 0)
                 {
                     Result = true;;
+                    if (CheckUpdateTime)
+                        Result = (FThisUpdate == CRL.ThisUpdate) && (FNextUpdate == CRL.NextUpdate);
                     return Result;
                 }
                 if ((0x10 & FExtensions.Included) != 0x10 || (0x10 & CRL.Extensions.Included) != 0x10)
