@@ -1283,8 +1283,8 @@ namespace SBCertValidator
                             if (FromCACert)
                             {
                                 // A delegated signer needs DigitalSignature or NonRepudiation when
-                                // KeyUsage is present, and OCSPSigning when ExtendedKeyUsage (bit
-                                // 2048) is present. A missing extension passes.
+                                // KeyUsage is present, and must carry ExtendedKeyUsage (bit 2048)
+                                // with OCSPSigning. A missing KeyUsage extension passes.
                                 if ((Signer.Extensions.Included & 4) == 4)
                                     if (!Signer.Extensions.KeyUsage.DigitalSignature && !Signer.Extensions.KeyUsage.NonRepudiation)
                                     {
@@ -1293,7 +1293,7 @@ namespace SBCertValidator
                                         _result = false;
                                     }
 
-                                if (((Signer.Extensions.Included & 2048) == 2048) &&
+                                if (((Signer.Extensions.Included & 2048) != 2048) ||
                                         (!Signer.Extensions.ExtendedKeyUsage.OCSPSigning))
                                 {
                                     SignerValidity = TSBCertificateValidity.cvInvalid;
@@ -1567,11 +1567,9 @@ namespace SBCertValidator
                     {
                         if (CertValidity != TSBCertificateValidity.cvOk)
                             Validity = TSBCertificateValidity.cvChainUnvalidated;
-                        // The bits are added, not ORed. If the same bit is set in both values, the
-                        // sum carries into a different bit, so the merged value equals the OR only
-                        // when the two bit sets don't overlap.
+                        // The bits are ORed into the overall reason.
                         if (CertReason != 0)
-                            Reason += CertReason; // merge reason for non-target certificate
+                            Reason |= CertReason; // merge reason for non-target certificate
                     }
 
                     if (!(bool)DoContinue)
