@@ -12,8 +12,8 @@ namespace SBChSCJK
 	public class TPlCNS_11643 : SBChSConvBase.TPlMixedCharset
 	{
 		/// <summary>
-		/// The order fixes the prefix bytes: entry a is written as 0xA0 + a, so the last entry
-		/// (index 7) must stay last to pair with prefix 0xAF on reading.
+		/// The order fixes the prefix bytes: entry a is written as 0xA1 + a, except the last entry
+		/// (index 7), which must stay last to pair with prefix 0xAF on reading.
 		/// </summary>
 		private static readonly SBChSConvBase.TPlCharset.MetaClass[] kl = new SBChSConvBase.TPlCharset.MetaClass[] {csCNS_11643_1.TPlCNS_11643_1.MetaClass.Instance, csCNS_11643_2.TPlCNS_11643_2.MetaClass.Instance, csCNS_11643_3.TPlCNS_11643_3.MetaClass.Instance, csCNS_11643_4.TPlCNS_11643_4.MetaClass.Instance, csCNS_11643_5.TPlCNS_11643_5.MetaClass.Instance, csCNS_11643_6.TPlCNS_11643_6.MetaClass.Instance, csCNS_11643_7.TPlCNS_11643_7.MetaClass.Instance, csCNS_11643_F.TPlCNS_11643_F.MetaClass.Instance};
 
@@ -59,9 +59,9 @@ namespace SBChSCJK
 				}
 				if (FCharsets[a].CanConvert(Char))
 				{
-					// Example: plane index 2 gives prefix 0xA2. The prefix is put before the
+					// Example: plane index 2 gives prefix 0xA3. The prefix is put before the
 					// plane's bytes, and the plane's return value does not count it.
-					b[0] = (byte)(0xA0 + a);
+					b[0] = (byte)(a == 7 ? 0xAF : 0xA1 + a);
 					d.Buffer.Put(b, 0, 1);
 					c = FCharsets[a].ConvertFromUCS(Char);
 					break;
@@ -85,9 +85,9 @@ namespace SBChSCJK
 			int c;
 			if (a == 0xAF || a >= 0xA1 && a <= 0xA7)
 			{
-				a -= 0xA0;
-				// 0xAF maps to 15 after the subtraction and is clamped to index 7, the last plane.
-				// Example: 0xA3 gives index 3.
+				a -= 0xA1;
+				// 0xAF maps to 14 after the subtraction and is clamped to index 7, the last plane.
+				// Example: 0xA3 gives index 2.
 				if (a > 7) a = 7;
 				c = FCharsets[a].ConvertToUCS(Stream, out Char);
 				// When the plane rejects the bytes, the prefix is also returned so the caller sees
