@@ -154,9 +154,9 @@ namespace SBChSCJK
         public TPlGB_18030Code(bool NoInit) : 
                 base(NoInit) {
             if ((NoInit == false)) {
-                // Passing true means LoadResources returns without loading, so this constructor
-                // never fills the tables.
-                this.LoadResources(true);
+                // Passing false makes LoadResources fill the tables unless they are already
+                // loaded.
+                this.LoadResources(false);
             }
         }
         
@@ -299,12 +299,12 @@ namespace SBChSCJK
                     }
                 }
             }
-            // ReturnByte is called once more than Result before the loop exits, so Result is 0 on
-            // failure.
+            // ReturnByte is called once for each byte read before the loop exits, so Result is 0
+            // on failure.
             if (~OK) {
                 for (;;) {
-                    this.Buffer.ReturnByte();
                     if ((Result > 0)) {
+                        this.Buffer.ReturnByte();
                         Result = (Result - 1);
                     }
                     else {
