@@ -155,7 +155,7 @@ namespace SBChSCJK
 			else if (Char >= 0x1100 && Char <= 0x1112)
 				a = (int)(Char - 0x1100 + 1);
 			else if (Char >= 0x1160 && Char <= 0x1175)
-				b = (int)(Char - 0x1160 + 1);
+				b = (int)(Char - 0x1160);
 			else if (Char >= 0x11A8 && Char <= 0x11C2)
 				c = (int)(Char - 0x11A8 + 1);
 			else
@@ -179,9 +179,9 @@ namespace SBChSCJK
 			d = (ushort)((a << 10 | b << 5 | c) + 0x8440);
 
 			f = 2;
-			// The low byte is put first here.
-			e[0] = (byte)(d & 0xFF);
-			e[1] = (byte)(d >> 8 & 0xFF);
+			// The lead (high) byte is put first here.
+			e[0] = (byte)(d >> 8 & 0xFF);
+			e[1] = (byte)(d & 0xFF);
 			m.Buffer.Put(e, 0, 2);
 
 			return f;
@@ -225,9 +225,9 @@ namespace SBChSCJK
 					c = c / 8 * 6 + c % 8;
 				else
 					c = 0;
-				// Final codes 0 and 0x11 are the empty final. This reverses the +1 and +2 offsets
+				// Final codes 0 and 0x12 are the empty final. This reverses the +1 and +2 offsets
 				// used when encoding.
-				if (d == 0 || d == 0x11)
+				if (d == 0 || d == 0x12)
 					d = 0;
 				else if (d > 0x12)
 					d -= 2;
@@ -482,9 +482,10 @@ namespace SBChSCJK
 	{
 		/// <summary>
 		/// Only the Hangul and non-Hangul parts are Johab-specific; ISO-8859-1 sits alongside them
-		/// as the third member.
+		/// as the third member. Hangul comes first: the non-Hangul part's base set also holds the
+		/// precomposed syllables, which it cannot write.
 		/// </summary>
-		private static readonly SBChSConvBase.TPlCharset.MetaClass[] kq = new SBChSConvBase.TPlCharset.MetaClass[] {TPlJohabNonHangul.MetaClass.Instance, TPlJohabHangul.MetaClass.Instance, SBChSConvBase.TPlISO_8859_1.MetaClass.Instance};
+		private static readonly SBChSConvBase.TPlCharset.MetaClass[] kq = new SBChSConvBase.TPlCharset.MetaClass[] {TPlJohabHangul.MetaClass.Instance, TPlJohabNonHangul.MetaClass.Instance, SBChSConvBase.TPlISO_8859_1.MetaClass.Instance};
 		#region Methods
 
 		#region Protected
@@ -499,11 +500,11 @@ namespace SBChSCJK
 		}
 
 		/// <summary>
-		/// Reports zero member charsets, so the kq entries are not reached through this count.
+		/// Reports the three member charsets listed in kq.
 		/// </summary>
 		protected internal override int GetCharsetsCount()
 		{
-			return 0;
+			return 3;
 		}
 		protected internal override int GetCharsetShift(int Index)
 		{
