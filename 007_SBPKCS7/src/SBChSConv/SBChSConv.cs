@@ -47,13 +47,12 @@ public class TPlConvBuffer : SBChSConvBase.IPlConvBuffer {
 		if (Str != null) A = B.Length; else {
 			A = 0;
 		}
-		K = A;
+		K = A - Shift;
 		TSBBoolean Exists = default(TSBBoolean);
 		// A null or empty Str always fails, and nothing is read from the stream.
 		bool Result = K > 0;
-		// Fills the buffer from the stream until at least K bytes are held. This loop checks fSize
-		// and not fSize-SavePos, so the bytes held from SavePos onward may still be fewer than K.
-		while (Result && fSize < K) {
+		// Fills the buffer from the stream until at least K bytes are held from SavePos onward.
+		while (Result && fSize - SavePos < K) {
 			GetByte(Stream, ref Exists);
 			Result = (bool)Exists;
 		}
@@ -62,7 +61,7 @@ public class TPlConvBuffer : SBChSConvBase.IPlConvBuffer {
 			while (Result && i < K) {
 				// The byte from the buffer at SavePos+i is compared with the byte from Str at
 				// i+Shift. Shift lets a caller match against a later part of Str. The first K
-				// buffered bytes are compared, so Shift plus the length must stay within Str.
+				// buffered bytes are compared, where K is the length of Str less Shift.
 				Result = fData[i + SavePos] == Str[i + Shift];
 				i++;
 			}
@@ -124,10 +123,12 @@ public class TPlConvBuffer : SBChSConvBase.IPlConvBuffer {
 		uint Result;
 		Result = GetWide(Stream, ref Exists);
 		// Two little-endian 16-bit halves, with the low half read first.
-		if ((bool)Exists) Result = (uint)(GetWide(Stream, ref Exists) << 16) | Result;
-		// Steps back two bytes when the read fails. ReturnBytes clamps at zero, so stepping back
-		// too far cannot give a negative position.
-		if (!(bool)Exists) ReturnBytes(2);
+		if ((bool)Exists) {
+			Result = (uint)(GetWide(Stream, ref Exists) << 16) | Result;
+			// Steps back two bytes when the high half is missing. ReturnBytes clamps at zero, so
+			// stepping back too far cannot give a negative position.
+			if (!(bool)Exists) ReturnBytes(2);
+		}
 		return Result;
 	}
 	public void ReturnByte()
@@ -815,9 +816,13 @@ public class TElNativeStreamHelper
 	}
 	public static void ReadBuffer(System.IO.Stream Stream, byte[] Buffer, int Offset, int Count)
 	{
-		// A single Read call must return every requested byte. A short read throws, even on a
-		// stream that would deliver the rest on a later call.
-		if (Count > 0 && Stream.Read(Buffer, Offset, Count) != Count) throw new Exception("Stream read error");
+		// Reads until every requested byte has arrived. The end of the stream before that throws.
+		while (Count > 0) {
+			int Read = Stream.Read(Buffer, Offset, Count);
+			if (Read <= 0) throw new Exception("Stream read error");
+			Offset += Read;
+			Count -= Read;
+		}
 	}
 	public static void ReadBuffer(System.IO.Stream Stream, byte[] Buffer, int Count)
 	{
