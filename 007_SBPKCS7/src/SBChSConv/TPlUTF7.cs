@@ -197,6 +197,7 @@ namespace SBChSConv
 		    Char = 65533;
 		    Tail = this.fTail;
 		    TailBits = this.fTailBits;
+		    TPlUTF7State StartState = this.fState;
 		    while (true)
 		    {
 		        Ch = self.Buffer.GetByte(Stream, ref OK);
@@ -261,6 +262,7 @@ namespace SBChSConv
 		        if (BytesRead > 0)
 		            self.Buffer.ReturnBytes(BytesRead);
 		        BytesRead = 0;
+		        this.fState = StartState;
 		    }
 		    else
 		    {
