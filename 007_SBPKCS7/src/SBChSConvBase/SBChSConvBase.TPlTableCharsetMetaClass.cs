@@ -99,8 +99,8 @@ namespace SBChSConvBase
                                 {
                                     result.Pages[chind].Chars = null;
                                     SBUtils.__Global.SetLength(ref result.Pages[chind].Chars, chr);
-                                    SBUtils.__Global.SetLength(ref data, chr * 2);
-                                    Stream.Read(data, 0, data.Length);
+                                    SBUtils.__Global.SetLength(ref data, Math.Max(chr * 2, 4));
+                                    Stream.Read(data, 0, chr * 2);
                                     int L = chr; int m = L - 1; chr = 0; if (chr <= m) { m++; do
                                             {
                                                 pos = chr * 2;
