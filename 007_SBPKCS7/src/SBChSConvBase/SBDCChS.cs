@@ -119,7 +119,7 @@ int Index;
 	byte[] Data = new byte[1];
 	if (Str != null) N = Str.Length; else N = 0;
 	if (N > 0) {
-		{int stop = (N - 1);Index = 0; if (Index <= stop)do {	Data[0] = Str[Index + fShift];
+		{int stop = (N - 1);Index = 0; if (Index <= stop)do {	Data[0] = Str[Index];
 			Buffer.Put(Data,0,1);
 			Index++;
 }while(!(Index > stop));}
