@@ -66,7 +66,7 @@ namespace SBChSConvBase
 		public override int ConvertFromUCS(uint Char)
 		{
 			int a, b;
-			int c = base.ConvertFromUCS(Char);
+			int c = fBase.ConvertFromUCS(Char);
 			if (c == 2)
 			{
 				// The bytes are taken back last-first, so b is the trail byte and a is the lead
