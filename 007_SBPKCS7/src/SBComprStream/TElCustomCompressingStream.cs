@@ -85,6 +85,12 @@ namespace SBComprStream
         {
             this.Dispose();
         }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                this.Dispose();
+            base.Dispose(disposing);
+        }
 
         public TElCustomCompressingStream(System.IO.Stream SourceStream, [System.Runtime.InteropServices.DefaultParameterValueAttribute(0L)] long Count, [System.Runtime.InteropServices.DefaultParameterValueAttribute(false)] bool ReleaseSourceStream)
         {

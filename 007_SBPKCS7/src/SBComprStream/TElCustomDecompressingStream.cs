@@ -54,6 +54,12 @@ namespace SBComprStream
         {
             this.Dispose();
         }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                this.Dispose();
+            base.Dispose(disposing);
+        }
 
         public TElCustomDecompressingStream(System.IO.Stream DestStream, [System.Runtime.InteropServices.DefaultParameterValueAttribute(false)] bool ReleaseDestStream)
         {
