@@ -209,7 +209,7 @@ namespace SBCryptoProv
 		public void SetDefaultCryptoProviderType(TElCustomCryptoProvider.MetaClass Value)
 		{
 			// This early exit reads FDefaultProvider without taking the lock.
-			if (FDefaultProvider.GetMetaClass() == Value)
+			if (FDefaultProvider != null && FDefaultProvider.GetMetaClass() == Value)
 				return;
 			FLock.WaitToWrite();
 			try
