@@ -125,12 +125,15 @@ namespace SBCryptoProvBuiltIn
                     default:
                         {
                             FPKICrypto = null;
-                            break;
+                            object[] vArgs = new object[]
+                            {
+                                (object)Algorithm
+                            };
+                            throw new EElBuiltInCryptoProviderError(string.Format("Unsupported algorithm ({0})", vArgs));
                         }
                 }
 
-                // Applies to every public-key algorithm, including values that reach the default
-                // branch.
+                // Applies to every public-key algorithm handled by the switch above.
                 FContextType = TSBBuiltInCryptoContextType.cctPKICrypto;
                 FPKICrypto.KeyMaterial = Key;
             }
