@@ -300,7 +300,7 @@ namespace SBCryptoProvBuiltIn
         /// Algorithm-independent operations are reported as supported except random generation.
         /// Derive and agree are never supported. Key-driven operations need a key. Secret-key
         /// operations also need that key to be both secret and exportable. Signing and verifying
-        /// are refused for DSA and ECGDSA, even though both count as supported algorithms.
+        /// are refused for ECGDSA, even though it counts as a supported algorithm.
         /// </summary>
         public override bool IsOperationSupported(int Operation, int Algorithm, int Mode, TElCustomCryptoKey Key, TElCPParameters Params)
         {
@@ -341,7 +341,7 @@ namespace SBCryptoProvBuiltIn
                                                 // Only sign and verify are narrowed here. Other
                                                 // key-driven operations keep the result computed
                                                 // above.
-                                                ResultVal = ((Algorithm != ALGORITHM_PKI_DSA) && (Algorithm != ALGORITHM_PKI_ECGDSA));    
+                                                ResultVal = (Algorithm != ALGORITHM_PKI_ECGDSA);    
                                                 break;
                                         }
                                     }
@@ -1314,22 +1314,23 @@ namespace SBCryptoProvBuiltIn
         }
 
         /// <summary>
-        /// Only Size bytes are requested from the generator. StartIndex is not passed on to it.
+        /// Size bytes are requested from the generator and copied into Buffer at StartIndex.
         /// </summary>
         public override void RandomGenerate(ref byte[] Buffer, int StartIndex, int Size)
         {
             FRandomAccess.WaitToWrite();
             try
             {
-                FRandom.Generate(ref Buffer, Size);
+                byte[] tmp = new byte[Size];
+                FRandom.Generate(ref tmp, Size);
+                SBUtils.__Global.Move(tmp, 0, Buffer, StartIndex, Size);
             }
             finally { FRandomAccess.Done(); }
         }
 
         /// <summary>
-        /// Draws 4 random bytes and reads them as an unsigned 32-bit value, then casts it to int.
-        /// Values at or above 2^31 wrap to negative, and C# % keeps the sign of the dividend, so
-        /// the result can be negative. For example, 0xFFFFFFFF becomes -1, and -1 % 10 is -1.
+        /// Draws 4 random bytes and reads them as an unsigned 32-bit value, then keeps the low 31
+        /// bits before casting it to int, so the value and its remainder are never negative.
         /// </summary>
         public override int RandomGenerate(int MaxValue)
         {
@@ -1343,7 +1344,7 @@ namespace SBCryptoProvBuiltIn
             {
                 b = new byte[4];
                 FRandom.Generate(ref b, 4);
-                ResultVal = (int)(BitConverter.ToUInt32(b, 0));
+                ResultVal = (int)(BitConverter.ToUInt32(b, 0) & 0x7FFFFFFFu);
                 // A MaxValue of zero means no limit and returns the raw value, which also avoids a
                 // division by zero.
                 if (MaxValue != 0)
