@@ -309,8 +309,8 @@ namespace SBCryptoProvBuiltInPKI
 			return false;
 		}
 		/// <summary>
-		/// All four parameters, including X, are compared byte for byte. PublicOnly is not read, so
-		/// a public-only key never equals a full key with the same public values.
+		/// P, G and Y are compared byte for byte; X is compared as well unless PublicOnly is true,
+		/// so a public-only key can equal a full key with the same public values.
 		/// </summary>
 		public override bool Equals(SBCryptoProv.TElCustomCryptoKey Source, bool PublicOnly, SBCryptoProv.TElCPParameters Params = null)
 		{
@@ -327,10 +327,13 @@ namespace SBCryptoProvBuiltInPKI
 			result = result
 				&& (FG != null ? FG.Length : 0) == (value != null ? value.Length : 0)
 				&& SBUtils.__Global.CompareMem(FG, 0, value, 0, FG != null ? FG.Length : 0);
-			value = Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_ELGAMAL_X, null);
-			result = result
-				&& (FX != null ? FX.Length : 0) == (value != null ? value.Length : 0)
-				&& SBUtils.__Global.CompareMem(FX, 0, value, 0, FX != null ? FX.Length : 0);
+			if (!PublicOnly)
+			{
+				value = Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_ELGAMAL_X, null);
+				result = result
+					&& (FX != null ? FX.Length : 0) == (value != null ? value.Length : 0)
+					&& SBUtils.__Global.CompareMem(FX, 0, value, 0, FX != null ? FX.Length : 0);
+			}
 			value = Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_ELGAMAL_Y, null);
 			result = result
 				&& (FY != null ? FY.Length : 0) == (value != null ? value.Length : 0)
