@@ -822,6 +822,7 @@ namespace SBCryptoProvBuiltInPKI
 			else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_EC_QX))
 			{
 				this.FQX = SBUtils.__Global.CloneBuffer(Value);
+				SBUtils.__Global.SetLength(ref this.FQ, 0);
 				// The key becomes public only once both coordinates are present, so QX and QY may
 				// be set in either order.
 				this.FPublicKey = (((this.FQX != null ? this.FQX.Length : 0) > 0 && (this.FQY != null ? this.FQY.Length : 0) > 0) ? true : false);
@@ -829,6 +830,7 @@ namespace SBCryptoProvBuiltInPKI
 			else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_EC_QY))
 			{
 				this.FQY = SBUtils.__Global.CloneBuffer(Value);
+				SBUtils.__Global.SetLength(ref this.FQ, 0);
 				this.FPublicKey = (((this.FQX != null ? this.FQX.Length : 0) > 0 && (this.FQY != null ? this.FQY.Length : 0) > 0) ? true : false);
 			}
 			else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_EC_Q))
@@ -939,10 +941,13 @@ namespace SBCryptoProvBuiltInPKI
 				result = ((result ? ((this.FDomainParameters.X != null ? this.FDomainParameters.X.Length : 0) == (tmp != null ? tmp.Length : 0)) : false) ? SBUtils.__Global.CompareMem(this.FDomainParameters.X, 0, tmp, 0, this.FDomainParameters.X != null ? this.FDomainParameters.X.Length : 0) : false);
 				tmp = Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_EC_Y, null);
 				result = ((result ? ((this.FDomainParameters.Y != null ? this.FDomainParameters.Y.Length : 0) == (tmp != null ? tmp.Length : 0)) : false) ? SBUtils.__Global.CompareMem(this.FDomainParameters.Y, 0, tmp, 0, this.FDomainParameters.Y != null ? this.FDomainParameters.Y.Length : 0) : false);
-				// The secret value is always compared; Source returns an empty value when it holds
+				// The secret value is compared unless PublicOnly is set; Source returns an empty value when it holds
 				// no secret part.
-				tmp = Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_EC_D, null);
-				result = ((result ? ((this.FD != null ? this.FD.Length : 0) == (tmp != null ? tmp.Length : 0)) : false) ? SBUtils.__Global.CompareMem(this.FD, 0, tmp, 0, this.FD != null ? this.FD.Length : 0) : false);
+				if (!PublicOnly)
+				{
+					tmp = Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_EC_D, null);
+					result = ((result ? ((this.FD != null ? this.FD.Length : 0) == (tmp != null ? tmp.Length : 0)) : false) ? SBUtils.__Global.CompareMem(this.FD, 0, tmp, 0, this.FD != null ? this.FD.Length : 0) : false);
+				}
 				tmp = Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_EC_QX, null);
 				result = ((result ? ((this.FQX != null ? this.FQX.Length : 0) == (tmp != null ? tmp.Length : 0)) : false) ? SBUtils.__Global.CompareMem(this.FQX, 0, tmp, 0, this.FQX != null ? this.FQX.Length : 0) : false);
 				tmp = Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_EC_QY, null);
