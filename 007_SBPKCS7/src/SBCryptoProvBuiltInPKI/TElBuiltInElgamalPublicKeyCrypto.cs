@@ -93,7 +93,7 @@ namespace SBCryptoProvBuiltInPKI
 		{
 			if (FKeyMaterial == null)
 				throw new SBCryptoProvBuiltIn.EElBuiltInCryptoProviderError("Bad key material");
-			if (! ( FKeyMaterial.IsPublic ) )
+			if (! ( FKeyMaterial.IsSecret ) )
 				throw new SBCryptoProvBuiltIn.EElBuiltInCryptoProviderError("Bad key material");
 			SBUtils.__Global.SetLength( ref FSpool, 0 );
 			// A hash object is created only when raw data will be fed in. In hash mode, SignUpdate
