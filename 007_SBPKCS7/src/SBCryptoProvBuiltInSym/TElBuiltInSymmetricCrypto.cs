@@ -1944,6 +1944,9 @@ namespace SBCryptoProvBuiltInSym
       if (FBlockSize != 16)
         throw new SBCryptoProvBuiltIn.EElBuiltInCryptoProviderError("Invalid cipher mode of operation");
 
+      if (FTagSize == 0)
+        FTagSize = FBlockSize;
+
       byte[] Input = default(byte[]);
 
       try
@@ -2865,6 +2868,8 @@ namespace SBCryptoProvBuiltInSym
 
         Len = 0x4000;
         FinalizeDecryption(ref OutBuf, 0, ref Len);
+        if (Len < 0)
+          throw new EElSymmetricCryptoError("Authentication failed");
         if (Len > 0)
           OutStream.Write(OutBuf, 0, Len);
         if (!self.DoProgress(DataLen, DataLen))

@@ -720,6 +720,8 @@ public TElSymmetricCrypto(TSBSymmetricCryptoMode Mode, TElCustomCryptoProviderMa
                 }
                 Result = 16384;
                 FinalizeDecryption(ref TempOutBuf, 0, ref Result);
+                if (Result < 0)
+                    throw new EElSymmetricCryptoError("Authentication failed");
                 if (Result > 0)
                     OutStream.Write(TempOutBuf, 0, Result);
                 if (!self.DoProgress(Current, Current))
