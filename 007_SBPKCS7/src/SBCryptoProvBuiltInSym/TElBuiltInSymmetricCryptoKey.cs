@@ -271,8 +271,9 @@ namespace SBCryptoProvBuiltInSym
             if (!(FCryptoProvider is TElBuiltInCryptoProvider))
                 throw new EElBuiltInCryptoProviderError("Unsupported crypto provider");
             // The new key is built with the provider-only constructor, so its algorithm starts at
-            // 0; FAlgorithm is not copied here.
+            // 0; FAlgorithm is copied over afterwards.
             TElCustomCryptoKey result = new TElBuiltInSymmetricCryptoKey(FCryptoProvider);
+            ((TElBuiltInSymmetricCryptoKey)result).FAlgorithm = FAlgorithm;
             ((TElBuiltInSymmetricCryptoKey)result).Mode = FMode;
             ((TElBuiltInSymmetricCryptoKey)result).IV = FIV;
             ((TElBuiltInSymmetricCryptoKey)result).Value = FValue;
