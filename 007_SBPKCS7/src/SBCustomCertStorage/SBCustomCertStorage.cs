@@ -173,7 +173,7 @@ namespace SBCustomCertStorage
 					// and FValidTo as written in its own branch; an unrecognised option value
 					// matches every certificate.
 					if (FDateLookupOptions == dloNotStarted)
-						matches = cert.ValidFrom <= FValidFrom && cert.ValidTo <= FValidFrom;
+						matches = cert.ValidFrom > FValidFrom && cert.ValidTo > FValidFrom;
 					
 					else if (FDateLookupOptions == dloExpiresIn)
 						matches = cert.ValidFrom <= FValidFrom && cert.ValidTo >= FValidFrom;
@@ -290,21 +290,21 @@ namespace SBCustomCertStorage
 
 				if ((FCriteria & cloKeyUsage) == cloKeyUsage)
 				{
-					// With kuloExact every branch is joined by AND, so each of the nine usage bits
-					// must be set in KeyUsage and also present in the certificate. Otherwise any
+					// With kuloExact every usage bit set in KeyUsage must also be present in the
+					// certificate. Otherwise any
 					// single bit that is both requested and present is enough.
 					if ((FKeyUsageLookupOptions & kuloExact) == kuloExact)
 					{
 						matches = (cert.Extensions.Included & ceKeyUsage) == ceKeyUsage &&					
-							((FKeyUsage & kuDigitalSignature) == kuDigitalSignature && cert.Extensions.KeyUsage.DigitalSignature)
-							&& ((FKeyUsage & kuNonRepudiation) == kuNonRepudiation && cert.Extensions.KeyUsage.NonRepudiation)
-							&& ((FKeyUsage & kuKeyEncipherment) == kuKeyEncipherment && cert.Extensions.KeyUsage.KeyEncipherment)
-							&& ((FKeyUsage & kuDataEncipherment) == kuDataEncipherment && cert.Extensions.KeyUsage.DataEncipherment)
-							&& ((FKeyUsage & kuKeyAgreement) == kuKeyAgreement && cert.Extensions.KeyUsage.KeyAgreement)
-							&& ((FKeyUsage & kuKeyCertSign) == kuKeyCertSign && cert.Extensions.KeyUsage.KeyCertSign)
-							&& ((FKeyUsage & kuCRLSign) == kuCRLSign && cert.Extensions.KeyUsage.CRLSign)
-							&& ((FKeyUsage & kuEncipherOnly) == kuEncipherOnly && cert.Extensions.KeyUsage.EncipherOnly)
-							&& ((FKeyUsage & kuDecipherOnly) == kuDecipherOnly && cert.Extensions.KeyUsage.DecipherOnly);
+							((FKeyUsage & kuDigitalSignature) != kuDigitalSignature || cert.Extensions.KeyUsage.DigitalSignature)
+							&& ((FKeyUsage & kuNonRepudiation) != kuNonRepudiation || cert.Extensions.KeyUsage.NonRepudiation)
+							&& ((FKeyUsage & kuKeyEncipherment) != kuKeyEncipherment || cert.Extensions.KeyUsage.KeyEncipherment)
+							&& ((FKeyUsage & kuDataEncipherment) != kuDataEncipherment || cert.Extensions.KeyUsage.DataEncipherment)
+							&& ((FKeyUsage & kuKeyAgreement) != kuKeyAgreement || cert.Extensions.KeyUsage.KeyAgreement)
+							&& ((FKeyUsage & kuKeyCertSign) != kuKeyCertSign || cert.Extensions.KeyUsage.KeyCertSign)
+							&& ((FKeyUsage & kuCRLSign) != kuCRLSign || cert.Extensions.KeyUsage.CRLSign)
+							&& ((FKeyUsage & kuEncipherOnly) != kuEncipherOnly || cert.Extensions.KeyUsage.EncipherOnly)
+							&& ((FKeyUsage & kuDecipherOnly) != kuDecipherOnly || cert.Extensions.KeyUsage.DecipherOnly);
 					}
 					else
 					{
@@ -1257,17 +1257,21 @@ namespace SBCustomCertStorage
 			if (!FLoaded)
 				LoadFromFile();		
 			// The emptiness check runs under the read lock. The lock is then released and the
-			// write lock taken, so the list may change between the check and RemoveAt.
+			// write lock taken, so the entry is checked again under the write lock before RemoveAt.
 			FSharedResource.WaitToRead();
 			if (Index < FCertificateList.Count && Index >= 0)
 			{
+				object target = FCertificateList[Index];
 				FSharedResource.Done();
 				FSharedResource.WaitToWrite();
 				try
 				{
-					TElX509Certificate cert = FCertificateList[ Index]as TElX509Certificate;
-					FCertificateList.RemoveAt(Index);
-					FRebuildChains = true;
+					if (Index < FCertificateList.Count && FCertificateList[Index] == target)
+					{
+						TElX509Certificate cert = FCertificateList[ Index]as TElX509Certificate;
+						FCertificateList.RemoveAt(Index);
+						FRebuildChains = true;
+					}
 				}
 				finally
 				{
@@ -1284,6 +1288,7 @@ namespace SBCustomCertStorage
 		public override void Clear()
 		{
 			InternalClear();
+			FLoaded = true;
 			if ((FSaveOptions & csoImmediate) == csoImmediate)
 				Save();
 		}
