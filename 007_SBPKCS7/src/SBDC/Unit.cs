@@ -132,7 +132,8 @@ int Index;
 object Obj;
   // The root name is compared case-insensitively, so any capitalisation of the name written by
   // SaveToStream is accepted.
-  if (SBUtils.__Global.CompareStr(SBUtils.__Global.LowerCase(Node.Name), "zalrenoasyncstate") != 0) {
+  if ((SBUtils.__Global.CompareStr(SBUtils.__Global.LowerCase(Node.Name), "zalrenoasyncstate") != 0) &&
+    (SBUtils.__Global.CompareStr(SBUtils.__Global.LowerCase(Node.Name), "innerstate") != 0)) {
     throw new EElDCAsyncStateError("Bad asynchronous state format");
   }
   // An inner state from an earlier load is freed before it is replaced, so loading twice into one
