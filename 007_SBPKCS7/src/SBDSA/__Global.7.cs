@@ -2,6 +2,7 @@ using SBUtils;
 using SBConstants;
 using SBSHA;
 using SBMath;
+using System.Security.Cryptography;
 
 namespace SBDSA
 {
@@ -20,9 +21,8 @@ namespace SBDSA
 			SBUtils.TMessageDigest160 Digest1, Digest2;
 			byte[] Buf1, Buf2;
 
-			SBUtils.__Global.SBRndSeedTime();
-			for (i = 0; i <= 24; i++)
-				ARandom[i] = (byte)SBUtils.__Global.SBRndGenerate((uint)256);
+			using (RandomNumberGenerator Rng = RandomNumberGenerator.Create())
+				Rng.GetBytes(ARandom);
 			Digest1 = SBSHA.__Global.HashSHA1(ARandom, 25);
 			// The second digest uses the seed with its last byte replaced, so the XOR of the two
 			// digests mixes two different inputs.
