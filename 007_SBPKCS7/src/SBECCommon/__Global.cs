@@ -189,7 +189,7 @@ namespace SBECCommon
             bool result;
 
             result = (length > 0)
-                && ((Buffer[0] == 4) || (Buffer[0] == 5));
+                && ((Buffer[0] == 2) || (Buffer[0] == 3));
 
             return result;
         }
