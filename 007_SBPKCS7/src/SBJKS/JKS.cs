@@ -43,7 +43,7 @@ namespace SBJKS
 		}
 
 		internal static int MilliSecondOfTheDay(DateTime ADate) {
-			return ADate.Millisecond;
+			return (int)ADate.TimeOfDay.TotalMilliseconds;
 		}
 
 		/// <summary>
@@ -80,20 +80,20 @@ namespace SBJKS
 			enc = System.Text.Encoding.UTF8;
 			b = enc.GetBytes(St);
 
-			// Each UTF-8 byte becomes two output bytes, so the length is twice the UTF-8 byte
-			// count, not twice the char count.
-			int l = (b!=null?b.Length:0)*2;
+			// Each char becomes two output bytes, low byte first, so the length is twice the
+			// char count.
+			int l = (St!=null?St.Length:0)*2;
 			byte[] sb = new byte[l];
-			for (int i = 0; i < b.Length; i++) {
-				if (b[i]<= 127)
+			for (int i = 0; i < l / 2; i++) {
+				if (St[i]<= 127)
 				{
-					sb[i*2] = (byte) b[i];
+					sb[i*2] = (byte) St[i];
 					sb[i*2 + 1] = 0;
 				}
 				else {
-					// Bytes above 127 are split into two bytes of the form 110xxxxx 10xxxxxx.
-					sb[i * 2] = (byte) (192 | ((31 & (b[i] >> 6)) & 0xFF));
-					sb[i * 2 + 1] = (byte) (128 | ((63) & b[i]));
+					// Chars above 127 keep both bytes of their UTF-16 code unit.
+					sb[i * 2] = (byte) (St[i] & 0xFF);
+					sb[i * 2 + 1] = (byte) ((St[i] >> 8) & 0xFF);
 				}
 			}
 
@@ -103,8 +103,8 @@ namespace SBJKS
 		internal static byte[] StringToUniBe(string St) {
 			if ((St != null?St.Length:0) > 0) {
 				byte[] sb = StringToWide(St);
-				// Swaps only St.Length pairs; the wide form holds one pair per UTF-8 byte, so with
-				// non-ASCII text trailing pairs keep their order.
+				// Swaps St.Length pairs; the wide form holds one pair per char, so every pair is
+				// swapped.
 				for (int i = 1; i <= (St != null?St.Length:0); i++) {
 					byte c = sb[(i-1)*2];
 					sb[(i-1)*2] = sb[(i-1)*2 + 1];
