@@ -262,7 +262,7 @@ public class __Global
           __v = SB_MSKEYBLOB_ERROR_BUFFER_TOO_SMALL;
         else
         {
-          SBUtils.__Global.Move(Buffer, 0, OutBuffer, 0, bufferlength);
+          SBUtils.__Global.Move(Buffer, Offset, OutBuffer, 0, bufferlength);
           __v = 0;
         }
         OutSize = bufferlength;
@@ -339,6 +339,8 @@ public class __Global
             __v = SB_MSKEYBLOB_ERROR_BUFFER_TOO_SMALL;
         }
       }
+      else
+        __v = SB_MSKEYBLOB_ERROR_UNSUPPORTED_ALGORITHM;
       return __v;
     }
     finally
