@@ -746,6 +746,12 @@ namespace SBMessages
 			FOriginatorCRLs.Clear();
 			FUnprotectedAttributes.Count = 0;
 
+			if ((1 & DecryptionOptions) == 1)
+			{
+				Msg.NoOuterContentInfo = true;
+				Msg.ContentType = TSBPKCS7ContentType.ctEnvelopedData;
+			}
+
 			// InCount is narrowed to int before it is passed to the loader.
 			result = Msg.LoadFromStream(InStream, (int)InCount);
 			if (result != 0)
