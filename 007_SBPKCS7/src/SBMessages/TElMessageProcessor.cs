@@ -323,7 +323,7 @@ namespace SBMessages
 			{
 				return Result;
 			}
-			BufferLen = ELen;
+			BufferLen = MLen;
 			SBUtils.__Global.SetLength(ref Buffer, BufferLen);
 			// Raw public-key operation on the signature. The result is the padded-out signed
 			// block, checked below.
