@@ -285,14 +285,14 @@ namespace SBMessages
             // Countersignatures are verified only for top-level signers; the recursive call passes
             // Countersign=true so a countersignature's own countersignatures and timestamps are
             // never examined.
-            if (!FVerifyCountersignatures || Countersign)
+            if (Countersign)
             {
                 return Result;
             }
 
             // Countersignatures are parsed only when the main signature is valid; on failure
             // FCSCertIDs, FCSAttributes and FCSVerificationResults stay as they were.
-            if (Result == RESULT_SUCCESS)
+            if (Result == RESULT_SUCCESS && FVerifyCountersignatures)
             {
                 ArrayList CSSigners = new ArrayList();
 
@@ -536,9 +536,9 @@ namespace SBMessages
                 catch
                 {
                     // Any exception here, such as an unknown digest OID, counts as an unsupported
-                    // algorithm and the loop goes on to the next signer, so a later success does
-                    // not replace this code but a later failure does.
+                    // algorithm and ends the whole check at once.
                     i = ERROR_UNSUPPORTED_ALGORITHM;
+                    return i;
                 }
              }
 
@@ -1251,14 +1251,25 @@ namespace SBMessages
 			    }
 			    else
 			    {
-				    SourceCheck = null;
+				    SourceCheck = new MemoryStream();
+				    for (int i = 0; i <= Msg.SignedData.ContentPartCount-1; i++)
+				    {
+					    for (long Pos = 0; Pos < Msg.SignedData.get_ContentParts(i).Size; )
+					    {
+						    long Processed = Msg.SignedData.get_ContentParts(i).Read(buffer, 0, buffer == null?0:buffer.Length, Pos);
+						    SourceCheck.Write(buffer, 0, (int)(Processed));
+						    Pos = Pos + Processed;
+					    }
+				    }
 				    SourceCheckOffset = 0;
-				    SourceCheckCount = 0;
+				    SourceCheckCount = SourceCheck.Length;
                 }
 
                 if (SourceCheck != null)
                 {
 				    Result = VerifyMessageDigests(Msg, SourceCheck, SourceCheckOffset, SourceCheckCount);
+				    if (SourceCheck != Source && SourceCheck != Output)
+					    SourceCheck.Dispose();
                 }
 		    }
             else
