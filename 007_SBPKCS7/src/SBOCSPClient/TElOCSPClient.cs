@@ -176,7 +176,7 @@ namespace SBOCSPClient
 			var responses = (responseData.GetField(f) as SBASN1Tree.TElASN1ConstrainedTag);
 			
 			{
-				int vLen = FCertStorage.Count - 1;
+				int vLen = (FCertStorage != null ? FCertStorage.Count : 0) - 1;
 				int l = 0;
 				while(l <= vLen) {
 					// Every checked certificate starts at status 2. A certificate that no
@@ -214,7 +214,7 @@ namespace SBOCSPClient
 					byte[] hashAlg = simpleTag.Content;
 					int j = -1;
 					{
-						int certCount = FCertStorage.Count - 1;
+						int certCount = (FCertStorage != null ? FCertStorage.Count : 0) - 1;
 						int i = 0;
 						while(i <= certCount) {
 							simpleTag = (certID.GetField(3) as SBASN1Tree.TElASN1SimpleTag);
@@ -1004,6 +1004,10 @@ namespace SBOCSPClient
 			FRevocationReason = new int[fCount];
 			FCertStatus = new short[fCount];
 			FRespStatus = 2;
+			FReplyNonce = SBUtils.__Global.EmptyBuffer;
+			FReplyProducedAt = new DateTime(0);
+			FServerCertKeyHash = SBUtils.__Global.EmptyBuffer;
+			FServerName.Assign(new SBRDN.TElRelativeDistinguishedName());
 			
 			tag = new SBASN1Tree.TElASN1ConstrainedTag();
 			try
@@ -1077,7 +1081,15 @@ namespace SBOCSPClient
 			}
 
 			// FResponse is loaded from the whole decoded reply, not from the inner response data.
-			FResponse.Load(buf, 0, (buf != null ? buf.Length : 0));
+			// It throws on a basic response it can't parse, which is a malformed basic response.
+			try
+			{
+				FResponse.Load(buf, 0, (buf != null ? buf.Length : 0));
+			}
+			catch
+			{
+				return 0x13709;
+			}
 			
 			if (tag.Count == 0)
 				return error;
@@ -1086,7 +1098,7 @@ namespace SBOCSPClient
 			error = 0x13709;
 			
 			field = (tag.GetField(0) as SBASN1Tree.TElASN1ConstrainedTag);
-			if ((field == null) || (field.Count < 1))
+			if ((field == null) || (field.Count < 3))
 				return error;
 			
 			if (!field.GetField(0).CheckType((byte) 48,true))
