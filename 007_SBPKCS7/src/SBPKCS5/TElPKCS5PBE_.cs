@@ -98,8 +98,9 @@ namespace SBPKCS5
 
 				FHashFunction = (int)(TSB_PKCS5_MSG_DIGEST_FUNCTION.dfSHA1);
 
-				SBUtils.__Global.SetLength(ref FIV, 8);
-				SBUtils.__Global.SBRndGenerate(FIV, 0, 8);				
+				int IVSize = ((StreamAlg == SBConstants.__Global.SB_ALGORITHM_CNT_AES128) || (StreamAlg == SBConstants.__Global.SB_ALGORITHM_CNT_AES192) || (StreamAlg == SBConstants.__Global.SB_ALGORITHM_CNT_AES256)) ? 16 : 8;
+				SBUtils.__Global.SetLength(ref FIV, IVSize);
+				SBUtils.__Global.SBRndGenerate(FIV, 0, IVSize);
 			
 				FVersion = TSBPKCS5Version.sbP5v2;
 
