@@ -64,9 +64,9 @@ namespace SBPKCS7
 				try
 				{
 					FStream.Position = StartOffset + FOffset;
-					// Count is not limited to FSize here, so a stream read may go past the end of
+					// Count is limited to what remains of FSize, so a stream read stays within
 					// this part.
-					Result = FStream.Read(Buffer, StartIndex, Count);
+					Result = FStream.Read(Buffer, StartIndex, Math.Min(Count, Math.Max(0, FSize - StartOffset)));
 				}
 				finally
 				{
