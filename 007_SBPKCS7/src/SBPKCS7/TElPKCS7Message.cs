@@ -690,6 +690,7 @@ namespace SBPKCS7
             __Global.ProcessContentInfo (((TElASN1ConstrainedTag)(Tag)).GetField(2) as TElASN1ConstrainedTag, ref Buf, ref Size, ref Content);
             SBUtils.__Global.SetLength(ref Buf, Size);
             __Global.ProcessContentInfo (((TElASN1ConstrainedTag)(Tag)).GetField(2) as TElASN1ConstrainedTag, ref Buf, ref Size, ref Content);
+            FDigestedData.FContent = Buf;
 
             if (((TElASN1ConstrainedTag)(Tag)).GetField(3).IsConstrained || ((TElASN1ConstrainedTag)(Tag)).GetField(3).TagId != SB_ASN1_OCTETSTRING)
             {
@@ -697,6 +698,7 @@ namespace SBPKCS7
                 return Result;
             }
 
+            FDigestedData.FDigest = ((TElASN1SimpleTag)(((TElASN1ConstrainedTag)(Tag)).GetField(3))).Content;
             return 0;
         }
 
@@ -1749,7 +1751,7 @@ namespace SBPKCS7
 
             IntTag = (TElASN1SimpleTag)(Tag.GetField(Tag.AddField(false)));
             IntTag.TagId = SB_ASN1_INTEGER;
-            IntTag.Content = SBUtils.__Global.GetByteArrayFromByte((byte)FSignedAndEnvelopedData.FVersion);
+            IntTag.Content = SBUtils.__Global.GetByteArrayFromByte((byte)FAuthenticatedData.FVersion);
 
             Buff = (TElASN1ConstrainedTag)(Tag.GetField(Tag.AddField(true)));
             _this.SaveRecipientInfos(Buff, FAuthenticatedData.FRecipientList);
