@@ -173,8 +173,10 @@ namespace SBPKCS8
 			SetLength(ref ba, Count);
 			if (Count > 0)
 			{
-				Stream.Read(ba, 0, Count);
-				return LoadFromBuffer(ba, 0, Count);
+				int total = 0, n;
+				while ((total < Count) && ((n = Stream.Read(ba, total, Count - total)) > 0))
+					total += n;
+				return LoadFromBuffer(ba, 0, total);
 			}
 			else
 				return PKCS8_ERROR_INVALID_FORMAT;
@@ -569,8 +571,10 @@ namespace SBPKCS8
 			SetLength(ref ba, Count);
 			if (Count > 0)
 			{
-				Stream.Read(ba, 0, Count);
-				return this.LoadFromBuffer(ba, 0, ba.Length, Passphrase);
+				int total = 0, n;
+				while ((total < Count) && ((n = Stream.Read(ba, total, Count - total)) > 0))
+					total += n;
+				return this.LoadFromBuffer(ba, 0, total, Passphrase);
 			}
 			else
 				return PKCS8_ERROR_INVALID_FORMAT;

@@ -168,10 +168,12 @@ namespace SBPKCS8
                 SBUtils.__Global.SetLength(ref buf, Count);
                 if (Count > 0)
                 {
-                    // The read count is not checked; a short read leaves zeros at the end of the
-                    // buffer.
-                    Stream.Read(buf, 0, Count);
-                    return Self.LoadFromBuffer(buf, 0, Count);
+                    // Reads until Count bytes arrive or the stream ends; only the bytes read are
+                    // parsed.
+                    int total = 0, n;
+                    while ((total < Count) && ((n = Stream.Read(buf, total, Count - total)) > 0))
+                        total += n;
+                    return Self.LoadFromBuffer(buf, 0, total);
                 }
                 else
                     return SBPKCS8.__Global.SB_PKCS8_ERROR_INVALID_FORMAT;
