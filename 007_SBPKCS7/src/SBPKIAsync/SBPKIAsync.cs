@@ -25,15 +25,15 @@ namespace SBPKIAsync
 			FCS.Acquire();
 			try
 			{
-				int i = 0;
-				int stop1 = FThreads.Count - 1;
-				if (i <= stop1)
+				int i = FThreads.Count - 1;
+				int stop1 = 0;
+				if (i >= stop1)
 					do
 					{
 						((TElPublicKeyComputationToken)FThreads[i]).Dispose();
-						i++;
+						i--;
 					}
-					while (i != stop1 + 1);
+					while (i != stop1 - 1);
 				FThreads.Clear();
 			}
 			finally
