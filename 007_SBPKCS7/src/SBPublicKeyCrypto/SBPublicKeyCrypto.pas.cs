@@ -75,20 +75,21 @@ namespace SBPublicKeyCrypto
 		}
 		
 		/// <summary>
-		/// Runs when the worker thread ends. The result and error are copied and the handler is
-		/// called before FAsyncOperationFinished is set, so a caller polling in EndGenerate or
-		/// CancelAsyncOperation only returns after the handler has run.
+		/// Runs when the worker thread ends. The result and error are copied and
+		/// FAsyncOperationFinished is set before the handler is called, so the handler may call
+		/// EndGenerate or CancelAsyncOperation to collect the result.
 		/// </summary>
 		protected internal void OnThreadTerminate(object Sender)
 		{
 			FAsyncOperationSucceeded = ((TElPublicKeyMaterialWorkingThread)FWorkingThread).Success;
 			FAsyncOperationError = ((TElPublicKeyMaterialWorkingThread)FWorkingThread).ErrorMessage;
-			if (FOnAsyncOperationFinished != null)
-				FOnAsyncOperationFinished(this, FAsyncOperationSucceeded);
-			FAsyncOperationFinished = true;
+			bool Succeeded = FAsyncOperationSucceeded;
 			// FreeOnTerminate is set in BeginGenerate, so the reference is dropped here rather
 			// than kept past the thread's end.
 			FWorkingThread = null;
+			FAsyncOperationFinished = true;
+			if (FOnAsyncOperationFinished != null)
+				FOnAsyncOperationFinished(this, Succeeded);
 		}
 		
 		protected override void Dispose(bool Disposing)
