@@ -224,14 +224,14 @@ namespace SBPublicKeyCrypto
 			FAsyncOperationSucceeded = ((TElPublicKeyCryptoWorkingThread) FWorkingThread).Success;
 			FAsyncOperationError = ((TElPublicKeyCryptoWorkingThread) FWorkingThread).ErrorMessage;
 			FVerificationResult = ((TElPublicKeyCryptoWorkingThread) FWorkingThread).VerificationResult;
-			// The handler runs before FAsyncOperationFinished is set, so an End* call polling that
-			// flag cannot return while the handler is still running.
-			if (FOnAsyncOperationFinished != null)
-			 FOnAsyncOperationFinished(this, FAsyncOperationSucceeded);
-			FAsyncOperationFinished = true;
 			// The thread frees itself on termination (FreeOnTerminate), so only the reference is
 			// dropped here.
 			FWorkingThread = null;
+			// FAsyncOperationFinished is set before the handler runs, so the handler may call the
+			// matching End* method to collect the result.
+			FAsyncOperationFinished = true;
+			if (FOnAsyncOperationFinished != null)
+			 FOnAsyncOperationFinished(this, FAsyncOperationSucceeded);
 		}
 		
 		/// <summary>
@@ -1596,7 +1596,14 @@ namespace SBPublicKeyCrypto
 			 throw new EElPublicKeyCryptoError("Unsupported operation");
 			if ((FKeyMaterial == null) || (!FKeyMaterial.SecretKey))
 			 throw new EElPublicKeyCryptoError("Secret key not found");
-			DecodeInput(InBuffer, InIndex, InSize);
+			if (FInputIsHash)
+			 {
+				SetLength(ref FInputSpool, InSize);
+				Move(InBuffer, InIndex, FInputSpool, 0, InSize);
+			}
+			
+			else
+			 DecodeInput(InBuffer, InIndex, InSize);
 			EstimateOutputSize(FInputSpool, 0, (FInputSpool != null) ?FInputSpool.Length : 0, TSBPublicKeyOperation.pkoSignDetached);
 			FBusy = true;
 			FOutputIsStream = false;
