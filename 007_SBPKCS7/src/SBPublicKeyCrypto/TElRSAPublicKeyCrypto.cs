@@ -116,7 +116,13 @@ namespace SBPublicKeyCrypto
 			{
 				Params.Add((byte[])SB_CTXPROP_HASH_ALGORITHM, GetOIDByHashAlgorithm(FHashAlg), 0);
 				if (FCryptoType == TSBRSAPublicKeyCryptoType.rsapktOAEP)
+				{
 					Params.Add((byte[])SB_CTXPROP_ALGORITHM_SCHEME, SB_ALGSCHEME_OAEP, 0);
+					if (!String.IsNullOrEmpty(FStrLabel))
+						Params.Add((byte[])SB_CTXPROP_STR_LABEL, BytesOfString(FStrLabel), 0);
+					if (FMGFAlgorithm != 0)
+						Params.Add((byte[])SB_CTXPROP_MGF_ALGORITHM, GetOIDByAlgorithm(FMGFAlgorithm), 0);
+				}
 				else if (FCryptoType == TSBRSAPublicKeyCryptoType.rsapktPSS)
 				{
 					Params.Add((byte[])SB_CTXPROP_ALGORITHM_SCHEME, SB_ALGSCHEME_PSS, 0);
