@@ -673,6 +673,8 @@ namespace SBRSA
             tLen = 2;
             while (tLen < T.Length && T[tLen] != 0)
                 tLen++;
+            if (tLen >= T.Length)
+                return result;
             SBUtils.__Global.Move(T, tLen + 1, OutBuffer, 0, T.Length - tLen - 1);
             OutSize = T.Length - tLen - 1;
             return true;
@@ -775,6 +777,8 @@ namespace SBRSA
             L = 2;
             while (L < B.Length && B[L] != 0)
                 L++;
+            if (L >= B.Length)
+                return result;
             SBUtils.__Global.Move(B, L + 1, OutBuffer, 0, B.Length - L - 1);
             OutSize = B.Length - L - 1;
             return true;
@@ -1492,7 +1496,7 @@ namespace SBRSA
             if (hLen != HashValueSize)
                 return Result;
             SBMath.__Global.LCreate(out SBM);
-            SBUtils.__Global.PointerToLInt(ref SBM, PublicModulus, PublicModulusSize);
+            SBUtils.__Global.PointerToLInt(ref SBM, PublicModulus, PublicModulusStart, PublicModulusSize);
             modBits = (int)SBMath.__Global.LBitCount(SBM);
             SBMath.__Global.LDestroy(ref SBM);
             if (modBits == 0)
@@ -1527,7 +1531,7 @@ namespace SBRSA
             bitHashBuf = new byte[8 + hLen + SaltSize];
             SBUtils.__Global.Move(M, M1Size - hLen - SaltSize - 1, salt, 0, SaltSize);
             SBUtils.__Global.FillChar(bitHashBuf, 8, (byte)0, 0);
-            SBUtils.__Global.Move(HashValue, 0, bitHashBuf, 8, hLen);
+            SBUtils.__Global.Move(HashValue, HashValueStart, bitHashBuf, 8, hLen);
             if (SaltSize > 0)
                 SBUtils.__Global.Move(salt, 0, bitHashBuf, 8 + hLen, SaltSize);
             Hash1 = new TElHashFunction(HashAlgorithm, (TElCustomCryptoProvider)null);
@@ -1786,7 +1790,7 @@ namespace SBRSA
                 return Result;
             DMsg = new byte[8 + SaltLen + HashValueLen];
             SBUtils.__Global.FillChar(DMsg, 8, (byte)0, 0);
-            SBUtils.__Global.Move(HashValue, 0, DMsg, 8, HashValueLen);
+            SBUtils.__Global.Move(HashValue, HashValueStart, DMsg, 8, HashValueLen);
             if (SaltLen > 0)
                 SBUtils.__Global.Move(salt, 0, DMsg, 8 + HashValueLen, SaltLen);
             hLen = TElHashFunction.GetDigestSizeBits(HashAlgorithm, (TElCustomCryptoProvider)null) / 8;
