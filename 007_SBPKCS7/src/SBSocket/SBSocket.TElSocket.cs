@@ -284,7 +284,7 @@ namespace SBSocket
                         {
                             DataLen = 4;
                             if (FSocksAuthentication == 1)
-                                SBUtils.__Global.PlaceIntToByteArray(ref SocketBuffer, 0, 0x2000105u);
+                                SBUtils.__Global.PlaceIntToByteArray(ref SocketBuffer, 0, 0x2000205u);
                             else if (FSocksAuthentication == 0)
                             {
                                 SBUtils.__Global.PlaceIntToByteArray(ref SocketBuffer, 0, 0x105u);
@@ -527,8 +527,9 @@ namespace SBSocket
 
         /// <summary>
         /// Sends sendBuf once, then reads into readBuf until data arrives or, with NeedDoubleCRLF,
-        /// until a blank line ends the HTTP headers. Returns false on timeout or on a -1 from Send
-        /// or Receive. The whole exchange shares one Timeout budget measured from StartTime.
+        /// until a blank line ends the HTTP headers. Returns false on timeout, on an error code from
+        /// Send or Receive, or when the peer closes. The whole exchange shares one Timeout budget
+        /// measured from StartTime.
         /// </summary>
         protected bool SocksSendReceive(int Timeout,
                                         ref byte[] sendBuf,
@@ -558,8 +559,8 @@ namespace SBSocket
                 if (Timeout == 0)
                     rp = 0;
                 else
-                    rp = (int)(Timeout - C) * 1000;
-                if (-1 == _this.Send(sendBuf, 0, sendBufSize, rp, ref wasSent))
+                    rp = (int)(Timeout - C);
+                if (0 != _this.Send(sendBuf, 0, sendBufSize, rp, ref wasSent))
                     return false;
 
                 int q = 0;
@@ -578,9 +579,11 @@ namespace SBSocket
                     if (Timeout == 0)
                         op = 0;
                     else
-                        op = (int)(Timeout - Elapsed) * 1000;
+                        op = (int)(Timeout - Elapsed);
                     SBUtils.__Global.SetLength(ref Pack, readBufSize);
-                    if (-1 == _this.Receive(ref Pack, readBufSize, op, ref i))
+                    if (0 != _this.Receive(ref Pack, readBufSize, op, ref i))
+                        return false;
+                    if (i == 0)
                         return false;
                     SBUtils.__Global.Move(Pack, 0, readBuf, q, i);
                     q = q + i;
@@ -974,6 +977,13 @@ namespace SBSocket
                 System.Net.Sockets.Socket OldSocket = FSocket;
                 FSocket = null;
                 OldSocket.Close();
+                if (FRecvInProgress)
+                {
+                    FRecvDoneFlag.WaitOne();
+                    FRecvDoneFlag.Reset();
+                    FRecvInProgress = false;
+                }
+                FLastSocketError = 0;
                 FState = 0;
             }
             else
@@ -1010,8 +1020,10 @@ namespace SBSocket
                     throw new EElSocketError("Not a socket", 96259, 0);
             }
 
-            // Handlers are added on every call, so repeated connects on the same args objects add
-            // duplicate subscriptions and the completion callbacks run more than once.
+            // Any earlier subscription is removed first, so repeated connects on the same args
+            // objects keep a single handler and each completion callback runs once.
+            FSocketSendArgs.Completed -= new EventHandler<SocketAsyncEventArgs>(SocketArgs_Completed);
+            FSocketRecvArgs.Completed -= new EventHandler<SocketAsyncEventArgs>(SocketArgs_Completed);
             FSocketSendArgs.Completed += new EventHandler<SocketAsyncEventArgs>(SocketArgs_Completed);
             FSocketRecvArgs.Completed += new EventHandler<SocketAsyncEventArgs>(SocketArgs_Completed);
             FSocketSendArgs.RemoteEndPoint = new DnsEndPoint(FRemoteAddress, Port);
@@ -1346,6 +1358,8 @@ namespace SBSocket
             }
             FBufStart = 0;
             FBufLen = 0;
+            if (((FBuffer != null) ? FBuffer.Length : 0) < 16384)
+                SBUtils.__Global.SetLength(ref FBuffer, 16384);
             FSocketRecvArgs.SetBuffer(FBuffer, 0, 16384);
             FRecvInProgress = true;
             FRecvDoneFlag.Reset();
@@ -1599,7 +1613,8 @@ namespace SBSocket
         }
 
         /// <summary>
-        /// Stores everything after the first CRLFCRLF as the body and each CRLF-separated header
+        /// Stores everything after the first CRLFCRLF (or LFLF when there is no CRLFCRLF) as the
+        /// body and each CRLF-separated header
         /// line as an entry in FWebTunnelResponseHeaders. The start index is one past the first
         /// CRLF, so the first stored line begins with the LF and not the status text.
         /// </summary>
@@ -1612,12 +1627,16 @@ namespace SBSocket
             SBUtils.__Global.Move(Buf, 0, buffer, 0, Size);
 
             int i = SBUtils.__Global.SBPos(SBUtils.__Global.CRLFCRLFByteArray, buffer, 0);
+            int sl = (SBUtils.__Global.CRLFCRLFByteArray != null) ? SBUtils.__Global.CRLFCRLFByteArray.Length : 0;
+            if (i < 0)
+            {
+                i = SBUtils.__Global.SBPos(SBUtils.__Global.LFLFByteArray, buffer, 0);
+                sl = (SBUtils.__Global.LFLFByteArray != null) ? SBUtils.__Global.LFLFByteArray.Length : 0;
+            }
             FWebTunnelResponseBody = SBUtils.__Global.StringOfBytes(SBUtils.__Global.SBCopy(buffer, 
-                                                                    i + ((SBUtils.__Global.CRLFCRLFByteArray != null) ? 
-                                                                          SBUtils.__Global.CRLFCRLFByteArray.Length : 
-                                                                          0), 
+                                                                    i + sl, 
                                                                     ((buffer != null) ? buffer.Length : 0) - 
-                                                                                      (i + ((SBUtils.__Global.CRLFCRLFByteArray != null) ? SBUtils.__Global.CRLFCRLFByteArray.Length : 0))));
+                                                                                      (i + sl)));
             SBUtils.__Global.SetLength(ref buffer, i);
 
             int ll = (SBUtils.__Global.CRLFByteArray != null) ? SBUtils.__Global.CRLFByteArray.Length : 0;
