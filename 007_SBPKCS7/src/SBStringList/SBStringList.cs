@@ -129,7 +129,7 @@ namespace SBStringList
                             // A CR followed by LF counts as one break: for "a\r\nb" the LF is
                             // skipped so "b" starts at position 4 rather than giving an extra
                             // empty line.
-                            if ((str_idx > 1) && (Value[str_idx - 2] == '\r') && (Value[str_idx - 1] == '\n'))
+                            if ((str_idx > 1) && (str_idx <= str_len) && (Value[str_idx - 2] == '\r') && (Value[str_idx - 1] == '\n'))
                             {
                                 line_beg++; str_idx++;
                             }
@@ -681,9 +681,9 @@ namespace SBStringList
             if (Count > 0)
             {
                 if (Index + Count < this.Count)
-                    QuickSort(Index, Index + Count, Comparer);
+                    QuickSort(Index, Index + Count - 1, Comparer);
                 else
-                    QuickSort(Index, this.Count - Index - 1, Comparer);
+                    QuickSort(Index, this.Count - 1, Comparer);
                 TriggerChange();
             }
         }
