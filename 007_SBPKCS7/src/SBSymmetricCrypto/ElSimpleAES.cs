@@ -40,7 +40,7 @@ namespace SBSymmetricCrypto
 			}
 			// The mode is converted to the provider's own mode value, so support is checked for
 			// this exact algorithm and mode pair, not just the algorithm.
-			if (LProv.IsAlgorithmSupported(OID, SBUtils.__Global.EmptyBuffer, SBSymmetricCrypto.__Global.ConvertSymmetricCryptoMode(Mode)))
+			if (LProv != null && LProv.IsAlgorithmSupported(OID, SBUtils.__Global.EmptyBuffer, SBSymmetricCrypto.__Global.ConvertSymmetricCryptoMode(Mode)))
 			{
 				// RC4 needs its own class; every other OID gets the generic symmetric crypto
 				// class.
