@@ -813,8 +813,8 @@ public TElSymmetricCrypto(TSBSymmetricCryptoMode Mode, TElCustomCryptoProviderMa
 			// the new context.
 			if (FMode == TSBSymmetricCryptoMode.cmCCM)
 			{
-				self.AssociatedDataSize = ADataSize;
-				self.PayloadSize = InSize;
+				FAssociatedDataSize = ADataSize;
+				FPayloadSize = InSize;
 			}
 			
 			InitializeEncryption();
@@ -908,8 +908,8 @@ public TElSymmetricCrypto(TSBSymmetricCryptoMode Mode, TElCustomCryptoProviderMa
 			// CCM is given the full input length, tag included, as its payload size.
 			if (FMode == TSBSymmetricCryptoMode.cmCCM)
 			{
-				self.AssociatedDataSize = ADataSize;
-				self.PayloadSize = InSize;
+				FAssociatedDataSize = ADataSize;
+				FPayloadSize = InSize;
 			}
 			
 			InitializeDecryption();
