@@ -283,6 +283,7 @@ namespace SBTimer
 					// This only asks the thread to stop; the thread object is dropped here and the
 					// loop exits at its next check.
 					FTimerThread.TerminateNow = true;
+					FTimerThread.Enabled = false;
 					FTimerThread = null;
 				}
 			}
