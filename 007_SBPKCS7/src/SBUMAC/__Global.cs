@@ -18,7 +18,7 @@ namespace SBUMAC
 		public const int HASH_BUF_BYTES = 64;
 		internal const int sizeof_UINT64 = 8;
 		internal const int sizeof_UINT32 = 4;
-		internal const ulong p36 = 0x000000FFFFFFFFFB; /* 2^36 -   5 */
+		internal const ulong p36 = 0x0000000FFFFFFFFB; /* 2^36 -   5 */
 		internal const ulong m36 = 0x0000000FFFFFFFFF; /* ((UINT64) p36) - 1    */
 		internal const ulong p64 = 0xFFFFFFFFFFFFFFC5; /* 2^64 -  59 */
 		/// <summary>
@@ -204,10 +204,10 @@ namespace SBUMAC
 			for (Count = 1; Count <= stop; ++Count)
 			{
 				// Long-division remainder: 64 steps, one per bit of A, each shifting in the next
-				// bit from the top. The subtraction runs only when Result is strictly greater than
-				// B, so a remainder equal to B is left unreduced.
+				// bit from the top. The subtraction runs when Result is at least B, so the
+				// remainder always stays below B.
 				Result = (Result << 1) | ((Current >> 63) & 1);
-				if (Result > B)
+				if (Result >= B)
 					Result = (Result - B);
 				Current <<= 1;
 			}
