@@ -774,7 +774,7 @@ namespace SBX509Ext
 		    base.SetValue(Value);
     
     TElASN1ConstrainedTag Tag, PTag, QTag, RTag;
-    int I, J, K, Idx;
+    int I, J, K, Idx, QIdx;
     byte[] TempB;
     
     Tag = new TElASN1ConstrainedTag();
@@ -811,14 +811,15 @@ namespace SBX509Ext
 	    				// only its identifier.
 	    				if ((Idx < QTag.Count) && (QTag.GetField(Idx).CheckType((byte)SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true)))
 	    				{
-	    					for (K = 0; K <= ((TElASN1ConstrainedTag)QTag.GetField(Idx)).Count - 1; K++)
+	    					QIdx = Idx;
+	    					for (K = 0; K <= ((TElASN1ConstrainedTag)QTag.GetField(QIdx)).Count - 1; K++)
 	    					{
 	    						// Each qualifier is a SEQUENCE made of a qualifier OID and its
 	    						// value. Qualifiers that do not fit this shape, or whose OID is
 	    						// not a known one, are skipped.
-	    						if (((TElASN1ConstrainedTag)QTag.GetField(Idx)).GetField(K).CheckType((byte)SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
+	    						if (((TElASN1ConstrainedTag)QTag.GetField(QIdx)).GetField(K).CheckType((byte)SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
 	    						{
-	    							RTag  = (TElASN1ConstrainedTag)((TElASN1ConstrainedTag)QTag.GetField(Idx)).GetField(K);
+	    							RTag  = (TElASN1ConstrainedTag)((TElASN1ConstrainedTag)QTag.GetField(QIdx)).GetField(K);
 	    							Idx = 0;
 	    							if ((Idx < RTag.Count) && (RTag.GetField(Idx).CheckType((byte)SBASN1Tree.__Global.SB_ASN1_OBJECT, false)))
 	    							{
