@@ -1106,13 +1106,13 @@ namespace SBX509Ext
 
                                     // The bit-string bit order is reversed relative to ReasonFlags
                                     // for bits 1 to 6 (source 64 becomes 2, 2 becomes 64), while
-                                    // 128 through 1024 keep their position. Source bit 1 is never
-                                    // copied, so that flag cannot appear in the result.
+                                    // 128 and 256 keep their position. Source bit 1 becomes 512
+                                    // and source 0x8000 becomes 1024.
                                     masks = 0;
                                     
-                                    if ((flags & 1024) == 1024) 
+                                    if ((flags & 0x8000) == 0x8000) 
 	                                    masks |= 1024;
-                                    if ((flags & 512) == 512) 
+                                    if ((flags & 1) == 1) 
 	                                    masks |= 512;
                                     if ((flags & 256) == 256) 
 	                                    masks |= 256;
