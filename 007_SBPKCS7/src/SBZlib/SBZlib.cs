@@ -261,7 +261,7 @@ namespace SBZlib
 			Context.strm.avail_in = (int)InSize;
 			Context.strm.next_in_index = 0;
 
-			while (Context.strm.avail_in != 0)
+			while (Context.strm.avail_in != 0 || Context.strm.avail_out == 0)
 			{
 				Context.strm.next_out = tmp;
 				Context.strm.next_out_index = 0;
