@@ -384,9 +384,9 @@ public static partial class g
             {
                 set.fValue[i] = a.fValue[i];
             }
-            for (int i = 0; i < b.fValue.Length; i++)
+            for (int i = 0; i < set.fValue.Length; i++)
             {
-                set.fValue[i] = (byte)(set.fValue[i] & b.fValue[i]);
+                set.fValue[i] = (byte)(set.fValue[i] & (i < b.fValue.Length ? b.fValue[i] : 0));
             }
             return set;
         }
@@ -403,7 +403,7 @@ public static partial class g
 
         /// <summary>
         /// Two null operands compare true, and a single null operand is treated as an empty set.
-        /// Only a's bytes are scanned, and missing bytes of b read as zero.
+        /// Only b's bytes are scanned, and missing bytes of a read as zero.
         /// </summary>
         public static bool operator >=(g.Set<T> a, g.Set<T> b)
         {
@@ -419,11 +419,11 @@ public static partial class g
             {
                 b = new g.Set<T>();
             }
-            for (int i = 0; i < a.fValue.Length; i++)
+            for (int i = 0; i < b.fValue.Length; i++)
             {
                 int left = i < a.fValue.Length ? a.fValue[i] : 0;
                 int right = i < b.fValue.Length ? b.fValue[i] : 0;
-                if ((left & right) != left)
+                if ((left & right) != right)
                 {
                     return false;
                 }
