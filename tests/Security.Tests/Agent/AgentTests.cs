@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Device.Location;
+using System.IO;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -218,6 +220,28 @@ namespace Security.Tests.Agent
             Init(app);
 
             Assert.Equal(new[] { "info", "event", "info" }, Logs(app).Where(l => l.Name != "location").Select(l => l.Name.LocalName));
+        }
+
+        [Fact]
+        public void AnUnreadableSpoolFile_StartsAnEmptySpoolAndLogsAreStillSent()
+        {
+            using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
+            using (var stream = new IsolatedStorageFileStream("logFile.set", FileMode.Create, storage))
+            using (var writer = new StreamWriter(stream))
+                writer.Write("not a spool");
+
+            try
+            {
+                string app = Init("unreadable-spool-app");
+                CaldanixAgent.SendEvent("after");
+
+                Assert.Equal(new[] { "info", "event" }, Logs(app).Where(l => l.Name != "location").Select(l => l.Name.LocalName));
+            }
+            finally
+            {
+                using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
+                    storage.DeleteFile("logFile.set");
+            }
         }
 
         [Fact]

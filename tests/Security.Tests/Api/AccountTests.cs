@@ -78,6 +78,40 @@ namespace Security.Tests.Api
             Assert.Equal("42", info.Sum.Split(',')[0]);
         }
 
+        private static void EndServerSessions(Stubs.Servers.Wallet.Account account)
+        {
+            lock (ApiClient.Wallet.Sync)
+                foreach (var key in ApiClient.Wallet.Sessions.Where(s => s.Value == account.Login).Select(s => s.Key).ToList())
+                    ApiClient.Wallet.Sessions.Remove(key);
+        }
+
+        [Fact]
+        public void FailedReloginReachesTheWaitingRequest()
+        {
+            var account = ApiClient.NewAccount(42m);
+            _api.Login(account, true);
+            lock (ApiClient.Wallet.Sync)
+                account.Password = "changed-elsewhere";
+            EndServerSessions(account);
+
+            var args = _api.Perform(new AccountInfoRequest<AccountInfoResponse>());
+            Assert.Null(args.Result);
+            Assert.Equal("password-invalid", Assert.IsType<PassportAuthorizationError>(args.Error).Status);
+        }
+
+        [Fact]
+        public void ReloginUsesTheLastRememberedPassword()
+        {
+            var account = ApiClient.NewAccount(42m);
+            _api.Login(account, true);
+            lock (ApiClient.Wallet.Sync)
+                account.Password = "new-password";
+            Assert.Equal("ok", _api.Login(account.Login, "new-password", true).Status);
+            EndServerSessions(account);
+
+            Assert.Equal(YmResultCode.Success, _api.Result(new AccountInfoRequest<AccountInfoResponse>()).ResultCode);
+        }
+
         [Fact]
         public void AccountPhonesAreListed()
         {

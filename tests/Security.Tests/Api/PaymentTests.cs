@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.Linq;
 using Stubs.Servers;
 using Xunit;
@@ -51,6 +53,22 @@ namespace Security.Tests.Api
             var values = form.GetAllValues();
             Assert.Equal("7001", values["scid"]);
             Assert.Equal("100", values["nominal"]);
+        }
+
+        [Fact]
+        public void ShopsUpdatedSinceAreFoundOnAPhoneWithTheThaiCalendar()
+        {
+            _api.Login(ApiClient.NewAccount(0m));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                Assert.NotEmpty(_api.Result(new ShopsRequest<ShopsResponse>(null, DateTime.Now.AddDays(-30))).Shops);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

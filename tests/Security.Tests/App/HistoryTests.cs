@@ -90,6 +90,20 @@ namespace Security.Tests.App
         }
 
         [Fact]
+        public void DepositionDetailsOfferHomeButNoRepeat()
+        {
+            Wallet.Operation outgoing, waiting;
+            var account = AccountWith(1, out outgoing, out waiting);
+            account.PaymentsAuthorized = true;
+            var phone = OpenHistory(account);
+
+            phone.Run("tap DepositionsList 0");
+
+            Assert.IsType<PaymentDetailsPage>(phone.Page);
+            Assert.Contains("app bar: home\n", phone.Describe().Replace("\r", ""));
+        }
+
+        [Fact]
         public void FavouriteOnAndOffFromOutgoingsMenu()
         {
             Wallet.Operation outgoing, waiting;

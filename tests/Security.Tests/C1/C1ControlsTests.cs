@@ -150,7 +150,8 @@ namespace Security.Tests.C1
             var list = LoopingList(true);
             var panel = PanelOf(list);
             int taps = 0;
-            list.ItemTap += (s, e) => taps++;
+            object tapped = null;
+            list.ItemTap += (s, e) => { taps++; tapped = s; };
 
             panel.SetVerticalOffset(-148);
             Assert.Equal(12, list.SelectedItem);
@@ -159,8 +160,11 @@ namespace Security.Tests.C1
             list.SelectedIndex = 5;
             Assert.Equal(5 * 148, panel.VerticalOffset);
 
-            list.RaiseTap();
-            Assert.True(taps > 0);
+            // A tap on one item raises ItemTap once, with that item as the sender.
+            var item = (C1LoopingListItem)panel.Children[2];
+            item.RaiseTap();
+            Assert.Equal(1, taps);
+            Assert.Same(item, tapped);
         }
 
         [Fact]
@@ -200,6 +204,36 @@ namespace Security.Tests.C1
                 Assert.Equal(2, changes);
                 // Closed, it no longer holds the back key.
                 Assert.False(frame.RaiseBackKeyPress());
+            }
+            finally
+            {
+                app.RootVisual = savedRoot;
+            }
+        }
+
+        [Fact]
+        public void PopupOpenedBeforeItsTemplateIsAppliedOpensWhenShown()
+        {
+            var app = Application.Current ?? new Application();
+            var savedRoot = app.RootVisual;
+            var frame = new PhoneApplicationFrame();
+            var page = new PhoneApplicationPage();
+            var content = new TextBlock();
+            var popup = new C1Popup { Content = content };
+            var root = new Grid();
+            root.Children.Add(popup);
+            page.Content = root;
+            frame.Content = page;
+            app.RootVisual = frame;
+            try
+            {
+                popup.IsOpen = true;
+                new Popup { Child = frame, IsOpen = true };
+
+                Assert.True(popup.IsOpen);
+                Assert.Equal(page.ActualWidth, content.Width);
+                Assert.True(frame.RaiseBackKeyPress());
+                Assert.False(popup.IsOpen);
             }
             finally
             {

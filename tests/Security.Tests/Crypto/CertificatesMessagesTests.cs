@@ -59,6 +59,83 @@ namespace Security.Tests.Crypto
 			Assert.Equal(new byte[] { 1, 2, 3 }, si.EncryptedDigest.GetOctets());
 		}
 
+		[Fact]
+		public void SavesAuthenticatedDataWithItsOwnVersion()
+		{
+			TElPKCS7Message msg = new TElPKCS7Message();
+			msg.ContentType = TSBPKCS7ContentType.ctAuthenticatedData;
+			msg.AuthenticatedData.Version = 3;
+			msg.AuthenticatedData.MacAlgorithm = SBConstants.__Global.SB_OID_HMACSHA256;
+			msg.AuthenticatedData.ContentType = SBPKCS7.__Global.SB_OID_PKCS7_DATA;
+			byte[] buf = null;
+			int size = 0;
+			msg.SaveToBuffer(ref buf, ref size);
+			buf = new byte[size];
+			Assert.True(msg.SaveToBuffer(ref buf, ref size));
+
+			ContentInfo info = ContentInfo.GetInstance(Asn1Object.FromByteArray(SBUtils.__Global.CloneBuffer(buf, 0, size)));
+			Assert.Equal(3, AuthenticatedData.GetInstance(info.Content).Version.IntValueExact);
+		}
+
+		[Fact]
+		public void JksStoreWithNonAsciiPasswordOpensInBouncyCastle()
+		{
+			SBJKS.TElJKS jks = new SBJKS.TElJKS();
+			jks.AddTrustedCertificate(Leaf());
+			System.IO.MemoryStream saved = new System.IO.MemoryStream();
+			Assert.Equal(0, jks.SaveToStream(saved, "пароль"));
+
+			Org.BouncyCastle.Security.JksStore store = new Org.BouncyCastle.Security.JksStore();
+			saved.Position = 0;
+			store.Load(saved, "пароль".ToCharArray());
+			Assert.Equal(1, store.Count);
+		}
+
+		[Fact]
+		public void JksEntryKeepsItsTimeOfDay()
+		{
+			SBJKS.TElJKS jks = new SBJKS.TElJKS();
+			jks.AddTrustedCertificate(Leaf());
+			System.IO.MemoryStream saved = new System.IO.MemoryStream();
+			Assert.Equal(0, jks.SaveToStream(saved, "changeit"));
+
+			Org.BouncyCastle.Security.JksStore store = new Org.BouncyCastle.Security.JksStore();
+			saved.Position = 0;
+			store.Load(saved, "changeit".ToCharArray());
+			DateTime? created = store.GetCreationDate(jks.GetAlias(0));
+			Assert.True(created.HasValue);
+			Assert.InRange((DateTime.UtcNow - created.Value.ToUniversalTime()).TotalMinutes, -1, 1);
+		}
+
+		[Fact]
+		public void Pkcs12SavedWithDefaultsUsesSeveralMacIterations()
+		{
+			SBPKCS12.TElPKCS12Message pfx = new SBPKCS12.TElPKCS12Message();
+			pfx.Password = "secret";
+			byte[] der;
+			Assert.Equal(0, pfx.SaveToBuffer(out der));
+
+			Org.BouncyCastle.Asn1.Pkcs.Pfx parsed = Org.BouncyCastle.Asn1.Pkcs.Pfx.GetInstance(Asn1Object.FromByteArray(der));
+			Assert.Equal(2048, parsed.MacData.IterationCount.IntValue);
+		}
+
+		[Fact]
+		public void OcspReplyWithTruncatedBasicResponseGivesMalformedResponseCode()
+		{
+			byte[] basic = new DerSequence(new DerSequence()).GetEncoded();
+			byte[] reply = new DerSequence(new DerEnumerated(0),
+				new DerTaggedObject(true, 0, new DerSequence(
+					new DerObjectIdentifier("1.3.6.1.5.5.7.48.1.1"), new DerOctetString(basic)))).GetEncoded();
+			short serverResult = 0;
+			Assert.Equal(0x13709, new OcspClient().ProcessReply(reply, ref serverResult));
+		}
+
+		private sealed class OcspClient : SBOCSPClient.TElOCSPClient
+		{
+			public OcspClient() : base(null) { }
+			public override bool SupportsLocation(string URI) { return false; }
+		}
+
 		private static string AlgorithmOf(Asn1Encodable Id)
 		{
 			return Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier.GetInstance(Id).Algorithm.Id;

@@ -88,6 +88,32 @@ namespace Security.Tests.Crypto
 			Assert.False(Load(caDer).Validate());
 		}
 
+		// RFC 5280 certificatePolicies: an empty qualifier before a CPS qualifier is skipped, not fatal.
+		[Fact]
+		public void PolicyQualifiersAfterAnEmptyOneAreRead()
+		{
+			System.Formats.Asn1.AsnWriter w = new System.Formats.Asn1.AsnWriter(System.Formats.Asn1.AsnEncodingRules.DER);
+			using (w.PushSequence())
+			using (w.PushSequence())
+			{
+				w.WriteObjectIdentifier("2.5.29.32.0");
+				using (w.PushSequence())
+				{
+					w.PushSequence();
+					w.PopSequence();
+					using (w.PushSequence())
+					{
+						w.WriteObjectIdentifier("1.3.6.1.5.5.7.2.1");
+						w.WriteCharacterString(System.Formats.Asn1.UniversalTagNumber.IA5String, "http://example.org/cps");
+					}
+				}
+			}
+			SBX509Ext.TElCertificatePoliciesExtension ext = new SBX509Ext.TElCertificatePoliciesExtension();
+			ext.Value = w.Encode();
+			Assert.Equal(1, ext.Count);
+			Assert.Equal("http://example.org/cps", ext[0].CPSURI);
+		}
+
 		[Fact]
 		public void LoadsPemAndRefusesAnythingElse()
 		{

@@ -22,6 +22,7 @@ namespace Security.Tests.Crypto
 		[InlineData("shift_jis", "日本語ｶﾅ", "93 FA 96 7B 8C EA B6 C5")]
 		[InlineData("gb18030", "中文", "D6 D0 CE C4")]
 		[InlineData("iso-8859-7", "Ωμέγα", "D9 EC DD E3 E1")]
+		[InlineData("johab", "한글 감 漢", "D0 65 8B 69 20 88 71 20 F7 D3")]
 		public void TableCharsetGivesKnownBytesAndBack(string charset, string text, string hex)
 		{
 			byte[] encoded = Convert("utf-8", charset, Utf8(text));
@@ -56,6 +57,17 @@ namespace Security.Tests.Crypto
 			byte[] utf7 = Convert("utf-8", "utf-7", Utf8("1 + 1, 世界"), 32);
 			Assert.Equal("1 +- 1, +ThZ1TA-", System.Text.Encoding.ASCII.GetString(utf7));
 			Assert.Equal("1 + 1, 世界", System.Text.Encoding.UTF8.GetString(Convert("utf-7", "utf-8", utf7)));
+		}
+
+		[Fact]
+		public void Utf7RunSplitAcrossCallsDecodes()
+		{
+			// Option 1 carries on from the previous call; here the first part ends right after the '+' that opens a run.
+			TPlConverter c = new TPlConverter(SBChSConv.__Global.CreateCharset("utf-7"), SBChSConv.__Global.CreateCharset("utf-8"));
+			byte[] first, second;
+			c.Convert(System.Text.Encoding.ASCII.GetBytes("a+"), out first, 1);
+			c.Convert(System.Text.Encoding.ASCII.GetBytes("ZeVnLA-b"), out second, 1);
+			Assert.Equal("a日本b", System.Text.Encoding.UTF8.GetString(first) + System.Text.Encoding.UTF8.GetString(second));
 		}
 
 		[Fact]

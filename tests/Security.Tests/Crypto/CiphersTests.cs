@@ -84,6 +84,91 @@ namespace Security.Tests.Crypto
 			Assert.Equal("0388DACE60B6A392F328C2B971B2FE78AB6E47D42CEC13BDF53A67B21257BDDF", Convert.ToHexString(o, 0, n));
 		}
 
+		// CCM takes both lengths at init: a second message of another length on the same object
+		// must match .NET's AES-CCM as well.
+		[Fact]
+		public void AesCcmSecondMessageOnTheSameObject()
+		{
+			byte[] key = Convert.FromHexString("000102030405060708090A0B0C0D0E0F"), nonce = Convert.FromHexString("101112131415161718191A1B");
+			TElSymmetricKeyMaterial km = new TElSymmetricKeyMaterial((TElCustomCryptoProvider)null);
+			km.Key = key;
+			TElSymmetricCrypto c = new TElSymmetricCrypto(C.SB_ALGORITHM_CNT_AES128, TSBSymmetricCryptoMode.cmCCM, (TElCustomCryptoProvider)null);
+			c.KeyMaterial = km;
+			c.Nonce = nonce;
+			c.TagSize = 16;
+			foreach (int len in new[] { 16, 20 })
+			{
+				byte[] plain = new byte[len], cipher = new byte[len], tag = new byte[16];
+				for (int i = 0; i < len; i++)
+					plain[i] = (byte)i;
+				using (System.Security.Cryptography.AesCcm net = new System.Security.Cryptography.AesCcm(key))
+					net.Encrypt(nonce, plain, cipher, tag);
+				byte[] o = new byte[len + 16];
+				int n = o.Length;
+				c.EncryptAEAD(null, 0, 0, plain, 0, len, ref o, 0, ref n);
+				Assert.Equal(Convert.ToHexString(cipher) + Convert.ToHexString(tag), Convert.ToHexString(o, 0, n));
+			}
+		}
+
+		// The same vector through the built-in GCM cipher with no tag size set: the tag is one block.
+		[Fact]
+		public void BuiltInGcmTagDefaultsToOneBlock()
+		{
+			SBCryptoProvBuiltInSym.TElBuiltInSymmetricCrypto c = new SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoFactory().CreateInstance(C.SB_ALGORITHM_CNT_AES128, SBCryptoProvBuiltInSym.TSBBuiltInSymmetricCryptoMode.cmGCM);
+			SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoKey k = new SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoKey(SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider());
+			k.Value = new byte[16];
+			c.KeyMaterial = k;
+			c.Nonce = new byte[12];
+			c.InitializeEncryption();
+			c.AssociatedData = false;
+			byte[] o = new byte[64];
+			int n = o.Length, m;
+			c.EncryptUpdate(new byte[16], 0, 16, ref o, 0, ref n);
+			m = o.Length - n;
+			c.FinalizeEncryption(ref o, n, ref m);
+			Assert.Equal("0388DACE60B6A392F328C2B971B2FE78AB6E47D42CEC13BDF53A67B21257BDDF", Convert.ToHexString(o, 0, n + m));
+		}
+
+		// CCM from .NET's AesCcm, decrypted from a stream by the cipher class and by the built-in
+		// cipher; an altered tag must be refused.
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void CcmStreamDecryptionRefusesAnAlteredTag(bool BuiltIn)
+		{
+			byte[] key = new byte[16], nonce = new byte[12], plain = System.Text.Encoding.ASCII.GetBytes("sixteen bytes ok"), ct = new byte[16], tag = new byte[16];
+			new System.Security.Cryptography.AesCcm(key).Encrypt(nonce, plain, ct, tag);
+			byte[] sealedData = [.. ct, .. tag];
+			Func<byte[], byte[]> decrypt = Input =>
+			{
+				System.IO.MemoryStream o = new System.IO.MemoryStream();
+				if (BuiltIn)
+				{
+					SBCryptoProvBuiltInSym.TElBuiltInSymmetricCrypto b = new SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoFactory().CreateInstance(C.SB_ALGORITHM_CNT_AES128, SBCryptoProvBuiltInSym.TSBBuiltInSymmetricCryptoMode.cmCCM);
+					SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoKey k = new SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoKey(SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider());
+					k.Value = key;
+					b.KeyMaterial = k;
+					b.Nonce = nonce;
+					b.TagSize = 16;
+					b.PayloadSize = 16;
+					b.Decrypt(new System.IO.MemoryStream(Input), o, 0);
+					return o.ToArray();
+				}
+				TElSymmetricKeyMaterial km = new TElSymmetricKeyMaterial((TElCustomCryptoProvider)null);
+				km.Key = key;
+				TElSymmetricCrypto c = new TElSymmetricCrypto(C.SB_ALGORITHM_CNT_AES128, TSBSymmetricCryptoMode.cmCCM, (TElCustomCryptoProvider)null);
+				c.KeyMaterial = km;
+				c.Nonce = nonce;
+				c.TagSize = 16;
+				c.PayloadSize = 16;
+				c.Decrypt(new System.IO.MemoryStream(Input), o, 0);
+				return o.ToArray();
+			};
+			Assert.Equal(plain, decrypt(sealedData));
+			sealedData[^1] ^= 1;
+			Assert.ThrowsAny<Exception>(() => decrypt(sealedData));
+		}
+
 		[Fact]
 		public void Pkcs5PaddingAddsAFullBlockAndIsRemoved()
 		{

@@ -95,6 +95,20 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
+		public void Bzip2CompressTakesAnEmptyChunk()
+		{
+			byte[] data = Sample(20000);
+			SBBzip2.TBzip2Context ctx = new SBBzip2.TBzip2Context();
+			MemoryStream output = new MemoryStream();
+			SBBzip2.TSBBzip2OutputFunc sink = (b, start, n, p) => { output.Write(b, start, n); return true; };
+			SBBzip2.__Global.InitializeCompression(ref ctx, 9);
+			SBBzip2.__Global.Compress(ref ctx, data, 0, 0, sink, null);
+			SBBzip2.__Global.Compress(ref ctx, data, 0, (uint)data.Length, sink, null);
+			SBBzip2.__Global.FinalizeCompression(ref ctx, sink, null);
+			Assert.Equal(data, Bzip2(false, output.ToArray()));
+		}
+
+		[Fact]
 		public void Bzip2RejectsDamagedBlock()
 		{
 			byte[] packed = Bzip2(true, Sample(20000));

@@ -72,6 +72,37 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
+		public void Asn1ParserNestsIndefiniteLengthContent()
+		{
+			// BER: SEQUENCE of indefinite length holding INTEGER 5, closed by end-of-contents,
+			// then an OCTET STRING. The parser's limits are left at their defaults.
+			byte[] ber = { 0x30, 0x80, 0x02, 0x01, 0x05, 0x00, 0x00, 0x04, 0x01, 0x41 };
+			int pos = 0;
+			List<string> seen = new List<string>();
+			SBASN1.TElASN1Parser parser = new SBASN1.TElASN1Parser();
+			parser.OnRead += (object s, byte[] buf, ref int size) =>
+			{
+				size = Math.Min(size, ber.Length - pos);
+				Array.Copy(ber, pos, buf, 0, size);
+				pos += size;
+			};
+			parser.OnTag += (object s, short type, bool constrained, byte[] tag, int tagSize, long size, byte[] data, int bitRest, ref TSBBoolean valid) =>
+			{
+				seen.Add(tag == null ? "end" : type == 4 ? "eoc" : tag[0] + (constrained ? "" : ":" + Hex(data)));
+			};
+			parser.Parse();
+			Assert.Equal(new[] { "16", "2:05", "eoc", "end", "4:41" }, seen);
+		}
+
+		[Fact]
+		public void Asn1WritersUseLongLengthsPast64KiB()
+		{
+			byte[] seq = SBASN1.__Global.WriteSequence(new byte[][] { SBASN1.__Global.WriteOctetString(new byte[70000]) });
+			Assert.Equal(70010, seq.Length);
+			Assert.Equal("30830111750483011170", Hex(SBUtils.__Global.Copy(seq, 0, 10)));
+		}
+
+		[Fact]
 		public void Base64AndBase32FollowRfc4648()
 		{
 			Assert.Equal("Zm9vYmFy", SBEncoding.__Global.Base64EncodeArray(A("foobar"), false));
@@ -202,6 +233,26 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
+		public void StringListTextMayEndWithALoneCarriageReturn()
+		{
+			SBStringList.TElStringList list = new SBStringList.TElStringList();
+			list.Text = "c\rb\ra\r";
+			Assert.Equal(new[] { "c", "b", "a" }, new[] { list[0], list[1], list[2] });
+			Assert.Equal(3, list.Count);
+		}
+
+		[Fact]
+		public void StringListSortsOnlyTheGivenRange()
+		{
+			SBStringList.TElStringList list = new SBStringList.TElStringList();
+			list.Text = "d\nc\nb\na";
+			list.Sort(0, 2, null);
+			Assert.Equal("c d b a", string.Join(" ", list[0], list[1], list[2], list[3]));
+			list.Sort(2, 2, null);
+			Assert.Equal("c d a b", string.Join(" ", list[0], list[1], list[2], list[3]));
+		}
+
+		[Fact]
 		public void PunycodeFollowsRfc3492()
 		{
 			Assert.Equal("xn--bcher-kva.example", SBPunycode.__Global.ToASCII("bücher.example"));
@@ -249,6 +300,29 @@ namespace Security.Tests.Crypto
 			Assert.Equal("300d06092a864886f70d01010b0500", Hex(SBUtils.__Global.Copy(der, 0, size)));
 			SBAlgorithmIdentifier.TElAlgorithmIdentifier back = SBAlgorithmIdentifier.TElAlgorithmIdentifier.CreateFromBuffer(der);
 			Assert.Equal("1.2.840.113549.1.1.11", SBUtils.__Global.OIDToStr(back.AlgorithmOID));
+		}
+
+		[Fact]
+		public void EcSpecifiedCurveParametersSurviveSaveAndLoad()
+		{
+			// P-256 with explicit parameters, as `openssl ecparam -name prime256v1 -param_enc explicit` writes them.
+			string p256 = "3081f7020101302c06072a8648ce3d0101022100ffffffff00000001000000000000000000000000ffffffffffffffffffffffff" +
+				"305b0420ffffffff00000001000000000000000000000000fffffffffffffffffffffffc04205ac635d8aa3a93e7b3ebbd55769886bc65" +
+				"1d06b0cc53b0f63bce3c3e27d2604b031500c49d360886e704936a6678e1139d26b7819f7e900441046b17d1f2e12c4247f8bce6e563a4" +
+				"40f277037d812deb33a0f4a13945d898c2964fe342e2fe1a7f9b8ee7eb4a7c0f9e162bce33576b315ececbb6406837bf51f5022100ffff" +
+				"ffff00000000ffffffffffffffffbce6faada7179e84f3b9cac2fc632551020101";
+			SBAlgorithmIdentifier.TElAlgorithmIdentifier alg = SBAlgorithmIdentifier.TElAlgorithmIdentifier.CreateFromBuffer(
+				Convert.FromHexString("3082010306072a8648ce3d0201" + p256));
+			byte[] der = null; int size = 0;
+			alg.SaveToBuffer(ref der, ref size);
+			der = new byte[size];
+			alg.SaveToBuffer(ref der, ref size);
+			der = SBUtils.__Global.Copy(der, 0, size);
+			// Every field comes out as it went in: prime and order with their sign byte, the seed as a BIT STRING.
+			Assert.Contains(p256.Substring(6), Hex(der));
+			SBAlgorithmIdentifier.TElECAlgorithmIdentifier back =
+				(SBAlgorithmIdentifier.TElECAlgorithmIdentifier)SBAlgorithmIdentifier.TElAlgorithmIdentifier.CreateFromBuffer(der);
+			Assert.Equal(((SBAlgorithmIdentifier.TElECAlgorithmIdentifier)alg).P, back.P);
 		}
 	}
 }

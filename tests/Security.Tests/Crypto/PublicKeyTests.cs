@@ -151,6 +151,41 @@ namespace Security.Tests.Crypto
 			Assert.Throws<SBUtils.EElLicenseError>(() => km.SaveSecret(ref secret, 0, ref size));
 		}
 
+		// PKCS#1 v1.5: a recovered block 00 02 with no zero byte after the padding has no message.
+		[Fact]
+		public void RsaDecryptRefusesABlockWithoutTheZeroSeparator()
+		{
+			RSA rsa = RSA.Create(1024);
+			RSAParameters k = rsa.ExportParameters(true);
+			byte[] block = new byte[128];
+			Array.Fill(block, (byte)0xFF);
+			block[0] = 0;
+			block[1] = 2;
+			System.Numerics.BigInteger n = new System.Numerics.BigInteger(k.Modulus, true, true);
+			byte[] c = System.Numerics.BigInteger.ModPow(new System.Numerics.BigInteger(block, true, true), new System.Numerics.BigInteger(k.Exponent, true, true), n).ToByteArray(true, true);
+			byte[] o = new byte[128];
+			int size = 128;
+			Assert.False(SBRSA.__Global.Decrypt(c, k.Modulus, k.D, ref o, ref size));
+			size = 129;
+			Assert.False(SBRSA.__Global.Decrypt(c, rsa.ExportRSAPrivateKey(), ref o, ref size));
+		}
+
+		// The hash and the modulus are read from their start offsets, checked against .NET's PSS (salt = hash length).
+		[Fact]
+		public void RsaPssReadsHashAndModulusAtTheirOffsets()
+		{
+			RSA rsa = RSA.Create(1024);
+			RSAParameters k = rsa.ExportParameters(true);
+			byte[] hash = SHA256.HashData(Data);
+			byte[] hashAt3 = [1, 2, 3, .. hash], modAt2 = [0, 0, .. k.Modulus];
+			byte[] sig = new byte[128];
+			int size = 128;
+			Assert.True(SBRSA.__Global.SignPSS(hashAt3, 3, 32, C.SB_ALGORITHM_DGST_SHA256, 32, k.Modulus, 0, 128, k.Exponent, 0, k.Exponent.Length, k.D, 0, k.D.Length, ref sig, 0, ref size));
+			Assert.True(rsa.VerifyHash(hash, SBUtils.__Global.Copy(sig, 0, size), HashAlgorithmName.SHA256, RSASignaturePadding.Pss));
+			byte[] netSig = rsa.SignHash(hash, HashAlgorithmName.SHA256, RSASignaturePadding.Pss);
+			Assert.True(SBRSA.__Global.VerifyPSS(hashAt3, 3, 32, C.SB_ALGORITHM_DGST_SHA256, 32, modAt2, 2, 128, k.Exponent, 0, k.Exponent.Length, netSig, 0, netSig.Length));
+		}
+
 		[Fact]
 		public void SavedPublicKeyLoadsAndVerifies()
 		{
@@ -166,6 +201,59 @@ namespace Security.Tests.Crypto
 			Assert.True(loaded.IsPublic);
 			Assert.False(loaded.IsSecret);
 			Assert.True(Verify(C.SB_ALGORITHM_PK_RSA, loaded, Sign(C.SB_ALGORITHM_PK_RSA, rsa, sha256), sha256));
+		}
+
+		[Fact]
+		public void PlaintextKeyBlobGivesTheKeyAfterTheHeader()
+		{
+			// PLAINTEXTKEYBLOB, version 2, CALG_AES_128, then the key length and the 16 key bytes
+			byte[] blob = new byte[8 + 4 + 16];
+			blob[0] = 8; blob[1] = 2; blob[4] = 0x0E; blob[5] = 0x66;
+			blob[8] = 16;
+			for (int i = 0; i < 16; i++) blob[12 + i] = (byte)(0xA0 + i);
+			byte[] outBuf = new byte[64];
+			int outSize = outBuf.Length, blobType;
+			Assert.Equal(0, SBMSKeyBlob.__Global.ParseMSKeyBlob(blob, ref outBuf, ref outSize, out blobType));
+			Assert.Equal(blob.AsSpan(8).ToArray(), outBuf.AsSpan(0, outSize).ToArray());
+		}
+
+		[Fact]
+		public void DssKeyBlobIsReportedUnsupported()
+		{
+			// PUBLICKEYBLOB, version 2, CALG_DSS_SIGN, "DSS1" and a 512-bit length, the key body zero
+			byte[] blob = new byte[8 + 8 + 64 * 3 + 20 + 24];
+			blob[0] = 6; blob[1] = 2; blob[5] = 0x22;
+			blob[8] = 0x44; blob[9] = 0x53; blob[10] = 0x53; blob[11] = 0x31; blob[13] = 2;
+			byte[] outBuf = new byte[1024];
+			int outSize = outBuf.Length, blobType;
+			Assert.Equal(SBMSKeyBlob.__Global.SB_MSKEYBLOB_ERROR_UNSUPPORTED_ALGORITHM, SBMSKeyBlob.__Global.ParseMSKeyBlob(blob, ref outBuf, ref outSize, out blobType));
+		}
+
+		[Fact]
+		public void ElGamalPublicKeyCannotSign()
+		{
+			TElCustomCryptoKey pub = Key(C.SB_ALGORITHM_PK_ELGAMAL, 512).ClonePublic(null);
+			Assert.ThrowsAny<EElCryptoProviderError>(() => Sign(C.SB_ALGORITHM_PK_ELGAMAL, pub, null));
+		}
+
+		[Fact]
+		public void EcPointSetByCoordinatesReplacesThePointReadBefore()
+		{
+			TElCPParameters p256 = Par(P.SB_KEYPROP_EC_CURVE, C.SB_OID_EC_SECP256R1);
+			TElCustomCryptoKey a = Key(EcKey, 0, p256), b = Key(EcKey, 0, p256);
+			a.GetKeyProp(P.SB_KEYPROP_EC_Q, null);
+			a.SetKeyProp(P.SB_KEYPROP_EC_QX, b.GetKeyProp(P.SB_KEYPROP_EC_QX, null));
+			a.SetKeyProp(P.SB_KEYPROP_EC_QY, b.GetKeyProp(P.SB_KEYPROP_EC_QY, null));
+			Assert.Equal(b.GetKeyProp(P.SB_KEYPROP_EC_Q, null), a.GetKeyProp(P.SB_KEYPROP_EC_Q, null));
+		}
+
+		[Fact]
+		public void RandomBytesGoAtTheStartIndex()
+		{
+			byte[] b = new byte[48];
+			Prov.RandomGenerate(ref b, 16, 32);
+			Assert.Equal(new byte[16], b[..16]);
+			Assert.NotEqual(new byte[16], b[32..]);
 		}
 	}
 }
