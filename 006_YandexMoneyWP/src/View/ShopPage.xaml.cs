@@ -1,134 +1,131 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using System.Windows.Navigation;
-using Yandex.Money.API.DTO;
-using Yandex.Money.WP.View.Payments;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+using System.ComponentModel;
 using Yandex.Money.WP.ViewModel.Interfaces;
+using Yandex.Money.WP.Database.Interfaces;
+using Yandex.Money.WP.Navigation.Interfaces;
+using Yandex.Threading.Interfaces;
+using Yandex.Money.WP.Database;
+using Yandex.Money.WP.View.Controls.Interfaces;
 
 namespace Yandex.Money.WP.View
 {
-    public partial class ShopsPage : YandexMoneyPageBase
-    {
+	public partial class ShopPage : Payments.PaymentPageBase
+	{
+		private bool _viewModelInitialized;
+		private Yandex.Money.WP.ViewModel.Interfaces.IShopViewModel _viewModel;
 
-        #region Поля
+		/// <summary>
+		/// Write-only. Setting it rebinds the page and rebuilds the item container from the new
+		/// view model.
+		/// </summary>
+		public IShopViewModel ViewModel
+		{
+			set
+			{
+				_viewModel = value;
+				DataContext = _viewModel;
+				if (_viewModel == null)
+					return;
 
-        private ICategoryShopsViewModel _viewModel;
-        private bool _viewModelInitialized;
+				// Old items are cleared first so a reused page doesn't show two sets of fields.
+				if (ShopItemsContainer.HasItems())
+					ShopItemsContainer.Clear();
+				_viewModel.FillUiContainerUp(ShopItemsContainer);
 
-        #endregion
+				// Reset so the next OnNavigatedTo subscribes to the new view model.
+				_viewModelInitialized = false;
+			}
+		}
 
-        #region Свойства
+		protected override void OnNavigatedTo(NavigationEventArgs e)
+		{
+			base.OnNavigatedTo(e);
 
-        /// <summary>
-        /// Setting a different view model clears the subscribed flag, so the next navigation
-        /// subscribes to the new one.
-        /// </summary>
-        public ICategoryShopsViewModel ViewModel
-        {
-            set
-            {
-                if (_viewModel == value) 
-                    return;
-                
-                _viewModel = value;
-                _viewModelInitialized = false;
-            }
-        }
+			if (_viewModel == null)
+				return;
 
-        #endregion
+			// enable / disable pay button
+			((ApplicationBarIconButton)ApplicationBar.Buttons[0]).IsEnabled = _viewModel.IsReadyToPay;
 
-        #region .ctor
+			// The flag keeps the handler from being attached twice when returning to this page.
+			if (!_viewModelInitialized)
+			{
+				_viewModel.PropertyChanged += ViewModelPropertyChangedHandler;
+				_viewModelInitialized = true;
+			}
+		}
 
-        public ShopsPage()
-        {
-            InitializeComponent();
-        }
+		protected override void OnNavigatedFrom(NavigationEventArgs e)
+		{
+			base.OnNavigatedFrom(e);
 
-        #endregion
+			// Unsubscribes only when navigating back, because the page is leaving the back stack
+			// then. Forward navigation keeps the subscription.
+			if (_viewModel != null && e.NavigationMode == NavigationMode.Back && _viewModelInitialized)
+			{
+				_viewModel.PropertyChanged -= ViewModelPropertyChangedHandler;
+				_viewModelInitialized = false;
+			}
+		}
 
-        #region События
+        public ShopPage()
+		{
+			InitializeComponent();
+		}
 
-        protected override void OnNavigatedTo(NavigationEventArgs e)
-        {
-            base.OnNavigatedTo(e);
-            
-            // With no view model nothing is subscribed; the flag stops double subscription on
-            // repeated visits.
-            if (_viewModel == null || _viewModelInitialized) 
-                    return;
-                
-            _viewModel.PropertyChanged += ViewModelPropertyChangedHandler;
-            _viewModelInitialized = true;
-        }
+		private void PaymentClick(object sender, EventArgs e)
+		{
+			if (_viewModel != null)
+				_viewModel.PaymentCommand.Execute(null);
+		}
 
-        protected override void OnNavigatedFrom(NavigationEventArgs e)
-        {
-            base.OnNavigatedFrom(e);
-            
-            // Only a back navigation leaves this page for good; on forward navigation it stays on
-            // the stack and keeps listening.
-            if (_viewModel != null
-                && _viewModelInitialized
-                && e.NavigationMode == NavigationMode.Back)
-                _viewModel.PropertyChanged -= ViewModelPropertyChangedHandler;
-        }
+		private void HomeClick(object sender, EventArgs e)
+		{
+			if (_viewModel != null)
+				_viewModel.HomeCommand.Execute(null);
+		}
 
-        private void ShopListTap(object sender, GestureEventArgs e)
-        {
-            // A tap with no selected item, or an item that is not a Shop, is ignored.
-            var shop = ShopsList.SelectedItem as Shop;
-            if (shop == null) return;
+		private void ShowProgressIndicator()
+		{
+			SystemTray.ProgressIndicator.IsVisible = true;
+			// Moves focus to the page, presumably to close an open keyboard or editor before the
+			// overlay covers the inputs.
+			Focus();
+			ProgressScreen.Visibility = Visibility.Visible;
+			// Hiding the bar keeps pay from being pressed again while a payment runs.
+			ApplicationBar.IsVisible = false;
+		}
 
-            _viewModel.GetSingleShopCommand.Execute(shop);
-        }
+		private void HideProgressIndicator()
+		{
+			SystemTray.ProgressIndicator.IsVisible = false;
+			ProgressScreen.Visibility = Visibility.Collapsed;
+			ApplicationBar.IsVisible = true;
+		}
 
-        private void SearchShops(object sender, EventArgs e)
-        {
-            _viewModel.SearchCommand.Execute(null);
-        }
+		private void ViewModelPropertyChangedHandler(object sender, PropertyChangedEventArgs e)
+		{
+			if (_viewModel == null)
+				return;
 
-        private void ShowProgressIndicator()
-        {
-            Microsoft.Phone.Shell.SystemTray.ProgressIndicator.IsVisible = true;
-            // Moving focus to the page closes the on-screen keyboard before the overlay covers the
-            // inputs.
-            Focus();
-            ProgressScreen.Visibility = Visibility.Visible;
-            // The application bar is hidden while work runs, so its buttons cannot start a second
-            // request.
-            ApplicationBar.IsVisible = false;
-        }
+			switch (e.PropertyName)
+			{
+				case "IsReadyToPay":
+					((ApplicationBarIconButton)ApplicationBar.Buttons[0]).IsEnabled = _viewModel.IsReadyToPay;
+					break;
 
-        private void HideProgressIndicator()
-        {
-            Microsoft.Phone.Shell.SystemTray.ProgressIndicator.IsVisible = false;
-            ProgressScreen.Visibility = Visibility.Collapsed;
-            ApplicationBar.IsVisible = true;
-        }
-
-        #endregion
-
-        #region Обработчики
-
-        private void ViewModelPropertyChangedHandler(object sender, System.ComponentModel.PropertyChangedEventArgs e)
-        {
-            if (_viewModel == null) 
-                return;
-            
-            // Only the single-shop loading flag drives the overlay; other property changes are
-            // ignored.
-            if (e.PropertyName != "GettingSingleShopInProgress") 
-                return;
-
-            if (_viewModel.GettingSingleShopInProgress)
-                ShowProgressIndicator();
-            else
-                HideProgressIndicator();
-        }
-
-        #endregion
-
-    }
+				case "PaymentInProgress":
+					if(_viewModel.PaymentInProgress)
+						ShowProgressIndicator();
+					else
+						HideProgressIndicator();
+					break;
+			}
+		}
+	}
 }
