@@ -419,29 +419,29 @@ public abstract class ProvideAttributeTableBase : IProvideAttributeTable
 		var doc = XDocument.Load(new StreamReader(s));
 		foreach (var member in doc.Descendants("member"))
 		{
-			var name2 = (string)member.Attribute("name");
+			var memberId = (string)member.Attribute("name");
 			// Only type ("T:") and property ("P:") entries are used; ids follow the XML
 			// documentation format, e.g. "P:N.C1NumericBox.Value".
-			bool isType = name2.StartsWith("T:", StringComparison.OrdinalIgnoreCase);
-			if (isType || name2.StartsWith("P:", StringComparison.OrdinalIgnoreCase))
+			bool isType = memberId.StartsWith("T:", StringComparison.OrdinalIgnoreCase);
+			if (isType || memberId.StartsWith("P:", StringComparison.OrdinalIgnoreCase))
 			{
-				var last2 = name2.Length;
+				var lastDot = memberId.Length;
 				string str;
 				if (isType)
 				{
-					str = name2.Substring(2);
+					str = memberId.Substring(2);
 				}
 				else
 				{
 					// ignore methods
-					if (name2.Contains("("))
+					if (memberId.Contains("("))
 					{
 						continue;
 					}
-                    // For "P:N.C1NumericBox.Value", last2 is the index of the final dot, so str
+                    // For "P:N.C1NumericBox.Value", lastDot is the index of the final dot, so str
                     // becomes "N.C1NumericBox" and memberName below becomes "Value".
-                    last2 = name2.LastIndexOf('.');
-                    str = name2.Substring(2, last2 - 2);
+                    lastDot = memberId.LastIndexOf('.');
+                    str = memberId.Substring(2, lastDot - 2);
 				}
 				
                 str += controlAssembly;
@@ -468,7 +468,7 @@ public abstract class ProvideAttributeTableBase : IProvideAttributeTable
 					}
 					else
 					{
-                        var memberName = name2.Substring(last2 + 1);
+                        var memberName = memberId.Substring(lastDot + 1);
 
                         // DeclaredOnly limits this to public instance properties declared on
                         // curType itself; other entries add nothing.

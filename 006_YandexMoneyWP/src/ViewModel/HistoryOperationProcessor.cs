@@ -130,10 +130,10 @@ namespace Yandex.Money.WP.ViewModel
 						return;
 					}
 
-					var request2 = new RepeatPaymentParamsRequest<RepeatShopPaymentParamsResponse>(operation.Id);
-					request2.CallBackHandler =
+					var shopRequest = new RepeatPaymentParamsRequest<RepeatShopPaymentParamsResponse>(operation.Id);
+					shopRequest.CallBackHandler =
 						(s, args) => ProcessShopPaymentRepeatParams(operation.Scid.Value, args);
-					_yandexMoneyClient.PerformRequest(request2);
+					_yandexMoneyClient.PerformRequest(shopRequest);
 				}
 				catch (Exception ex)
 				{

@@ -60,7 +60,7 @@ namespace Yandex.Money.API.Methods.Payments
           // Entries that lack a prompt or a value yield null and are filtered out.
           var param =
               resultNode.Elements("descr")
-                        .Select(element => GetParam(element.Element("promt"), element.Element("value"))).Where(param1 => param1 != null).ToList();
+                        .Select(element => GetParam(element.Element("promt"), element.Element("value"))).Where(parameter => parameter != null).ToList();
 
           // An empty list is stored as null, so consumers test for null rather than for Count.
           SuccessInfo.Params = param.Count > 0 ? param : null;

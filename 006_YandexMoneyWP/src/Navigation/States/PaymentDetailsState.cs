@@ -38,9 +38,9 @@ namespace Yandex.Money.WP.Navigation.States
 
 				// The cast throws if this state is applied to a page that is not a
 				// PaymentDetailsPage.
-				var paymentDetailsPage1 = (PaymentDetailsPage) page;
-				paymentDetailsPage1.ViewModel = viewModel;
-				paymentDetailsPage1.DataContext = viewModel;
+				var paymentDetailsPage = (PaymentDetailsPage) page;
+				paymentDetailsPage.ViewModel = viewModel;
+				paymentDetailsPage.DataContext = viewModel;
 			}
 			return true;
 		}
