@@ -84,7 +84,7 @@ namespace Yandex.Money.WP.ViewModel
 			ChallengeMessageFactory challengeMessageFactory = (challenge, callback) => new ChallengeMessage(challenge, callback)
 			{
 				Title =
-					(string)((Application)Application.Current).Resources.MergedDictionaries[1]["OperationChallengeRequestName"]
+					(string)Application.Current.Resources.MergedDictionaries[1]["OperationChallengeRequestName"]
 			};
 			// A null challenge result makes the first authorization request carry no credentials.
 			DoPaymentAuthorizationRequest(null, challengeMessageFactory, showDetailsAction);			
@@ -108,8 +108,8 @@ namespace Yandex.Money.WP.ViewModel
 			// This scid gets a hint dialog instead of a repeat, and processing never starts.
 			if (operation.Scid == 2787 && operation.Scid.HasValue)
 			{
-				SendDialogMessage((string)((Application)Application.Current).Resources.MergedDictionaries[1]["SkypeHint"],
-					(string)((Application)Application.Current).Resources.MergedDictionaries[1]["SingleShopError"]);
+				SendDialogMessage((string)Application.Current.Resources.MergedDictionaries[1]["SkypeHint"],
+					(string)Application.Current.Resources.MergedDictionaries[1]["SingleShopError"]);
 				return;
 			}
 
@@ -151,7 +151,7 @@ namespace Yandex.Money.WP.ViewModel
 			ChallengeMessageFactory challengeMessageFactory = (challenge, callback) => new ChallengeMessage(challenge, callback)
 			{
 				Title =
-					(string)((Application)Application.Current).Resources.MergedDictionaries[1][
+					(string)Application.Current.Resources.MergedDictionaries[1][
 						"RepeatPaymentChallengeRequestName"]
 			};
 			DoPaymentAuthorizationRequest(null, challengeMessageFactory, repeatAction);
@@ -242,7 +242,7 @@ namespace Yandex.Money.WP.ViewModel
 			try
 			{
 				if (!PerformCommonYmResponseProcessing(args,
-					(string)((Application)Application.Current).Resources.MergedDictionaries[1]["OperationDetailsError"],
+					(string)Application.Current.Resources.MergedDictionaries[1]["OperationDetailsError"],
 					typeof(OperationDetailsResponse), true))
 				{
 					return;
@@ -278,7 +278,7 @@ namespace Yandex.Money.WP.ViewModel
 			try
 			{
 				if (!PerformCommonYmResponseProcessing(args,
-				(string)((Application)Application.Current).Resources.MergedDictionaries[1]["RepeatParamsError"],
+				(string)Application.Current.Resources.MergedDictionaries[1]["RepeatParamsError"],
 				typeof(RepeatShopPaymentParamsResponse), true))
 				{
 					return;
@@ -308,7 +308,7 @@ namespace Yandex.Money.WP.ViewModel
 			try
 			{
 				if (!PerformCommonYmResponseProcessing(args,
-				(string)((Application)Application.Current).Resources.MergedDictionaries[1]["SingleShopError"],
+				(string)Application.Current.Resources.MergedDictionaries[1]["SingleShopError"],
 				typeof(ShowcaseParametersResponse), true))
 				{
 					return;
@@ -320,15 +320,15 @@ namespace Yandex.Money.WP.ViewModel
 				// the user gets an error dialog instead.
 				if (response.Showcase.AdditionalAuthorization != ShowcaseAdditionalAuthorizationType.Unknown)
 				{
-					SendDialogMessage((string)((Application)Application.Current).Resources.MergedDictionaries[1]["AdditionalAuthSingleShopError"]
-						, (string)((Application)Application.Current).Resources.MergedDictionaries[1]["SingleShopError"]);
+					SendDialogMessage((string)Application.Current.Resources.MergedDictionaries[1]["AdditionalAuthSingleShopError"]
+						, (string)Application.Current.Resources.MergedDictionaries[1]["SingleShopError"]);
 					return;
 				}
 
 				if (response.Showcase.XForm == null)
 				{
-					SendDialogMessage((string)((Application)Application.Current).Resources.MergedDictionaries[1]["SingleShopXformEmpty"]
-						, (string)((Application)Application.Current).Resources.MergedDictionaries[1]["SingleShopXformEmptyCaption"]);
+					SendDialogMessage((string)Application.Current.Resources.MergedDictionaries[1]["SingleShopXformEmpty"]
+						, (string)Application.Current.Resources.MergedDictionaries[1]["SingleShopXformEmptyCaption"]);
 					return;
 				}
 
@@ -340,7 +340,7 @@ namespace Yandex.Money.WP.ViewModel
 				// one.
 				var showcaseHeader = !string.IsNullOrEmpty(response.Showcase.Name)
 					? response.Showcase.Name
-					: (string)((Application)Application.Current).Resources.MergedDictionaries[1]["RepeatShowcaseName"];
+					: (string)Application.Current.Resources.MergedDictionaries[1]["RepeatShowcaseName"];
 				NavigationManager.NavigateToShop(response.Showcase.XForm, showcaseHeader);
 			}
 			finally
@@ -354,7 +354,7 @@ namespace Yandex.Money.WP.ViewModel
 			try
 			{
 				if (!PerformCommonYmResponseProcessing(args,
-				(string)((Application)Application.Current).Resources.MergedDictionaries[1]["RepeatParamsError"],
+				(string)Application.Current.Resources.MergedDictionaries[1]["RepeatParamsError"],
 				typeof(RepeatDirectPaymentParamsResponse), true))
 				{
 					return;
@@ -404,7 +404,7 @@ namespace Yandex.Money.WP.ViewModel
 			try
 			{
 				if (!PerformCommonYmResponseProcessing(
-					args, (string)((Application)Application.Current).Resources.MergedDictionaries[1]["AuthorizationError"],
+					args, (string)Application.Current.Resources.MergedDictionaries[1]["AuthorizationError"],
 					typeof(PaymentAuthorizationResponse), true))
 				{
 					return;
@@ -451,8 +451,8 @@ namespace Yandex.Money.WP.ViewModel
 			{
 				// Chooses the error text to match the direction of the change.
 				string errorText = action == FavoriteOperationAction.RemoveFavorite
-					? (string)((Application)Application.Current).Resources.MergedDictionaries[1]["RemoveFavoriteError"]
-					: (string)((Application)Application.Current).Resources.MergedDictionaries[1]["AddFavoriteError"];
+					? (string)Application.Current.Resources.MergedDictionaries[1]["RemoveFavoriteError"]
+					: (string)Application.Current.Resources.MergedDictionaries[1]["AddFavoriteError"];
 
 				if (!PerformCommonYmResponseProcessing(args, errorText, typeof(FavoritePaymentResponse), true))
 				{
@@ -506,8 +506,8 @@ namespace Yandex.Money.WP.ViewModel
 			// Same hint dialog as in RepeatOperation; processing never starts for this scid.
 			if (operation.Scid == 2787 && operation.Scid.HasValue)
 			{
-				SendDialogMessage((string)((Application)Application.Current).Resources.MergedDictionaries[1]["SkypeHint"],
-					(string)((Application)Application.Current).Resources.MergedDictionaries[1]["SingleShopError"]);
+				SendDialogMessage((string)Application.Current.Resources.MergedDictionaries[1]["SkypeHint"],
+					(string)Application.Current.Resources.MergedDictionaries[1]["SingleShopError"]);
 				return;
 			}
 

@@ -480,7 +480,7 @@ namespace C1.Phone
 		{
 			C1HslColor hslColor = new C1HslColor(h, s, l);
 
-			return hslColor.ToColor((byte)255);
+			return hslColor.ToColor(255);
 		}
 	}
 }

@@ -702,7 +702,7 @@ namespace Caldanix.Agent
             allInfo.Add("screenSize", width + "x" + height);
 
             // Application version
-            string versionName = ((object)Application.Current).GetType().Assembly.FullName;
+            string versionName = Application.Current.GetType().Assembly.FullName;
             AssemblyName assemblyName = new AssemblyName(versionName);
             allInfo.Add("applicationVersionName", assemblyName.Version.ToString());
 
