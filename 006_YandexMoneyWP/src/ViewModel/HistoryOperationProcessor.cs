@@ -106,7 +106,7 @@ namespace Yandex.Money.WP.ViewModel
 			}
 
 			// This scid gets a hint dialog instead of a repeat, and processing never starts.
-			if (operation.Scid == 2787 && operation.Scid.HasValue)
+			if (operation.Scid == Scids.SkypeScid && operation.Scid.HasValue)
 			{
 				SendDialogMessage((string)Application.Current.Resources.MergedDictionaries[1]["SkypeHint"],
 					(string)Application.Current.Resources.MergedDictionaries[1]["SingleShopError"]);
@@ -504,7 +504,7 @@ namespace Yandex.Money.WP.ViewModel
 			}
 
 			// Same hint dialog as in RepeatOperation; processing never starts for this scid.
-			if (operation.Scid == 2787 && operation.Scid.HasValue)
+			if (operation.Scid == Scids.SkypeScid && operation.Scid.HasValue)
 			{
 				SendDialogMessage((string)Application.Current.Resources.MergedDictionaries[1]["SkypeHint"],
 					(string)Application.Current.Resources.MergedDictionaries[1]["SingleShopError"]);

@@ -52,7 +52,7 @@ namespace Yandex.Money.WP.ViewModel
 						}
 						// Shop 2787 never gets a parameters request; the user only sees a hint
 						// dialog and GettingSingleShopInProgress stays false.
-						if (shop.Scid == 2787)
+						if (shop.Scid == Scids.SkypeScid)
 						{
 							SendDialogMessage((string) Application.Current.Resources.MergedDictionaries[1]["SkypeHint"],
 								(string) Application.Current.Resources.MergedDictionaries[1]["SingleShopError"]);

@@ -108,7 +108,7 @@ namespace Security.Tests.App
         {
             Wallet.Operation outgoing, waiting;
             var account = AccountWith(0, out outgoing, out waiting);
-            outgoing.Scid = 767;
+            outgoing.Scid = Yandex.Money.WP.ViewModel.Scids.P2PScid;
             outgoing.Params = new System.Collections.Generic.Dictionary<string, string> { { "to", outgoing.Payee }, { "sum", "20.10" } };
             var phone = OpenHistory(account);
 

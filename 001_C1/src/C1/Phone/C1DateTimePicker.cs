@@ -157,7 +157,7 @@ namespace C1.Phone
 			// Saturation uses a different denominator on each side of mid-lightness, so the result
 			// stays within 0..1. For (255,128,128), l ≈ 0.751 and s = (1 - 0.502) / (2 - 1.502) =
 			// 1.
-			if (_l <= 0.5f)
+			if (_l <= half)
 			{
 				_s = ((max255th) - (min255th)) / ((max255th) + (min255th));
 			}
