@@ -391,10 +391,10 @@ public abstract class ProvideAttributeTableBase : IProvideAttributeTable
 		}
 		
 		var controlAssemblyName = name.Substring(0, last);
-        var temp = designAssembly.GetReferencedAssemblies();
+        var referencedAssemblies = designAssembly.GetReferencedAssemblies();
         // First throws if no referenced assembly name contains the prefix. With several matches,
         // the first in reference order is used.
-        var refAsm = temp.First(a => a.Name.Contains(controlAssemblyName));
+        var refAsm = referencedAssemblies.First(a => a.Name.Contains(controlAssemblyName));
         // This full display name is appended to each type name below to form an assembly-qualified
         // name, e.g. "N.Foo, " followed by the name, version, culture and key token.
         var controlAssembly = ", " + refAsm.ToString();

@@ -107,10 +107,10 @@ public static class SbCryptoExample
 		km.Generate(1024);
 		SBPublicKeyCrypto.TElRSAPublicKeyCrypto crypto = new SBPublicKeyCrypto.TElRSAPublicKeyCrypto((byte[])C.SB_OID_SHA256_RSAENCRYPTION);
 		crypto.KeyMaterial = km;
-		byte[] sig2 = null; int n2 = 0;
-		crypto.SignDetached(text, 0, text.Length, ref sig2, 0, ref n2); sig2 = new byte[n2];
-		crypto.SignDetached(text, 0, text.Length, ref sig2, 0, ref n2);
-		Console.WriteLine("TElRSAPublicKeyCrypto sha256WithRSA signature {0} bytes: {1}", n2, crypto.VerifyDetached(text, 0, text.Length, sig2, 0, n2));
+		byte[] signature = null; int signatureSize = 0;
+		crypto.SignDetached(text, 0, text.Length, ref signature, 0, ref signatureSize); signature = new byte[signatureSize];
+		crypto.SignDetached(text, 0, text.Length, ref signature, 0, ref signatureSize);
+		Console.WriteLine("TElRSAPublicKeyCrypto sha256WithRSA signature {0} bytes: {1}", signatureSize, crypto.VerifyDetached(text, 0, text.Length, signature, 0, signatureSize));
 		km.StoreFormat = SBPublicKeyCrypto.TSBKeyStoreFormat.ksfPKCS8;
 		byte[] secret = null; int secretSize = 0;
 		try { km.SaveSecret(ref secret, 0, ref secretSize); Console.WriteLine("PKCS#8 secret key saved"); }
