@@ -157,7 +157,7 @@ namespace C1.Phone
 			// Saturation uses a different denominator on each side of mid-lightness, so the result
 			// stays within 0..1. For (255,128,128), l ≈ 0.751 and s = (1 - 0.502) / (2 - 1.502) =
 			// 1.
-			if (_l <= 0.5f)
+			if (_l <= half)
 			{
 				_s = ((max255th) - (min255th)) / ((max255th) + (min255th));
 			}
@@ -480,7 +480,7 @@ namespace C1.Phone
 		{
 			C1HslColor hslColor = new C1HslColor(h, s, l);
 
-			return hslColor.ToColor((byte)255);
+			return hslColor.ToColor(255);
 		}
 	}
 }
