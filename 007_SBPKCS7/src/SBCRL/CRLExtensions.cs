@@ -1,7 +1,6 @@
 using System;
 
 using SBUtils;
-using TElOverbyteVCLASN1 = SBASN1Tree;
 
 namespace SBConstants
 {
@@ -132,21 +131,21 @@ namespace SBX509Ext
 			SBUtils.__Global.SetLength(ref FValue, 0);
 		}
 		
-		public virtual void SaveToTag(TElOverbyteVCLASN1.TElASN1ConstrainedTag Tag)
+		public virtual void SaveToTag(SBASN1Tree.TElASN1ConstrainedTag Tag)
 		{
 			TElCustomExtension extension = this;
 			Tag.TagId = 48;
-			TElOverbyteVCLASN1.TElASN1SimpleTag field = Tag.GetField(Tag.AddField(false)) as TElOverbyteVCLASN1.TElASN1SimpleTag;
+			SBASN1Tree.TElASN1SimpleTag field = Tag.GetField(Tag.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
 			field.TagId = 6;
 			field.Content = extension.OID;
-			field = Tag.GetField(Tag.AddField(false)) as TElOverbyteVCLASN1.TElASN1SimpleTag;
+			field = Tag.GetField(Tag.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
 			field.TagId = 1;
 			if (extension.Critical)
 				field.Content = SBUtils.__Global.GetByteArrayFromByte(0xFF);
 			else
 				field.Content = SBUtils.__Global.GetByteArrayFromByte(0);
 
-			field = Tag.GetField(Tag.AddField(false)) as TElOverbyteVCLASN1.TElASN1SimpleTag;
+			field = Tag.GetField(Tag.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
 			field.TagId = 4;
 			field.Content = SBUtils.__Global.CloneBuffer(extension.Value);
 		}
@@ -174,7 +173,6 @@ namespace SBCRL
 {
     using SBUtils;
     using SBX509Ext;
-    using TElOverbyteVCLASN1 = SBASN1Tree;
 
     public class TElAuthorityKeyIdentifierCRLExtension : TElCustomExtension
 	{
@@ -206,29 +204,29 @@ namespace SBCRL
 		{
 			TElAuthorityKeyIdentifierCRLExtension extension = this;
 			base.SetValue(Value);
-			TElOverbyteVCLASN1.TElASN1ConstrainedTag tag = new TElOverbyteVCLASN1.TElASN1ConstrainedTag();
+			SBASN1Tree.TElASN1ConstrainedTag tag = new SBASN1Tree.TElASN1ConstrainedTag();
 			try
 			{
 				if (tag.LoadFromBuffer(Value))
 				{
 					if ((tag.Count == 1) && tag.GetField(0).CheckType(48, true))
 					{
-						TElOverbyteVCLASN1.TElASN1ConstrainedTag sequence = tag.GetField(0) as TElOverbyteVCLASN1.TElASN1ConstrainedTag;
+						SBASN1Tree.TElASN1ConstrainedTag sequence = tag.GetField(0) as SBASN1Tree.TElASN1ConstrainedTag;
 						int index = 0;
 						if ((index < sequence.Count) && sequence.GetField(index).CheckType(128, false))
 						{
-							FKeyIdentifier = (sequence.GetField(index) as TElOverbyteVCLASN1.TElASN1SimpleTag).Content;
+							FKeyIdentifier = (sequence.GetField(index) as SBASN1Tree.TElASN1SimpleTag).Content;
 							index++;
 						}
 
 						if ((index < sequence.Count) && sequence.GetField(index).CheckType(161, true))
 						{
-							FAuthorityCertIssuer.LoadFromTag(sequence.GetField(index) as TElOverbyteVCLASN1.TElASN1ConstrainedTag, true);
+							FAuthorityCertIssuer.LoadFromTag(sequence.GetField(index) as SBASN1Tree.TElASN1ConstrainedTag, true);
 							index++;
 						}
 
 						if ((index < sequence.Count) && sequence.GetField(index).CheckType(130, false))
-							FAuthorityCertSerial = (sequence.GetField(index) as TElOverbyteVCLASN1.TElASN1SimpleTag).Content;
+							FAuthorityCertSerial = (sequence.GetField(index) as SBASN1Tree.TElASN1SimpleTag).Content;
 					}
 					else
 						extension.RaiseInvalidExtensionError();
@@ -240,13 +238,13 @@ namespace SBCRL
 			{
 				object tagObject = tag;
 				SBUtils.__Global.FreeAndNil(ref tagObject);
-				tag = tagObject as TElOverbyteVCLASN1.TElASN1ConstrainedTag;
+				tag = tagObject as SBASN1Tree.TElASN1ConstrainedTag;
 			}
 		}
 		
 		protected internal override byte[] GetValue()
 		{
-			TElOverbyteVCLASN1.TElASN1ConstrainedTag tag = new TElOverbyteVCLASN1.TElASN1ConstrainedTag();
+			SBASN1Tree.TElASN1ConstrainedTag tag = new SBASN1Tree.TElASN1ConstrainedTag();
 			tag.TagId = 48;
 			byte[] keyIdentifier = FKeyIdentifier;
 			int keyIdentifierLength;
@@ -257,18 +255,18 @@ namespace SBCRL
 				keyIdentifierLength = 0;
 			}
 			
-			TElOverbyteVCLASN1.TElASN1ConstrainedTag issuerTag;
-			TElOverbyteVCLASN1.TElASN1SimpleTag field;
+			SBASN1Tree.TElASN1ConstrainedTag issuerTag;
+			SBASN1Tree.TElASN1SimpleTag field;
 			if (keyIdentifierLength > 0)
 			{
-				field = tag.GetField(tag.AddField(false)) as TElOverbyteVCLASN1.TElASN1SimpleTag;
+				field = tag.GetField(tag.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
 				field.TagId = 128;
 				field.Content = SBUtils.__Global.CloneBuffer(FKeyIdentifier);
 			}
 
 			if (FSaveIssuer)
 			{
-				issuerTag = tag.GetField(tag.AddField(true)) as TElOverbyteVCLASN1.TElASN1ConstrainedTag;
+				issuerTag = tag.GetField(tag.AddField(true)) as SBASN1Tree.TElASN1ConstrainedTag;
 				FAuthorityCertIssuer.SaveToTag(issuerTag);
 				issuerTag.TagId = 161;
 			}
@@ -284,7 +282,7 @@ namespace SBCRL
 			
 			if (serialLength > 0)
 			{
-				field = tag.GetField(tag.AddField(false)) as TElOverbyteVCLASN1.TElASN1SimpleTag;
+				field = tag.GetField(tag.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
 				field.TagId = 130;
 				field.Content = SBUtils.__Global.CloneBuffer(FAuthorityCertSerial);
 			}
@@ -298,7 +296,7 @@ namespace SBCRL
 			SBUtils.__Global.SetLength(ref buffer, size);
 			object tagObject = tag;
 			SBUtils.__Global.FreeAndNil(ref tagObject);
-			tag = tagObject as TElOverbyteVCLASN1.TElASN1ConstrainedTag;
+			tag = tagObject as SBASN1Tree.TElASN1ConstrainedTag;
 			return buffer;
 		}
 		

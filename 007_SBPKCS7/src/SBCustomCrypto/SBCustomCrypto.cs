@@ -799,11 +799,10 @@ namespace SBCustomFSAdapter {
 					int LBytesRead;
 					int LBytesWritten;
 					const int _BUFFERSIZE = 1024 * 1024;
-                    SBUtils.__Global.SetLength(ref Buffer, 1024 * 1024);
+                    SBUtils.__Global.SetLength(ref Buffer, _BUFFERSIZE);
 					do	
 					{
-						int srccc = FileRead(src, Buffer, 0, _BUFFERSIZE);
-						LBytesRead = srccc;
+						LBytesRead = FileRead(src, Buffer, 0, _BUFFERSIZE);
 						if (LBytesRead > 0)
 							LBytesWritten = FileWrite(dest, Buffer, 0, LBytesRead);
 						else
