@@ -206,20 +206,20 @@ namespace SBCryptoProvBuiltInPKI
 			{
 				throw new EElBuiltInCryptoProviderError("Invalid elliptic curve domain parameters");
 			}
-			int num2 = 0;
+			int dLength = 0;
 			int qxLength = 0;
 			int qyLength = 0;
 			// The first call is a size query that reports the lengths D, QX and QY need; the
 			// buffers are then sized and the call is repeated to fill them.
-			SBECDSA.__Global.GenerateEx(this.FDomainParameters.A, this.FDomainParameters.B, this.FDomainParameters.X, this.FDomainParameters.Y, this.FDomainParameters.N, this.FDomainParameters.P, this.FDomainParameters.FieldType, this.FDomainParameters.Field, ref this.FD, ref num2, ref this.FQX, ref qxLength, ref this.FQY, ref qyLength);
-			SBUtils.__Global.SetLength(ref this.FD, num2);
+			SBECDSA.__Global.GenerateEx(this.FDomainParameters.A, this.FDomainParameters.B, this.FDomainParameters.X, this.FDomainParameters.Y, this.FDomainParameters.N, this.FDomainParameters.P, this.FDomainParameters.FieldType, this.FDomainParameters.Field, ref this.FD, ref dLength, ref this.FQX, ref qxLength, ref this.FQY, ref qyLength);
+			SBUtils.__Global.SetLength(ref this.FD, dLength);
 			SBUtils.__Global.SetLength(ref this.FQX, qxLength);
 			SBUtils.__Global.SetLength(ref this.FQY, qyLength);
-			if (!SBECDSA.__Global.GenerateEx(this.FDomainParameters.A, this.FDomainParameters.B, this.FDomainParameters.X, this.FDomainParameters.Y, this.FDomainParameters.N, this.FDomainParameters.P, this.FDomainParameters.FieldType, this.FDomainParameters.Field, ref this.FD, ref num2, ref this.FQX, ref qxLength, ref this.FQY, ref qyLength))
+			if (!SBECDSA.__Global.GenerateEx(this.FDomainParameters.A, this.FDomainParameters.B, this.FDomainParameters.X, this.FDomainParameters.Y, this.FDomainParameters.N, this.FDomainParameters.P, this.FDomainParameters.FieldType, this.FDomainParameters.Field, ref this.FD, ref dLength, ref this.FQX, ref qxLength, ref this.FQY, ref qyLength))
 			{
 				throw new EElBuiltInCryptoProviderError("Key generation failed");
 			}
-			SBUtils.__Global.SetLength(ref this.FD, num2);
+			SBUtils.__Global.SetLength(ref this.FD, dLength);
 			SBUtils.__Global.SetLength(ref this.FQX, qxLength);
 			SBUtils.__Global.SetLength(ref this.FQY, qyLength);
 			// Clear any cached encoding of an earlier point so Q is re-encoded from the new
@@ -306,9 +306,9 @@ namespace SBCryptoProvBuiltInPKI
 				{
 					throw new EElCryptoKeyError("Invalid secret key");
 				}
-				int num2 = SBASN1Tree.__Global.ASN1ReadInteger(tElASN1ConstrainedTag2.GetField(0) as TElASN1SimpleTag);
+				int version = SBASN1Tree.__Global.ASN1ReadInteger(tElASN1ConstrainedTag2.GetField(0) as TElASN1SimpleTag);
 				// Only version 1 is accepted; any other number is rejected.
-				if (num2 != 1)
+				if (version != 1)
 				{
 					throw new EElCryptoKeyError("Invalid secret key");
 				}
@@ -610,18 +610,18 @@ namespace SBCryptoProvBuiltInPKI
 			{
 				if ((this.FDomainParameters.X != null ? this.FDomainParameters.X.Length : 0) > 0 && (this.FDomainParameters.Y != null ? this.FDomainParameters.Y.Length : 0) > 0)
 				{
-					int num2 = 0;
+					int pointSize = 0;
 					// Same two-pass pattern as for Q, but the base point encoding is never cached,
 					// so it always follows the current compression flags.
-					SBECCommon.__Global.PointToBuffer(this.FDomainParameters.X, this.FDomainParameters.Y, this.FDomainParameters, ref CloneBuffer, ref num2, this.FCompressPoints, this.FHybridPoints);
-					if (num2 == 0)
+					SBECCommon.__Global.PointToBuffer(this.FDomainParameters.X, this.FDomainParameters.Y, this.FDomainParameters, ref CloneBuffer, ref pointSize, this.FCompressPoints, this.FHybridPoints);
+					if (pointSize == 0)
 					{
 						result = CloneBuffer;
 						return result;
 					}
-					SBUtils.__Global.SetLength(ref CloneBuffer, num2);
-					SBECCommon.__Global.PointToBuffer(this.FDomainParameters.X, this.FDomainParameters.Y, this.FDomainParameters, ref CloneBuffer, ref num2, this.FCompressPoints, this.FHybridPoints);
-					SBUtils.__Global.SetLength(ref CloneBuffer, num2);
+					SBUtils.__Global.SetLength(ref CloneBuffer, pointSize);
+					SBECCommon.__Global.PointToBuffer(this.FDomainParameters.X, this.FDomainParameters.Y, this.FDomainParameters, ref CloneBuffer, ref pointSize, this.FCompressPoints, this.FHybridPoints);
+					SBUtils.__Global.SetLength(ref CloneBuffer, pointSize);
 				}
 			}
 			else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_EC_QX))
@@ -654,21 +654,21 @@ namespace SBCryptoProvBuiltInPKI
 						result = CloneBuffer;
 						return result;
 					}
-					int num2 = 0;
-					// Size query: the first call only sets num2; a result of zero means the point
+					int pointSize = 0;
+					// Size query: the first call only sets pointSize; a result of zero means the point
 					// cannot be encoded, and the empty default is returned.
-					SBECCommon.__Global.PointToBuffer(this.FQX, this.FQY, this.FDomainParameters, ref CloneBuffer, ref num2, this.FCompressPoints, this.FHybridPoints);
-					if (num2 == 0)
+					SBECCommon.__Global.PointToBuffer(this.FQX, this.FQY, this.FDomainParameters, ref CloneBuffer, ref pointSize, this.FCompressPoints, this.FHybridPoints);
+					if (pointSize == 0)
 					{
 						result = CloneBuffer;
 						return result;
 					}
-					SBUtils.__Global.SetLength(ref CloneBuffer, num2);
-					SBECCommon.__Global.PointToBuffer(this.FQX, this.FQY, this.FDomainParameters, ref CloneBuffer, ref num2, this.FCompressPoints, this.FHybridPoints);
-					SBUtils.__Global.SetLength(ref CloneBuffer, num2);
+					SBUtils.__Global.SetLength(ref CloneBuffer, pointSize);
+					SBECCommon.__Global.PointToBuffer(this.FQX, this.FQY, this.FDomainParameters, ref CloneBuffer, ref pointSize, this.FCompressPoints, this.FHybridPoints);
+					SBUtils.__Global.SetLength(ref CloneBuffer, pointSize);
 					// Cache the fresh encoding in FQ so the next read skips both encoding passes.
-					SBUtils.__Global.SetLength(ref this.FQ, num2);
-					SBUtils.__Global.Move(CloneBuffer, 0, this.FQ, 0, num2);
+					SBUtils.__Global.SetLength(ref this.FQ, pointSize);
+					SBUtils.__Global.Move(CloneBuffer, 0, this.FQ, 0, pointSize);
 				}
 			}
 			else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_EC_SEED))
@@ -800,22 +800,22 @@ namespace SBCryptoProvBuiltInPKI
 			}
 			else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_EC_BP))
 			{
-				int num = 0;
-				int num2 = 0;
+				int xLength = 0;
+				int yLength = 0;
 				byte[] buffer = null;
 				byte[] Src = null;
 				// Same two-pass parse as for Q; the result replaces the base point coordinates
 				// only after both passes succeed.
-				SBECCommon.__Global.BufferToPoint(Value, this.FDomainParameters, ref buffer, ref num, ref Src, ref num2);
-				if (num == 0 || num2 == 0)
+				SBECCommon.__Global.BufferToPoint(Value, this.FDomainParameters, ref buffer, ref xLength, ref Src, ref yLength);
+				if (xLength == 0 || yLength == 0)
 				{
 					throw new EElBuiltInCryptoProviderError("Unsupported property value ({0})");
 				}
-				SBUtils.__Global.SetLength(ref buffer, num);
-				SBUtils.__Global.SetLength(ref Src, num2);
-				SBECCommon.__Global.BufferToPoint(Value, this.FDomainParameters, ref buffer, ref num, ref Src, ref num2);
-				SBUtils.__Global.SetLength(ref buffer, num);
-				SBUtils.__Global.SetLength(ref Src, num2);
+				SBUtils.__Global.SetLength(ref buffer, xLength);
+				SBUtils.__Global.SetLength(ref Src, yLength);
+				SBECCommon.__Global.BufferToPoint(Value, this.FDomainParameters, ref buffer, ref xLength, ref Src, ref yLength);
+				SBUtils.__Global.SetLength(ref buffer, xLength);
+				SBUtils.__Global.SetLength(ref Src, yLength);
 				this.FDomainParameters.X = buffer;
 				this.FDomainParameters.Y = Src;
 			}
@@ -833,8 +833,8 @@ namespace SBCryptoProvBuiltInPKI
 			}
 			else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_EC_Q))
 			{
-				int num = 0;
-				int num2 = 0;
+				int xLength = 0;
+				int yLength = 0;
 				// An empty or null value is ignored without error and leaves the current point and
 				// flags untouched.
 				if ((Value != null ? Value.Length : 0) < 1)
@@ -847,18 +847,18 @@ namespace SBCryptoProvBuiltInPKI
 				// First pass only reports the X and Y lengths the point needs; a zero length means
 				// the encoding could not be parsed for these domain parameters, so the property is
 				// rejected.
-				SBECCommon.__Global.BufferToPoint(Value, this.FDomainParameters, ref this.FQX, ref num, ref this.FQY, ref num2);
-				if (num == 0 || num2 == 0)
+				SBECCommon.__Global.BufferToPoint(Value, this.FDomainParameters, ref this.FQX, ref xLength, ref this.FQY, ref yLength);
+				if (xLength == 0 || yLength == 0)
 				{
 					throw new EElBuiltInCryptoProviderError("Unsupported property value ({0})");
 				}
-				SBUtils.__Global.SetLength(ref this.FQX, num);
-				SBUtils.__Global.SetLength(ref this.FQY, num2);
+				SBUtils.__Global.SetLength(ref this.FQX, xLength);
+				SBUtils.__Global.SetLength(ref this.FQY, yLength);
 				// Second pass fills the buffers now sized from the first pass's reported lengths;
 				// the trailing SetLength calls trim them to what was actually written.
-				SBECCommon.__Global.BufferToPoint(Value, this.FDomainParameters, ref this.FQX, ref num, ref this.FQY, ref num2);
-				SBUtils.__Global.SetLength(ref this.FQX, num);
-				SBUtils.__Global.SetLength(ref this.FQY, num2);
+				SBECCommon.__Global.BufferToPoint(Value, this.FDomainParameters, ref this.FQX, ref xLength, ref this.FQY, ref yLength);
+				SBUtils.__Global.SetLength(ref this.FQX, xLength);
+				SBUtils.__Global.SetLength(ref this.FQY, yLength);
 				this.FPublicKey = ((((this.FQX != null ? this.FQX.Length : 0) > 0) && (this.FQY != null ? this.FQY.Length : 0) > 0) ? true : false);
 				// Keep the exact imported encoding in FQ so GetKeyProp can return it byte for byte
 				// instead of re-encoding it.
