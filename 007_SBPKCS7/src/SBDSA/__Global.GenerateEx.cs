@@ -19,7 +19,7 @@ namespace SBDSA
 			int SeedLen, j, counter, n;
 			byte[] Seed, Result, W;
 			SBHashFunction.TElHashFunction Hash;
-			bool b2;
+			bool Found;
 
 			if (QBits > 512 || QBits < 160 || PBits % 32 != 0 || QBits % 8 != 0)
 				return false;
@@ -75,8 +75,8 @@ namespace SBDSA
 			}
 
 			Seed = new byte[SeedLen];
-			b2 = false;
-			while (!b2)
+			Found = false;
+			while (!Found)
 			{
 				do
 				{
@@ -148,7 +148,7 @@ namespace SBDSA
 
 					if (SBMath.__Global.LIsPrime(w, null, null, false))
 					{
-						b2 = true;
+						Found = true;
 						break;
 					}
 					else
@@ -160,7 +160,7 @@ namespace SBDSA
 			// Tmp1 = (p - 1) / q, the exponent that maps a random h into the subgroup of order q.
 			SBMath.__Global.LDiv(w, q, ref Tmp1, ref nBits);
 
-			b2 = false;
+			Found = false;
 			do
 			{
 				SBUtils.__Global.SBRndGenerateLInt(nBits, PBits / 8);
@@ -171,8 +171,8 @@ namespace SBDSA
 				// g = h^((p-1)/q) mod p is rejected when it equals 1, which is the only result
 				// with a bit count of at most 1.
 				if (SBMath.__Global.LBitCount(c) > 1)
-					b2 = true;
-			} while (!b2);
+					Found = true;
+			} while (!Found);
 
 			SBUtils.__Global.SBRndGenerateLInt(h, PBits / 8 + 8);
 			SBMath.__Global.LCopy(ref Tmp1, q);
@@ -188,7 +188,7 @@ namespace SBDSA
 			SBUtils.__Global.LIntToPointer(q, ref Q, ref QSize);
 			SBUtils.__Global.LIntToPointer(qNBits, ref Y, ref YSize);
 			SBUtils.__Global.LIntToPointer(x, ref X, ref XSize);
-			b2 = true;
+			Found = true;
 			{ object tempObject = 
 				Hash;
 				SBUtils.__Global.FreeAndNil(ref tempObject);
@@ -203,7 +203,7 @@ namespace SBDSA
 			SBMath.__Global.LDestroy(ref nBits);
 			SBMath.__Global.LDestroy(ref DMin);
 
-			return b2;
+			return Found;
 		}
 	}
 }
