@@ -839,9 +839,9 @@ internal static Boolean unRLE_obuf_to_output_FAST( SBBzip2Types.DState s ) {
         }
         // The low half is compared to its previous value to detect wraparound, and a carry is
         // added to the high half.
-        uint uayy = (uint)(s.strm.total_out_lo32);
+        uint total_out_lo32_old = (uint)(s.strm.total_out_lo32);
         s.strm.total_out_lo32 = s.strm.total_out_lo32 + ((int)((ulong)(c_s_strm_avail_out - c_cs_avail_out)));;
-        if (s.strm.total_out_lo32 < (int)uayy)
+        if (s.strm.total_out_lo32 < (int)total_out_lo32_old)
           s.strm.total_out_hi32 = s.strm.total_out_hi32 + 1;
         s.calculatedBlockCRC = c_calculatedBlockCRC;
         s.state_out_ch = c_state_out_ch;

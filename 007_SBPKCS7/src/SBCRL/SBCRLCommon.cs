@@ -246,7 +246,7 @@ namespace SBCRL
         TElASN1ConstrainedTag tag, tag3;
         int pos;
         byte[] xbuf;
-        ushort tusnt;
+        ushort reasonBits;
         int tus;
 
         base.SetValue(Value);
@@ -292,30 +292,30 @@ namespace SBCRL
                 xbuf = (tbufftag.GetField(pos) as TElASN1SimpleTag).Content;
                 // In a BIT STRING the first content byte is the unused-bit count, so the reason
                 // bits start at xbuf[1]. The first reason octet becomes the low byte and the
-                // second octet the high byte. For example, content 07 80 gives tusnt = 0x0080, and
-                // content 00 00 04 gives tusnt = 0x0400.
+                // second octet the high byte. For example, content 07 80 gives reasonBits = 0x0080, and
+                // content 00 00 04 gives reasonBits = 0x0400.
                 if ((xbuf != null) && (xbuf.Length > 2))
-                    tusnt = (ushort) (xbuf[1] + (xbuf[2] << 8));
+                    reasonBits = (ushort) (xbuf[1] + (xbuf[2] << 8));
                 else if ((xbuf != null) && (xbuf.Length == 2))
-                    tusnt = (ushort) xbuf[1];
+                    reasonBits = (ushort) xbuf[1];
                 else
-                    tusnt = 0;
+                    reasonBits = 0;
 
                 // This remaps the encoded bit positions into the flag layout that OnlySomeReasons
                 // exposes. Bits 0x0400, 0x0200, 0x0100 and 0x0080 keep their values. Bits 0x0040
                 // through 0x0002 are reversed into 0x0002 through 0x0040, so 0x0040 becomes 0x0002
                 // and 0x0002 becomes 0x0040. Bit 0x0001 is not read.
                 tus = 0;
-                if ((tusnt & 0x0400) == 0x0400) tus |= 0x00000400;
-                if ((tusnt & 0x0200) == 0x0200) tus |= 0x00000200;
-                if ((tusnt & 0x0100) == 0x0100) tus |= 0x00000100;
-                if ((tusnt & 0x0080) == 0x0080) tus |= 0x00000080;
-                if ((tusnt & 0x0040) == 0x0040) tus |= 0x00000002;
-                if ((tusnt & 0x0020) == 0x0020) tus |= 0x00000004;
-                if ((tusnt & 0x0010) == 0x0010) tus |= 0x00000008;
-                if ((tusnt & 0x0008) == 0x0008) tus |= 0x00000010;
-                if ((tusnt & 0x0004) == 0x0004) tus |= 0x00000020;
-                if ((tusnt & 0x0002) == 0x0002) tus |= 0x00000040;
+                if ((reasonBits & 0x0400) == 0x0400) tus |= 0x00000400;
+                if ((reasonBits & 0x0200) == 0x0200) tus |= 0x00000200;
+                if ((reasonBits & 0x0100) == 0x0100) tus |= 0x00000100;
+                if ((reasonBits & 0x0080) == 0x0080) tus |= 0x00000080;
+                if ((reasonBits & 0x0040) == 0x0040) tus |= 0x00000002;
+                if ((reasonBits & 0x0020) == 0x0020) tus |= 0x00000004;
+                if ((reasonBits & 0x0010) == 0x0010) tus |= 0x00000008;
+                if ((reasonBits & 0x0008) == 0x0008) tus |= 0x00000010;
+                if ((reasonBits & 0x0004) == 0x0004) tus |= 0x00000020;
+                if ((reasonBits & 0x0002) == 0x0002) tus |= 0x00000040;
                 FReasonFlags = tus;
                 pos++;
             }
@@ -337,7 +337,7 @@ namespace SBCRL
         TElASN1ConstrainedTag tag = new TElASN1ConstrainedTag();
         TElASN1SimpleTag tag2;
         int offset;
-        ushort tusnt;
+        ushort reasonBits;
         byte[] ret = null;
 
         try
@@ -374,27 +374,27 @@ namespace SBCRL
             {
                 tag2 = tag.GetField(tag.AddField(false)) as TElASN1SimpleTag;
                 // This mirrors the mapping used when reading, with one addition: flag 0x0001 is
-                // written to bit 0x0001. For example, OnlySomeReasons = 0x0006 gives tusnt =
+                // written to bit 0x0001. For example, OnlySomeReasons = 0x0006 gives reasonBits =
                 // 0x0040 | 0x0020 = 0x0060, which fits in one byte.
-                tusnt = 0;
-                if ((FReasonFlags & 0x00000400) == 0x00000400) tusnt |= 0x0400;
-                if ((FReasonFlags & 0x00000200) == 0x00000200) tusnt |= 0x0200;
-                if ((FReasonFlags & 0x00000100) == 0x00000100) tusnt |= 0x0100;
-                if ((FReasonFlags & 0x00000080) == 0x00000080) tusnt |= 0x0080;
-                if ((FReasonFlags & 0x00000001) == 0x00000001) tusnt |= 0x0001;
-                if ((FReasonFlags & 0x00000002) == 0x00000002) tusnt |= 0x0040;
-                if ((FReasonFlags & 0x00000004) == 0x00000004) tusnt |= 0x0020;
-                if ((FReasonFlags & 0x00000008) == 0x00000008) tusnt |= 0x0010;
-                if ((FReasonFlags & 0x00000010) == 0x00000010) tusnt |= 0x0008;
-                if ((FReasonFlags & 0x00000020) == 0x00000020) tusnt |= 0x0004;
-                if ((FReasonFlags & 0x00000040) == 0x00000040) tusnt |= 0x0002;
+                reasonBits = 0;
+                if ((FReasonFlags & 0x00000400) == 0x00000400) reasonBits |= 0x0400;
+                if ((FReasonFlags & 0x00000200) == 0x00000200) reasonBits |= 0x0200;
+                if ((FReasonFlags & 0x00000100) == 0x00000100) reasonBits |= 0x0100;
+                if ((FReasonFlags & 0x00000080) == 0x00000080) reasonBits |= 0x0080;
+                if ((FReasonFlags & 0x00000001) == 0x00000001) reasonBits |= 0x0001;
+                if ((FReasonFlags & 0x00000002) == 0x00000002) reasonBits |= 0x0040;
+                if ((FReasonFlags & 0x00000004) == 0x00000004) reasonBits |= 0x0020;
+                if ((FReasonFlags & 0x00000008) == 0x00000008) reasonBits |= 0x0010;
+                if ((FReasonFlags & 0x00000010) == 0x00000010) reasonBits |= 0x0008;
+                if ((FReasonFlags & 0x00000020) == 0x00000020) reasonBits |= 0x0004;
+                if ((FReasonFlags & 0x00000040) == 0x00000040) reasonBits |= 0x0002;
 
                 // Values above 255 need two bytes, written big-endian. Otherwise a single byte is
                 // written, which keeps the encoding short when no high reason bits are set.
-                if (tusnt > 255)
-                    tus = WriteBitString(GetByteArrayFromWordBE(tusnt));
+                if (reasonBits > 255)
+                    tus = WriteBitString(GetByteArrayFromWordBE(reasonBits));
                 else
-                    tus = WriteBitString(GetByteArrayFromByte( (byte)tusnt));
+                    tus = WriteBitString(GetByteArrayFromByte( (byte)reasonBits));
 
                 // The universal BIT STRING tag byte is overwritten with context tag [3], so the
                 // element is implicitly tagged. Because WriteHeader is off, Content holds this

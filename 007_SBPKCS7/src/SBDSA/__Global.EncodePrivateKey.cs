@@ -20,8 +20,7 @@ namespace SBDSA
 			Tag = Asn1.GetField(Asn1.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
 			Tag.TagId = 2;
 			// The version field is a single zero byte.
-			byte[] coolbuf0 = {(byte)(0)};
-			Tag.Content = coolbuf0;
+			Tag.Content = new byte[] { 0 };
 			Tag = Asn1.GetField(Asn1.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
 			SBASN1Tree.__Global.asymWriteInteger(Tag, P);
 			Tag = Asn1.GetField(Asn1.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
