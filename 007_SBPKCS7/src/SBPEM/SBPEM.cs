@@ -651,14 +651,14 @@ internal static byte[] HexStringToBuffer(string HexStr)
 		Result = new byte[((HexStr != null) ? HexStr.Length : 0) / 2];
 		while (i < ((Result != null) ? Result.Length : 0))
 		{
-			Result[i] = gt(HexStr[i * 2], HexStr[(i * 2) + 1]);
+			Result[i] = HexPairToByte(HexStr[i * 2], HexStr[(i * 2) + 1]);
 			i++;
 		}
 	}
 	return Result;
 }
 
-private static byte gt(char B1, char B2) {
+private static byte HexPairToByte(char B1, char B2) {
 	byte lo;
 	byte hi;
 	if ((B1 >= 'A') && (B1 <= 'F')) lo = (byte)(B1 - 'A' + 10); else

@@ -106,7 +106,7 @@ namespace SBPKCS5
 				{
 					SBUtils.__Global.SetLength(ref T, HashSize);
 					SBUtils.__Global.FillChar(T, HashSize, 0, 0);
-					U = (byte[])((TBufferTypeConst)FSalt + gu(Count));
+					U = (byte[])((TBufferTypeConst)FSalt + GetByteArrayFromIntBE(Count));
 
 					for (int I = 0; I <= FIterationCount - 1; I++)
 					{

@@ -5,7 +5,7 @@ namespace SBPKCS5
 {
 	public partial class TElPKCS5PBE : TSBDisposableBase
 	{
-		private byte[] gu(int Value)
+		private byte[] GetByteArrayFromIntBE(int Value)
 		{
 			byte[] result = null;
 			SBUtils.__Global.SetLength(ref result, 4);
