@@ -46,7 +46,7 @@ namespace SBPKCS5
 
 		public static bool IsAlgorithmSupported(int Alg)
 		{
-			for (int i = 0; i <= 6; i++)
+			for (int i = 0; i < __Global.SB_PKCS5_SUPPORTED_COUNT; i++)
 				if (Alg == __Global.SB_PKCS5_SUPPORTED_ALGs[i])
 					return true;
 
@@ -55,8 +55,8 @@ namespace SBPKCS5
 
 		public static bool IsAlgorithmSupported(byte[] OID)
 		{
-			for (int i = 0; i <= 6; i++)
-				if (SBUtils.__Global.CompareContent((byte[])OID, __Global.SB_PKCS5_SUPPORTED_OIDs[i]))
+			for (int i = 0; i < __Global.SB_PKCS5_SUPPORTED_COUNT; i++)
+				if (SBUtils.__Global.CompareContent(OID, __Global.SB_PKCS5_SUPPORTED_OIDs[i]))
 					return true;
 
 			return false;
@@ -64,8 +64,8 @@ namespace SBPKCS5
 
 		public static int GetAlgorithmByOID(byte[] OID)
 		{
-			for (int i = 0; i <= 6; i++)
-				if (SBUtils.__Global.CompareContent((byte[])OID, __Global.SB_PKCS5_SUPPORTED_OIDs[i]))
+			for (int i = 0; i < __Global.SB_PKCS5_SUPPORTED_COUNT; i++)
+				if (SBUtils.__Global.CompareContent(OID, __Global.SB_PKCS5_SUPPORTED_OIDs[i]))
 					return __Global.SB_PKCS5_SUPPORTED_ALGs[i];
 
 			return SBConstants.__Global.SB_ALGORITHM_UNKNOWN;

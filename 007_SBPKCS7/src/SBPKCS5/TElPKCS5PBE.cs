@@ -131,7 +131,7 @@ namespace SBPKCS5
 		private int FindAlgIndexByOID(byte[] OID)
 		{
                 int result = -1;
-                for (int i = 0; i <= 6; i++)
+                for (int i = 0; i < __Global.SB_PKCS5_SUPPORTED_COUNT; i++)
                 {
                     if (SBUtils.__Global.CompareContent(__Global.SB_PKCS5_SUPPORTED_OIDs[i], OID))
                     {
