@@ -50,6 +50,18 @@ namespace SBUMAC
 			Res[Idx + 3] = (byte)((V & 0xFF000000) >> 24);
 		}
 
+		
+
+
+		internal static void SaveNonce_UINT32(ref byte[] Res, int Idx, uint V)
+    {
+		    Idx *= 4;
+			Res[Idx] = (byte)(V & 0xFF);
+			Res[Idx+1] = (byte)((V & 0xFF00) >> 8);
+			Res[Idx+2] = (byte)((V & 0xFF0000) >> 16);
+			Res[Idx+3] = (byte)((V & 0xFF000000) >> 24);
+		}
+		
 		/// <summary>
 		/// Idx counts 64-bit words; the value is read in little-endian order.
 		/// </summary>
@@ -316,8 +328,8 @@ namespace SBUMAC
 			// Consecutive nonces that differ only in the low bits reuse the cached block.
 			if ((Get_UINT32(Tmp4, 0) != Get_UINT32(Ctx.Nonce as byte[], 1)) || (Get_UINT32(Tmp8, 0) != Get_UINT32(Ctx.Nonce as byte[], 0)))
 			{
-				Save_UINT32(ref Ctx.Nonce, 0, Get_UINT32(Tmp8, 0));
-				Save_UINT32(ref Ctx.Nonce, 1, Get_UINT32(Tmp4, 0));
+				SaveNonce_UINT32(ref Ctx.Nonce, 0, Get_UINT32(Tmp8, 0));
+				SaveNonce_UINT32(ref Ctx.Nonce, 1, Get_UINT32(Tmp4, 0));
 
 				SBAES.__Global.Encrypt128(Ctx.Nonce, Ctx.PRF_Key, out Ctx.Cache);
 			}
