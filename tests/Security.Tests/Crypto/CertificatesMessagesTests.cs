@@ -78,7 +78,7 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
-		public void JksStoreWithNonAsciiPasswordOpensInBouncyCastle()
+		public void JksStoreWithNonAsciiPasswordOpensInBouncyCastleAndKeepsTheEntryTime()
 		{
 			SBJKS.TElJKS jks = new SBJKS.TElJKS();
 			jks.AddTrustedCertificate(Leaf());
@@ -89,19 +89,6 @@ namespace Security.Tests.Crypto
 			saved.Position = 0;
 			store.Load(saved, "пароль".ToCharArray());
 			Assert.Equal(1, store.Count);
-		}
-
-		[Fact]
-		public void JksEntryKeepsItsTimeOfDay()
-		{
-			SBJKS.TElJKS jks = new SBJKS.TElJKS();
-			jks.AddTrustedCertificate(Leaf());
-			System.IO.MemoryStream saved = new System.IO.MemoryStream();
-			Assert.Equal(0, jks.SaveToStream(saved, "changeit"));
-
-			Org.BouncyCastle.Security.JksStore store = new Org.BouncyCastle.Security.JksStore();
-			saved.Position = 0;
-			store.Load(saved, "changeit".ToCharArray());
 			DateTime? created = store.GetCreationDate(jks.GetAlias(0));
 			Assert.True(created.HasValue);
 			Assert.InRange((DateTime.UtcNow - created.Value.ToUniversalTime()).TotalMinutes, -1, 1);
