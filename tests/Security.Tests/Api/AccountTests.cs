@@ -69,9 +69,7 @@ namespace Security.Tests.Api
         {
             var account = ApiClient.NewAccount(42m);
             _api.Login(account, true);
-            lock (ApiClient.Wallet.Sync)
-                foreach (var key in ApiClient.Wallet.Sessions.Where(s => s.Value == account.Login).Select(s => s.Key).ToList())
-                    ApiClient.Wallet.Sessions.Remove(key);
+            EndServerSessions(account);
 
             var info = _api.Result(new AccountInfoRequest<AccountInfoResponse>());
             Assert.Equal(YmResultCode.Success, info.ResultCode);

@@ -179,20 +179,33 @@ namespace Security.Tests.C1
             Assert.Equal(12, list.SelectedItem);
         }
 
-        [Fact]
-        public void PopupOpensAndTheBackKeyClosesItInsteadOfLeaving()
+        /// <summary>Puts the popup on a page in the app's frame, runs the test body, then gives the app its root back.</summary>
+        static void OnAPage(C1Popup popup, Action<PhoneApplicationFrame, PhoneApplicationPage> body)
         {
             var app = Application.Current ?? new Application();
             var savedRoot = app.RootVisual;
             var frame = new PhoneApplicationFrame();
             var page = new PhoneApplicationPage();
-            var popup = new C1Popup { Content = new TextBlock() };
             var root = new Grid();
             root.Children.Add(popup);
             page.Content = root;
             frame.Content = page;
             app.RootVisual = frame;
             try
+            {
+                body(frame, page);
+            }
+            finally
+            {
+                app.RootVisual = savedRoot;
+            }
+        }
+
+        [Fact]
+        public void PopupOpensAndTheBackKeyClosesItInsteadOfLeaving()
+        {
+            var popup = new C1Popup { Content = new TextBlock() };
+            OnAPage(popup, (frame, page) =>
             {
                 new Popup { Child = frame, IsOpen = true };
                 var changes = 0;
@@ -204,28 +217,15 @@ namespace Security.Tests.C1
                 Assert.Equal(2, changes);
                 // Closed, it no longer holds the back key.
                 Assert.False(frame.RaiseBackKeyPress());
-            }
-            finally
-            {
-                app.RootVisual = savedRoot;
-            }
+            });
         }
 
         [Fact]
         public void PopupOpenedBeforeItsTemplateIsAppliedOpensWhenShown()
         {
-            var app = Application.Current ?? new Application();
-            var savedRoot = app.RootVisual;
-            var frame = new PhoneApplicationFrame();
-            var page = new PhoneApplicationPage();
             var content = new TextBlock();
             var popup = new C1Popup { Content = content };
-            var root = new Grid();
-            root.Children.Add(popup);
-            page.Content = root;
-            frame.Content = page;
-            app.RootVisual = frame;
-            try
+            OnAPage(popup, (frame, page) =>
             {
                 popup.IsOpen = true;
                 new Popup { Child = frame, IsOpen = true };
@@ -234,11 +234,7 @@ namespace Security.Tests.C1
                 Assert.Equal(page.ActualWidth, content.Width);
                 Assert.True(frame.RaiseBackKeyPress());
                 Assert.False(popup.IsOpen);
-            }
-            finally
-            {
-                app.RootVisual = savedRoot;
-            }
+            });
         }
 
         sealed class Command : ICommand
