@@ -66,16 +66,34 @@ namespace Security.Tests.Crypto
 			Assert.Equal(Cipher, Convert.ToHexString(enc));
 		}
 
+		// AES-128 in an AEAD mode with a 16-byte tag, through the cipher class.
+		static TElSymmetricCrypto AesAead(TSBSymmetricCryptoMode Mode, byte[] Key, byte[] Nonce)
+		{
+			TElSymmetricKeyMaterial km = new TElSymmetricKeyMaterial((TElCustomCryptoProvider)null);
+			km.Key = Key;
+			TElSymmetricCrypto c = new TElSymmetricCrypto(C.SB_ALGORITHM_CNT_AES128, Mode, (TElCustomCryptoProvider)null);
+			c.KeyMaterial = km;
+			c.Nonce = Nonce;
+			c.TagSize = 16;
+			return c;
+		}
+
+		// AES-128 through the built-in cipher itself.
+		static SBCryptoProvBuiltInSym.TElBuiltInSymmetricCrypto BuiltInAes(SBCryptoProvBuiltInSym.TSBBuiltInSymmetricCryptoMode Mode, byte[] Key, byte[] Nonce)
+		{
+			SBCryptoProvBuiltInSym.TElBuiltInSymmetricCrypto c = new SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoFactory().CreateInstance(C.SB_ALGORITHM_CNT_AES128, Mode);
+			SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoKey k = new SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoKey(SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider());
+			k.Value = Key;
+			c.KeyMaterial = k;
+			c.Nonce = Nonce;
+			return c;
+		}
+
 		// GCM test case 2 (zero key, zero 96-bit nonce, one zero block): ciphertext then tag.
 		[Fact]
 		public void AesGcmKnownAnswer()
 		{
-			TElSymmetricKeyMaterial km = new TElSymmetricKeyMaterial((TElCustomCryptoProvider)null);
-			km.Key = new byte[16];
-			TElSymmetricCrypto c = new TElSymmetricCrypto(C.SB_ALGORITHM_CNT_AES128, TSBSymmetricCryptoMode.cmGCM, (TElCustomCryptoProvider)null);
-			c.KeyMaterial = km;
-			c.Nonce = new byte[12];
-			c.TagSize = 16;
+			TElSymmetricCrypto c = AesAead(TSBSymmetricCryptoMode.cmGCM, new byte[16], new byte[12]);
 			byte[] o = null;
 			int n = 0;
 			c.EncryptAEAD(null, 0, 0, new byte[16], 0, 16, ref o, 0, ref n);
@@ -90,12 +108,7 @@ namespace Security.Tests.Crypto
 		public void AesCcmSecondMessageOnTheSameObject()
 		{
 			byte[] key = Convert.FromHexString("000102030405060708090A0B0C0D0E0F"), nonce = Convert.FromHexString("101112131415161718191A1B");
-			TElSymmetricKeyMaterial km = new TElSymmetricKeyMaterial((TElCustomCryptoProvider)null);
-			km.Key = key;
-			TElSymmetricCrypto c = new TElSymmetricCrypto(C.SB_ALGORITHM_CNT_AES128, TSBSymmetricCryptoMode.cmCCM, (TElCustomCryptoProvider)null);
-			c.KeyMaterial = km;
-			c.Nonce = nonce;
-			c.TagSize = 16;
+			TElSymmetricCrypto c = AesAead(TSBSymmetricCryptoMode.cmCCM, key, nonce);
 			foreach (int len in new[] { 16, 20 })
 			{
 				byte[] plain = new byte[len], cipher = new byte[len], tag = new byte[16];
@@ -114,11 +127,7 @@ namespace Security.Tests.Crypto
 		[Fact]
 		public void BuiltInGcmTagDefaultsToOneBlock()
 		{
-			SBCryptoProvBuiltInSym.TElBuiltInSymmetricCrypto c = new SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoFactory().CreateInstance(C.SB_ALGORITHM_CNT_AES128, SBCryptoProvBuiltInSym.TSBBuiltInSymmetricCryptoMode.cmGCM);
-			SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoKey k = new SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoKey(SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider());
-			k.Value = new byte[16];
-			c.KeyMaterial = k;
-			c.Nonce = new byte[12];
+			SBCryptoProvBuiltInSym.TElBuiltInSymmetricCrypto c = BuiltInAes(SBCryptoProvBuiltInSym.TSBBuiltInSymmetricCryptoMode.cmGCM, new byte[16], new byte[12]);
 			c.InitializeEncryption();
 			c.AssociatedData = false;
 			byte[] o = new byte[64];
@@ -144,22 +153,13 @@ namespace Security.Tests.Crypto
 				System.IO.MemoryStream o = new System.IO.MemoryStream();
 				if (BuiltIn)
 				{
-					SBCryptoProvBuiltInSym.TElBuiltInSymmetricCrypto b = new SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoFactory().CreateInstance(C.SB_ALGORITHM_CNT_AES128, SBCryptoProvBuiltInSym.TSBBuiltInSymmetricCryptoMode.cmCCM);
-					SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoKey k = new SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoKey(SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider());
-					k.Value = key;
-					b.KeyMaterial = k;
-					b.Nonce = nonce;
+					SBCryptoProvBuiltInSym.TElBuiltInSymmetricCrypto b = BuiltInAes(SBCryptoProvBuiltInSym.TSBBuiltInSymmetricCryptoMode.cmCCM, key, nonce);
 					b.TagSize = 16;
 					b.PayloadSize = 16;
 					b.Decrypt(new System.IO.MemoryStream(Input), o, 0);
 					return o.ToArray();
 				}
-				TElSymmetricKeyMaterial km = new TElSymmetricKeyMaterial((TElCustomCryptoProvider)null);
-				km.Key = key;
-				TElSymmetricCrypto c = new TElSymmetricCrypto(C.SB_ALGORITHM_CNT_AES128, TSBSymmetricCryptoMode.cmCCM, (TElCustomCryptoProvider)null);
-				c.KeyMaterial = km;
-				c.Nonce = nonce;
-				c.TagSize = 16;
+				TElSymmetricCrypto c = AesAead(TSBSymmetricCryptoMode.cmCCM, key, nonce);
 				c.PayloadSize = 16;
 				c.Decrypt(new System.IO.MemoryStream(Input), o, 0);
 				return o.ToArray();
