@@ -132,6 +132,22 @@ namespace Security.Tests.C1
             Assert.Equal(new DateTime(2010, 5, 6), selector.SelectedDate);
         }
 
+        [Fact]
+        public void DateSetInCodeIsKeptWhenItsMonthOrYearDiffersFromTheShownOne()
+        {
+            var selector = Shown(new C1DateSelector { SelectedDate = new DateTime(2024, 2, 29) });
+            var days = Part<C1LoopingList>(selector, "DaysList");
+
+            selector.SelectedDate = new DateTime(2023, 3, 1);
+            Assert.Equal(new DateTime(2023, 3, 1), selector.SelectedDate);
+
+            selector.SelectedDate = new DateTime(2023, 1, 31);
+            selector.SelectedDate = new DateTime(2023, 2, 15);
+            Assert.Equal(new DateTime(2023, 2, 15), selector.SelectedDate);
+            Assert.Equal(28, days.Items.Count);
+            Assert.Equal(14, days.SelectedIndex);
+        }
+
         static C1LoopingList LoopingList(bool circular)
         {
             var list = Shown(new C1LoopingList { Height = 444, IsCircular = circular, ItemsSource = Enumerable.Range(1, 12).ToList() });

@@ -39,6 +39,11 @@ namespace C1.Phone
 		ObservableCollection<DayItem> _daysSource = new ObservableCollection<DayItem>();
 		int _month = 1;
 		int _year = 1;
+		/// <summary>
+		/// Set while the lists follow a new SelectedDate, so their selection handlers do not write
+		/// back a date mixed from the lists already moved and those not yet moved.
+		/// </summary>
+		bool _updatingLists;
 
 		#region Dependency properties
 
@@ -302,8 +307,13 @@ namespace C1.Phone
 		{
 			_year = SelectedDate.Year;
 			_month = SelectedDate.Month;
+			_updatingLists = true;
 			UpdateDays();
 			UpdateSelectionInLists();
+			_updatingLists = false;
+			// Read back once all three lists are set, so a year clamped into FirstYear..LastYear
+			// still lands in SelectedDate.
+			UpdateSelectedDate();
 		}
 
 		private void UpdateSelectionInLists()
@@ -325,7 +335,7 @@ namespace C1.Phone
 		private void UpdateSelectedDate()
 		{
 			// Any list without a selection (index -1) leaves SelectedDate untouched.
-			if (_isLoaded && this._elementYearsList.SelectedIndex >= 0 && this._elementMonthsList.SelectedIndex >= 0 && this._elementDaysList.SelectedIndex >= 0)
+			if (_isLoaded && !_updatingLists && this._elementYearsList.SelectedIndex >= 0 && this._elementMonthsList.SelectedIndex >= 0 && this._elementDaysList.SelectedIndex >= 0)
 			{
 				// The year comes from index plus FirstYear, not from the YearItem. This assumes
 				// the years list starts at FirstYear.
