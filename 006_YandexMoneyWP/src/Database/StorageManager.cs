@@ -113,7 +113,9 @@ namespace Yandex.Money.WP.Database
 			DateTime? lastUpdateTime;
 			using (var db = new ShopsDataContext(ShopsDBConnectionString))
 			{
-				lastUpdateTime = db.Shops.Select(shop => shop.LastUpdateTime).Max();
+				lastUpdateTime = db.Shops
+					.Where(shop => shop.Category1 == categoryId || shop.Category2 == categoryId || shop.Category3 == categoryId)
+					.Select(shop => shop.LastUpdateTime).Max();
 			}
 			return lastUpdateTime;
 		}

@@ -1,6 +1,8 @@
+using System;
 using System.Linq;
 using System.Windows.Controls;
 using Security.Tests.Api;
+using Yandex.Money.API.DTO;
 using Xunit;
 using Yandex.Ioc;
 using Yandex.Money.WP.Database.Interfaces;
@@ -25,6 +27,23 @@ namespace Security.Tests.App
             Assert.Equal(2, ((ListBox)phone.Find("ShopsList")).Items.Count);
             var storage = IocSingleton<MoneyIocInitializer>.Resolve<IStorageManager>();
             Assert.Equal("Игровая карта", storage.GetShopsByCategoryId(3).Single().ShopName);
+        }
+
+        [Fact]
+        public void LastUpdateTimeOfACategoryIsThatOfItsOwnShops()
+        {
+            var storage = IocSingleton<MoneyIocInitializer>.Resolve<IStorageManager>();
+            lock (storage)
+            {
+                storage.SaveShops(new[]
+                {
+                    new Shop { Scid = 9101, ShopName = "Старый", Category1 = "41", LastUpdateTime = "2013-01-01 10:00:00" },
+                    new Shop { Scid = 9102, ShopName = "Новый", Category2 = "42", LastUpdateTime = "2013-02-01 10:00:00" }
+                });
+
+                Assert.Equal(new DateTime(2013, 1, 1, 10, 0, 0), storage.GetLastUpdateTimeByShopsCategoryId(41));
+                Assert.Null(storage.GetLastUpdateTimeByShopsCategoryId(43));
+            }
         }
 
         [Fact]
