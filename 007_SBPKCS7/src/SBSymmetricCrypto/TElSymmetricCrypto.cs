@@ -44,12 +44,14 @@ namespace SBSymmetricCrypto
 		internal int FAssociatedDataSize;
 		internal int FPayloadSize;
 		/// <summary>
-		/// Read only from the context, so this needs InitializeEncryption or InitializeDecryption
-		/// to have run first.
+		/// Read from the context once one exists; before that, the mode the constructor stored.
 		/// </summary>
 		internal TSBSymmetricCryptoMode GetMode()
 		{
-			return ConvertSymmetricCryptoMode(FContext.Mode);
+			if (FContext != null)
+				return ConvertSymmetricCryptoMode(FContext.Mode);
+			else
+				return FMode;
 		}
 		
 		/// <summary>

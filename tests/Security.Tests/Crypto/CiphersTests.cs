@@ -179,6 +179,12 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
+		public void ModeIsKnownBeforeTheCipherStarts()
+		{
+			Assert.Equal(TSBSymmetricCryptoMode.cmCTR, new TElSymmetricCrypto(C.SB_ALGORITHM_CNT_AES128, TSBSymmetricCryptoMode.cmCTR, (TElCustomCryptoProvider)null).Mode);
+		}
+
+		[Fact]
 		public void WrongKeyLengthIsRefused()
 		{
 			Assert.ThrowsAny<EElCryptoProviderError>(() => Run(C.SB_ALGORITHM_CNT_AES128, TSBSymmetricCryptoMode.cmECB, "0011223344", null, new byte[16], true));
