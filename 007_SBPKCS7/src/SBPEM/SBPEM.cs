@@ -81,6 +81,11 @@ public static bool EncodeEx(byte[] InBuffer, ref byte[] OutBuffer, ref int OutSi
 			{
 				if (EncryptionAlgorithm == SB_SYMMETRIC_ALGORITHMS__ALGORITHM_3DES_EDE3_CBC)
 					CipherText = "DEK-Info: DES-EDE3-CFB,";
+				else
+				{
+					OutSize = 0;
+					return Result;
+				}
 			}
 			else
 			{

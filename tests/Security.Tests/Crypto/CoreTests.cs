@@ -198,6 +198,20 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
+		public void PemCfbEncodingNamesItsCipherOrRefuses()
+		{
+			byte[] pem = null; int size = -1;
+			Assert.True(SBPEM.__Global.EncodeEx(A("key material"), ref pem, ref size, "RSA PRIVATE KEY", SBConstants.__Global.SB_ALGORITHM_CNT_3DES, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCFB8, "pass"));
+			byte[] data = new byte[32]; int dataSize = 32; string header = "";
+			Assert.Equal(0, SBPEM.__Global.Decode(pem, ref data, "pass", ref dataSize, ref header));
+			Assert.Equal("key material", Encoding.ASCII.GetString(data, 0, dataSize));
+
+			size = -1;
+			Assert.False(SBPEM.__Global.EncodeEx(A("key material"), ref pem, ref size, "RSA PRIVATE KEY", SBConstants.__Global.SB_ALGORITHM_CNT_AES128, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCFB8, "pass"));
+			Assert.Equal(0, size);
+		}
+
+		[Fact]
 		public void PemDecodeRefusesTextWithoutBoundary()
 		{
 			byte[] data = new byte[16]; int dataSize = 16; string header = "";
