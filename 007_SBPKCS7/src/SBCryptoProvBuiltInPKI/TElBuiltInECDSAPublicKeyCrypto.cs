@@ -174,7 +174,8 @@ namespace SBCryptoProvBuiltInPKI
 			// The OID is cloned so later changes to the caller's array do not alter the algorithm
 			// choice.
 			FOID = SBUtils.__Global.CloneBuffer(OID);
-			FPlainECDSA = false;
+			// The plain OIDs (BSI TR-03111) sign and verify R followed by S, not a DER sequence.
+			FPlainECDSA = SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_ECDSA_PLAIN_SHA1) || SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_ECDSA_PLAIN_SHA224) || SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_ECDSA_PLAIN_SHA256) || SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_ECDSA_PLAIN_SHA384) || SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_ECDSA_PLAIN_SHA512) || SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_ECDSA_PLAIN_RIPEMD160);
 			// The OID is stored before the support check, but an unsupported OID still makes
 			// construction fail.
 			if (!(((TElBuiltInECDSAPublicKeyCrypto.MetaClass)(GetMetaClass())).IsAlgorithmSupported(OID)))
@@ -345,6 +346,9 @@ namespace SBCryptoProvBuiltInPKI
 						throw new SBCryptoProvBuiltIn.EElBuiltInCryptoProviderError("Signing failed");
 					SBUtils.__Global.SetLength(ref R, RLen);
 					SBUtils.__Global.SetLength(ref S, SLen);
+					// Both lengths from the sizing pass are the order's byte length, which R and S
+					// each keep in a plain signature.
+					ESigLen = RLen + SLen;
 					// Second pass, with R and S now sized to the lengths from the first pass,
 					// produces the actual values; a false result here is a signing failure even
 					// though the sizes were obtained.
@@ -352,10 +356,11 @@ namespace SBCryptoProvBuiltInPKI
 						throw new SBCryptoProvBuiltIn.EElBuiltInCryptoProviderError("Signing failed");
 					if (FPlainECDSA)
 					{
-						ESigLen = RLen + SLen;
+						// The second pass drops leading zero bytes, so R and S are right-aligned in
+						// their zero-filled halves.
 						SBUtils.__Global.SetLength(ref Sig, ESigLen);
-						SBUtils.__Global.Move(R, 0, Sig, 0, RLen);
-						SBUtils.__Global.Move(S, 0, Sig, RLen, SLen);
+						SBUtils.__Global.Move(R, 0, Sig, (ESigLen >> 1) - RLen, RLen);
+						SBUtils.__Global.Move(S, 0, Sig, ESigLen - SLen, SLen);
 					}
 					else
 					{

@@ -87,6 +87,21 @@ namespace Security.Tests.Crypto
 			Assert.False(Verify(alg, key, sig, sha256));
 		}
 
+		[Fact]
+		public void PlainEcdsaOidSignsAndVerifiesFixedLengthRAndS()
+		{
+			SBCryptoProvBuiltInPKI.TElBuiltInECDSAPublicKeyCrypto ecdsa = new SBCryptoProvBuiltInPKI.TElBuiltInECDSAPublicKeyCrypto(C.SB_OID_ECDSA_PLAIN_SHA256);
+			ecdsa.KeyMaterial = EcKeyOn(C.SB_OID_EC_SECP521R1);
+			for (int i = 0; i < 8; i++)
+			{
+				byte[] sig = new byte[200];
+				int n = sig.Length;
+				ecdsa.SignDetached(Data, 0, Data.Length, ref sig, 0, ref n);
+				Assert.Equal(132, n);
+				Assert.Equal(0, ecdsa.VerifyDetached(Data, 0, Data.Length, sig, 0, n));
+			}
+		}
+
 		[Theory]
 		[InlineData(C.SB_ALGORITHM_PK_RSA, 1024)]
 		[InlineData(C.SB_ALGORITHM_PK_ELGAMAL, 512)]
