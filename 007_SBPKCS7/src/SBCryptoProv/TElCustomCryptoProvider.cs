@@ -654,8 +654,13 @@ namespace SBCryptoProv
 				int Size = 0;
 				byte[] FinalBuffer = null;
 				this.VerifyUpdate(Context, InBuffer, InStartIndex, InSize, ref FinalBuffer, 0, ref Size, Params);
+				SBUtils.__Global.SetLength(ref FinalBuffer, Size);
+				this.VerifyUpdate(Context, InBuffer, InStartIndex, InSize, ref FinalBuffer, 0, ref Size, Params);
 
 				Size = 0;
+				FinalBuffer = null;
+				VerifyFinal(Context, ref FinalBuffer, 0, ref Size, Params);
+				SBUtils.__Global.SetLength(ref FinalBuffer, Size);
 				return VerifyFinal(Context, ref FinalBuffer, 0, ref Size, Params);
 			}
 			finally

@@ -55,10 +55,12 @@ namespace Security.Tests.Crypto
 			return s;
 		}
 
-		static bool Verify(int Alg, TElCustomCryptoKey K, byte[] Sig, TElCPParameters Params)
+		static bool Verify(int Alg, TElCustomCryptoKey K, byte[] Sig, TElCPParameters Params, byte[] AlgOID = null)
 		{
 			try
 			{
+				if (AlgOID != null)
+					return Prov.VerifyDetached(AlgOID, null, K, Data, 0, Data.Length, Sig, 0, Sig.Length, Params, null, null) == 0;
 				return Prov.VerifyDetached(Alg, K, Data, 0, Data.Length, Sig, 0, Sig.Length, Params, null, null) == 0;
 			}
 			catch (EElCryptoProviderInvalidSignatureError)
@@ -85,6 +87,17 @@ namespace Security.Tests.Crypto
 			Assert.True(Verify(alg, key, sig, sha256));
 			sig[sig.Length / 2] ^= 0x01;
 			Assert.False(Verify(alg, key, sig, sha256));
+		}
+
+		[Fact]
+		public void DetachedVerifyByOidChecksTheSignature()
+		{
+			TElCPParameters sha256 = Par(P.SB_CTXPROP_HASH_ALGORITHM, C.SB_OID_SHA256);
+			TElCustomCryptoKey key = Key(C.SB_ALGORITHM_PK_RSA, 1024);
+			byte[] sig = Sign(C.SB_ALGORITHM_PK_RSA, key, sha256);
+			Assert.True(Verify(C.SB_ALGORITHM_PK_RSA, key, sig, sha256, C.SB_OID_RSAENCRYPTION));
+			sig[sig.Length / 2] ^= 0x01;
+			Assert.False(Verify(C.SB_ALGORITHM_PK_RSA, key, sig, sha256, C.SB_OID_RSAENCRYPTION));
 		}
 
 		[Fact]
