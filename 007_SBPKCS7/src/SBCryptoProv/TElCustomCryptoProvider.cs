@@ -739,12 +739,13 @@ namespace SBCryptoProv
 			}
 
 			/// <summary>
-			/// Always registers the base instance field, whatever metaclass this is called on.
+			/// Registers the metaclass this is called on, so a derived one that inherits this
+			/// registers its own type.
 			/// </summary>
 			virtual public void SetAsDefault()
 			{
 				MetaClass D_Result = this;
-				D_Result.DoSetAsDefault(instance);
+				D_Result.DoSetAsDefault(this);
 			}
 
 			/// <summary>

@@ -100,6 +100,36 @@ namespace Security.Tests.Crypto
 			Assert.False(Verify(C.SB_ALGORITHM_PK_RSA, key, sig, sha256, C.SB_OID_RSAENCRYPTION));
 		}
 
+		class OwnProvider : SBCryptoProvBuiltIn.TElBuiltInCryptoProvider
+		{
+			internal static readonly OwnProvider Shared = new OwnProvider();
+			public override TElCustomCryptoProvider.MetaClass GetMetaClass() { return OwnMeta.Instance; }
+			public override TElCustomCryptoProvider GetDefaultInstance() { return Shared; }
+		}
+
+		class OwnMeta : SBCryptoProvBuiltIn.TElBlackboxCryptoProvider.MetaClass
+		{
+			internal static new readonly OwnMeta Instance = new OwnMeta();
+			public override Type ActualType { get { return typeof(OwnProvider); } }
+			public override object @new() { return new OwnProvider(); }
+		}
+
+		[Fact]
+		public void DerivedProviderMetaClassSetsItsOwnTypeAsDefault()
+		{
+			TElCustomCryptoProviderManager manager = SBCryptoProvManager.__Global.DefaultCryptoProviderManager();
+			try
+			{
+				OwnMeta.Instance.SetAsDefault();
+				Assert.Same(OwnProvider.Shared, manager.DefaultCryptoProvider);
+			}
+			finally
+			{
+				SBCryptoProvBuiltIn.TElBuiltInCryptoProvider.SetAsDefault();
+				manager.UnregisterCryptoProvider(OwnProvider.Shared);
+			}
+		}
+
 		[Fact]
 		public void PlainEcdsaOidSignsAndVerifiesFixedLengthRAndS()
 		{
