@@ -654,8 +654,13 @@ namespace SBCryptoProv
 				int Size = 0;
 				byte[] FinalBuffer = null;
 				this.VerifyUpdate(Context, InBuffer, InStartIndex, InSize, ref FinalBuffer, 0, ref Size, Params);
+				SBUtils.__Global.SetLength(ref FinalBuffer, Size);
+				this.VerifyUpdate(Context, InBuffer, InStartIndex, InSize, ref FinalBuffer, 0, ref Size, Params);
 
 				Size = 0;
+				FinalBuffer = null;
+				VerifyFinal(Context, ref FinalBuffer, 0, ref Size, Params);
+				SBUtils.__Global.SetLength(ref FinalBuffer, Size);
 				return VerifyFinal(Context, ref FinalBuffer, 0, ref Size, Params);
 			}
 			finally
@@ -734,12 +739,13 @@ namespace SBCryptoProv
 			}
 
 			/// <summary>
-			/// Always registers the base instance field, whatever metaclass this is called on.
+			/// Registers the metaclass this is called on, so a derived one that inherits this
+			/// registers its own type.
 			/// </summary>
 			virtual public void SetAsDefault()
 			{
 				MetaClass D_Result = this;
-				D_Result.DoSetAsDefault(instance);
+				D_Result.DoSetAsDefault(this);
 			}
 
 			/// <summary>

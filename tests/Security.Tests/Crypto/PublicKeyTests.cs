@@ -55,10 +55,12 @@ namespace Security.Tests.Crypto
 			return s;
 		}
 
-		static bool Verify(int Alg, TElCustomCryptoKey K, byte[] Sig, TElCPParameters Params)
+		static bool Verify(int Alg, TElCustomCryptoKey K, byte[] Sig, TElCPParameters Params, byte[] AlgOID = null)
 		{
 			try
 			{
+				if (AlgOID != null)
+					return Prov.VerifyDetached(AlgOID, null, K, Data, 0, Data.Length, Sig, 0, Sig.Length, Params, null, null) == 0;
 				return Prov.VerifyDetached(Alg, K, Data, 0, Data.Length, Sig, 0, Sig.Length, Params, null, null) == 0;
 			}
 			catch (EElCryptoProviderInvalidSignatureError)
@@ -85,6 +87,62 @@ namespace Security.Tests.Crypto
 			Assert.True(Verify(alg, key, sig, sha256));
 			sig[sig.Length / 2] ^= 0x01;
 			Assert.False(Verify(alg, key, sig, sha256));
+		}
+
+		[Fact]
+		public void DetachedVerifyByOidChecksTheSignature()
+		{
+			TElCPParameters sha256 = Par(P.SB_CTXPROP_HASH_ALGORITHM, C.SB_OID_SHA256);
+			TElCustomCryptoKey key = Key(C.SB_ALGORITHM_PK_RSA, 1024);
+			byte[] sig = Sign(C.SB_ALGORITHM_PK_RSA, key, sha256);
+			Assert.True(Verify(C.SB_ALGORITHM_PK_RSA, key, sig, sha256, C.SB_OID_RSAENCRYPTION));
+			sig[sig.Length / 2] ^= 0x01;
+			Assert.False(Verify(C.SB_ALGORITHM_PK_RSA, key, sig, sha256, C.SB_OID_RSAENCRYPTION));
+		}
+
+		class OwnProvider : SBCryptoProvBuiltIn.TElBuiltInCryptoProvider
+		{
+			internal static readonly OwnProvider Shared = new OwnProvider();
+			public override TElCustomCryptoProvider.MetaClass GetMetaClass() { return OwnMeta.Instance; }
+			public override TElCustomCryptoProvider GetDefaultInstance() { return Shared; }
+		}
+
+		class OwnMeta : SBCryptoProvBuiltIn.TElBlackboxCryptoProvider.MetaClass
+		{
+			internal static new readonly OwnMeta Instance = new OwnMeta();
+			public override Type ActualType { get { return typeof(OwnProvider); } }
+			public override object @new() { return new OwnProvider(); }
+		}
+
+		[Fact]
+		public void DerivedProviderMetaClassSetsItsOwnTypeAsDefault()
+		{
+			TElCustomCryptoProviderManager manager = SBCryptoProvManager.__Global.DefaultCryptoProviderManager();
+			try
+			{
+				OwnMeta.Instance.SetAsDefault();
+				Assert.Same(OwnProvider.Shared, manager.DefaultCryptoProvider);
+			}
+			finally
+			{
+				SBCryptoProvBuiltIn.TElBuiltInCryptoProvider.SetAsDefault();
+				manager.UnregisterCryptoProvider(OwnProvider.Shared);
+			}
+		}
+
+		[Fact]
+		public void PlainEcdsaOidSignsAndVerifiesFixedLengthRAndS()
+		{
+			SBCryptoProvBuiltInPKI.TElBuiltInECDSAPublicKeyCrypto ecdsa = new SBCryptoProvBuiltInPKI.TElBuiltInECDSAPublicKeyCrypto(C.SB_OID_ECDSA_PLAIN_SHA256);
+			ecdsa.KeyMaterial = EcKeyOn(C.SB_OID_EC_SECP521R1);
+			for (int i = 0; i < 8; i++)
+			{
+				byte[] sig = new byte[200];
+				int n = sig.Length;
+				ecdsa.SignDetached(Data, 0, Data.Length, ref sig, 0, ref n);
+				Assert.Equal(132, n);
+				Assert.Equal(0, ecdsa.VerifyDetached(Data, 0, Data.Length, sig, 0, n));
+			}
 		}
 
 		[Theory]
