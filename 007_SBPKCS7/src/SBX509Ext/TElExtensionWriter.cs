@@ -469,8 +469,8 @@ namespace SBX509Ext
 				{
 					UserNoticeInternalBuffers.Add(SBASN1.__Global.WriteOID(((TBufferTypeConst)__Global.SB_CERT_OID_CPS_QUALIFIER).Data));
 					UserNoticeInternalBuffers.Add(SBASN1.__Global.WriteStringPrimitive(22, P.CPSURI));
+					UserNoticeBuffers.Add(SBASN1.__Global.WriteSequence(UserNoticeInternalBuffers));
 				}
-				UserNoticeBuffers.Add(SBASN1.__Global.WriteSequence(UserNoticeInternalBuffers));
 				string organization = P.FUserNotice.FOrganization;
 				int organizationLength;
 				if (organization != null) organizationLength = organization.Length; else
@@ -532,7 +532,8 @@ namespace SBX509Ext
 
 					UserNoticeBuffers.Add(SBASN1.__Global.WriteSequence(UserNoticeInternalBuffers));
 				}
-				PolicyBuffers.Add(SBASN1.__Global.WriteSequence(UserNoticeBuffers));
+				if (UserNoticeBuffers.Count > 0)
+					PolicyBuffers.Add(SBASN1.__Global.WriteSequence(UserNoticeBuffers));
 				return SBASN1.__Global.WriteSequence(PolicyBuffers);
 			}
 			finally

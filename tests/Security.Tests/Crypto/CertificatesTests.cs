@@ -115,6 +115,15 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
+		public void APolicyWithoutACpsUriIsWrittenWithoutQualifiers()
+		{
+			SBX509Ext.TElSinglePolicyInformation policy = new SBX509Ext.TElSinglePolicyInformation();
+			policy.PolicyIdentifier = new byte[] { 0x55, 0x1D, 0x20, 0x00 };
+			byte[] written = new SBX509Ext.TElExtensionWriter(new SBX509Ext.TElCertificateExtensions()).WritePolicyInformation(policy);
+			Assert.Equal(new byte[] { 0x30, 0x06, 0x06, 0x04, 0x55, 0x1D, 0x20, 0x00 }, written);
+		}
+
+		[Fact]
 		public void LoadsPemAndRefusesAnythingElse()
 		{
 			byte[] caDer, leafDer;
