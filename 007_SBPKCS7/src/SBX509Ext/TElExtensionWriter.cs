@@ -266,7 +266,8 @@ namespace SBX509Ext
 			}
 			e = SBASN1.__Global.WriteSequence(ms);
 			e[0] =  160;
-			tmp[0] = e;
+			if (FCertificateExtensions.NameConstraints.PermittedCount > 0)
+				tmp[0] = e;
 
 
 			SBUtils.__Global.SetLength(ref ms, FCertificateExtensions.NameConstraints.ExcludedCount);
@@ -293,7 +294,8 @@ namespace SBX509Ext
 			}
 		    e = SBASN1.__Global.WriteSequence(ms);
 			e[0] = 161;
-			tmp[1] = e;
+			if (FCertificateExtensions.NameConstraints.ExcludedCount > 0)
+				tmp[1] = e;
 			return WriteExtension(__Global.SB_CERT_OID_NAME_CONSTRAINTS.Data, (bool)FCertificateExtensions.NameConstraints.Critical, 
 				SBASN1.__Global.WriteSequence(tmp));
 		}

@@ -123,6 +123,29 @@ namespace Security.Tests.Crypto
 			Assert.Equal(new byte[] { 0x30, 0x06, 0x06, 0x04, 0x55, 0x1D, 0x20, 0x00 }, written);
 		}
 
+		// RFC 5280 nameConstraints: a subtree list with no entries is left out, not written empty.
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void NameConstraintsWriteOnlyTheSubtreeListsThatHaveEntries(bool Excluded)
+		{
+			SBX509Ext.TElCertificateExtensions exts = new SBX509Ext.TElCertificateExtensions();
+			if (Excluded)
+				exts.NameConstraints.ExcludedCount = 1;
+			else
+				exts.NameConstraints.PermittedCount = 1;
+			SBX509Ext.TElGeneralName name = Excluded ? exts.NameConstraints.get_ExcludedSubtrees(0).Base : exts.NameConstraints[0].Base;
+			name.NameType = SBX509Ext.TSBGeneralName.gnDNSName;
+			name.DNSName = "example.org";
+			System.Formats.Asn1.AsnReader ext = new System.Formats.Asn1.AsnReader(new SBX509Ext.TElExtensionWriter(exts).WriteExtensionNameConstraints(), System.Formats.Asn1.AsnEncodingRules.BER).ReadSequence();
+			ext.ReadObjectIdentifier();
+			ext.ReadBoolean();
+			System.Formats.Asn1.AsnReader lists = new System.Formats.Asn1.AsnReader(ext.ReadOctetString(), System.Formats.Asn1.AsnEncodingRules.BER).ReadSequence();
+			Assert.Equal(new System.Formats.Asn1.Asn1Tag(System.Formats.Asn1.TagClass.ContextSpecific, Excluded ? 1 : 0, true), lists.PeekTag());
+			lists.ReadEncodedValue();
+			Assert.False(lists.HasData);
+		}
+
 		[Fact]
 		public void LoadsPemAndRefusesAnythingElse()
 		{
