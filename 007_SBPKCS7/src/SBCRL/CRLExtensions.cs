@@ -873,6 +873,10 @@ namespace SBCRL
 								{
 									if (FReason == 64)
 										code = 6;
+									else if (FReason == 512)
+										code = 9;
+									else if (FReason == 1024)
+										code = 10;
 									else
 										code = 0;
 								}

@@ -146,6 +146,18 @@ namespace Security.Tests.Crypto
 			Assert.False(lists.HasData);
 		}
 
+		// RFC 5280 CRLReason: privilegeWithdrawn is 9, aACompromise is 10 (flags 512 and 1024 here).
+		[Theory]
+		[InlineData(9, 512)]
+		[InlineData(10, 1024)]
+		public void AReasonCodeKeepsItsReasonWhenSavedAgain(byte Code, int Reason)
+		{
+			SBCRL.TElReasonCodeCRLExtension ext = new SBCRL.TElReasonCodeCRLExtension();
+			ext.Value = new byte[] { 0x0A, 0x01, Code };
+			Assert.Equal(Reason, ext.Reason);
+			Assert.Equal(new byte[] { 0x0A, 0x01, Code }, ext.Value);
+		}
+
 		[Fact]
 		public void LoadsPemAndRefusesAnythingElse()
 		{
