@@ -222,6 +222,7 @@ namespace SBCRL
 						if ((index < sequence.Count) && sequence.GetField(index).CheckType(161, true))
 						{
 							FAuthorityCertIssuer.LoadFromTag(sequence.GetField(index) as SBASN1Tree.TElASN1ConstrainedTag, true);
+							extension.IssuerSet = true;
 							index++;
 						}
 

@@ -159,6 +159,16 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
+		public void ACrlAuthorityKeyIdentifierKeepsItsIssuerWhenSavedAgain()
+		{
+			byte[] der = X509AuthorityKeyIdentifierExtension.Create(new byte[] { 1, 2, 3, 4 }, new X500DistinguishedName("CN=Test CA"), new byte[] { 0x01, 0x23 }).RawData;
+			SBCRL.TElAuthorityKeyIdentifierCRLExtension ext = new SBCRL.TElAuthorityKeyIdentifierCRLExtension();
+			ext.Value = der;
+			Assert.True(ext.IssuerSet);
+			Assert.Equal(der, ext.Value);
+		}
+
+		[Fact]
 		public void LoadsPemAndRefusesAnythingElse()
 		{
 			byte[] caDer, leafDer;
