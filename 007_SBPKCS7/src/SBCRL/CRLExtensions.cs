@@ -119,7 +119,9 @@ namespace SBX509Ext
 
 		protected internal virtual void SetValue(byte[] Value)
 		{
+			byte[] oid = FOID;
 			Clear();
+			FOID = oid;
 			FValue = SBUtils.__Global.CloneBuffer(Value);
 		}
 		

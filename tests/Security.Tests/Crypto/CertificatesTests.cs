@@ -146,6 +146,16 @@ namespace Security.Tests.Crypto
 			Assert.False(lists.HasData);
 		}
 
+		[Fact]
+		public void ACustomExtensionKeepsItsOidWhenItsValueIsSetAfterIt()
+		{
+			SBX509Ext.TElCustomExtension ext = new SBX509Ext.TElCustomExtension();
+			ext.OID = new byte[] { 0x2B, 0x06, 0x01, 0x04, 0x01, 0x82, 0x37, 0x15, 0x14 };
+			ext.Value = new byte[] { 0x04, 0x01, 0x07 };
+			Assert.Equal(new byte[] { 0x2B, 0x06, 0x01, 0x04, 0x01, 0x82, 0x37, 0x15, 0x14 }, ext.OID);
+			Assert.Equal(new byte[] { 0x04, 0x01, 0x07 }, ext.Value);
+		}
+
 		// RFC 5280 CRLReason: privilegeWithdrawn is 9, aACompromise is 10 (flags 512 and 1024 here).
 		[Theory]
 		[InlineData(9, 512)]
