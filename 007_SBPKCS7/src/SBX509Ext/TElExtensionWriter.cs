@@ -581,8 +581,8 @@ namespace SBX509Ext
 			if ((4 & P.Included) == 4)
 			    {
 				ushort Flags = 0;
-				if ((bool)((1024 & P.ReasonFlags) == 1024)) Flags |= (ushort)1024;
-				if ((bool)((512 & P.ReasonFlags) == 512)) Flags |= (ushort)512;
+				if ((bool)((1024 & P.ReasonFlags) == 1024)) Flags |= (ushort)0x8000;
+				if ((bool)((512 & P.ReasonFlags) == 512)) Flags |= (ushort)1;
 				if ((bool)((256 & P.ReasonFlags) == 256)) Flags |= (ushort)256;
 				if ((bool)((128 & P.ReasonFlags) == 128)) Flags |= (ushort)128;
 				if ((bool)((1 & P.ReasonFlags) == 1)) Flags |= (ushort)1;
@@ -594,7 +594,7 @@ namespace SBX509Ext
 				if ((bool)((64 & P.ReasonFlags) == 64)) Flags |= (ushort)2;
 
 				if ((int) Flags > 255)
-					d = SBASN1.__Global.WriteBitString(SBUtils.__Global.GetByteArrayFromWordBE(Flags));
+					d = SBASN1.__Global.WriteBitString(new byte[] { (byte)(Flags & 0xff), (byte)(Flags >> 8) });
 				else
 					d = SBASN1.__Global.WriteBitString(SBUtils.__Global.GetByteArrayFromByte((byte)Flags));
 

@@ -178,6 +178,24 @@ namespace Security.Tests.Crypto
 			Assert.Equal(der, ext.Value);
 		}
 
+		// RFC 5280 ReasonFlags: keyCompromise is bit 1, privilegeWithdrawn bit 7, aACompromise bit 8 (flags 2, 512, 1024 here).
+		[Theory]
+		[InlineData(2 | 512, Org.BouncyCastle.Asn1.X509.ReasonFlags.KeyCompromise | Org.BouncyCastle.Asn1.X509.ReasonFlags.PrivilegeWithdrawn)]
+		[InlineData(2 | 1024, Org.BouncyCastle.Asn1.X509.ReasonFlags.KeyCompromise | Org.BouncyCastle.Asn1.X509.ReasonFlags.AACompromise)]
+		public void DistributionPointReasonsAreWrittenAsReasonFlagsAndReadBack(int Reasons, int Bits)
+		{
+			SBX509Ext.TElCertificateExtensions exts = new SBX509Ext.TElCertificateExtensions();
+			exts.CRLDistributionPoints.Count = 1;
+			exts.CRLDistributionPoints[0].ReasonFlags = Reasons;
+			exts.CRLDistributionPoints[0].Included = 4;
+			Org.BouncyCastle.Asn1.Asn1Sequence ext = Org.BouncyCastle.Asn1.Asn1Sequence.GetInstance(new SBX509Ext.TElExtensionWriter(exts).WriteExtensionCRLDistributionPoints());
+			byte[] value = Org.BouncyCastle.Asn1.Asn1OctetString.GetInstance(ext[ext.Count - 1]).GetOctets();
+			Assert.Equal(Bits, Org.BouncyCastle.Asn1.X509.CrlDistPoint.GetInstance(value).GetDistributionPoints()[0].Reasons.IntValue);
+			SBX509Ext.TElCRLDistributionPointsExtension read = new SBX509Ext.TElCRLDistributionPointsExtension();
+			read.Value = value;
+			Assert.Equal(Reasons, read[0].ReasonFlags);
+		}
+
 		[Fact]
 		public void LoadsPemAndRefusesAnythingElse()
 		{
