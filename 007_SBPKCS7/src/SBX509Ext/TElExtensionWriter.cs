@@ -260,7 +260,7 @@ namespace SBX509Ext
 				nc[1] = e;
 				e = SBASN1.__Global.WriteInteger(FCertificateExtensions.NameConstraints[index].Maximum, 2);
 				e[0] = 129;
-				nc[2] = e;
+				nc[2] = FCertificateExtensions.NameConstraints[index].Maximum > 0 ? e : null;
 
 				ms[index] = SBASN1.__Global.WriteSequence(nc);
 			}
@@ -288,7 +288,7 @@ namespace SBX509Ext
 				nc[1] = e;
 				e = SBASN1.__Global.WriteInteger(FCertificateExtensions.NameConstraints.get_ExcludedSubtrees(index).Maximum, 2);
 				e[0] = 129;
-				nc[2] = e;
+				nc[2] = FCertificateExtensions.NameConstraints.get_ExcludedSubtrees(index).Maximum > 0 ? e : null;
 
 				ms[index] = SBASN1.__Global.WriteSequence(nc);
 			}

@@ -146,6 +146,22 @@ namespace Security.Tests.Crypto
 			Assert.False(lists.HasData);
 		}
 
+		// RFC 5280 GeneralSubtree: maximum MUST be absent; the reader takes an absent maximum as 0.
+		[Fact]
+		public void NameConstraintsWriteNoSubtreeMaximum()
+		{
+			SBX509Ext.TElCertificateExtensions exts = new SBX509Ext.TElCertificateExtensions();
+			exts.NameConstraints.PermittedCount = 1;
+			exts.NameConstraints[0].Base.NameType = SBX509Ext.TSBGeneralName.gnDNSName;
+			exts.NameConstraints[0].Base.DNSName = "example.org";
+			Org.BouncyCastle.Asn1.Asn1Sequence ext = Org.BouncyCastle.Asn1.Asn1Sequence.GetInstance(new SBX509Ext.TElExtensionWriter(exts).WriteExtensionNameConstraints());
+			byte[] value = Org.BouncyCastle.Asn1.Asn1OctetString.GetInstance(ext[ext.Count - 1]).GetOctets();
+			Assert.Null(Org.BouncyCastle.Asn1.X509.GeneralSubtree.GetInstance(Org.BouncyCastle.Asn1.X509.NameConstraints.GetInstance(value).PermittedSubtrees[0]).Maximum);
+			SBX509Ext.TElNameConstraintsExtension read = new SBX509Ext.TElNameConstraintsExtension();
+			read.Value = value;
+			Assert.Equal(0, read[0].Maximum);
+		}
+
 		[Fact]
 		public void ACustomExtensionKeepsItsOidWhenItsValueIsSetAfterIt()
 		{
