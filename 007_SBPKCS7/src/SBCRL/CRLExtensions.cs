@@ -119,7 +119,9 @@ namespace SBX509Ext
 
 		protected internal virtual void SetValue(byte[] Value)
 		{
+			byte[] oid = FOID;
 			Clear();
+			FOID = oid;
 			FValue = SBUtils.__Global.CloneBuffer(Value);
 		}
 		
@@ -222,6 +224,7 @@ namespace SBCRL
 						if ((index < sequence.Count) && sequence.GetField(index).CheckType(161, true))
 						{
 							FAuthorityCertIssuer.LoadFromTag(sequence.GetField(index) as SBASN1Tree.TElASN1ConstrainedTag, true);
+							extension.IssuerSet = true;
 							index++;
 						}
 
@@ -873,6 +876,10 @@ namespace SBCRL
 								{
 									if (FReason == 64)
 										code = 6;
+									else if (FReason == 512)
+										code = 9;
+									else if (FReason == 1024)
+										code = 10;
 									else
 										code = 0;
 								}

@@ -260,13 +260,14 @@ namespace SBX509Ext
 				nc[1] = e;
 				e = SBASN1.__Global.WriteInteger(FCertificateExtensions.NameConstraints[index].Maximum, 2);
 				e[0] = 129;
-				nc[2] = e;
+				nc[2] = FCertificateExtensions.NameConstraints[index].Maximum > 0 ? e : null;
 
 				ms[index] = SBASN1.__Global.WriteSequence(nc);
 			}
 			e = SBASN1.__Global.WriteSequence(ms);
 			e[0] =  160;
-			tmp[0] = e;
+			if (FCertificateExtensions.NameConstraints.PermittedCount > 0)
+				tmp[0] = e;
 
 
 			SBUtils.__Global.SetLength(ref ms, FCertificateExtensions.NameConstraints.ExcludedCount);
@@ -287,13 +288,14 @@ namespace SBX509Ext
 				nc[1] = e;
 				e = SBASN1.__Global.WriteInteger(FCertificateExtensions.NameConstraints.get_ExcludedSubtrees(index).Maximum, 2);
 				e[0] = 129;
-				nc[2] = e;
+				nc[2] = FCertificateExtensions.NameConstraints.get_ExcludedSubtrees(index).Maximum > 0 ? e : null;
 
 				ms[index] = SBASN1.__Global.WriteSequence(nc);
 			}
 		    e = SBASN1.__Global.WriteSequence(ms);
 			e[0] = 161;
-			tmp[1] = e;
+			if (FCertificateExtensions.NameConstraints.ExcludedCount > 0)
+				tmp[1] = e;
 			return WriteExtension(__Global.SB_CERT_OID_NAME_CONSTRAINTS.Data, (bool)FCertificateExtensions.NameConstraints.Critical, 
 				SBASN1.__Global.WriteSequence(tmp));
 		}
@@ -469,8 +471,8 @@ namespace SBX509Ext
 				{
 					UserNoticeInternalBuffers.Add(SBASN1.__Global.WriteOID(((TBufferTypeConst)__Global.SB_CERT_OID_CPS_QUALIFIER).Data));
 					UserNoticeInternalBuffers.Add(SBASN1.__Global.WriteStringPrimitive(22, P.CPSURI));
+					UserNoticeBuffers.Add(SBASN1.__Global.WriteSequence(UserNoticeInternalBuffers));
 				}
-				UserNoticeBuffers.Add(SBASN1.__Global.WriteSequence(UserNoticeInternalBuffers));
 				string organization = P.FUserNotice.FOrganization;
 				int organizationLength;
 				if (organization != null) organizationLength = organization.Length; else
@@ -532,7 +534,8 @@ namespace SBX509Ext
 
 					UserNoticeBuffers.Add(SBASN1.__Global.WriteSequence(UserNoticeInternalBuffers));
 				}
-				PolicyBuffers.Add(SBASN1.__Global.WriteSequence(UserNoticeBuffers));
+				if (UserNoticeBuffers.Count > 0)
+					PolicyBuffers.Add(SBASN1.__Global.WriteSequence(UserNoticeBuffers));
 				return SBASN1.__Global.WriteSequence(PolicyBuffers);
 			}
 			finally
@@ -578,8 +581,8 @@ namespace SBX509Ext
 			if ((4 & P.Included) == 4)
 			    {
 				ushort Flags = 0;
-				if ((bool)((1024 & P.ReasonFlags) == 1024)) Flags |= (ushort)1024;
-				if ((bool)((512 & P.ReasonFlags) == 512)) Flags |= (ushort)512;
+				if ((bool)((1024 & P.ReasonFlags) == 1024)) Flags |= (ushort)0x8000;
+				if ((bool)((512 & P.ReasonFlags) == 512)) Flags |= (ushort)1;
 				if ((bool)((256 & P.ReasonFlags) == 256)) Flags |= (ushort)256;
 				if ((bool)((128 & P.ReasonFlags) == 128)) Flags |= (ushort)128;
 				if ((bool)((1 & P.ReasonFlags) == 1)) Flags |= (ushort)1;
@@ -591,7 +594,7 @@ namespace SBX509Ext
 				if ((bool)((64 & P.ReasonFlags) == 64)) Flags |= (ushort)2;
 
 				if ((int) Flags > 255)
-					d = SBASN1.__Global.WriteBitString(SBUtils.__Global.GetByteArrayFromWordBE(Flags));
+					d = SBASN1.__Global.WriteBitString(new byte[] { (byte)(Flags & 0xff), (byte)(Flags >> 8) });
 				else
 					d = SBASN1.__Global.WriteBitString(SBUtils.__Global.GetByteArrayFromByte((byte)Flags));
 

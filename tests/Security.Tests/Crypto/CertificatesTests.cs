@@ -115,6 +115,104 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
+		public void APolicyWithoutACpsUriIsWrittenWithoutQualifiers()
+		{
+			SBX509Ext.TElSinglePolicyInformation policy = new SBX509Ext.TElSinglePolicyInformation();
+			policy.PolicyIdentifier = new byte[] { 0x55, 0x1D, 0x20, 0x00 };
+			byte[] written = new SBX509Ext.TElExtensionWriter(new SBX509Ext.TElCertificateExtensions()).WritePolicyInformation(policy);
+			Assert.Equal(new byte[] { 0x30, 0x06, 0x06, 0x04, 0x55, 0x1D, 0x20, 0x00 }, written);
+		}
+
+		// RFC 5280 nameConstraints: a subtree list with no entries is left out, not written empty.
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void NameConstraintsWriteOnlyTheSubtreeListsThatHaveEntries(bool Excluded)
+		{
+			SBX509Ext.TElCertificateExtensions exts = new SBX509Ext.TElCertificateExtensions();
+			if (Excluded)
+				exts.NameConstraints.ExcludedCount = 1;
+			else
+				exts.NameConstraints.PermittedCount = 1;
+			SBX509Ext.TElGeneralName name = Excluded ? exts.NameConstraints.get_ExcludedSubtrees(0).Base : exts.NameConstraints[0].Base;
+			name.NameType = SBX509Ext.TSBGeneralName.gnDNSName;
+			name.DNSName = "example.org";
+			System.Formats.Asn1.AsnReader ext = new System.Formats.Asn1.AsnReader(new SBX509Ext.TElExtensionWriter(exts).WriteExtensionNameConstraints(), System.Formats.Asn1.AsnEncodingRules.BER).ReadSequence();
+			ext.ReadObjectIdentifier();
+			ext.ReadBoolean();
+			System.Formats.Asn1.AsnReader lists = new System.Formats.Asn1.AsnReader(ext.ReadOctetString(), System.Formats.Asn1.AsnEncodingRules.BER).ReadSequence();
+			Assert.Equal(new System.Formats.Asn1.Asn1Tag(System.Formats.Asn1.TagClass.ContextSpecific, Excluded ? 1 : 0, true), lists.PeekTag());
+			lists.ReadEncodedValue();
+			Assert.False(lists.HasData);
+		}
+
+		// RFC 5280 GeneralSubtree: maximum MUST be absent; the reader takes an absent maximum as 0.
+		[Fact]
+		public void NameConstraintsWriteNoSubtreeMaximum()
+		{
+			SBX509Ext.TElCertificateExtensions exts = new SBX509Ext.TElCertificateExtensions();
+			exts.NameConstraints.PermittedCount = 1;
+			exts.NameConstraints[0].Base.NameType = SBX509Ext.TSBGeneralName.gnDNSName;
+			exts.NameConstraints[0].Base.DNSName = "example.org";
+			Org.BouncyCastle.Asn1.Asn1Sequence ext = Org.BouncyCastle.Asn1.Asn1Sequence.GetInstance(new SBX509Ext.TElExtensionWriter(exts).WriteExtensionNameConstraints());
+			byte[] value = Org.BouncyCastle.Asn1.Asn1OctetString.GetInstance(ext[ext.Count - 1]).GetOctets();
+			Assert.Null(Org.BouncyCastle.Asn1.X509.GeneralSubtree.GetInstance(Org.BouncyCastle.Asn1.X509.NameConstraints.GetInstance(value).PermittedSubtrees[0]).Maximum);
+			SBX509Ext.TElNameConstraintsExtension read = new SBX509Ext.TElNameConstraintsExtension();
+			read.Value = value;
+			Assert.Equal(0, read[0].Maximum);
+		}
+
+		[Fact]
+		public void ACustomExtensionKeepsItsOidWhenItsValueIsSetAfterIt()
+		{
+			SBX509Ext.TElCustomExtension ext = new SBX509Ext.TElCustomExtension();
+			ext.OID = new byte[] { 0x2B, 0x06, 0x01, 0x04, 0x01, 0x82, 0x37, 0x15, 0x14 };
+			ext.Value = new byte[] { 0x04, 0x01, 0x07 };
+			Assert.Equal(new byte[] { 0x2B, 0x06, 0x01, 0x04, 0x01, 0x82, 0x37, 0x15, 0x14 }, ext.OID);
+			Assert.Equal(new byte[] { 0x04, 0x01, 0x07 }, ext.Value);
+		}
+
+		// RFC 5280 CRLReason: privilegeWithdrawn is 9, aACompromise is 10 (flags 512 and 1024 here).
+		[Theory]
+		[InlineData(9, 512)]
+		[InlineData(10, 1024)]
+		public void AReasonCodeKeepsItsReasonWhenSavedAgain(byte Code, int Reason)
+		{
+			SBCRL.TElReasonCodeCRLExtension ext = new SBCRL.TElReasonCodeCRLExtension();
+			ext.Value = new byte[] { 0x0A, 0x01, Code };
+			Assert.Equal(Reason, ext.Reason);
+			Assert.Equal(new byte[] { 0x0A, 0x01, Code }, ext.Value);
+		}
+
+		[Fact]
+		public void ACrlAuthorityKeyIdentifierKeepsItsIssuerWhenSavedAgain()
+		{
+			byte[] der = X509AuthorityKeyIdentifierExtension.Create(new byte[] { 1, 2, 3, 4 }, new X500DistinguishedName("CN=Test CA"), new byte[] { 0x01, 0x23 }).RawData;
+			SBCRL.TElAuthorityKeyIdentifierCRLExtension ext = new SBCRL.TElAuthorityKeyIdentifierCRLExtension();
+			ext.Value = der;
+			Assert.True(ext.IssuerSet);
+			Assert.Equal(der, ext.Value);
+		}
+
+		// RFC 5280 ReasonFlags: keyCompromise is bit 1, privilegeWithdrawn bit 7, aACompromise bit 8 (flags 2, 512, 1024 here).
+		[Theory]
+		[InlineData(2 | 512, Org.BouncyCastle.Asn1.X509.ReasonFlags.KeyCompromise | Org.BouncyCastle.Asn1.X509.ReasonFlags.PrivilegeWithdrawn)]
+		[InlineData(2 | 1024, Org.BouncyCastle.Asn1.X509.ReasonFlags.KeyCompromise | Org.BouncyCastle.Asn1.X509.ReasonFlags.AACompromise)]
+		public void DistributionPointReasonsAreWrittenAsReasonFlagsAndReadBack(int Reasons, int Bits)
+		{
+			SBX509Ext.TElCertificateExtensions exts = new SBX509Ext.TElCertificateExtensions();
+			exts.CRLDistributionPoints.Count = 1;
+			exts.CRLDistributionPoints[0].ReasonFlags = Reasons;
+			exts.CRLDistributionPoints[0].Included = 4;
+			Org.BouncyCastle.Asn1.Asn1Sequence ext = Org.BouncyCastle.Asn1.Asn1Sequence.GetInstance(new SBX509Ext.TElExtensionWriter(exts).WriteExtensionCRLDistributionPoints());
+			byte[] value = Org.BouncyCastle.Asn1.Asn1OctetString.GetInstance(ext[ext.Count - 1]).GetOctets();
+			Assert.Equal(Bits, Org.BouncyCastle.Asn1.X509.CrlDistPoint.GetInstance(value).GetDistributionPoints()[0].Reasons.IntValue);
+			SBX509Ext.TElCRLDistributionPointsExtension read = new SBX509Ext.TElCRLDistributionPointsExtension();
+			read.Value = value;
+			Assert.Equal(Reasons, read[0].ReasonFlags);
+		}
+
+		[Fact]
 		public void LoadsPemAndRefusesAnythingElse()
 		{
 			byte[] caDer, leafDer;
