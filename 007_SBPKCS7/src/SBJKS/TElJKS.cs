@@ -39,7 +39,7 @@ namespace SBJKS {
 				Buffer = new byte[4];
 				data_type_len = 2;
 				Ref_Buffer = Buffer;
-				T = this.LoadFromStreamViaSha(Stream, ref Ref_Buffer, 2);
+				T = Stream.Read((byte[])Ref_Buffer, 0, 2);
 				Buffer = (byte[])Ref_Buffer;
 				if (T != 2)
 					{ return 2; }
@@ -48,7 +48,7 @@ namespace SBJKS {
 				SBUtils.__Global.SetLength(ref Buffer, data_type_len + 2);
 				Temp_Buffer = new byte[data_type_len];
 				Ref_Buffer = Temp_Buffer;
-				T = this.LoadFromStreamViaSha(Stream, ref Ref_Buffer, data_type_len);
+				T = Stream.Read((byte[])Ref_Buffer, 0, data_type_len);
 				Temp_Buffer = (byte[])Ref_Buffer;
 				if (T != data_type_len)
 					{ return 2; }
@@ -59,7 +59,7 @@ namespace SBJKS {
 				SBUtils.__Global.SetLength(ref Buffer, data_type_len + 4);
 				SBUtils.__Global.SetLength(ref Temp_Buffer, 4);
 				Ref_Buffer = Temp_Buffer;
-				T = this.LoadFromStreamViaSha(Stream, ref Ref_Buffer, 4);
+				T = Stream.Read((byte[])Ref_Buffer, 0, 4);
 				Temp_Buffer = (byte[])Ref_Buffer;
 				if (T != 4)
 					{ return 2; }
@@ -71,7 +71,7 @@ namespace SBJKS {
 					SBUtils.__Global.SetLength(ref Buffer, data_type_len + T);
 					SBUtils.__Global.SetLength(ref Temp_Buffer, T);
 					Ref_Buffer = Temp_Buffer;
-					copy_file_len = this.LoadFromStreamViaSha(Stream, ref Ref_Buffer, T);
+					copy_file_len = Stream.Read((byte[])Ref_Buffer, 0, T);
 					Temp_Buffer = (byte[])Ref_Buffer;
 					SBUtils.__Global.Move(Temp_Buffer, 0, Buffer, data_type_len, copy_file_len);
 					data_type_len = data_type_len + T;

@@ -107,6 +107,21 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
+		public void JksStoreWrittenByBouncyCastleLoadsFromAStreamWithItsCertificate()
+		{
+			TElX509Certificate cert = Leaf();
+			Org.BouncyCastle.Security.JksStore store = new Org.BouncyCastle.Security.JksStore();
+			store.SetCertificateEntry("leaf", new Org.BouncyCastle.X509.X509Certificate(cert.CertificateBinary));
+			System.IO.MemoryStream saved = new System.IO.MemoryStream();
+			store.Save(saved, "changeit".ToCharArray());
+
+			SBJKS.TElJKS jks = new SBJKS.TElJKS();
+			saved.Position = 0;
+			Assert.Equal(0, jks.LoadFromStream(saved, "changeit"));
+			Assert.Equal(cert.CertificateBinary, jks.GetTrustedCertificate(0).CertificateBinary);
+		}
+
+		[Fact]
 		public void OcspReplyWithTruncatedBasicResponseGivesMalformedResponseCode()
 		{
 			byte[] basic = new DerSequence(new DerSequence()).GetEncoded();
