@@ -753,7 +753,7 @@ namespace SBJKS {
 						for (J = 1; J <= I; J++) { 
 							FPrivateKeyStr += " ";
 						}
-						SBUtils.__Global.Move(this.FEntries[(int)(EntryCnt-1)].EncodedKey, 0, PrivateKeyPKCS8.EncryptedData, 0, (this.FEntries[(int)(EntryCnt-1)].EncodedKey == null ? 0 : ((this.FEntries[(int)(EntryCnt-1)].EncodedKey).Length)));
+						PrivateKeyPKCS8.EncryptedData = this.FEntries[(int)(EntryCnt-1)].EncodedKey;
 						I = (this.FEntries[(int)(EntryCnt-1)].EncodedKey == null ? 0 : ((this.FEntries[(int)(EntryCnt-1)].EncodedKey).Length)) * 2 ;
 						SBUtils.__Global.SetLength(ref Buffer, I);
 						PrivateKeyPKCS8.SaveToBuffer(Buffer, 0, ref I);

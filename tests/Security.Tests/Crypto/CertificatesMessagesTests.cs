@@ -122,6 +122,14 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
+		public void JksStoreWithAPrivateKeyIsMeasuredUpToTheLicenceRefusal()
+		{
+			SBJKS.TElJKS jks = new SBJKS.TElJKS();
+			jks.AddPrivateKey("secret", new byte[] { 1, 2, 3 });
+			Assert.Throws<EElLicenseError>(() => jks.GetSaveBufferSize());
+		}
+
+		[Fact]
 		public void OcspReplyWithTruncatedBasicResponseGivesMalformedResponseCode()
 		{
 			byte[] basic = new DerSequence(new DerSequence()).GetEncoded();
