@@ -979,7 +979,7 @@ namespace SBJKS {
 						for (I = 1; I <= J; I++) { 
 							S += " ";
 						}
-						SBUtils.__Global.Move(this.FEntries[(int)(EntryCnt-1)].EncodedKey, 0, PrivateKeyPKCS8.EncryptedData, 0, (this.FEntries[(int)(EntryCnt-1)].EncodedKey == null ? 0 : ((this.FEntries[(int)(EntryCnt-1)].EncodedKey).Length)));
+						PrivateKeyPKCS8.EncryptedData = this.FEntries[(int)(EntryCnt-1)].EncodedKey;
 						I = (this.FEntries[(int)(EntryCnt-1)].EncodedKey == null ? 0 : ((this.FEntries[(int)(EntryCnt-1)].EncodedKey).Length)) * 2;
 						SBUtils.__Global.SetLength(ref HashPass, I);
 						PrivateKeyPKCS8.SaveToBuffer(HashPass, 0, ref I);
