@@ -51,7 +51,7 @@ namespace SBPKCS12
 		internal static SBUtils.TBufferTypeConst SB_OID_CRL_BAG = (SBUtils.TBufferTypeConst) "\x2A\x86\x48\x86\xF7\x0D\x01\x0C\x0A\x01\x04";
 		internal static SBUtils.TBufferTypeConst SB_OID_SECRET_BAG = (SBUtils.TBufferTypeConst) "\x2A\x86\x48\x86\xF7\x0D\x01\x0C\x0A\x01\x05";
 		internal static SBUtils.TBufferTypeConst SB_OID_SAFE_CONTENTS_BAG = (SBUtils.TBufferTypeConst) "\x2A\x86\x48\x86\xF7\x0D\x01\x0C\x0A\x01\x06";
-		internal static SBUtils.TBufferTypeConst SB_OID_LOCAL_KEY_ID = (SBUtils.TBufferTypeConst) "\x2A\x86\x48\x86\xF7\x0D\x01\x09\x15\x00";
+		internal static SBUtils.TBufferTypeConst SB_OID_LOCAL_KEY_ID = (SBUtils.TBufferTypeConst) "\x2A\x86\x48\x86\xF7\x0D\x01\x09\x15";
 		internal static SBUtils.TBufferTypeConst SB_OID_CERT_TYPE_X509 = (SBUtils.TBufferTypeConst) "\x2A\x86\x48\x86\xF7\x0D\x01\x09\x16\x01";
 		internal static SBUtils.TBufferTypeConst SB_OID_CRL_TYPE_X509 = (SBUtils.TBufferTypeConst) "\x2A\x86\x48\x86\xF7\x0D\x01\x09\x17\x01";
 

@@ -130,6 +130,30 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
+		public void Pkcs12CertificateBagCarriesTheStandardLocalKeyIdAttribute()
+		{
+			Pkcs12Message pfx = new Pkcs12Message();
+			pfx.Password = "secret";
+			Org.BouncyCastle.Asn1.Pkcs.EncryptedData data = Org.BouncyCastle.Asn1.Pkcs.EncryptedData.GetInstance(
+				ContentInfo.GetInstance(Asn1Object.FromByteArray(pfx.CertBag(Leaf().CertificateBinary))).Content);
+			Org.BouncyCastle.Crypto.IBufferedCipher cipher = (Org.BouncyCastle.Crypto.IBufferedCipher)Org.BouncyCastle.Security.PbeUtilities.CreateEngine(data.EncryptionAlgorithm);
+			cipher.Init(false, Org.BouncyCastle.Security.PbeUtilities.GenerateCipherParameters(data.EncryptionAlgorithm, "secret".ToCharArray()));
+			Org.BouncyCastle.Asn1.Pkcs.SafeBag bag = Org.BouncyCastle.Asn1.Pkcs.SafeBag.GetInstance(Asn1Sequence.GetInstance(cipher.DoFinal(data.Content.GetOctets()))[0]);
+			Assert.Equal("1.2.840.113549.1.9.21", Org.BouncyCastle.Asn1.Pkcs.AttributePkcs.GetInstance(bag.BagAttributes[0]).AttrType.Id);
+		}
+
+		private sealed class Pkcs12Message : SBPKCS12.TElPKCS12Message
+		{
+			public byte[] CertBag(byte[] Cert)
+			{
+				byte[] buf = new byte[8192];
+				int size = buf.Length;
+				Assert.Equal(0, SaveCertBag(Cert, ref buf, ref size));
+				return SBUtils.__Global.CloneBuffer(buf, 0, size);
+			}
+		}
+
+		[Fact]
 		public void OcspReplyWithTruncatedBasicResponseGivesMalformedResponseCode()
 		{
 			byte[] basic = new DerSequence(new DerSequence()).GetEncoded();
