@@ -739,7 +739,7 @@ namespace SBJKS {
 				for (uint EntryCnt = 1; EntryCnt <= PrivateKeyEntryCnt; EntryCnt++) { 
 					if (this.FEntries[(int)(EntryCnt-1)].Alias == null || ((this.FEntries[(int)(EntryCnt-1)].Alias).Length == 0)) { 
 						CI += ("alias" + SBUtils.__Global.IntToStr((int)EntryCnt)).Length; // Alias length, alias = "alias" + entry number
-					} else CI += (this.FEntries[(int)(EntryCnt-1)].Alias == null ? 0 : (this.FEntries[(int)(EntryCnt-1)].Alias).Length); // Alias length
+					} else CI += (this.FEntries[(int)(EntryCnt-1)].Alias == null ? 0 : SBUtils.__Global.StrToUTF8(this.FEntries[(int)(EntryCnt-1)].Alias).Length); // Alias length
 
 					CI += 14;
 
@@ -816,7 +816,7 @@ namespace SBJKS {
 					T = this.SaveToStreamViaSha(Stream, ref Ref_Buffer, 4);
 					if (T != 4) { return 3; }
 					if (this.FEntries[(int)(EntryCnt-1)].Alias == null || ((this.FEntries[(int)(EntryCnt-1)].Alias).Length == 0)) this.FEntries[(int)(EntryCnt-1)].Alias = ("alias" + (SBUtils.__Global.IntToStr((int)EntryCnt)));
-					HashPass = SBUtils.__Global.BytesOfString(this.FEntries[(int)(EntryCnt-1)].Alias);
+					HashPass = SBUtils.__Global.StrToUTF8(this.FEntries[(int)(EntryCnt-1)].Alias);
 					__Global.Int2BEData((uint)(HashPass == null ? 0 : ((HashPass).Length)), ref Buffer, 2);
 					Ref_Buffer = Buffer;
 					T = this.SaveToStreamViaSha(Stream, ref Ref_Buffer, 2);
@@ -943,7 +943,7 @@ namespace SBJKS {
 						return result;
 					}
 					if (this.FEntries[(int)(EntryCnt-1)].Alias == null || ((this.FEntries[(int)(EntryCnt-1)].Alias).Length == 0)) this.FEntries[(int)(EntryCnt-1)].Alias = ("alias" + (SBUtils.__Global.IntToStr((int)EntryCnt)));
-					HashPass = SBUtils.__Global.BytesOfString(this.FEntries[(int)(EntryCnt-1)].Alias);
+					HashPass = SBUtils.__Global.StrToUTF8(this.FEntries[(int)(EntryCnt-1)].Alias);
 					__Global.Int2BEData((uint)(HashPass == null ? 0 : ((HashPass).Length)), ref Buffer, 2);
 					T = this.SaveToBufferViaSha(Buffer, ref DstBuffer, ref BufferPos, 2);
 					if (T != 2) { 

@@ -122,6 +122,26 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
+		public void JksStoreSavesANonAsciiAliasAsUtf8()
+		{
+			SBJKS.TElJKS jks = new SBJKS.TElJKS();
+			jks.AddTrustedCertificate(Leaf());
+			jks.SetAlias(0, "сертификат");
+			System.IO.MemoryStream saved = new System.IO.MemoryStream();
+			Assert.Equal(0, jks.SaveToStream(saved, "changeit"));
+			byte[] buf = new byte[jks.GetSaveBufferSize()];
+			int pos = 0;
+			Assert.Equal(0, jks.SaveToBuffer(ref buf, buf.Length, ref pos, "changeit"));
+			Assert.Equal(saved.ToArray(), buf);
+			Assert.Equal(Encoding.UTF8.GetBytes("\0\u0014сертификат"), SBUtils.__Global.CloneBuffer(buf, 16, 22));
+
+			SBJKS.TElJKS loaded = new SBJKS.TElJKS();
+			pos = 0;
+			Assert.Equal(0, loaded.LoadFromBuffer(buf, buf.Length, ref pos, "changeit"));
+			Assert.Equal("сертификат", loaded.GetAlias(0));
+		}
+
+		[Fact]
 		public void JksStoreWithAPrivateKeyIsMeasuredUpToTheLicenceRefusal()
 		{
 			SBJKS.TElJKS jks = new SBJKS.TElJKS();
