@@ -560,7 +560,7 @@ namespace SBJKS {
 				T = this.LoadFromStreamViaSha(Stream, ref Ref_Buffer, 20);
 				Buffer = (byte[])Ref_Buffer;
 				if (T != 20) { return 2; }
-				if (SBUtils.__Global.CompareMem(HashPass, Buffer)) { result = 0; } else result = 8;
+				if (this.FIgnoreBadStorageSignature || SBUtils.__Global.CompareMem(HashPass, Buffer)) { result = 0; } else result = 8;
 			}
 			finally {
 				Buffer = null;

@@ -142,6 +142,20 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
+		public void JksStoreLoadsFromAStreamUnderAnotherPasswordWhenTheSignatureIsIgnored()
+		{
+			SBJKS.TElJKS jks = new SBJKS.TElJKS();
+			jks.AddTrustedCertificate(Leaf());
+			System.IO.MemoryStream saved = new System.IO.MemoryStream();
+			Assert.Equal(0, jks.SaveToStream(saved, "changeit"));
+
+			SBJKS.TElJKS loaded = new SBJKS.TElJKS();
+			loaded.IgnoreBadStorageSignature = true;
+			saved.Position = 0;
+			Assert.Equal(0, loaded.LoadFromStream(saved, "another"));
+		}
+
+		[Fact]
 		public void JksStoreWithAPrivateKeyIsMeasuredUpToTheLicenceRefusal()
 		{
 			SBJKS.TElJKS jks = new SBJKS.TElJKS();
