@@ -39,7 +39,7 @@ namespace SBJKS {
 				Buffer = new byte[4];
 				data_type_len = 2;
 				Ref_Buffer = Buffer;
-				T = this.LoadFromStreamViaSha(Stream, ref Ref_Buffer, 2);
+				T = Stream.Read((byte[])Ref_Buffer, 0, 2);
 				Buffer = (byte[])Ref_Buffer;
 				if (T != 2)
 					{ return 2; }
@@ -48,7 +48,7 @@ namespace SBJKS {
 				SBUtils.__Global.SetLength(ref Buffer, data_type_len + 2);
 				Temp_Buffer = new byte[data_type_len];
 				Ref_Buffer = Temp_Buffer;
-				T = this.LoadFromStreamViaSha(Stream, ref Ref_Buffer, data_type_len);
+				T = Stream.Read((byte[])Ref_Buffer, 0, data_type_len);
 				Temp_Buffer = (byte[])Ref_Buffer;
 				if (T != data_type_len)
 					{ return 2; }
@@ -59,7 +59,7 @@ namespace SBJKS {
 				SBUtils.__Global.SetLength(ref Buffer, data_type_len + 4);
 				SBUtils.__Global.SetLength(ref Temp_Buffer, 4);
 				Ref_Buffer = Temp_Buffer;
-				T = this.LoadFromStreamViaSha(Stream, ref Ref_Buffer, 4);
+				T = Stream.Read((byte[])Ref_Buffer, 0, 4);
 				Temp_Buffer = (byte[])Ref_Buffer;
 				if (T != 4)
 					{ return 2; }
@@ -71,7 +71,7 @@ namespace SBJKS {
 					SBUtils.__Global.SetLength(ref Buffer, data_type_len + T);
 					SBUtils.__Global.SetLength(ref Temp_Buffer, T);
 					Ref_Buffer = Temp_Buffer;
-					copy_file_len = this.LoadFromStreamViaSha(Stream, ref Ref_Buffer, T);
+					copy_file_len = Stream.Read((byte[])Ref_Buffer, 0, T);
 					Temp_Buffer = (byte[])Ref_Buffer;
 					SBUtils.__Global.Move(Temp_Buffer, 0, Buffer, data_type_len, copy_file_len);
 					data_type_len = data_type_len + T;
@@ -560,7 +560,7 @@ namespace SBJKS {
 				T = this.LoadFromStreamViaSha(Stream, ref Ref_Buffer, 20);
 				Buffer = (byte[])Ref_Buffer;
 				if (T != 20) { return 2; }
-				if (SBUtils.__Global.CompareMem(HashPass, Buffer)) { result = 0; } else result = 8;
+				if (this.FIgnoreBadStorageSignature || SBUtils.__Global.CompareMem(HashPass, Buffer)) { result = 0; } else result = 8;
 			}
 			finally {
 				Buffer = null;
@@ -739,7 +739,7 @@ namespace SBJKS {
 				for (uint EntryCnt = 1; EntryCnt <= PrivateKeyEntryCnt; EntryCnt++) { 
 					if (this.FEntries[(int)(EntryCnt-1)].Alias == null || ((this.FEntries[(int)(EntryCnt-1)].Alias).Length == 0)) { 
 						CI += ("alias" + SBUtils.__Global.IntToStr((int)EntryCnt)).Length; // Alias length, alias = "alias" + entry number
-					} else CI += (this.FEntries[(int)(EntryCnt-1)].Alias == null ? 0 : (this.FEntries[(int)(EntryCnt-1)].Alias).Length); // Alias length
+					} else CI += (this.FEntries[(int)(EntryCnt-1)].Alias == null ? 0 : SBUtils.__Global.StrToUTF8(this.FEntries[(int)(EntryCnt-1)].Alias).Length); // Alias length
 
 					CI += 14;
 
@@ -753,7 +753,7 @@ namespace SBJKS {
 						for (J = 1; J <= I; J++) { 
 							FPrivateKeyStr += " ";
 						}
-						SBUtils.__Global.Move(this.FEntries[(int)(EntryCnt-1)].EncodedKey, 0, PrivateKeyPKCS8.EncryptedData, 0, (this.FEntries[(int)(EntryCnt-1)].EncodedKey == null ? 0 : ((this.FEntries[(int)(EntryCnt-1)].EncodedKey).Length)));
+						PrivateKeyPKCS8.EncryptedData = this.FEntries[(int)(EntryCnt-1)].EncodedKey;
 						I = (this.FEntries[(int)(EntryCnt-1)].EncodedKey == null ? 0 : ((this.FEntries[(int)(EntryCnt-1)].EncodedKey).Length)) * 2 ;
 						SBUtils.__Global.SetLength(ref Buffer, I);
 						PrivateKeyPKCS8.SaveToBuffer(Buffer, 0, ref I);
@@ -816,7 +816,7 @@ namespace SBJKS {
 					T = this.SaveToStreamViaSha(Stream, ref Ref_Buffer, 4);
 					if (T != 4) { return 3; }
 					if (this.FEntries[(int)(EntryCnt-1)].Alias == null || ((this.FEntries[(int)(EntryCnt-1)].Alias).Length == 0)) this.FEntries[(int)(EntryCnt-1)].Alias = ("alias" + (SBUtils.__Global.IntToStr((int)EntryCnt)));
-					HashPass = SBUtils.__Global.BytesOfString(this.FEntries[(int)(EntryCnt-1)].Alias);
+					HashPass = SBUtils.__Global.StrToUTF8(this.FEntries[(int)(EntryCnt-1)].Alias);
 					__Global.Int2BEData((uint)(HashPass == null ? 0 : ((HashPass).Length)), ref Buffer, 2);
 					Ref_Buffer = Buffer;
 					T = this.SaveToStreamViaSha(Stream, ref Ref_Buffer, 2);
@@ -943,7 +943,7 @@ namespace SBJKS {
 						return result;
 					}
 					if (this.FEntries[(int)(EntryCnt-1)].Alias == null || ((this.FEntries[(int)(EntryCnt-1)].Alias).Length == 0)) this.FEntries[(int)(EntryCnt-1)].Alias = ("alias" + (SBUtils.__Global.IntToStr((int)EntryCnt)));
-					HashPass = SBUtils.__Global.BytesOfString(this.FEntries[(int)(EntryCnt-1)].Alias);
+					HashPass = SBUtils.__Global.StrToUTF8(this.FEntries[(int)(EntryCnt-1)].Alias);
 					__Global.Int2BEData((uint)(HashPass == null ? 0 : ((HashPass).Length)), ref Buffer, 2);
 					T = this.SaveToBufferViaSha(Buffer, ref DstBuffer, ref BufferPos, 2);
 					if (T != 2) { 
@@ -979,7 +979,7 @@ namespace SBJKS {
 						for (I = 1; I <= J; I++) { 
 							S += " ";
 						}
-						SBUtils.__Global.Move(this.FEntries[(int)(EntryCnt-1)].EncodedKey, 0, PrivateKeyPKCS8.EncryptedData, 0, (this.FEntries[(int)(EntryCnt-1)].EncodedKey == null ? 0 : ((this.FEntries[(int)(EntryCnt-1)].EncodedKey).Length)));
+						PrivateKeyPKCS8.EncryptedData = this.FEntries[(int)(EntryCnt-1)].EncodedKey;
 						I = (this.FEntries[(int)(EntryCnt-1)].EncodedKey == null ? 0 : ((this.FEntries[(int)(EntryCnt-1)].EncodedKey).Length)) * 2;
 						SBUtils.__Global.SetLength(ref HashPass, I);
 						PrivateKeyPKCS8.SaveToBuffer(HashPass, 0, ref I);

@@ -107,6 +107,87 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
+		public void JksStoreWrittenByBouncyCastleLoadsFromAStreamWithItsCertificate()
+		{
+			TElX509Certificate cert = Leaf();
+			Org.BouncyCastle.Security.JksStore store = new Org.BouncyCastle.Security.JksStore();
+			store.SetCertificateEntry("leaf", new Org.BouncyCastle.X509.X509Certificate(cert.CertificateBinary));
+			System.IO.MemoryStream saved = new System.IO.MemoryStream();
+			store.Save(saved, "changeit".ToCharArray());
+
+			SBJKS.TElJKS jks = new SBJKS.TElJKS();
+			saved.Position = 0;
+			Assert.Equal(0, jks.LoadFromStream(saved, "changeit"));
+			Assert.Equal(cert.CertificateBinary, jks.GetTrustedCertificate(0).CertificateBinary);
+		}
+
+		[Fact]
+		public void JksStoreSavesANonAsciiAliasAsUtf8()
+		{
+			SBJKS.TElJKS jks = new SBJKS.TElJKS();
+			jks.AddTrustedCertificate(Leaf());
+			jks.SetAlias(0, "сертификат");
+			System.IO.MemoryStream saved = new System.IO.MemoryStream();
+			Assert.Equal(0, jks.SaveToStream(saved, "changeit"));
+			byte[] buf = new byte[jks.GetSaveBufferSize()];
+			int pos = 0;
+			Assert.Equal(0, jks.SaveToBuffer(ref buf, buf.Length, ref pos, "changeit"));
+			Assert.Equal(saved.ToArray(), buf);
+			Assert.Equal(Encoding.UTF8.GetBytes("\0\u0014сертификат"), SBUtils.__Global.CloneBuffer(buf, 16, 22));
+
+			SBJKS.TElJKS loaded = new SBJKS.TElJKS();
+			pos = 0;
+			Assert.Equal(0, loaded.LoadFromBuffer(buf, buf.Length, ref pos, "changeit"));
+			Assert.Equal("сертификат", loaded.GetAlias(0));
+		}
+
+		[Fact]
+		public void JksStoreLoadsFromAStreamUnderAnotherPasswordWhenTheSignatureIsIgnored()
+		{
+			SBJKS.TElJKS jks = new SBJKS.TElJKS();
+			jks.AddTrustedCertificate(Leaf());
+			System.IO.MemoryStream saved = new System.IO.MemoryStream();
+			Assert.Equal(0, jks.SaveToStream(saved, "changeit"));
+
+			SBJKS.TElJKS loaded = new SBJKS.TElJKS();
+			loaded.IgnoreBadStorageSignature = true;
+			saved.Position = 0;
+			Assert.Equal(0, loaded.LoadFromStream(saved, "another"));
+		}
+
+		[Fact]
+		public void JksStoreWithAPrivateKeyIsMeasuredUpToTheLicenceRefusal()
+		{
+			SBJKS.TElJKS jks = new SBJKS.TElJKS();
+			jks.AddPrivateKey("secret", new byte[] { 1, 2, 3 });
+			Assert.Throws<EElLicenseError>(() => jks.GetSaveBufferSize());
+		}
+
+		[Fact]
+		public void Pkcs12CertificateBagCarriesTheStandardLocalKeyIdAttribute()
+		{
+			Pkcs12Message pfx = new Pkcs12Message();
+			pfx.Password = "secret";
+			Org.BouncyCastle.Asn1.Pkcs.EncryptedData data = Org.BouncyCastle.Asn1.Pkcs.EncryptedData.GetInstance(
+				ContentInfo.GetInstance(Asn1Object.FromByteArray(pfx.CertBag(Leaf().CertificateBinary))).Content);
+			Org.BouncyCastle.Crypto.IBufferedCipher cipher = (Org.BouncyCastle.Crypto.IBufferedCipher)Org.BouncyCastle.Security.PbeUtilities.CreateEngine(data.EncryptionAlgorithm);
+			cipher.Init(false, Org.BouncyCastle.Security.PbeUtilities.GenerateCipherParameters(data.EncryptionAlgorithm, "secret".ToCharArray()));
+			Org.BouncyCastle.Asn1.Pkcs.SafeBag bag = Org.BouncyCastle.Asn1.Pkcs.SafeBag.GetInstance(Asn1Sequence.GetInstance(cipher.DoFinal(data.Content.GetOctets()))[0]);
+			Assert.Equal("1.2.840.113549.1.9.21", Org.BouncyCastle.Asn1.Pkcs.AttributePkcs.GetInstance(bag.BagAttributes[0]).AttrType.Id);
+		}
+
+		private sealed class Pkcs12Message : SBPKCS12.TElPKCS12Message
+		{
+			public byte[] CertBag(byte[] Cert)
+			{
+				byte[] buf = new byte[8192];
+				int size = buf.Length;
+				Assert.Equal(0, SaveCertBag(Cert, ref buf, ref size));
+				return SBUtils.__Global.CloneBuffer(buf, 0, size);
+			}
+		}
+
+		[Fact]
 		public void OcspReplyWithTruncatedBasicResponseGivesMalformedResponseCode()
 		{
 			byte[] basic = new DerSequence(new DerSequence()).GetEncoded();
