@@ -225,7 +225,7 @@ namespace SBMessages
             while (BufLen > 0)
             {
                 // read next chunk
-                OutSize = FSourceStream.Read(InBuf, 0, SBUtils.__Global.GetLength(InBuf));
+                OutSize = FSourceStream.Read(InBuf, 0, (int)SBUtils.__Global.Min(SBUtils.__Global.GetLength(InBuf), FTotalIn - FRead));
                 FRead = FRead + OutSize;
                 Dummy = false;
 
