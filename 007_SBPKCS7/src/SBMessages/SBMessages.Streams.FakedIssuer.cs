@@ -66,7 +66,7 @@ namespace SBMessages
         }
         protected internal TSBProgressEvent FOnProgress;
         protected internal bool FDisposed;
-        public TElChunkedEncryptingStream(Stream SourceStream, int Algorithm, byte[] Key, byte[] IV, int Count =  0, TElCustomCryptoProviderManager Manager =  null)
+        public TElChunkedEncryptingStream(Stream SourceStream, int Algorithm, byte[] Key, byte[] IV, long Count =  0, TElCustomCryptoProviderManager Manager =  null)
         {
             TElSymmetricCryptoFactory Factory;
             Factory = new TElSymmetricCryptoFactory();

@@ -331,7 +331,7 @@ namespace SBMessages
 		
 		protected Stream CreateEncryptingStream(Stream Source, long SourceCount, byte[] Key, byte[] IV)
 		{
-			Stream result =  new TElChunkedEncryptingStream(Source, FAlgorithm, Key, IV, (int) SourceCount, FCryptoProviderManager);
+			Stream result =  new TElChunkedEncryptingStream(Source, FAlgorithm, Key, IV, SourceCount, FCryptoProviderManager);
 			(result as TElChunkedEncryptingStream).OnProgress += OnEncStreamProgress;
 			return result;
 		}
