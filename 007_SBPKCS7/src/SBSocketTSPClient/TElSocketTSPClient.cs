@@ -103,7 +103,7 @@ namespace SBSocketTSPClient
 				for (M = 4; M > 0; )
                 {
 					SBUtils.__Global.SetLength(ref Request, 4);
-					RetCode = FSocket.Receive(ref Request, 4, SocketTimeout, ref tmp);
+					RetCode = FSocket.Receive(ref Request, M, SocketTimeout, ref tmp);
 					if (RetCode != 0)
 						return RetCode;
 					SBUtils.__Global.Move(Request, 0, pbData, I, tmp);

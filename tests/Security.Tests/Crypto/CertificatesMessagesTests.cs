@@ -117,6 +117,50 @@ namespace Security.Tests.Crypto
 			Assert.Equal(0x13709, new OcspClient().ProcessReply(reply, ref serverResult));
 		}
 
+		[Theory]
+		[InlineData(2, 0)]
+		public void SocketTspClientReadsAReplyThatArrivesInTwoPieces(int FirstPiece, int MoreAfterReply)
+		{
+			System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			System.Threading.Tasks.Task server = System.Threading.Tasks.Task.Run(() =>
+			{
+				using (System.Net.Sockets.Socket peer = listener.AcceptSocket())
+				{
+					byte[] head = ReceiveAll(peer, 4);
+					ReceiveAll(peer, head[0] << 24 | head[1] << 16 | head[2] << 8 | head[3]);
+					byte[] wire = new byte[9 + MoreAfterReply];
+					new byte[] { 0, 0, 0, 5, 6, (byte)'b', (byte)'u', (byte)'s', (byte)'y' }.CopyTo(wire, 0);
+					peer.NoDelay = true;
+					peer.Send(wire, 0, FirstPiece, System.Net.Sockets.SocketFlags.None);
+					System.Threading.Thread.Sleep(200);
+					peer.Send(wire, FirstPiece, wire.Length - FirstPiece, System.Net.Sockets.SocketFlags.None);
+					peer.Poll(-1, System.Net.Sockets.SelectMode.SelectRead);
+				}
+			});
+			SBSocketTSPClient.TElSocketTSPClient client = new SBSocketTSPClient.TElSocketTSPClient(null);
+			client.Address = "127.0.0.1";
+			client.Port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+			client.SocketTimeout = 2000;
+			client.HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
+			client.RequestFormat = 1;
+			int serverResult, failureInfo, result;
+			byte[] reply;
+			try { result = client.Timestamp(new byte[20], out serverResult, out failureInfo, out reply); }
+			finally { client.Socket.Close(true); listener.Stop(); }
+			server.Wait();
+			Assert.Equal(SBTSPCommon.__Global.SB_TSP_ERROR_GENERAL_ERROR, result);
+			Assert.Equal("busy", client.ErrorMessage);
+		}
+
+		private static byte[] ReceiveAll(System.Net.Sockets.Socket Peer, int Size)
+		{
+			byte[] buf = new byte[Size];
+			for (int n = 0; n < Size; )
+				n += Peer.Receive(buf, n, Size - n, System.Net.Sockets.SocketFlags.None);
+			return buf;
+		}
+
 		private sealed class OcspClient : SBOCSPClient.TElOCSPClient
 		{
 			public OcspClient() : base(null) { }
