@@ -120,7 +120,7 @@ namespace SBSocketTSPClient
 				for (int Left = M; Left > 0; )
                 {
 					SBUtils.__Global.SetLength(ref Request, M);
-					RetCode = FSocket.Receive(ref Request, M, SocketTimeout, ref tmp);
+					RetCode = FSocket.Receive(ref Request, Left, SocketTimeout, ref tmp);
 					if (RetCode != 0)
 						return RetCode;
 					SBUtils.__Global.Move(Request, 0, pbData, I, tmp);

@@ -119,6 +119,7 @@ namespace Security.Tests.Crypto
 
 		[Theory]
 		[InlineData(2, 0)]
+		[InlineData(7, 3)]
 		public void SocketTspClientReadsAReplyThatArrivesInTwoPieces(int FirstPiece, int MoreAfterReply)
 		{
 			System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
