@@ -106,6 +106,8 @@ namespace SBSocketTSPClient
 					RetCode = FSocket.Receive(ref Request, M, SocketTimeout, ref tmp);
 					if (RetCode != 0)
 						return RetCode;
+					if (tmp == 0)
+						return SBTSPCommon.__Global.SB_TSP_ERROR_NO_REPLY;
 					SBUtils.__Global.Move(Request, 0, pbData, I, tmp);
 					I += tmp;
 					M -= tmp;
@@ -123,6 +125,8 @@ namespace SBSocketTSPClient
 					RetCode = FSocket.Receive(ref Request, Left, SocketTimeout, ref tmp);
 					if (RetCode != 0)
 						return RetCode;
+					if (tmp == 0)
+						return SBTSPCommon.__Global.SB_TSP_ERROR_NO_REPLY;
 					SBUtils.__Global.Move(Request, 0, pbData, I, tmp);
 					I += tmp;
 					Left -= tmp;

@@ -118,9 +118,11 @@ namespace Security.Tests.Crypto
 		}
 
 		[Theory]
-		[InlineData(2, 0)]
-		[InlineData(7, 3)]
-		public void SocketTspClientReadsAReplyThatArrivesInTwoPieces(int FirstPiece, int MoreAfterReply)
+		[InlineData(2, 0, false)]
+		[InlineData(7, 3, false)]
+		[InlineData(2, 0, true)]
+		[InlineData(7, 0, true)]
+		public void SocketTspClientReadsAReplyThatArrivesInTwoPiecesOrReportsNoReplyWhenCutShort(int FirstPiece, int MoreAfterReply, bool CloseAfterFirst)
 		{
 			System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
 			listener.Start();
@@ -134,6 +136,8 @@ namespace Security.Tests.Crypto
 					new byte[] { 0, 0, 0, 5, 6, (byte)'b', (byte)'u', (byte)'s', (byte)'y' }.CopyTo(wire, 0);
 					peer.NoDelay = true;
 					peer.Send(wire, 0, FirstPiece, System.Net.Sockets.SocketFlags.None);
+					if (CloseAfterFirst)
+						return;
 					System.Threading.Thread.Sleep(200);
 					peer.Send(wire, FirstPiece, wire.Length - FirstPiece, System.Net.Sockets.SocketFlags.None);
 					peer.Poll(-1, System.Net.Sockets.SelectMode.SelectRead);
@@ -145,13 +149,18 @@ namespace Security.Tests.Crypto
 			client.SocketTimeout = 2000;
 			client.HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
 			client.RequestFormat = 1;
-			int serverResult, failureInfo, result;
-			byte[] reply;
-			try { result = client.Timestamp(new byte[20], out serverResult, out failureInfo, out reply); }
-			finally { client.Socket.Close(true); listener.Stop(); }
+			System.Threading.Tasks.Task<int> call = System.Threading.Tasks.Task.Run(() =>
+			{
+				int serverResult, failureInfo;
+				byte[] reply;
+				return client.Timestamp(new byte[20], out serverResult, out failureInfo, out reply);
+			});
+			try { Assert.True(call.Wait(10000)); }
+			finally { listener.Stop(); }
+			client.Socket.Close(true);
 			server.Wait();
-			Assert.Equal(SBTSPCommon.__Global.SB_TSP_ERROR_GENERAL_ERROR, result);
-			Assert.Equal("busy", client.ErrorMessage);
+			Assert.Equal(CloseAfterFirst ? SBTSPCommon.__Global.SB_TSP_ERROR_NO_REPLY : SBTSPCommon.__Global.SB_TSP_ERROR_GENERAL_ERROR, call.Result);
+			Assert.Equal(CloseAfterFirst ? "" : "busy", client.ErrorMessage);
 		}
 
 		private static byte[] ReceiveAll(System.Net.Sockets.Socket Peer, int Size)
