@@ -66,7 +66,7 @@ namespace SBMessages
         }
         protected internal TSBProgressEvent FOnProgress;
         protected internal bool FDisposed;
-        public TElChunkedEncryptingStream(Stream SourceStream, int Algorithm, byte[] Key, byte[] IV, int Count =  0, TElCustomCryptoProviderManager Manager =  null)
+        public TElChunkedEncryptingStream(Stream SourceStream, int Algorithm, byte[] Key, byte[] IV, long Count =  0, TElCustomCryptoProviderManager Manager =  null)
         {
             TElSymmetricCryptoFactory Factory;
             Factory = new TElSymmetricCryptoFactory();
@@ -225,7 +225,7 @@ namespace SBMessages
             while (BufLen > 0)
             {
                 // read next chunk
-                OutSize = FSourceStream.Read(InBuf, 0, SBUtils.__Global.GetLength(InBuf));
+                OutSize = FSourceStream.Read(InBuf, 0, (int)SBUtils.__Global.Min(SBUtils.__Global.GetLength(InBuf), FTotalIn - FRead));
                 FRead = FRead + OutSize;
                 Dummy = false;
 

@@ -103,9 +103,11 @@ namespace SBSocketTSPClient
 				for (M = 4; M > 0; )
                 {
 					SBUtils.__Global.SetLength(ref Request, 4);
-					RetCode = FSocket.Receive(ref Request, 4, SocketTimeout, ref tmp);
+					RetCode = FSocket.Receive(ref Request, M, SocketTimeout, ref tmp);
 					if (RetCode != 0)
 						return RetCode;
+					if (tmp == 0)
+						return SBTSPCommon.__Global.SB_TSP_ERROR_NO_REPLY;
 					SBUtils.__Global.Move(Request, 0, pbData, I, tmp);
 					I += tmp;
 					M -= tmp;
@@ -120,9 +122,11 @@ namespace SBSocketTSPClient
 				for (int Left = M; Left > 0; )
                 {
 					SBUtils.__Global.SetLength(ref Request, M);
-					RetCode = FSocket.Receive(ref Request, M, SocketTimeout, ref tmp);
+					RetCode = FSocket.Receive(ref Request, Left, SocketTimeout, ref tmp);
 					if (RetCode != 0)
 						return RetCode;
+					if (tmp == 0)
+						return SBTSPCommon.__Global.SB_TSP_ERROR_NO_REPLY;
 					SBUtils.__Global.Move(Request, 0, pbData, I, tmp);
 					I += tmp;
 					Left -= tmp;
