@@ -82,11 +82,9 @@ namespace Security.Tests.Crypto
 		{
 			SBJKS.TElJKS jks = new SBJKS.TElJKS();
 			jks.AddTrustedCertificate(Leaf());
-			System.IO.MemoryStream saved = new System.IO.MemoryStream();
-			Assert.Equal(0, jks.SaveToStream(saved, "пароль"));
+			System.IO.MemoryStream saved = Saved(jks, "пароль");
 
 			Org.BouncyCastle.Security.JksStore store = new Org.BouncyCastle.Security.JksStore();
-			saved.Position = 0;
 			store.Load(saved, "пароль".ToCharArray());
 			Assert.Equal(1, store.Count);
 			DateTime? created = store.GetCreationDate(jks.GetAlias(0));
@@ -127,8 +125,7 @@ namespace Security.Tests.Crypto
 			SBJKS.TElJKS jks = new SBJKS.TElJKS();
 			jks.AddTrustedCertificate(Leaf());
 			jks.SetAlias(0, "сертификат");
-			System.IO.MemoryStream saved = new System.IO.MemoryStream();
-			Assert.Equal(0, jks.SaveToStream(saved, "changeit"));
+			System.IO.MemoryStream saved = Saved(jks, "changeit");
 			byte[] buf = new byte[jks.GetSaveBufferSize()];
 			int pos = 0;
 			Assert.Equal(0, jks.SaveToBuffer(ref buf, buf.Length, ref pos, "changeit"));
@@ -146,13 +143,20 @@ namespace Security.Tests.Crypto
 		{
 			SBJKS.TElJKS jks = new SBJKS.TElJKS();
 			jks.AddTrustedCertificate(Leaf());
-			System.IO.MemoryStream saved = new System.IO.MemoryStream();
-			Assert.Equal(0, jks.SaveToStream(saved, "changeit"));
+			System.IO.MemoryStream saved = Saved(jks, "changeit");
 
 			SBJKS.TElJKS loaded = new SBJKS.TElJKS();
 			loaded.IgnoreBadStorageSignature = true;
-			saved.Position = 0;
 			Assert.Equal(0, loaded.LoadFromStream(saved, "another"));
+		}
+
+		// The store saved to a stream, rewound for reading.
+		static System.IO.MemoryStream Saved(SBJKS.TElJKS Jks, string Password)
+		{
+			System.IO.MemoryStream saved = new System.IO.MemoryStream();
+			Assert.Equal(0, Jks.SaveToStream(saved, Password));
+			saved.Position = 0;
+			return saved;
 		}
 
 		[Fact]
