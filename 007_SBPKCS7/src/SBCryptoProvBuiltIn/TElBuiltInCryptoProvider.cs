@@ -105,8 +105,7 @@ namespace SBCryptoProvBuiltIn
             if (Algorithm == ALGORITHM_UNKNOWN)
                 Algorithm = SBUtils.__Global.GetAlgorithmByOID(AlgOID, false);
 
-            // ECGDSA and ECIES pass IsAlgorithmSupported but have no key class here, so creating a
-            // key for them throws.
+            // ECGDSA and ECIES use the same EC key class as ECDSA.
             if (Algorithm == ALGORITHM_PKI_RSA)
                 ResultVal = new TElBuiltInRSACryptoKey(this);
             else if (Algorithm == ALGORITHM_PKI_DSA)
@@ -115,7 +114,7 @@ namespace SBCryptoProvBuiltIn
                ResultVal = new TElBuiltInElgamalCryptoKey(this); 
             else if (Algorithm == ALGORITHM_PKI_DH)
                 ResultVal = new TElBuiltInDHCryptoKey(this);
-            else if (Algorithm == ALGORITHM_PKI_ECDSA)
+            else if ((Algorithm == ALGORITHM_PKI_ECDSA) || (Algorithm == ALGORITHM_PKI_ECGDSA) || (Algorithm == ALGORITHM_PKI_ECIES))
                 ResultVal = new TElBuiltInECCryptoKey(this);
             else if (SBUtils.__Global.IsSymmetricKeyAlgorithm(Algorithm))
             {

@@ -157,6 +157,16 @@ namespace Security.Tests.Crypto
 		}
 
 		[Fact]
+		public void EcdsaAndEcdhReportedSupportedGetAnEcKey()
+		{
+			foreach (int alg in new[] { EcdsaSign, Ecdh })
+			{
+				Assert.True(Prov.IsAlgorithmSupported(alg, 0));
+				Assert.Equal(EcKey, Key(alg, 0, Par(P.SB_KEYPROP_EC_CURVE, C.SB_OID_EC_SECP256R1)).Algorithm);
+			}
+		}
+
+		[Fact]
 		public void DhAndEcdhAgreeOnTheSameSecret()
 		{
 			TElCustomCryptoKey a = Key(C.SB_ALGORITHM_PK_DH, 512), b = Key(C.SB_ALGORITHM_PK_DH, 512);
